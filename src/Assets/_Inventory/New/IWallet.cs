@@ -1,0 +1,26 @@
+using System.Collections;
+using ExitGames.Client.Photon;
+
+namespace Assets._Inventory.New
+{
+    /// <summary>
+    /// Carries no arguments; listeners read the new values from the wallet.
+    /// </summary>
+    public delegate void CashChangeHandler();
+
+    /// <summary>
+    /// Gold held during a match. Cash is spendable now; TotalCash and TotalCashSpend are running
+    /// totals.
+    /// </summary>
+    public interface IWallet
+    {
+        float Cash { get; set; }
+        float TotalCash { get; set; }
+        float TotalCashSpend { get; set; }
+        float CashIncrease { get; set; }
+        /// <summary>
+        /// Updates the wallet from network properties, as the inventory does.
+        /// </summary>
+        void UpdateProperties(Hashtable hashtable);
+    }
+}

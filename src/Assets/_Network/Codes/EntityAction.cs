@@ -1,0 +1,12 @@
+namespace Assets._Network.Codes
+{
+    /// <summary>
+    /// Byte codes for entity actions.
+    /// </summary>
+    enum EntityAction : byte
+    {
+        CastSkill,
+        Teleport,
+        UseItem
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Persistent singleton marker for a GUI object.
+/// </summary>
+public class DontDestroyGUI : PersistentSingleton<DontDestroyGUI>
+{
+}

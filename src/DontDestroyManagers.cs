@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Singleton component with no members of its own.
+/// </summary>
+public class DontDestroyManagers : Singleton<DontDestroyManagers> {
+	
+	
+}

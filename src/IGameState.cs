@@ -1,0 +1,14 @@
+using UnityEngine;
+using Assets._Controllable.BasicEntity;
+using Assets._Controllable.Impl;
+
+public interface IGameState
+{
+    /// <summary>
+    /// Logic and GUI have separate enter and exit calls.
+    /// </summary>
+    void EnterLogic();
+    void ExitLogic();
+    void EnterGUI();
+    void ExitGUI();
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class JobGetUserAchievements:Job
+{
+    public override void Start()
+    {
+    }
+    protected override void ThreadFunction()
+    {
+    }
+}

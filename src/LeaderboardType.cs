@@ -1,0 +1,9 @@
+public enum LeaderboardType
+{
+    /// <summary>
+    /// ExperienceEarned is 0, the default when unset.
+    /// </summary>
+    ExperienceEarned,
+    TotalKills,
+    MatchesWon
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Takes no arguments and returns a bool.
+/// </summary>
+public delegate bool MinimapEffectActiveCheck();

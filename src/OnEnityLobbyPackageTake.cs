@@ -1,0 +1,4 @@
+/// <summary>
+/// Receives the lobby data package as its only argument.
+/// </summary>
+public delegate void OnEnityLobbyPackageTake(EntityLobbyDataPackage data);

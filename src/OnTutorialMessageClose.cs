@@ -1,0 +1,4 @@
+/// <summary>
+/// Carries only the dontShowAgain choice.
+/// </summary>
+public delegate void OnTutorialMessageClose(bool dontShowAgain);

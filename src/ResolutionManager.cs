@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ResolutionManager : MonoBehaviour
+{
+    private void Awake()
+    {
+    }
+}

@@ -1,0 +1,47 @@
+public enum SkillAudioEventCode
+{
+    /// <summary>
+    /// Values come from position; inserting or reordering members shifts every later value, and
+    /// data holding them as integers would then mismatch.
+    /// </summary>
+    StartSkill,
+    Explosion,
+    BulletMove,
+    ThornsAppear,
+    BulletRelease,
+    AutoAttackHit,
+    ZoltanSpinning,
+    GolemContradiction,
+    BulletHit,
+    EyeOTSExplosion,
+    ProtectiveDome,
+    ChainLighting,
+    HailstormColdExplosion,
+    TrollEarthquke,
+    IorvethDBHShoot,
+    IorvethDBHExplode,
+    IorvethArrowDrop,
+    IorvethVendettaHit,
+    SuccubAuraShoot,
+    ZoltanSpinningStop,
+    WayOfSwordDash,
+    WayOfSwordFinalDash,
+    WayOfSign1,
+    WayOfSign1Enhanced,
+    WayOfSign2,
+    WayOfSign2Enhanced,
+    WayOfAlchemy,
+    WayOfAlchemyEnhanced,
+    EntityShiftHit,
+    CiriBlink,
+    YenVapors,
+    YenCageHit,
+    YenCageDestroy,
+    YenWeddingRing,
+    CiriAfterImageHit,
+    EredinRiding,
+    EredinRidingStop,
+    EredinShieldExplode,
+    EredinDrakkarLoop,
+    EredinDrakkarStop
+}

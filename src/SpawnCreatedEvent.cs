@@ -1,0 +1,4 @@
+/// <summary>
+/// Receives the new spawn through its interface type.
+/// </summary>
+public delegate void SpawnCreatedEvent(ISpawnControllable spawn);

@@ -1,0 +1,52 @@
+using _GUI._WoodUI.Popup;
+using Assets;
+using Assets._Controllable.BasicEntity;
+using Assets._Tutorial;
+using UnityEngine;
+using _GUI._WoodUI.HUD;
+using _GUI._WoodUI.HUD.Item;
+using Assets._Manager;
+using Assets.maps;
+using Assets.terrain;
+using Assets.triggers;
+using _GUI._DFGUI.Core;
+using Assets.game;
+using _GUI._Daikon.HUD;
+using Assets._Controllable._EntityPreferences;
+using _GUI._Daikon.Popup;
+using Assets._Manager.network;
+
+
+/// <summary>
+/// Short welcome shown only in deathmatch games, without the tutorial-mode check.
+/// </summary>
+public class TutorialOnGameStartDM : SimpleTutorial
+{
+
+
+	public TutorialOnGameStartDM()
+	{
+	}
+
+	public override bool Init()
+	{
+		messageType = TutorialMessageType.Auto;
+		allowSlowAction = false;
+		forceClickBlock = true;
+        
+		if (PlayerManager.instance.LocalHero != null && MapManager.instance.LastLoadedMap.gameMode == GameMode.DeathMatch)
+		{
+
+            string welcomeText = LanguageManager.GetLocalizedString(LocalizationKey.POPUP_WELCOME_DEATHMATCH);
+
+            // The dialog lasts as long as the configured player start lock.
+            ShowMessageProportional(welcomeText, new Vector2(0.5f, 0.55f), DialogSize.Medium, InGameSettings.currentInstance.playersStartLockTime);
+
+            AddDrawnings(TutorialSteps.TutorialStepEnum.Welcome);
+
+            return true;
+		}
+
+		return false;
+	}
+}

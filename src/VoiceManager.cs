@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Singleton access point with no members of its own.
+/// </summary>
+public class VoiceManager : Singleton<VoiceManager>
+{
+}

@@ -23,10 +23,6 @@ using Assets._Controller.Dispatcher;
 using Assets._Client;
 
 
-public delegate void OnStanceChange(Hero hero, int beforeStance, int afterStance);
-
-public delegate void OnGoldDrop(IEntityControllable victim, float value, Hero hero);
-
 public partial class Hero : Mover,
                     IAttackerControllable,
                     IEntityControllable,

@@ -1,3 +1,4 @@
+using UnityEngine;
 using Assets._Manager;
 using _GUI._Daikon.Core;
 using _GUI._Daikon.Menu;

@@ -13,8 +13,6 @@ using Assets.game;
 /// <summary>
 /// Tutorial steps: popups with optional slowed time, overlay drawings, and a one-time finish event.
 /// </summary>
-public delegate void OnTutorialMessageClose();
-
 public delegate void OnTutorialFinish(Tutorial tut,bool dontShowAgain);
 
 public class Tutorial

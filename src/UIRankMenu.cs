@@ -15,7 +15,6 @@ using Galmetec.ServerEngine.CommObjects.Notifications;
 using _GUI._Daikon.Core;
 using _GUI._Daikon.Menu;
 using UnityEngine;
-using dfWidgets;
 
 /// <summary>
 /// Leaderboard screen. It keeps a cache per tab, keyed by rank number on the rank tabs and by hero

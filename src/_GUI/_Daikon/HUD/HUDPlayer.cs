@@ -4,7 +4,6 @@ using _GUI._Daikon.Layout.Shop;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable.Additional.Quests;
 using Assets._Manager;
-using dfTools._Daikon.Buttons;
 using UnityEngine;
 
 namespace _GUI._Daikon.HUD

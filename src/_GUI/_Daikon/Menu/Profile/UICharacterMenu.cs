@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets._OutGame;
-using dfTools;
 using UnityEngine;
 using Galmetec.ServerEngine.Client.Model;
 using Assets._Manager;

@@ -11,7 +11,6 @@ namespace Assets._GUI._Daikon.Menu.Shop.Page
     using Galmetec.Buffers.Skills;
     using Galmetec.ServerEngine.Client.Model;
 
-	using dfTween;
 
     /// <summary>
     /// Shop page for weapon skins; it reuses the hero item purchase flow and only changes the

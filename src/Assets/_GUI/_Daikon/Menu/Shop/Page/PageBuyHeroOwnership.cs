@@ -10,7 +10,6 @@ namespace Assets._GUI._Daikon.Menu.Shop.Page
     using Galmetec.Buffers.Skills;
     using Galmetec.ServerEngine.Client.Model;
 
-	using dfTween;
 
     /// <summary>
     /// Page for buying a hero itself; prices are hidden once the player owns that hero.

@@ -5,7 +5,6 @@ using _GUI._Daikon.Popup;
 using Assets._Manager;
 using Galmetec.Buffers.Skills;
 using Galmetec.ServerEngine.Client.Model;
-using dfTween;
 using UnityEngine;
 
 /// <summary>

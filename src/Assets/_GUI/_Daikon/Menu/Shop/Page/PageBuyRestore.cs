@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Galmetec.ServerEngine.Client.Model;
 using Galmetec.ServerEngine.Client.Threading;
 using UnityEngine;
-using dfTween;
 using _GUI._Daikon.Popup;
 using Assets._Manager;
 

@@ -10,7 +10,6 @@ using Galmetec.ServerEngine.Client.Model;
 
 using Assets._Manager;
 
-using dfTween;
 
 
 

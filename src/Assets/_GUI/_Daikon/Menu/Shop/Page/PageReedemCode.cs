@@ -5,7 +5,6 @@ using Galmetec.Buffers.Cache;
 using Galmetec.ServerEngine.Client.Model;
 using Galmetec.ServerEngine.Client.Threading;
 using UnityEngine;
-using dfTween;
 using Assets._Manager;
 
 namespace Assets._GUI._Daikon.Menu.Shop.Page

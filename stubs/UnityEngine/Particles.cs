@@ -1,0 +1,113 @@
+// Stand-in of the engine's API (no engine runs here, and nothing is drawn): ParticleSystem with its
+// Unity 4 properties, holding the particles emitted or set until their lifetime runs out.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine {
+	public enum ParticleSystemSimulationSpace { Local, World }
+
+	public sealed class ParticleSystem : Component {
+		public struct Particle {
+			public Vector3 position { get; set; }
+			public Vector3 velocity { get; set; }
+			public Vector3 axisOfRotation { get; set; }
+			public float lifetime { get; set; }
+			public float startLifetime { get; set; }
+			public float size { get; set; }
+			public float rotation { get; set; }
+			public float angularVelocity { get; set; }
+			public Color32 color { get; set; }
+			public uint randomSeed { get; set; }
+			public float randomValue { get; set; }
+		}
+
+		public float emissionRate = 10f;
+		public bool enableEmission = true;
+		public Color startColor = Color.white;
+		public float startDelay;
+		public float startLifetime = 5f;
+		public float startRotation;
+		public float startSize = 1f;
+		public float startSpeed = 5f;
+		public float gravityModifier;
+		public int maxParticles = 1000;
+		public bool loop = true;
+		public bool playOnAwake = true;
+		public float duration = 5f;
+		public float playbackSpeed = 1f;
+		public ParticleSystemSimulationSpace simulationSpace;
+		public uint randomSeed;
+		bool m_Playing, m_Paused, m_Started;
+		float m_PlayTime;
+		readonly List<Particle> particles = new List<Particle>();
+		readonly List<float> births = new List<float>();
+
+		// A particle system plays from its first frame when playOnAwake is set.
+		void Started() { if (!m_Started) { m_Started = true; if (playOnAwake && gameObject.activeInHierarchy && !m_Playing) Play(false); } }
+		void Age() {
+			Started();
+			for (int i = particles.Count - 1; i >= 0; i--)
+				if (Time.time - births[i] >= particles[i].lifetime) { particles.RemoveAt(i); births.RemoveAt(i); }
+		}
+		ParticleSystem[] WithChildren(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
+
+		public bool isPlaying { get { Started(); return m_Playing && !m_Paused; } }
+		public bool isPaused { get { Started(); return m_Paused; } }
+		public bool isStopped { get { Started(); return !m_Playing; } }
+		public float time { get => m_Playing ? Time.time - m_PlayTime : 0f; set => m_PlayTime = Time.time - value; }
+		public int particleCount { get { Age(); return particles.Count; } }
+
+		public void Play() => Play(true);
+		public void Play(bool withChildren) {
+			foreach (ParticleSystem p in WithChildren(withChildren)) {
+				p.m_Started = true;
+				if (!p.m_Playing) p.m_PlayTime = Time.time;
+				p.m_Playing = true;
+				p.m_Paused = false;
+			}
+		}
+		public void Stop() => Stop(true);
+		public void Stop(bool withChildren) { foreach (ParticleSystem p in WithChildren(withChildren)) { p.m_Started = true; p.m_Playing = p.m_Paused = false; } }
+		public void Pause() => Pause(true);
+		public void Pause(bool withChildren) { foreach (ParticleSystem p in WithChildren(withChildren)) { p.m_Started = true; p.m_Paused = true; } }
+		public void Clear() => Clear(true);
+		public void Clear(bool withChildren) { foreach (ParticleSystem p in WithChildren(withChildren)) { p.particles.Clear(); p.births.Clear(); } }
+		public void Simulate(float t) => Simulate(t, true, true);
+		public void Simulate(float t, bool withChildren, bool restart) { Play(withChildren); }
+		public bool IsAlive() => IsAlive(true);
+		public bool IsAlive(bool withChildren) => WithChildren(withChildren).Any(p => p.isPlaying || p.particleCount > 0);
+
+		public void Emit(int count) {
+			Age();
+			Vector3 origin = simulationSpace == ParticleSystemSimulationSpace.World ? transform.position : Vector3.zero;
+			for (int i = 0; i < count && particles.Count < maxParticles; i++)
+				Add(new Particle {
+					position = origin, velocity = Random.onUnitSphere * startSpeed, size = startSize, rotation = startRotation,
+					lifetime = startLifetime, startLifetime = startLifetime, color = startColor, randomValue = Random.value
+				});
+		}
+		public void Emit(Particle particle) { Age(); if (particles.Count < maxParticles) Add(particle); }
+		public void Emit(Vector3 position, Vector3 velocity, float size, float lifetime, Color32 color) =>
+			Emit(new Particle { position = position, velocity = velocity, size = size, lifetime = lifetime, startLifetime = lifetime, color = color });
+		void Add(Particle p) { particles.Add(p); births.Add(Time.time); }
+
+		// Copies the living particles, their remaining lifetime counted down, into the array; returns how many.
+		public int GetParticles(Particle[] particles) {
+			Age();
+			int n = Math.Min(particles.Length, this.particles.Count);
+			for (int i = 0; i < n; i++) {
+				Particle p = this.particles[i];
+				p.lifetime -= Time.time - births[i];
+				particles[i] = p;
+			}
+			return n;
+		}
+		public void SetParticles(Particle[] particles, int size) {
+			this.particles.Clear();
+			births.Clear();
+			for (int i = 0; i < Math.Min(size, particles.Length); i++)
+				if (particles[i].lifetime > 0) Add(particles[i]);
+		}
+	}
+}

@@ -1,0 +1,275 @@
+// Stand-in of the engine's API (no engine runs here): WWW and WWWForm doing real HTTP through the
+// framework's HttpClient (and file:// reads); a host that is not this machine fails with an error, as
+// when offline. AssetBundle reads its assets from bytes holding a zip of plain files, Resources from a
+// folder of plain files (text as TextAsset, images as Texture2D); what they cannot hold comes back null.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.NetworkInformation;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace UnityEngine {
+	public sealed class WWW : IDisposable {
+		static readonly HttpClient client = new HttpClient();
+		readonly CancellationTokenSource cancel = new CancellationTokenSource();
+		volatile bool m_Done;
+		string m_Error;
+		byte[] m_Bytes = new byte[0];
+		AssetBundle m_AssetBundle;
+
+		public WWW(string url) : this(url, null, null) { }
+		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
+		public WWW(string url, byte[] postData) : this(url, postData, null) { }
+		public WWW(string url, byte[] postData, Dictionary<string, string> headers) {
+			this.url = url;
+			Task.Run(() => Fetch(postData, headers, null));
+		}
+		WWW(string url, string cacheFile) {
+			this.url = url;
+			Task.Run(() => Fetch(null, null, cacheFile));
+		}
+
+		public string url { get; }
+		public bool isDone => m_Done;
+		public float progress => m_Done ? 1f : 0f;
+		public float uploadProgress => m_Done ? 1f : 0f;
+		public string error => m_Done ? m_Error : null;
+		public byte[] bytes => m_Done ? m_Bytes : new byte[0];
+		public int size => bytes.Length;
+		public string text {
+			get {
+				byte[] b = bytes;
+				int skip = b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF ? 3 : 0;
+				return Encoding.UTF8.GetString(b, skip, b.Length - skip);
+			}
+		}
+		public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
+		public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
+		public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
+		public AssetBundle assetBundle => m_AssetBundle ?? (m_Done && m_Error == null ? m_AssetBundle = AssetBundle.CreateFromMemoryImmediate(m_Bytes) : null);
+		public void Dispose() => cancel.Cancel();
+
+		public static WWW LoadFromCacheOrDownload(string url, int version) {
+			string file = Caching.FileFor(url, version);
+			return File.Exists(file) ? new WWW(new Uri(Path.GetFullPath(file)).AbsoluteUri, (string)null) : new WWW(url, file);
+		}
+		public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
+		public static string UnEscapeURL(string s) => WebUtility.UrlDecode(s);
+
+		// Hosts this machine answers for: loopback, its own name and the addresses of its interfaces.
+		internal static bool IsThisMachine(string host) {
+			if (string.Equals(host, "localhost", StringComparison.OrdinalIgnoreCase) || string.Equals(host, Dns.GetHostName(), StringComparison.OrdinalIgnoreCase))
+				return true;
+			if (!IPAddress.TryParse(host.Trim('[', ']'), out IPAddress ip)) return false;
+			return IPAddress.IsLoopback(ip) || NetworkInterface.GetAllNetworkInterfaces()
+				.SelectMany(n => n.GetIPProperties().UnicastAddresses).Any(a => a.Address.Equals(ip));
+		}
+
+		async Task Fetch(byte[] postData, Dictionary<string, string> headers, string cacheFile) {
+			try {
+				if (!Uri.TryCreate(url, UriKind.Absolute, out Uri uri)) { m_Error = "Malformed URL: " + url; return; }
+				if (uri.IsFile) {
+					if (!File.Exists(uri.LocalPath)) { m_Error = "Couldn't open file " + uri.LocalPath; return; }
+					m_Bytes = await File.ReadAllBytesAsync(uri.LocalPath, cancel.Token);
+					return;
+				}
+				if (!IsThisMachine(uri.Host)) { m_Error = "Could not resolve host: " + uri.Host; return; }
+				var request = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, uri);
+				if (postData != null) request.Content = new ByteArrayContent(postData);
+				if (headers != null)
+					foreach (var h in headers)
+						if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value) && request.Content != null) {
+							request.Content.Headers.Remove(h.Key);
+							request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+						}
+				using (HttpResponseMessage response = await client.SendAsync(request, cancel.Token)) {
+					m_Bytes = await response.Content.ReadAsByteArrayAsync(cancel.Token);
+					responseHeaders["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
+					foreach (var h in response.Headers.Concat(response.Content.Headers))
+						responseHeaders[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
+					if (!response.IsSuccessStatusCode) m_Error = (int)response.StatusCode + " " + response.ReasonPhrase;
+					else if (cacheFile != null) {
+						Directory.CreateDirectory(Path.GetDirectoryName(cacheFile));
+						File.WriteAllBytes(cacheFile, m_Bytes);
+					}
+				}
+			} catch (OperationCanceledException) {
+				m_Error = "Request aborted";
+			} catch (Exception e) {
+				m_Error = e.Message;
+			} finally {
+				m_Done = true;
+			}
+		}
+	}
+
+	public sealed class WWWForm {
+		readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+		readonly List<Tuple<string, byte[], string, string>> files = new List<Tuple<string, byte[], string, string>>();
+		readonly string boundary = "----UnityBoundary" + Guid.NewGuid().ToString("N");
+
+		public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
+		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
+		public void AddBinaryData(string fieldName, byte[] contents) => AddBinaryData(fieldName, contents, null, null);
+		public void AddBinaryData(string fieldName, byte[] contents, string fileName) => AddBinaryData(fieldName, contents, fileName, null);
+		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType) =>
+			files.Add(Tuple.Create(fieldName, contents, fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
+
+		public Dictionary<string, string> headers => new Dictionary<string, string> {
+			{ "Content-Type", files.Count == 0 ? "application/x-www-form-urlencoded" : "multipart/form-data; boundary=\"" + boundary + "\"" }
+		};
+		public byte[] data {
+			get {
+				if (files.Count == 0)
+					return Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => WWW.EscapeURL(f.Key) + "=" + WWW.EscapeURL(f.Value))));
+				var body = new MemoryStream();
+				void Write(string s) { byte[] b = Encoding.UTF8.GetBytes(s); body.Write(b, 0, b.Length); }
+				foreach (var f in fields)
+					Write("--" + boundary + "\r\nContent-Type: text/plain; charset=\"utf-8\"\r\nContent-Disposition: form-data; name=\"" + f.Key + "\"\r\n\r\n" + f.Value + "\r\n");
+				foreach (var f in files) {
+					Write("--" + boundary + "\r\nContent-Type: " + f.Item4 + "\r\nContent-Disposition: form-data; name=\"" + f.Item1 + "\"; filename=\"" + f.Item3 + "\"\r\n\r\n");
+					body.Write(f.Item2, 0, f.Item2.Length);
+					Write("\r\n");
+				}
+				Write("--" + boundary + "--\r\n");
+				return body.ToArray();
+			}
+		}
+	}
+
+	// Downloaded asset bundles, kept as files under Application.temporaryCachePath.
+	public static class Caching {
+		public static bool enabled { get; set; } = true;
+		static string Folder => Path.Combine(Application.temporaryCachePath, "AssetBundles");
+		internal static string FileFor(string url, int version) {
+			var hash = new StringBuilder();
+			foreach (byte b in System.Security.Cryptography.SHA1.HashData(Encoding.UTF8.GetBytes(url))) hash.Append(b.ToString("x2"));
+			return Path.Combine(Folder, hash + "." + version);
+		}
+		public static bool IsVersionCached(string url, int version) => File.Exists(FileFor(url, version));
+		public static bool CleanCache() {
+			if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
+			return true;
+		}
+	}
+
+	public class TextAsset : Object {
+		internal byte[] m_Bytes = new byte[0];
+		public TextAsset() { }
+		internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
+		public string text {
+			get {
+				int skip = m_Bytes.Length >= 3 && m_Bytes[0] == 0xEF && m_Bytes[1] == 0xBB && m_Bytes[2] == 0xBF ? 3 : 0;
+				return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
+			}
+		}
+		public byte[] bytes => m_Bytes;
+		public override string ToString() => text;
+	}
+
+	// Assets read from plain files: images become Texture2D, any other file a TextAsset.
+	internal static class Assets {
+		internal static Object FromBytes(string name, byte[] bytes, Type type) {
+			string ext = Path.GetExtension(name).ToLowerInvariant();
+			name = Path.GetFileNameWithoutExtension(name);
+			if (ext == ".png" || ext == ".jpg" || ext == ".jpeg") {
+				if (!type.IsAssignableFrom(typeof(Texture2D))) return null;
+				var t = new Texture2D(2, 2) { name = name };
+				t.LoadImage(bytes);
+				return t;
+			}
+			return type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(bytes) { name = name } : null;
+		}
+	}
+
+	public sealed class AssetBundle : Object {
+		readonly Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+		readonly List<Object> loaded = new List<Object>();
+
+		public static AssetBundle CreateFromMemoryImmediate(byte[] binary) {
+			var bundle = new AssetBundle();
+			try {
+				using (var zip = new ZipArchive(new MemoryStream(binary), ZipArchiveMode.Read))
+					foreach (ZipArchiveEntry e in zip.Entries) {
+						if (e.FullName.EndsWith("/")) continue;
+						using (var s = e.Open()) { var m = new MemoryStream(); s.CopyTo(m); bundle.entries[e.FullName] = m.ToArray(); }
+					}
+			} catch (InvalidDataException) {
+				Debug.LogWarning("The asset bundle's data holds no assets this player can read.");
+			}
+			return bundle;
+		}
+		public static AssetBundle CreateFromFile(string path) => File.Exists(path) ? CreateFromMemoryImmediate(File.ReadAllBytes(path)) : null;
+
+		string Find(string name) =>
+			entries.Keys.FirstOrDefault(k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase)
+				|| string.Equals(Path.GetFileNameWithoutExtension(k), name, StringComparison.OrdinalIgnoreCase)
+				|| string.Equals(Path.ChangeExtension(k, null), name, StringComparison.OrdinalIgnoreCase));
+		public bool Contains(string name) => Find(name) != null;
+		public Object mainAsset => entries.Count > 0 ? Load(entries.Keys.First()) : null;
+		public Object Load(string name) => Load(name, typeof(Object));
+		public Object Load(string name, Type type) {
+			string key = Find(name);
+			Object asset = key != null ? Assets.FromBytes(key, entries[key], type) : null;
+			if (asset != null) loaded.Add(asset);
+			return asset;
+		}
+		public AssetBundleRequest LoadAsync(string name, Type type) => new AssetBundleRequest { asset = Load(name, type), m_Done = true };
+		public Object[] LoadAll() => LoadAll(typeof(Object));
+		public Object[] LoadAll(Type type) => Engine.TypedArray<Object>(type, entries.Keys.ToList().Select(k => Load(k, type)).Where(a => a != null));
+		public void Unload(bool unloadAllLoadedObjects) {
+			if (unloadAllLoadedObjects) foreach (Object o in loaded) DestroyImmediate(o);
+			loaded.Clear();
+			entries.Clear();
+			m_Destroyed = true;
+		}
+	}
+
+	public sealed class AssetBundleRequest : AsyncOperation {
+		public Object asset { get; internal set; }
+	}
+
+	public static class Resources {
+		static string m_Folder;
+		static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+
+		// The folder of plain files Load reads; Application.dataPath/Resources unless set.
+		public static string folder { get => m_Folder ?? Path.Combine(Application.dataPath, "Resources"); set => m_Folder = value; }
+		// An object the start program made in code, loaded under this path (what a prefab would be).
+		public static void Register(string path, Object asset) => cache[path + "|"] = asset;
+
+		public static Object Load(string path) => Load(path, typeof(Object));
+		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+		public static Object Load(string path, Type systemTypeInstance) {
+			if (cache.TryGetValue(path + "|", out Object made) && made != null && systemTypeInstance.IsInstanceOfType(made)) return made;
+			string key = path + "|" + systemTypeInstance.FullName;
+			if (cache.TryGetValue(key, out Object asset) && asset != null) return asset;
+			string full = Path.Combine(folder, path), dir = Path.GetDirectoryName(full);
+			if (!Directory.Exists(dir)) return null;
+			foreach (string file in Directory.GetFiles(dir, Path.GetFileName(full) + ".*").OrderBy(f => f)) {
+				asset = Assets.FromBytes(file, File.ReadAllBytes(file), systemTypeInstance);
+				if (asset != null) return cache[key] = asset;
+			}
+			return null;
+		}
+		public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
+		public static Object[] LoadAll(string path, Type systemTypeInstance) {
+			string dir = Path.Combine(folder, path);
+			var found = Directory.Exists(dir)
+				? Directory.GetFiles(dir).OrderBy(f => f).Select(f => Load(Path.Combine(path, Path.GetFileNameWithoutExtension(f)), systemTypeInstance)).Where(a => a != null)
+				: Enumerable.Empty<Object>();
+			return Engine.TypedArray<Object>(systemTypeInstance, found.Distinct());
+		}
+		public static T[] LoadAll<T>(string path) where T : Object => (T[])LoadAll(path, typeof(T));
+		public static void UnloadAsset(Object assetToUnload) { }
+		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { m_Done = true };
+		public static Object[] FindObjectsOfTypeAll(Type type) => Engine.FindObjects(type, true);
+		public static T[] FindObjectsOfTypeAll<T>() where T : Object => (T[])Engine.FindObjects(typeof(T), true);
+	}
+}

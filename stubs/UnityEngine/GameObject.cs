@@ -10,6 +10,7 @@ namespace UnityEngine {
 		internal bool m_ActiveSelf = true;
 		internal bool m_DontDestroyOnLoad;
 		internal bool m_AwakePending;
+		internal bool m_IsPrefab;
 		string m_Name;
 
 		public GameObject() : this("New Game Object") { }
@@ -34,7 +35,7 @@ namespace UnityEngine {
 		public bool activeSelf => m_ActiveSelf;
 		public bool activeInHierarchy {
 			get {
-				if (m_Destroyed || !m_ActiveSelf) return false;
+				if (m_Destroyed || !m_ActiveSelf || m_IsPrefab) return false;
 				Transform p = transform.m_Parent;
 				return p == null || p.m_GameObject.activeInHierarchy;
 			}

@@ -74,6 +74,10 @@ namespace UnityEngine {
 			Engine.DestroyAll();
 		}
 
+		// A prefab: a GameObject kept outside the scene, as an asset is, for Instantiate to copy into the scene.
+		// It is never active in the hierarchy, so its scripts do not run; children and components may be added.
+		public static GameObject CreatePrefab(string name) => new GameObject(name) { m_IsPrefab = true, m_DontDestroyOnLoad = true };
+
 		// The application was paused or resumed (sent as OnApplicationPause).
 		public static void Pause(bool paused) => Engine.Broadcast("OnApplicationPause", paused);
 
@@ -107,7 +111,7 @@ namespace UnityEngine {
 		static readonly List<Tuple<object, bool, AsyncOperation>> pendingLoads = new List<Tuple<object, bool, AsyncOperation>>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<Invocation> invokes = new List<Invocation>();
-		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<(Type, string, bool), MethodInfo> methods = new Dictionary<(Type, string, bool), MethodInfo>();
 		static int suspended;
 
 		internal static void Clear() {
@@ -276,7 +280,7 @@ namespace UnityEngine {
 		// --- Messages ---
 		// The method the script declares for a message: the most derived one, taking one argument if given one.
 		internal static MethodInfo FindMethod(Type type, string name, bool withArgument) {
-			string key = type.AssemblyQualifiedName + ":" + name + ":" + withArgument;
+			var key = (type, name, withArgument);
 			if (methods.TryGetValue(key, out MethodInfo found)) return found;
 			for (Type t = type; t != null && t.Assembly != typeof(Engine).Assembly && found == null; t = t.BaseType) {
 				MethodInfo[] candidates = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)

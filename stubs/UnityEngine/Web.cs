@@ -220,6 +220,7 @@ namespace UnityEngine {
 			if (asset != null) loaded.Add(asset);
 			return asset;
 		}
+		public AssetBundleRequest LoadAsync(string name) => LoadAsync(name, typeof(Object));
 		public AssetBundleRequest LoadAsync(string name, Type type) => new AssetBundleRequest { asset = Load(name, type), m_Done = true };
 		public Object[] LoadAll() => LoadAll(typeof(Object));
 		public Object[] LoadAll(Type type) => Engine.TypedArray<Object>(type, entries.Keys.ToList().Select(k => Load(k, type)).Where(a => a != null));

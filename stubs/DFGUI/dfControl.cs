@@ -368,6 +368,17 @@ public class dfControl : MonoBehaviour, IDFControlHost
 		isDirty = true;
 	}
 
+	/// <summary>Marks the control, and with includeChildren all controls below it, for redrawing.</summary>
+	public void Invalidate(bool includeChildren)
+	{
+		Invalidate();
+		if (includeChildren)
+		{
+			foreach (var control in GetComponentsInChildren<dfControl>(true))
+				control.Invalidate();
+		}
+	}
+
 	internal void ClearDirty()
 	{
 		isDirty = false;

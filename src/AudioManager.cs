@@ -273,7 +273,7 @@ public class AudioManager : Singleton<AudioManager>
     {
         // Quality above Normal gets 20 emitters, otherwise 10. The list keeps every emitter, while
         // the queue holds only the free ones.
-        sizeOfPool = ((int)Singleton<QualityManager>.instance.GameQuality > (int)QualityManager.Quality.Normal) ? 20 : 10;
+        sizeOfPool = ((int)Singleton<QualityManager>.instance.GameQuality > (int)Quality.Med) ? 20 : 10;
         audioEmitterPool = new System.Collections.Generic.Queue<AudioEmitterManaged>();
         audioEmitterList = new System.Collections.Generic.List<AudioEmitterManaged>();
 

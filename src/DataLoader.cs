@@ -28,7 +28,7 @@ public class DataLoader : Singleton<DataLoader>
         return modelLoader.LoadModel(name);
     }
 
-    public void LoadSkinFromBundle(string skinName, ModelLoader.OnModelLoad del, bool lobby, object data, string alterName = "", bool instantiate = true, string weapon = "")
+    public void LoadSkinFromBundle(string skinName, ModelLoader.OnModelLoad del, bool lobby = false, object data = null, string alterName = "", bool instantiate = true, string weapon = "")
     {
         modelLoader.LoadSkinFromBundle(skinName, del, lobby, data, alterName, weapon, instantiate);
     }

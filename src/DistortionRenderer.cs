@@ -11,7 +11,7 @@ public class DistortionRenderer : MonoBehaviour {
     public int distortionLevel = 1;
 
     public void Awake() {
-        if (Singleton<QualityManager>.instance.GameQuality >= QualityModPreferences.QualityMode.medium) {
+        if (Singleton<QualityManager>.instance.GameQuality >= Quality.Med) {
             StartCoroutine(TryAdd());
         } else {
             Destroy(this);

@@ -603,7 +603,7 @@ public class EffectManager : Singleton<EffectManager>
         }
         // At Middle quality or higher, the lobby postprocess is replaced by the in-game one. The
         // progressive component is always removed afterwards.
-        if (QualityManager.instance.GameQuality >= EGameQuality.Middle)
+        if (QualityManager.instance.GameQuality >= Quality.Med)
         {
             var cameraPP = CameraController.instance.GetComponent<CameraPostprocess>();
             if (cameraPP != null) Destroy(cameraPP);
@@ -633,7 +633,7 @@ public class EffectManager : Singleton<EffectManager>
 
     static void OnLocalPlayerSpawn(IEntityControllable entity)
     {
-        if (QualityManager.instance.GameQuality >= EGameQuality.Middle && SystemInfo.supportsImageEffects && SystemInfo.supportsRenderTextures)
+        if (QualityManager.instance.GameQuality >= Quality.Med && SystemInfo.supportsImageEffects && SystemInfo.supportsRenderTextures)
             Instance.SetupInGamePostprocess();
     }
 

@@ -191,7 +191,7 @@ public class EntityVisual : MonoBehaviour
 			entity.MainRenderer.sharedMaterial.SetColor("_MultiplyColor", color);
 			if (entity.MainRendererComponent != null && entity.MainRendererComponent.otherImportant != null)
 			{
-				Renderer[] otherImportant = entity.MainRendererComponent.otherImportant;
+				Renderer[] otherImportant = entity.MainRendererComponent.otherImportant.ToArray();
 				foreach (Renderer renderer in otherImportant)
 				{
 					if (renderer != null && renderer.sharedMaterial != null)
@@ -240,7 +240,7 @@ public class EntityVisual : MonoBehaviour
 		if (entity.MainRendererComponent.mainRenderer.enabled != flag)
 		{
 			entity.MainRendererComponent.mainRenderer.enabled = flag;
-			Renderer[] otherImportant2 = entity.MainRendererComponent.otherImportant;
+			Renderer[] otherImportant2 = entity.MainRendererComponent.otherImportant.ToArray();
 			foreach (Renderer renderer2 in otherImportant2)
 			{
 				if (renderer2 != null)
@@ -396,7 +396,7 @@ public class EntityVisual : MonoBehaviour
 				if (entity.MainRendererComponent != null)
 				{
 					entity.MainRenderer.sharedMaterial.SetFloat("_Progress", num2);
-					Renderer[] otherImportant = entity.MainRendererComponent.otherImportant;
+					Renderer[] otherImportant = entity.MainRendererComponent.otherImportant.ToArray();
 					foreach (Renderer obj in otherImportant)
 					{
 						if (obj != null && obj.sharedMaterial != null && obj.sharedMaterial.HasProperty("_Progress"))

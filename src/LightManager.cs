@@ -54,7 +54,7 @@ public class LightManager : Singleton<LightManager> {
     private void Start() {
         // Below medium quality the component removes itself, so no coroutines run and materials
         // keep whatever light state they had.
-        if (Singleton<QualityManager>.instance.GameQuality < QualityModPreferences.QualityMode.medium) {
+        if (Singleton<QualityManager>.instance.GameQuality < Quality.Med) {
             Destroy(this);
             return;
         }

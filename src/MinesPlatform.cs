@@ -5,6 +5,7 @@ using Assets._Controllable.Entity.Components;
 using System.Linq;
 using Pathfinding;
 using Assets._Network.Codes;
+using Assets.Game.Maps.InhibitorExtras;
 
 /// <summary>
 /// A platform cycles Active, AboutToFall, Falling, Rising and back to Active. The state is synced

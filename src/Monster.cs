@@ -22,11 +22,11 @@ public class Monster : Mover
 
         if (RandomFakeCast())
         {
-            animationController.SetState(AnimatorController.AnimationState.Loss, AttackInterval);
+            animationController.SetState((byte)EntityState.TauntFail, AttackInterval);
         }
         else
         {
-            animationController.SetState(AnimatorController.AnimationState.Win, AttackInterval);
+            animationController.SetState((byte)EntityState.TauntWin, AttackInterval);
         }
     }
 

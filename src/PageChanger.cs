@@ -354,7 +354,7 @@ public class PageChanger : MonoBehaviour
     public static bool IsLowQuality
     {
         // Any quality at or below Low skips the animation.
-        get { return (int)Singleton<QualityManager>.instance.GameQuality <= (int)GraphicsQuality.Low; }
+        get { return (int)Singleton<QualityManager>.instance.GameQuality <= (int)Quality.Lo; }
     }
 
     void DisableChangePageButtons()

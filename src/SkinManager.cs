@@ -114,7 +114,7 @@ public class SkinManager : Singleton<SkinManager>
             Debug.LogWarning("Animation of this skin not found: " + skinName);
         }
         else
-            e.animationController.SetState(AnimState.Idle, 1, -1, 0, AnimStateBoosts.None);
+            e.animationController.SetState((byte)EntityState.Stay, 1, -1, 0, AnimStateBoosts.None);
 
         e.UpdateRendering();
 

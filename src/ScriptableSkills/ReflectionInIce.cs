@@ -172,7 +172,7 @@ namespace ScriptableSkills
             Transform trans = EffectManager.CreateFxEffect(skillParent.FXEffects[(int)UsedFX.Reflection], EffectManager.instance.trans, position, Quaternion.identity);
 			// Copying the hero's posed mesh is limited to medium quality or above and to a hero
 			// whose renderer is on screen.
-			if ((int)QualityManager.instance.GameQuality >= (int)QualityType.media && reflectionTarget.EntityType == EType.Hero && reflectionTarget.MainRenderer.isVisible)
+			if ((int)QualityManager.instance.GameQuality >= (int)Quality.Med && reflectionTarget.EntityType == EType.Hero && reflectionTarget.MainRenderer.isVisible)
             {
 				SkinnedMeshRenderer srcSkinnedMeshRenderer = (reflectionTarget.MainRenderer as SkinnedMeshRenderer);
 				if (srcSkinnedMeshRenderer != null)

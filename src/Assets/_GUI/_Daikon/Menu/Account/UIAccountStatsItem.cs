@@ -15,7 +15,7 @@ namespace Assets._GUI._Daikon.Menu.Account
         /// </summary>
         public void SetName(LocalizationKey key, params object[] args)
         {
-            if(Singleton<QualityManager>.instance.GameQuality > QualityManager.GameQualityLevel.Low)
+            if(Singleton<QualityManager>.instance.GameQuality > Quality.Lo)
             {
                 this.nameLabel.Text = (string.Format(LanguageManager.GetLocalizedString(key), args) + ":").PadRight(100, '.');
             }

@@ -176,7 +176,7 @@ public class BountyHuntQuest : Quest
     /// </summary>
     private void Start()
     {
-        this.data = BundleManager.NewBundle(DataBundleType.Game);
+        this.data = BundleManager.NewBundle(0);
         this.data.addOnChangeEvent(BundleProperty.IsBountyHuntOn, new DataBundle.OnChangeDelegate(this.OnIsBountyHuntOnChange));
     }
 

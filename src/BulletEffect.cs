@@ -622,7 +622,7 @@ public class BulletEffect : IPoolableEffect
             {
                 // Area or line skills still explode at the end of their range. Other bullets that
                 // fly past the limit are released without a hit.
-                if ((bool)skill && (skill.TargetingType == Skill.TargetType.Normal || skill.TargetingType == Skill.TargetType.Line))
+                if ((bool)skill && (skill.TargetingType == Skill.TargetType.Pos || skill.TargetingType == Skill.TargetType.Line))
                 {
                     Explode();
                 }
@@ -705,7 +705,7 @@ public class BulletEffect : IPoolableEffect
             // Area and line skills deal their damage elsewhere; only single-target bullets hit
             // entityTarget here. For a point-aimed bullet entityTarget is unset, so this throws,
             // and the catch below only logs before Release still runs.
-            if (!skill || (skill.TargetingType != Skill.TargetType.Normal && skill.TargetingType != Skill.TargetType.Line))
+            if (!skill || (skill.TargetingType != Skill.TargetType.Pos && skill.TargetingType != Skill.TargetType.Line))
             {
                 if (entityTarget.IsAlive)
                 {

@@ -253,7 +253,7 @@ public class CaptureTheFlagQuest : Quest
         {
             return;
         }
-        this.data = BundleManager.NewBundle(DataBundleType.Game);
+        this.data = BundleManager.NewBundle(0);
         this.data.addOnChangeEvent(BundleProperty.EastFlagCaptureCount, new DataBundle.OnChangeDelegate(this.OnFlagPointsChange));
         this.data.addOnChangeEvent(BundleProperty.WestFlagCaptureCount, new DataBundle.OnChangeDelegate(this.OnFlagPointsChange));
         this.data.addOnChangeEvent(BundleProperty.EastFlagOwner, new DataBundle.OnChangeDelegate(this.OnEastTeamFlagOwnerChange));

@@ -71,7 +71,7 @@ class HealingTowerSlaveController : AttackerSlaveController
 
 				// Only a non-neutral tower damages enemies: 30% of max life plus their regen, so a
 				// target with 1000 max life and 5 regen takes 305.
-				if (e.EntityTeam != h.EntityTeam && h.EntityTeam != Team.Neutral)
+				if (e.EntityTeam != h.EntityTeam && h.EntityTeam != Team.Jungle)
 				{
 					e.Controller.HandleHit(e.MaxLife*0.3f + e.LifeRegen, HealingTower);
 					if (h.enemyBoosts == null)
@@ -79,7 +79,7 @@ class HealingTowerSlaveController : AttackerSlaveController
 					else
 						e.Controller.HandleEntityBoosts(h.enemyBoosts);
 				}
-				else if ((h.EntityTeam == Team.Neutral && (e.State != EntityState.Attack)) || e.EntityTeam == h.EntityTeam)
+				else if ((h.EntityTeam == Team.Jungle && (e.State != EntityState.Attack)) || e.EntityTeam == h.EntityTeam)
 				{
 					if (h.boosts == null)
 						Debug.LogError("Null ally boosts for healing tower");

@@ -851,7 +851,7 @@ public partial class Hero : Mover,
     /// </summary>
     public override void UseSkill(Skill skill, Vector3 position)
     {
-        if (skill.TargetingType == Skill.TargetType.Position)
+        if (skill.TargetingType == Skill.TargetType.Pos)
         {
             RotateOnSkillUsed(skill, position - Position);
 

@@ -556,7 +556,7 @@ public abstract class HeroInputDispatcher : MonoBehaviour, IHeroInputDispatcher
     {
         // While a curve is being drawn in constant mode, a running hero is ordered to its own
         // position, which stops it.
-        if (DrawSkillCatcher.instance.IsDrawingCurveSkillStarted && DrawSkillCatcher.instance.DrawingMethod == DrawingMethodType.Constant
+        if (DrawSkillCatcher.instance.IsDrawingCurveSkillStarted && DrawSkillCatcher.instance.DrawingMethod == DrawingMethod.Joystick
             && hero.State == EntityState.Run)
         {
             MoveToPositionOnMap(hero.Position);

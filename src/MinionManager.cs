@@ -245,8 +245,8 @@ public class MinionManager : Singleton<MinionManager>
     public void DestroyMinions()
     {
         var entityList = new List<Entity>();
-        entityList.AddRange(Singleton<EntityManager>.instance.GetEntitiesOfType(Team.Blue, Assets._Controllable.BasicEntity.EType.Minion));
-        entityList.AddRange(Singleton<EntityManager>.instance.GetEntitiesOfType(Team.Red, Assets._Controllable.BasicEntity.EType.Minion));
+        entityList.AddRange(Singleton<EntityManager>.instance.GetEntitiesOfType(Team.West, Assets._Controllable.BasicEntity.EType.Minion));
+        entityList.AddRange(Singleton<EntityManager>.instance.GetEntitiesOfType(Team.East, Assets._Controllable.BasicEntity.EType.Minion));
 
         foreach (Entity entity in entityList)
         {
@@ -261,8 +261,8 @@ public class MinionManager : Singleton<MinionManager>
     public void DisableMinionsAI()
     {
         List<Entity> entityList = new List<Entity>();
-        entityList.AddRange(Singleton<EntityManager>.instance.GetEntitiesOfType(Team.Blue, Assets._Controllable.BasicEntity.EType.Minion));
-        entityList.AddRange(Singleton<EntityManager>.instance.GetEntitiesOfType(Team.Red, Assets._Controllable.BasicEntity.EType.Minion));
+        entityList.AddRange(Singleton<EntityManager>.instance.GetEntitiesOfType(Team.West, Assets._Controllable.BasicEntity.EType.Minion));
+        entityList.AddRange(Singleton<EntityManager>.instance.GetEntitiesOfType(Team.East, Assets._Controllable.BasicEntity.EType.Minion));
 
         foreach (Entity entity in entityList)
         {
@@ -277,8 +277,8 @@ public class MinionManager : Singleton<MinionManager>
     public void DisableEntityPath()
     {
         List<Entity> entityList = new List<Entity>();
-        entityList.AddRange(Singleton<EntityManager>.instance.GetEntitiesOfType(Team.Blue, Assets._Controllable.BasicEntity.EType.Minion));
-        entityList.AddRange(Singleton<EntityManager>.instance.GetEntitiesOfType(Team.Red, Assets._Controllable.BasicEntity.EType.Minion));
+        entityList.AddRange(Singleton<EntityManager>.instance.GetEntitiesOfType(Team.West, Assets._Controllable.BasicEntity.EType.Minion));
+        entityList.AddRange(Singleton<EntityManager>.instance.GetEntitiesOfType(Team.East, Assets._Controllable.BasicEntity.EType.Minion));
 
         foreach (Entity entity in entityList)
         {

@@ -784,7 +784,7 @@ public class RoomLobbyLogic
 
 	private void InitDeathMatchMode()
 	{
-		var nextTeamIndex = (int)Team.DeathMatchTeam1;
+		var nextTeamIndex = (int)Team.DM1;
 		var players = Singleton<NetworkManager>.instance.GetPlayersInRoom();
 		foreach (PlayerInfo player in players)
 		{
@@ -807,7 +807,7 @@ public class RoomLobbyLogic
         {
             teamOccupations[(int)player.Team] = true;
         }
-        for (int i = (int)Team.DeathMatchTeam1; i <= 12; ++i)
+        for (int i = (int)Team.DM1; i <= 12; ++i)
         {
             if (!teamOccupations[i])
             {

@@ -145,7 +145,7 @@ public class TicketCaptureQuest : Quest, ITestable
         {
             // A point drains the enemy only when captured, still held by the same team, owned and
             // active.
-            if (cp.LastCaptureTeam == cp.CurrentTeamColor && cp.LastCaptureTeam != Assets._Client.Team.NoTeam && cp.Active)
+            if (cp.LastCaptureTeam == cp.CurrentTeamColor && cp.LastCaptureTeam != Assets._Client.Team.None && cp.Active)
             {
                 if (cp.LastCaptureTeam == Team.East)
                 {

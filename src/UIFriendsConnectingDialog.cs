@@ -83,7 +83,7 @@ public class UIFriendsConnectingDialog : UIElement
     private void OnGameStateChange(GameStateType state)
     {
         // The enum order is used here: Loading and every later state close the dialog.
-        if (state >= GameStateType.Loading)
+        if (state >= GameStateType.LoadingGame)
         {
             Hide();
         }

@@ -51,7 +51,7 @@ public class UpdateManager : MonoBehaviour
     string workingBranch = null;
     string workingVersion = null;
     int workingTime = 0;
-    Stage stage = Stage.DEVELOP;
+    Stage stage = Stage.DEV;
     private bool isForTV = false;
 
     public delegate void OnFileSave(string pathToFile, System.Object objectInfo);
@@ -211,7 +211,7 @@ public class UpdateManager : MonoBehaviour
             return;
         if (buildDir == string.Empty)
             return; 
-		if(updateListDownloadState == DownloadState.Default)
+		if(updateListDownloadState == DownloadState.BeforeDownload)
 		{
             if (assetVersions != null && filesToUpdateQueue == null)
 			{
@@ -506,7 +506,7 @@ public class UpdateManager : MonoBehaviour
 		{
 			yield return new WaitForEndOfFrame();
 		}
-        if (Singleton<BuildInfo>.instance.stage != Stage.DEVELOP)
+        if (Singleton<BuildInfo>.instance.stage != Stage.DEV)
         { 
             buildDir = workingVersion + "/";
             StartCoroutine(Init());

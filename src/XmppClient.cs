@@ -347,7 +347,7 @@ public class XmppClient : PersistentSingleton<XmppClient>, IMessageClient
 
     private void PlayerGameStatusChange(GameStateType type)
     {
-		if(type>=GameStateType.SearchingForGame && type<=GameStateType.PostGame)
+		if(type>=GameStateType.ConnectingRoom && type<=GameStateType.AfterGame)
 		{
 			SetStatus(XmppStatus.Playing);
 		}else if(type == GameStateType.MainMenu)

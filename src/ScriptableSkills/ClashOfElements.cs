@@ -46,7 +46,7 @@ namespace ScriptableSkills
 
             emberDmg = CalcStr(emberDmgStr);
 
-            if (hero.Stance == PlayerStance.Ice)
+            if (hero.Stance == (int)ElementStance.Ice)
             {
                 IdaSkillSupport.SwitchToIce(hero);
             }

@@ -24,7 +24,7 @@ namespace ScriptableSkills
 
         public override bool Activate()
         {
-            ICollection<Entity> kayrans = EntityManager.instance.GetEntitiesOfType(Team.Neutral, EType.Mover);
+            ICollection<Entity> kayrans = EntityManager.instance.GetEntitiesOfType(Team.Jungle, EType.Mover);
             foreach (Entity kayran in kayrans)
             {
                 // Only one living Kayran at a time: any live neutral mover whose name contains

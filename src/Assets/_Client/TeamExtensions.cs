@@ -26,7 +26,7 @@ namespace Assets._Client
         /// <summary>
         /// Team.None is never an enemy of anything, including another Team.None.
         /// </summary>
-        public static bool IsEnemy(Team myTeam, Team otherTeam)
+        public static bool IsEnemy(this Team myTeam, Team otherTeam)
         {
             if(Team.None == myTeam || Team.None == otherTeam)
                 return false;

@@ -19,7 +19,7 @@ internal class Names  {
         TextAsset txt = (TextAsset)Resources.Load(fileName, typeof(TextAsset));
         _names = txt.text.Split('\n');
         // A fixed seed keeps the shuffled order; only the starting index is random.
-        Assets._Others.Utilities.Shuffle(_names, (int)465738);
+        Utilities.Shuffle(_names, (int)465738);
         lastGivenNameNumber = Random.Range(0, _names.Length - 1);
         notInitialized = false;
     }

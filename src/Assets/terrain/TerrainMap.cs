@@ -52,7 +52,7 @@ namespace Assets.terrain
 			// also issue a move.
 			bool flag = false;
 
-			if (InputManager.Controller.CurrentTargetSkill != null && InputManager.Controller.CurrentTargetSkill.TargetingType == SkillTargetingType.Ground)
+			if (InputManager.Controller.CurrentTargetSkill != null && InputManager.Controller.CurrentTargetSkill.TargetingType == Skill.TargetType.Pos)
 			{
 				flag = true;
 

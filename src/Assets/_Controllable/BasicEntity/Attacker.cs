@@ -145,7 +145,7 @@ namespace Assets._Controllable.BasicEntity
 
     protected override void InitVisuals(EntityInitValues initValues)
     {
-      entityVisual = gameObject.AddComponentIfMissing<AttackerVisual>().Initialize(this, initValues);
+      entityVisual = this.AddComponentIfMissing<AttackerVisual>().Initialize(this, initValues);
       attackerVisual = (AttackerVisual)entityVisual;
     }
 
@@ -693,7 +693,7 @@ namespace Assets._Controllable.BasicEntity
       
       if (skill.TargetingType == Skill.TargetType.Entity)
         UseSkill(skill, data.targetEntity);
-      else if (skill.TargetingType == Skill.TargetType.Position)
+      else if (skill.TargetingType == Skill.TargetType.Pos)
         UseSkill(skill, data.targetPosition);
       else if (skill.TargetingType == Skill.TargetType.Line)
         UseSkill(skill, data.startPosition, data.endPosition);
@@ -727,7 +727,7 @@ namespace Assets._Controllable.BasicEntity
 
     public virtual void UseSkill(Skill skill, Vector3 position)
     {
-      if (skill.TargetingType == Skill.TargetType.Position)
+      if (skill.TargetingType == Skill.TargetType.Pos)
         skill.Activate(position);
       else Debug.LogWarning("Bad skill type for this method - position targeting skill type only skill allowed\n"+skill.name);
       thisAttacker.LastCastedSkill = skill;

@@ -563,7 +563,7 @@ public abstract class Entity : MonoBehaviour, IEntityControllable, IEntityPoolab
 	{
 		var localHero = PlayerManager.instance.LocalHero;
 		var controller = PlayerManager.InputDispatcher;
-		if (!this.inited || DrawSkillCatcher.instance.IsDrawingSkill || Mathf.Approximately(this.ChanceToBeSeen, 0f) || !this.MainRenderer.isVisible || this.State == EntityState.Dead || InputManager.Controller.CurrentTargetSkill != null && InputManager.Controller.CurrentTargetSkill.TargetingType == TargetingType.NoTarget)
+		if (!this.inited || DrawSkillCatcher.instance.IsDrawingSkill || Mathf.Approximately(this.ChanceToBeSeen, 0f) || !this.MainRenderer.isVisible || this.State == EntityState.Dead || InputManager.Controller.CurrentTargetSkill != null && InputManager.Controller.CurrentTargetSkill.TargetingType == Skill.TargetType.None)
 		{
 			pos.y = this.Position.y;
 			terrain.TerrainMap.onClick(pos);

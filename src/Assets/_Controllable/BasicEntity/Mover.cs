@@ -802,7 +802,7 @@ namespace Assets._Controllable.BasicEntity
 			base.UseSkill (skill, position);
 			// The unit faces its target only for the targeting type that matches the overload. The
 			// Curve version faces the first point, and points must not be empty.
-			if (skill.TargetingType == Skill.TargetType.Point) {
+			if (skill.TargetingType == Skill.TargetType.Pos) {
 				RotateTowardsNow (position - Position);
 			}
 		}

@@ -391,7 +391,7 @@ namespace Assets._Controllable._Initializer
 			{
 				var go = chestVendor.gameObject;
 				// Chest vendors are always neutral whatever their scene setting.
-				const byte staticTeamByte = (byte) Team.Neutral;
+				const byte staticTeamByte = (byte) Team.Jungle;
 
 				IEntityController controller;
 				if (NetworkManager.IsGameMaster)

@@ -5,6 +5,7 @@ using Assets._Shop;
 using ExitGames.Client.Photon;
 using Photon.MMO;
 using System.Collections.Generic;
+using ItemAttribute = Assets._Network.Codes.InventoryProperty;
 using Assets._Helper;
 
 namespace Assets._Inventory.New

@@ -31,7 +31,7 @@ namespace _GUI._Daikon.HUD
 
                 AudioManager.instance.PlayAnnouncer(AnnouncerAudioEventCode.VICTORY);
             }
-            else if (Singleton<Assets.game.GameManager>.instance.Winner != Assets._Client.Team.NoTeam)
+            else if (Singleton<Assets.game.GameManager>.instance.Winner != Assets._Client.Team.None)
             {
                 victory.IsVisible = false;
                 defeat.IsVisible = true;

@@ -1,6 +1,7 @@
 using Assets._Debug;
 using Assets._Inventory.New;
 using Assets._Network.Codes;
+using ItemProperty = Assets._Network.Codes.InventoryProperty;
 using ExitGames.Client.Photon;
 using System.Collections.Generic;
 using UnityEngine;

@@ -628,7 +628,7 @@ public class UIRoomLobby : _GUI._Daikon.Core.UIMenu {
 		{
 			// Players with no team or with slot -1 get no slot item and add no hero to the team
 			// lists.
-			if(player.Team == Team.undefined || player.SlotNumber == -1)
+			if(player.Team == Team.None || player.SlotNumber == -1)
 				continue;
 
 			PlayerLobbyListItemDaikon item = GetLobbyListItem(player.Team, player.SlotNumber);

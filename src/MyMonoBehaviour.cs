@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Common base of the game's own components.
+/// </summary>
+public abstract class MyMonoBehaviour : MonoBehaviour
+{
+}

@@ -16,7 +16,6 @@ using Assets._Manager.Database.Entity.Skill;
 using Assets._Manager.Database.Json;
 using Assets.game;
 using Assets.Scripts.Controllable.View.DevMenu;
-using Checks = Assets._Manager.PlayerManager.Checks;
 using UnityEngine;
 using DebugCommand = DebugConsole.DebugCommand;
 

@@ -3,17 +3,7 @@ using Assets._Controller.Dispatcher;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable.Minion;
 using Assets._Maps;
-using Assets._Swarm.Tools;
-using Assets._Sync.Master.Logic;
 using Assets._Network;
-using Assets._Sync.Tools;
-using Assets._Tools;
-using Assets.Scripts._Core.Common.Serialization;
-using Assets._Tools.Sync;
-using Assets._Tools.Sync.Builder;
-using Assets._Utils;
-using Assets._Utils.Areas;
-using Assets._Sync.Slave_Network.Logic;
 
 namespace Assets._Animations
 {

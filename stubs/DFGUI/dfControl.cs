@@ -26,6 +26,11 @@ public class dfControl : MonoBehaviour, IDFControlHost
 	[SerializeField] protected dfAnchorStyle anchor = dfAnchorStyle.Top | dfAnchorStyle.Left;
 	[SerializeField] protected int zIndex = -1;
 
+	/// <summary>The sound of a tap on the control: the default one, a code of the GUI's sounds or an event of its own.</summary>
+	public GUIAudioEventType TapAudioEventType;
+	public GUIAudioEventCode TapAudioEventCode;
+	public AudioEvent TapAudioEvent;
+
 	private bool isClipped;
 	private bool isDirty;
 

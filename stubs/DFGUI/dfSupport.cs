@@ -1,6 +1,6 @@
 // Stand-in for the small support types of the Daikon Forge GUI library (focus event arguments, the
-// event category attribute, the list type, touch data, render data, vector and rectangle helpers);
-// the library is not served by any registry.
+// event category attribute, the list type, touch data, render data, rectangle test); the
+// library is not served by any registry.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -74,15 +74,6 @@ public class dfTouchInfo
 /// <summary>The geometry a control renders; nothing is rendered here.</summary>
 public class dfRenderData
 {
-}
-
-public static class dfVectorExtensions
-{
-	/// <summary>The vector with each component rounded to the nearest whole number.</summary>
-	public static Vector3 RoundToInt(this Vector3 vector)
-	{
-		return new Vector3(Mathf.RoundToInt(vector.x), Mathf.RoundToInt(vector.y), Mathf.RoundToInt(vector.z));
-	}
 }
 
 public static class dfRectExtensions

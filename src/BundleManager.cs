@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Assets._Debug;
 using Assets._Network.Codes;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using ExitGames.Client.Photon.Lite;
 using UnityEngine;
 

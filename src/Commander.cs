@@ -2,7 +2,6 @@ using Assets._Controllable.BasicEntity;
 using Assets._Ennemies;
 using Assets._Manager;
 using Assets._Others.Interfaces;
-using Assets._PhotonHashtable;
 using Assets._Network.Codes;
 using Assets._Client;
 using Assets._Controller;

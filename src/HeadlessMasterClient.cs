@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Assets._Network.SimpleLobby;
-using Assets._Network.Photon.Custom;
 using Assets._GUI._modals;
 using Assets;
 using Assets.maps;

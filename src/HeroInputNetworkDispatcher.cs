@@ -2,6 +2,7 @@ using Assets._Local;
 using Assets._Manager;
 using Assets._Network.Codes;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using System.Collections;
 using UnityEngine;
 public class HeroInputNetworkDispatcher : HeroInputDispatcher

@@ -13,7 +13,6 @@ using _GUI._Daikon.Core;
 using _GUI._Daikon.Menu;
 using _GUI._Daikon.Menu.Play;
 using _GUI._Daikon.Popup;
-using Photon;
 using Assets.XMPP;
 using Assets;
 using Matrix.Xmpp.Sasl;

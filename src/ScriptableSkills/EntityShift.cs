@@ -1,4 +1,4 @@
-using System.Collections;using System.Collections.Generic;using Assets._Controllable.BasicEntity;using QTree;using Photon;using UnityEngine;using SkillEffects=Assets._Effects.Skills.ScriptableSkills;
+using System.Collections;using System.Collections.Generic;using Assets._Controllable.BasicEntity;using QTree;using UnityEngine;using SkillEffects=Assets._Effects.Skills.ScriptableSkills;
 using Assets._Controllable;
 using Assets._Controllable._EntityPreferences;
 namespace ScriptableSkills

@@ -2,6 +2,7 @@ using System.Collections;
 using Assets._Common;
 using Assets._Controllable.BasicEntity;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using UnityEngine;
 
 namespace Assets._Manager

@@ -3,7 +3,6 @@ using Assets._Controllable.BasicEntity;
 using Assets._Helper;
 using Assets._Shop;
 using ExitGames.Client.Photon;
-using Photon.MMO;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Assets._Common;
 using Assets._Controller.Dispatcher;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using UnityEngine;
 
 namespace Assets._Inventory.New

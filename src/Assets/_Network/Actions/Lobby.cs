@@ -10,6 +10,7 @@ using Assets._Network.Photon;
 using Assets._Network.Photon.LoadbalancingApi;
 using Assets.maps;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using UnityEngine;
 
 namespace Assets._Network.Actions

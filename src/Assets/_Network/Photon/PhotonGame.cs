@@ -10,7 +10,6 @@ namespace Assets._Network.Photon
   using System.Collections;
   using System.Linq;
 
-  using Collections;
   using Codes;
 
   using ExitGames.Client.Photon;

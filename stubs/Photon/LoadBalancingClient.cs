@@ -98,7 +98,7 @@ namespace Assets._Network.Photon.LoadbalancingApi
                 LocalPlayer.name = value;
                 if (State == ClientState.Joined)
                 {
-                    OpSetPropertiesOfActor(LocalPlayer.actorID, new Hashtable { { ActorProperties.PlayerName, value } });
+                    OpSetPropertiesOfActor(LocalPlayer.actorID, new Hashtable { { PhotonPlayer.PlayerNameKey, value } });
                 }
             }
         }
@@ -422,7 +422,7 @@ namespace Assets._Network.Photon.LoadbalancingApi
 
         private void AddRemotePlayer(int actorNr, Hashtable properties)
         {
-            string actorName = properties != null ? properties[ActorProperties.PlayerName] as string : null;
+            string actorName = properties != null ? properties[PhotonPlayer.PlayerNameKey] as string : null;
             currentPhotonRoom.AddPlayer(CreatePlayer(actorName ?? string.Empty, actorNr, false, properties));
         }
 

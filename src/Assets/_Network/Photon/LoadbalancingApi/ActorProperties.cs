@@ -1,6 +1,5 @@
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
-using Assets._Network.Controllables;
 using Assets._Network.DataSerializer;
 using Assets._Network.DataSerializer.Base;
 using Assets._Network.DataSerializer.Hero;

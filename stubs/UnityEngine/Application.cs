@@ -40,7 +40,7 @@ namespace UnityEngine {
 
 		static string Root => Environment.GetEnvironmentVariable("PLAYER_DATA_DIR") ?? Directory.GetCurrentDirectory();
 		static string Folder(string path) { Directory.CreateDirectory(path); return path; }
-		public static string dataPath { get => m_DataPath ?? Path.Combine(Root, "Data"); set => m_DataPath = value; }
+		public static string dataPath { get => Folder(m_DataPath ?? Path.Combine(Root, "Data")); set => m_DataPath = value; }
 		public static string persistentDataPath { get => Folder(m_PersistentDataPath ?? Path.Combine(Root, "PersistentData")); set => m_PersistentDataPath = value; }
 		public static string temporaryCachePath { get => Folder(m_TemporaryCachePath ?? Path.Combine(Root, "Cache")); set => m_TemporaryCachePath = value; }
 		public static string streamingAssetsPath { get => m_StreamingAssetsPath ?? Path.Combine(dataPath, "StreamingAssets"); set => m_StreamingAssetsPath = value; }

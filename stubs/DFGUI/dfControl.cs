@@ -106,7 +106,10 @@ public class dfControl : MonoBehaviour, IDFControlHost
 		child.transform.parent = transform;
 		child.zIndex = int.MaxValue;
 		if (oldParent != null)
+		{
 			oldParent.Renumber();
+			oldParent.OnControlsChanged();
+		}
 		Renumber();
 		child.OnParentChanged();
 		OnControlsChanged();

@@ -100,7 +100,6 @@ public class dfInteractiveBase : dfControl
 	[SerializeField] protected string backgroundSprite;
 	[SerializeField] protected string hoverSprite;
 	[SerializeField] protected string focusSprite;
-	[SerializeField] protected string disabledSprite;
 
 	public dfInteractiveBase()
 	{
@@ -129,12 +128,6 @@ public class dfInteractiveBase : dfControl
 	{
 		get { return focusSprite; }
 		set { focusSprite = value; Invalidate(); }
-	}
-
-	public string DisabledSprite
-	{
-		get { return disabledSprite; }
-		set { disabledSprite = value; Invalidate(); }
 	}
 }
 
@@ -203,14 +196,15 @@ public class dfButton : dfInteractiveBase
 
 	protected internal override void OnMouseDown(dfMouseEventArgs args)
 	{
-		if (IsEnabled)
+		if (IsEnabled && args.Source == this)
 			State = ButtonState.Pressed;
 		base.OnMouseDown(args);
 	}
 
 	protected internal override void OnMouseUp(dfMouseEventArgs args)
 	{
-		State = ContainsMouse && IsEnabled ? ButtonState.Hover : RestState;
+		if (args.Source == this)
+			State = ContainsMouse && IsEnabled ? ButtonState.Hover : RestState;
 		base.OnMouseUp(args);
 	}
 
@@ -377,19 +371,7 @@ public class dfProgressBar : dfControl
 
 	public event PropertyChangedEventHandler<float> ValueChanged;
 
-	public float MinValue
-	{
-		get { return minValue; }
-		set { minValue = value; Value = this.value; }
-	}
-
-	public float MaxValue
-	{
-		get { return maxValue; }
-		set { maxValue = value; Value = this.value; }
-	}
-
-	/// <summary>The progress, kept between MinValue and MaxValue.</summary>
+	/// <summary>The progress, kept between the bar's minimum and maximum.</summary>
 	public float Value
 	{
 		get { return value; }
@@ -433,19 +415,7 @@ public class dfSlider : dfControl
 		autoFocus = true;
 	}
 
-	public float MinValue
-	{
-		get { return minValue; }
-		set { minValue = value; SetValue(this.value); }
-	}
-
-	public float MaxValue
-	{
-		get { return maxValue; }
-		set { maxValue = value; SetValue(this.value); }
-	}
-
-	/// <summary>The value, kept between MinValue and MaxValue; a change raises ValueChanged.</summary>
+	/// <summary>The value, kept between the slider's minimum and maximum; a change raises ValueChanged.</summary>
 	public float Value
 	{
 		get { return value; }
@@ -523,30 +493,17 @@ public class dfTextbox : dfInteractiveBase
 	}
 }
 
-/// <summary>The pages of a tabstrip: one child control a tab, only the selected one shown.</summary>
+/// <summary>The pages of a tabstrip.</summary>
 public class dfTabContainer : dfControl
 {
-	public void ShowPage(int index)
-	{
-		var pages = Controls;
-		for (int i = 0; i < pages.Count; i++)
-			pages[i].IsVisible = i == index;
-	}
 }
 
 /// <summary>A row of tabs (its child controls), one of them selected; a click on a tab selects it.</summary>
 public class dfTabstrip : dfControl
 {
 	[SerializeField] protected int selectedIndex;
-	[SerializeField] protected dfTabContainer pageContainer;
 
 	public event PropertyChangedEventHandler<int> SelectedIndexChanged;
-
-	public dfTabContainer TabPages
-	{
-		get { return pageContainer; }
-		set { pageContainer = value; }
-	}
 
 	/// <summary>The selected tab, kept within the tabs.</summary>
 	public int SelectedIndex
@@ -559,8 +516,6 @@ public class dfTabstrip : dfControl
 			if (value == selectedIndex)
 				return;
 			selectedIndex = value;
-			if (pageContainer != null)
-				pageContainer.ShowPage(value);
 			Invalidate();
 			if (SelectedIndexChanged != null)
 				SelectedIndexChanged(this, value);

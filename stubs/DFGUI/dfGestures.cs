@@ -8,7 +8,7 @@ public abstract class dfGestureBase : MonoBehaviour
 	public dfGestureState State { get; protected set; }
 	public Vector2 StartPosition { get; protected set; }
 	public Vector2 CurrentPosition { get; protected set; }
-	public float StartTime { get; protected set; }
+	protected float StartTime { get; set; }
 }
 
 public class dfFlickGesture : dfGestureBase

@@ -95,11 +95,6 @@ public class dfGUIManager : MonoBehaviour
 		return ScreenToGui(camera.WorldToScreenPoint(worldPoint));
 	}
 
-	public bool IsRenderingSuspended
-	{
-		get { return suspendCount > 0; }
-	}
-
 	public void SuspendRendering()
 	{
 		suspendCount++;
@@ -114,7 +109,7 @@ public class dfGUIManager : MonoBehaviour
 	/// <summary>Lays out the controls that changed since the last frame; there is nothing to draw.</summary>
 	public void Render()
 	{
-		if (IsRenderingSuspended)
+		if (suspendCount > 0)
 			return;
 		foreach (var control in GetComponentsInChildren<dfControl>())
 			control.ClearDirty();

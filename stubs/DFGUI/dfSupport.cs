@@ -53,18 +53,14 @@ public class dfList<T> : List<T>
 /// <summary>One tracked touch.</summary>
 public class dfTouchInfo
 {
-	public dfTouchInfo(int fingerId, TouchPhase phase, int tapCount, Vector2 position, Vector2 deltaPosition, float deltaTime)
+	public dfTouchInfo(int tapCount, Vector2 position, Vector2 deltaPosition, float deltaTime)
 	{
-		this.fingerId = fingerId;
-		this.phase = phase;
 		this.tapCount = tapCount;
 		this.position = position;
 		this.deltaPosition = deltaPosition;
 		this.deltaTime = deltaTime;
 	}
 
-	public int fingerId { get; private set; }
-	public TouchPhase phase { get; private set; }
 	public int tapCount { get; private set; }
 	public Vector2 position { get; private set; }
 	public Vector2 deltaPosition { get; private set; }

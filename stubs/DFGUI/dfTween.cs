@@ -25,11 +25,6 @@ public abstract class dfAnimatedValue<T>
 		startTime = UnityEngine.Time.realtimeSinceStartup;
 	}
 
-	public bool IsDone
-	{
-		get { return UnityEngine.Time.realtimeSinceStartup - startTime >= animLength; }
-	}
-
 	public T Value
 	{
 		get
@@ -51,7 +46,6 @@ public abstract class dfTweenPlayableBase : MonoBehaviour
 {
 	public abstract bool IsPlaying { get; }
 	public abstract void Play();
-	public abstract void Stop();
 }
 
 public abstract class dfTweenComponent<T> : dfTweenPlayableBase
@@ -119,11 +113,6 @@ public abstract class dfTweenComponent<T> : dfTweenPlayableBase
 			Target = dfComponentMemberInfo.FindValueMember(gameObject, typeof(T));
 		segment = 0;
 		StartSegment();
-	}
-
-	public override void Stop()
-	{
-		isPlaying = false;
 	}
 
 	private void StartSegment()

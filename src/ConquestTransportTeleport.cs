@@ -6,7 +6,6 @@ using Assets._Client;
 using System.Linq;
 using Assets._Controllable;
 using Assets._Controllable.BasicEntity;
-using PathologicalGames;
 using QTree;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-using Holoville.HOTween;
 using Matrix;
 using UnityEngine;
 

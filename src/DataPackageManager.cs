@@ -1,7 +1,6 @@
 #define DEBUG_CONSOLE
 using UnityEngine;
 using System.Collections.Generic;
-using Assets.P31KitCore;
 using Assets._Manager;
 
 /// <summary>

@@ -1,9 +1,7 @@
-using Matrix.State;
 using System;
 using UnityEngine;
 using _GUI;
 using _GUI.HUD;
-using Matrix.Util;
 using Assets._Controller.Dispatcher;
 using Assets._Controllable;
 using Assets._Controllable.BasicEntity;

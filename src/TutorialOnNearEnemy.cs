@@ -2,7 +2,6 @@ using Assets;
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
 using Assets.game;
-using DarkTonic.MasterAudio;
 using System;
 using System.Collections.Generic;
 using System.Linq;

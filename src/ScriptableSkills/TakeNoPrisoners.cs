@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Assets.Nettention.Proud;
 using Assets._Controllable.BasicEntity;
 using Assets._Controller;
 using Assets._Network;

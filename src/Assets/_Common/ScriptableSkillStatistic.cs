@@ -1,6 +1,5 @@
 using Assets._Common.SkillDescription;
 using Assets._Manager;
-using HoloToolkit.Unity;
 using Pathfinding.Serialization.JsonFx;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using Assets._Controllable;
 using Assets._Controllable._EntityPreferences;
 using Assets._Manager;
-using cakeslice;
 using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 

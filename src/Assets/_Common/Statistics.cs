@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets._Controllable;
 using Assets._Controllable._EntityPreferences;
-using cakeslice;
 using Pathfinding.Serialization.JsonFx;
 
 namespace Assets._Common

@@ -1,7 +1,6 @@
 using ExitGames.Client.Photon;
 using Assets._Common;
 using Assets._Controllable.BasicEntity;
-using MonoLiteHTTP;
 using Assets._Network.Codes;
 using Assets._Controller.Dispatcher;
 

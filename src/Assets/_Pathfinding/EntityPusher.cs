@@ -3,7 +3,6 @@ using Assets._Controller;
 using Assets._Controllable;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable.Special;
-using DarkTonic.MasterAudio;
 using UnityEngine;
 
 using Assets._UI;

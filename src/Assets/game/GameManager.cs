@@ -16,7 +16,6 @@ using Assets._Utils;
 using _GUI._Daikon.Screen;
 using UI.Alerts;
 using UnityEngine;
-using Boo.Lang.Runtime;
 using UI.Dialog;
 using AppModules.Dialog;
 using AssemblyCSharp._Network.Client.Protocol;

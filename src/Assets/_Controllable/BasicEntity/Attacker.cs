@@ -7,7 +7,6 @@ using Assets._Controllable._EntityPreferences;
 using UnityEngine;
 using Assets._Common;
 using Assets._Controller;
-using Holoville.HOTween.Plugins;
 using ScriptableSkills;
 using Assets._Debug;
 

@@ -1,6 +1,5 @@
 using Assets._Controllable.BasicEntity;
 using dfTools._Daikon.Buttons;
-using SimpleJSON;
 using UnityEngine;
 
 namespace _GUI._Daikon.HUD

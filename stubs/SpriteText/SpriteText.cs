@@ -1,0 +1,10 @@
+// Stand-in for SpriteText, the text component of a sprite-text library (EZ GUI / SpriteManager 2), as
+// the HUD items in src/_GUI/_Daikon/ use it: a component holding its text and colour.
+using UnityEngine;
+
+public class SpriteText : MonoBehaviour
+{
+    public Color color = Color.white;
+
+    public string Text { get; set; }
+}

@@ -248,7 +248,11 @@ namespace UnityEngine {
 		public static Object Load(string path) => Load(path, typeof(Object));
 		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 		public static Object Load(string path, Type systemTypeInstance) {
-			if (cache.TryGetValue(path + "|", out Object made) && made != null && systemTypeInstance.IsInstanceOfType(made)) return made;
+			if (cache.TryGetValue(path + "|", out Object made) && made != null) {
+				if (systemTypeInstance.IsInstanceOfType(made)) return made;
+				// A component type asked of a prefab gives that component of the prefab, as in the engine.
+				if (made is GameObject prefab && typeof(Component).IsAssignableFrom(systemTypeInstance)) return prefab.GetComponent(systemTypeInstance);
+			}
 			string key = path + "|" + systemTypeInstance.FullName;
 			if (cache.TryGetValue(key, out Object asset) && asset != null) return asset;
 			string full = Path.Combine(folder, path), dir = Path.GetDirectoryName(full);

@@ -160,6 +160,13 @@ namespace UnityEngine {
 			Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
 			return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
 		}
+		// The box around this one's corners carried by m.
+		internal Bounds Transformed(Matrix4x4 m) {
+			var b = new Bounds(m.MultiplyPoint3x4(center), Vector3.zero);
+			for (int i = 0; i < 8; i++)
+				b.Encapsulate(m.MultiplyPoint3x4(center + Vector3.Scale(extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+			return b;
+		}
 		public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
 		public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
 		public bool IntersectRay(Ray ray) => IntersectRay(ray, out float _);

@@ -28,16 +28,7 @@ namespace UnityEngine {
 		public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 		// The box, in the collider's own space, around its shape.
 		internal virtual Bounds LocalBox => new Bounds(Vector3.zero, Vector3.one);
-		public Bounds bounds {
-			get {
-				Bounds local = LocalBox;
-				Matrix4x4 m = transform.localToWorldMatrix;
-				var b = new Bounds(m.MultiplyPoint3x4(local.center), Vector3.zero);
-				for (int i = 0; i < 8; i++)
-					b.Encapsulate(m.MultiplyPoint3x4(local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
-				return b;
-			}
-		}
+		public Bounds bounds => LocalBox.Transformed(transform.localToWorldMatrix);
 		public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
 			hitInfo = new RaycastHit();

@@ -144,18 +144,7 @@ namespace UnityEngine {
 		}
 
 		internal virtual Mesh RenderedMesh => GetComponent<MeshFilter>()?.sharedMesh;
-		public Bounds bounds {
-			get {
-				Mesh mesh = RenderedMesh;
-				if (mesh == null) return new Bounds(transform.position, Vector3.zero);
-				Bounds local = mesh.bounds;
-				Matrix4x4 m = transform.localToWorldMatrix;
-				var b = new Bounds(m.MultiplyPoint3x4(local.center), Vector3.zero);
-				for (int i = 0; i < 8; i++)
-					b.Encapsulate(m.MultiplyPoint3x4(local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
-				return b;
-			}
-		}
+		public Bounds bounds => RenderedMesh == null ? new Bounds(transform.position, Vector3.zero) : RenderedMesh.bounds.Transformed(transform.localToWorldMatrix);
 		// Seen when enabled on an active object whose bounds' centre is in front of an enabled camera and inside its view.
 		public bool isVisible {
 			get {

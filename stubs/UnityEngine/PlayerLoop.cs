@@ -1,10 +1,10 @@
 // Stand-in of the engine's player loop (no engine runs here). PlayerLoop is the one entry the start
-// program and the tests drive: it registers the scenes (code that creates their objects) and makes
-// prefabs (objects kept outside the scene for Instantiate), runs frames
-// (in real time, or in fixed steps for tests) until Application.Quit, and sends the scripts' messages,
-// found by reflection: Awake and OnEnable when a script is added or its object activated, Start before
-// its first Update, then Update, coroutines and Invokes, LateUpdate, end-of-frame coroutines and the
-// Destroys that are due; OnDisable, OnDestroy, OnLevelWasLoaded, OnApplicationPause/Quit.
+// program and the tests drive: it registers the scenes (code that creates their objects), makes prefabs
+// (objects kept outside the scene for Instantiate), runs frames (in real time, or in fixed steps for
+// tests) until Application.Quit, and sends the scripts' messages, found by reflection: Awake and
+// OnEnable when a script is added or its object activated, Start before its first Update, then Update,
+// coroutines and Invokes, LateUpdate, end-of-frame coroutines and the Destroys that are due; OnDisable,
+// OnDestroy, OnLevelWasLoaded, OnApplicationPause/Quit.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -20,4 +20,12 @@ public static class GlobalExtensions
     {
         return new Vector3(vector.x, vector.y, vector.z);
     }
+
+    /// <summary>
+    /// Each component rounded to the nearest whole number, halves to even as Mathf.Round does.
+    /// </summary>
+    public static Vector3 RoundToInt(this Vector3 vector)
+    {
+        return new Vector3(Mathf.Round(vector.x), Mathf.Round(vector.y), Mathf.Round(vector.z));
+    }
 }

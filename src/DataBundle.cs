@@ -1,4 +1,5 @@
 using System;
+using Assets._Network.Codes;
 using ExitGames.Client.Photon;
 using UnityEngine;
 

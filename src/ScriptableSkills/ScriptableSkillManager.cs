@@ -298,7 +298,7 @@ namespace ScriptableSkills
 		{
 		}
 
-		public override void Initialize(string[] commands, Assets.Skill skillParent)
+		public override void Initialize(string[] commands, Skill skillParent)
 		{
 			base.Initialize(commands, skillParent);
 
@@ -306,13 +306,13 @@ namespace ScriptableSkills
 			hero.Controller.onHandleKill += new Assets._Controller.OnHandleKill(OnHandleKill);
 		}
 
-		public override void OnEnableSkill(Assets.Skill skill)
+		public override void OnEnableSkill(Skill skill)
 		{
 			UpdateLeadership();
 		}
 
 		//on hit give mana if not for has hit gain in some sec
-		private void OnHandleHit(float dmg, IAttackerControllable attacker, Assets.Skill skill)
+		private void OnHandleHit(float dmg, IAttackerControllable attacker, Skill skill)
 		{
 			// Hits within half a second of the last gain give no mana, so a burst of hits counts
 			// once. The timestamp is updated only when mana is granted.

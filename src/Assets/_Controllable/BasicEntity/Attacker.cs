@@ -69,7 +69,7 @@ namespace Assets._Controllable.BasicEntity
     /// Stat preferences start here from the attacker init values; status stats start at 0 and only
     /// boosts raise them above 0.
     /// </summary>
-    public override void Initialize(IEntityController controller, EntityInitValues initValues, Team team, int entityId = 0)
+    public override void Initialize(IEntityController controller, EntityInitValues initValues, _Client.Team team, int entityId = 0)
     {
       base.Initialize(controller, initValues, team, entityId);
       // Throws InvalidCastException if the init values are not AttackerInitValues.

@@ -10,7 +10,6 @@ using Galmetec.ServerEngine.Client.Threading;
 using _GUI._Daikon.Core;
 using _GUI._Daikon.Popup;
 using UnityEngine;
-using GUIAudioEventCode = Assets.GUIAudioEventCode;
 using MysteriousChest = Galmetec.ServerEngine.Client.Model.MysteriousChest;
 using Reward = Galmetec.ServerEngine.Client.Model.Reward;
 

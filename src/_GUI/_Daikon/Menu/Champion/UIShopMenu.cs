@@ -18,6 +18,8 @@ using UnityEngine;
 
 namespace _GUI._Daikon.Menu.Champion
 {
+	using Item = Galmetec.ServerEngine.Client.Model.Item;
+	using CharacterRotation = Assets._OutGame.CharacterRotation;
 	using Assets._OutGame.Boosters.UI;
 	
 	public class UIShopMenu : UIMenu

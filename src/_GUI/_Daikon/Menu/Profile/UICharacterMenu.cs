@@ -9,6 +9,8 @@ using Assets._Manager;
 using _GUI._Daikon.Core;
 
 namespace _GUI._Daikon.Menu.Profile{
+    using Item = Galmetec.ServerEngine.Client.Model.Item;
+    using CharacterRotation = Assets._OutGame.CharacterRotation;
     
     public class UICharacterMenu : UIMenu {
         public static UICharacterMenu instance;

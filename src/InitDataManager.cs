@@ -442,14 +442,14 @@ public class InitDataManager : PersistentSingleton<InitDataManager>
         }
     }
 
-    public List<Hero> OutGameHeroes
+    public List<Assets._OutGame.Hero> OutGameHeroes
     {
         get
         {
             // Created lazily and stored, so items added through the returned list persist.
             if (ModelsContainer.OutGameHeroes == null)
             {
-                ModelsContainer.OutGameHeroes = new List<Hero>();
+                ModelsContainer.OutGameHeroes = new List<Assets._OutGame.Hero>();
             }
 
             return ModelsContainer.OutGameHeroes;
@@ -772,13 +772,13 @@ public class InitDataManager : PersistentSingleton<InitDataManager>
         get { return dataLoaded; }
     }
 
-    private static List<Hero> _outGameHeroData;
+    private static List<Assets._OutGame.Hero> _outGameHeroData;
 
-    public static List<Hero> OutGameHeroData
+    public static List<Assets._OutGame.Hero> OutGameHeroData
     {
         get
         {
-            return new List<Hero>();
+            return new List<Assets._OutGame.Hero>();
         }
         set { _outGameHeroData = value; }
     }

@@ -244,7 +244,7 @@ public class MatchSummaryState : GameState
         if (cachedHero == null)
             return;
 
-        Hero hero = PersistentSingleton<InitDataManager>.instance.OutGameHeroes.FirstOrDefault(h => h.GetEntityName() == cachedHero.EntityName);
+        Assets._OutGame.Hero hero = PersistentSingleton<InitDataManager>.instance.OutGameHeroes.FirstOrDefault(h => h.GetEntityName() == cachedHero.EntityName);
 
         if (hero == null)
             return;

@@ -13,7 +13,7 @@ public class PanelHeroOwnership : Assets._GUI._Daikon.Menu.Shop.Panel.PanelHero
 {
     public PageHeroStatistics StatsPage;
 
-    protected override void ShowRibbons(Hero hero)
+    protected override void ShowRibbons(Assets._OutGame.Hero hero)
     {
         // Both items wrap the hero itself as the product; only ItemType tells them apart.
         var equipmentItems = new List<UIShopSkinsRibbonItem>()
@@ -25,7 +25,7 @@ public class PanelHeroOwnership : Assets._GUI._Daikon.Menu.Shop.Panel.PanelHero
         this.LoadRibbons(equipmentItems);
     }
 
-    protected override void ShowSkinPreview(IOutGameShopProduct product, Hero hero)
+    protected override void ShowSkinPreview(IOutGameShopProduct product, Assets._OutGame.Hero hero)
     {
         base.ShowSkinPreview(product, hero);
         OutGameCharacterPreview.instance.DownloadShopSkin(hero.HeroInitDataValues, string.Empty, string.Empty, OnLoadSkin);

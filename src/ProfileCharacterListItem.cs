@@ -14,7 +14,7 @@ public class ProfileCharacterListItem : UIElement
     public dfRadialSprite XPRadial;
     private HeroInitValues hero;
     public dfButton characterButton;
-    private Hero outGameHero;
+    private Assets._OutGame.Hero outGameHero;
     public dfSprite rotationBadge;
     private bool _isAvailable;
     private bool _isInRotation;
@@ -27,7 +27,7 @@ public class ProfileCharacterListItem : UIElement
         }
     }
     
-    public Hero OutGameHero {
+    public Assets._OutGame.Hero OutGameHero {
         get {
             return outGameHero;
         }
@@ -36,7 +36,7 @@ public class ProfileCharacterListItem : UIElement
     /// Sets up a portrait: random blood rotation, first word of the localized name, level, and XP
     /// ring.
     /// </summary>
-    public void Init(Hero hero)
+    public void Init(Assets._OutGame.Hero hero)
     {
         outGameHero = hero;
         AvatarIcon.Texture = TextureManager.instance.GetIconForEntity(hero.HeroInitDataValues.codeName);

@@ -68,7 +68,7 @@ public class UIAccountItemTooltip : UIElement
     /// <summary>
     /// Hero variant: only the owned control is toggled, and the base Show is not called here.
     /// </summary>
-    public void Show(Hero hero, bool isOwned, Vector3? posiiton = null)
+    public void Show(Assets._OutGame.Hero hero, bool isOwned, Vector3? posiiton = null)
     {
         if(isOwned)
         {

@@ -25,7 +25,7 @@ using dfWidgets;
 public class UIRankMenu : UIMenu
 {
     public static UIRankMenu instance;
-    private List<Hero> outGameHeroesList;
+    private List<Assets._OutGame.Hero> outGameHeroesList;
 
     public TopRankListItem TopRankListItemPrefab;
     public GameObject Preloader;
@@ -175,7 +175,7 @@ public class UIRankMenu : UIMenu
         allTeamRankData = new Dictionary<int, RankData>();
         allCharacterKillRankData = new Dictionary<int, RankData>();
         allCharacterWinRankData = new Dictionary<int, RankData>();
-        outGameHeroesList = new List<Hero>();
+        outGameHeroesList = new List<Assets._OutGame.Hero>();
 
         Preloader.SetActive(true);
         CurrentlySelectedRank = UserProfile.MaxRank;

@@ -37,7 +37,7 @@ namespace Assets._GalmetecServerEngine
 
        public List<InGameSettings> InGameSettings { get; set; }
 
-       public List<Hero> OutGameHeroes { get; set; }
+       public List<_OutGame.Hero> OutGameHeroes { get; set; }
 
        public List<EquipmentItemModifier> OutGameEquipmentItemModifiers { get; set; }
 

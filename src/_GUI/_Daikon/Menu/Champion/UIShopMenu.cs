@@ -20,6 +20,7 @@ namespace _GUI._Daikon.Menu.Champion
 {
 	using Item = Galmetec.ServerEngine.Client.Model.Item;
 	using CharacterRotation = Assets._OutGame.CharacterRotation;
+	using Hero = Assets._OutGame.Hero;
 	using Assets._OutGame.Boosters.UI;
 	
 	public class UIShopMenu : UIMenu

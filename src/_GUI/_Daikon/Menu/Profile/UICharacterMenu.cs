@@ -11,6 +11,7 @@ using _GUI._Daikon.Core;
 namespace _GUI._Daikon.Menu.Profile{
     using Item = Galmetec.ServerEngine.Client.Model.Item;
     using CharacterRotation = Assets._OutGame.CharacterRotation;
+    using Hero = Assets._OutGame.Hero;
     
     public class UICharacterMenu : UIMenu {
         public static UICharacterMenu instance;

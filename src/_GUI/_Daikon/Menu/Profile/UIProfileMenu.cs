@@ -9,6 +9,7 @@ using UnityEngine;
 
 namespace _GUI._Daikon.Menu.Profile
 {
+    using Hero = Assets._OutGame.Hero;
     /// <summary>
     /// Profile screen listing available heroes in pages of maxHeroesOnPage portraits, filtered by
     /// role; placeholders pad the grid when there are fewer heroes than one page.

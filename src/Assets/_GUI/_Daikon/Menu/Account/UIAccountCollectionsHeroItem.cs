@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace Assets._GUI._Daikon.Menu.Account
 {
+    using Hero = Assets._OutGame.Hero;
     using Assets._OutGame;
 
     public class UIAccountCollectionsHeroItem : UIPanel

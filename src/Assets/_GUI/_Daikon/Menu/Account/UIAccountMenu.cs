@@ -19,6 +19,7 @@ using UnityEngine;
 
 namespace Assets._GUI._Daikon.Menu.Account
 {
+    using Hero = Assets._OutGame.Hero;
     public class UIAccountMenu : UIMenu
     {
         public static UIAccountMenu instance;

@@ -4,6 +4,7 @@ using _GUI._Daikon.Menu.Champion;
 
 namespace Assets._GUI._Daikon.Menu.Shop
 {
+    using Hero = Assets._OutGame.Hero;
     /// <summary>
     /// Champion list entry; pad input selects on focus, mouse input selects on click.
     /// </summary>

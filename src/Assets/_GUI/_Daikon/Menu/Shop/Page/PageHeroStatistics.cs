@@ -16,6 +16,7 @@ using dfTween;
 
 namespace Assets._GUI._Daikon.Menu.Shop.Page
 {
+    using Hero = Assets._OutGame.Hero;
     /// <summary>
     /// Shows a hero's three active skills and one passive skill.
     /// </summary>

@@ -10,6 +10,7 @@ using _GUI._Daikon.Menu.Champion;
 
 namespace Assets._GUI._Daikon.Menu.Shop.Panel
 {
+    using Hero = Assets._OutGame.Hero;
     /// <summary>
     /// Base for a champion's ribbon panel: fills RibbonsList from the shop menu's pool and opens
     /// SkinPage for the selected ribbon.

@@ -6,6 +6,7 @@ using Galmetec.ServerEngine.Client.Model;
 
 namespace Assets._GUI._Daikon.Menu.Shop.Panel
 {
+    using Hero = Assets._OutGame.Hero;
     public class PanelHeroArmors : PanelHero
     {
         protected override void ShowRibbons(Hero hero)

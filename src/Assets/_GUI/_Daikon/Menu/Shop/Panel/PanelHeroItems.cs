@@ -8,6 +8,7 @@ using System.Linq;
 
 namespace Assets._GUI._Daikon.Menu.Shop.Panel
 {
+    using Hero = Assets._OutGame.Hero;
     /// <summary>
     /// Lists a hero's items for the selected ribbon as a two-column grid of buy pages with gamepad
     /// navigation.

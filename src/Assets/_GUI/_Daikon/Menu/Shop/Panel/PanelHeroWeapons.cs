@@ -6,6 +6,7 @@ using Galmetec.ServerEngine.Client.Model;
 
 namespace Assets._GUI._Daikon.Menu.Shop.Panel
 {
+    using Hero = Assets._OutGame.Hero;
     /// <summary>
     /// Shop panel that fills the ribbon list with the selected hero's weapons and previews the
     /// chosen one on the character model.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using JsonFx.Json;
 using System;
 using System.Text;
 using System.Security.Cryptography;

@@ -1,5 +1,4 @@
 using System;
-using Assets._Client.Localization;
 
 /// <summary>
 /// Game mode type. Setups the way each match differ.

@@ -1,5 +1,4 @@
 using Pathfinding;
-using Pathfinding.Util;
 using QTree;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable._EntityPreferences;

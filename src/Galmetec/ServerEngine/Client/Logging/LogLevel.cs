@@ -1,0 +1,14 @@
+namespace Galmetec.ServerEngine.Client.Logging
+{
+    /// <summary>
+    /// Messages below LoggingConfiguration.LoggerLevel are dropped; None drops all of them.
+    /// </summary>
+    public enum LogLevel
+    {
+        Debug,
+        Information,
+        Warning,
+        Error,
+        None
+    }
+}

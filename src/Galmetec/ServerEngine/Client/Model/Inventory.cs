@@ -17,11 +17,12 @@ namespace Galmetec.ServerEngine.Client.Model
         /// </summary>
         public static Action<List<Item>, List<Item>> OnUserItemsRecieve = delegate { };
 
+        private readonly List<EquipmentPage> pages = new List<EquipmentPage>();
+
         public Inventory()
         {
             Items = new List<Item>();
             OverflowItems = new List<Item>();
-            Pages = new List<EquipmentPage>();
         }
 
         public int UserId { get; set; }
@@ -32,8 +33,14 @@ namespace Galmetec.ServerEngine.Client.Model
 
         public List<Item> OverflowItems { get; set; }
 
+        /// <summary>
+        /// Built on the client, so no JSON writer takes it (it has no setter).
+        /// </summary>
         [JsonIgnore]
-        public List<EquipmentPage> Pages { get; private set; }
+        public List<EquipmentPage> Pages
+        {
+            get { return pages; }
+        }
 
         [JsonIgnore]
         public bool IsInited { get; private set; }

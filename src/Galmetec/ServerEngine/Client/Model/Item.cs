@@ -2,7 +2,6 @@ using Assets._Common;
 using Assets._Manager;
 using Assets._OutGame;
 using Galmetec.ServerEngine.Client.Communication;
-using Galmetec.ServerEngine.Client.JsonFx;
 using Pathfinding.Serialization.JsonFx;
 using System.Linq;
 using UnityEngine;

@@ -42,7 +42,7 @@ namespace Assets.AstarPathfindingProject.Plugins.JsonFx.Extensions {
 			}
 		}
 		
-		public static string ToJson(object obj) {
+		public static string ToJson(this object obj) {
 			StringBuilder builder = new StringBuilder(string.Empty);
 			var jw = new JsonWriter(builder, CommonWriterSettings);
             jw.Write(obj);
@@ -50,11 +50,11 @@ namespace Assets.AstarPathfindingProject.Plugins.JsonFx.Extensions {
 		}
 		
 		/// <summary>
-		/// T picks the target type, but the result comes back as object and needs a cast.
+		/// T picks the target type.
 		/// </summary>
-		public static object ToObject<T>(string json) {
+		public static T ToObject<T>(this string json) {
 			JsonReader jr = new JsonReader(json, CommonJsonReaderSettings);
-			return jr.Deserialize(typeof(T));
+			return (T)jr.Deserialize(typeof(T));
 		}
 	}
 }

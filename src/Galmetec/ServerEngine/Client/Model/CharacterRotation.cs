@@ -13,10 +13,5 @@ namespace Galmetec.ServerEngine.Client.Model
         }
 
         public List<string> Characters { get; set; }
-
-        public void ResetRotation()
-        {
-            Characters.Clear();
-        }
     }
 }

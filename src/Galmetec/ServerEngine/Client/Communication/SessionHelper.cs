@@ -1,30 +1,34 @@
+using System;
+
 namespace Galmetec.ServerEngine.Client.Communication
 {
-    using System;
-
     /// <summary>
-    /// Carries a session error from the thread that met it to the main thread: the communication
-    /// side calls SetSessionError, and CheckSessionError, polled on the main thread, raises
-    /// OnSessionErrorAction once per error.
+    /// A request the backend refuses for a broken session is noted here from any thread;
+    /// CheckSessionError, polled on the main thread, then raises OnSessionErrorAction once.
     /// </summary>
     public static class SessionHelper
     {
-        private static volatile bool sessionError;
+        private static int sessionErrorPending;
 
         public static event Action OnSessionErrorAction;
 
-        public static void SetSessionError()
+        public static void ReportSessionError()
         {
-            sessionError = true;
+            System.Threading.Interlocked.Exchange(ref sessionErrorPending, 1);
         }
 
         public static void CheckSessionError()
         {
-            if (!sessionError)
+            if (System.Threading.Interlocked.Exchange(ref sessionErrorPending, 0) == 0)
+            {
                 return;
-            sessionError = false;
-            if (OnSessionErrorAction != null)
-                OnSessionErrorAction();
+            }
+
+            Action handler = OnSessionErrorAction;
+            if (handler != null)
+            {
+                handler();
+            }
         }
     }
 }

@@ -1,5 +1,9 @@
 using Assets._Controllable.BasicEntity;
+<<<<<<< HEAD
 using SimpleJSON;
+=======
+using dfTools._Daikon.Buttons;
+>>>>>>> misc
 using UnityEngine;
 
 namespace _GUI._Daikon.HUD

@@ -1,9 +1,4 @@
 using Assets._Controllable.BasicEntity;
-<<<<<<< HEAD
-using SimpleJSON;
-=======
-using dfTools._Daikon.Buttons;
->>>>>>> misc
 using UnityEngine;
 
 namespace _GUI._Daikon.HUD

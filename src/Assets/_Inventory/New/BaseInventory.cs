@@ -4,6 +4,7 @@ using Assets._Inventory;
 using Assets._Shop;
 using ExitGames.Client.Photon;
 using System.Collections.Generic;
+using ItemAttribute = Assets._Network.Codes.InventoryProperty;
 using Assets._Helper;
 
 namespace Assets._Inventory.New

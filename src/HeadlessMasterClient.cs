@@ -1,21 +1,14 @@
 using UnityEngine;
 using System.Collections;
-using Assets._Network.SimpleLobby;
-using Assets._GUI._modals;
 using Assets;
 using Assets.maps;
 using System.Collections.Generic;
 using Assets._Client;
 using QuickgameData;
-using Assets.Analytics;
-using Assets._GUI._modals._Daikon.Modal;
-using Assets.Experimental;
 using Assets._GUI;
 using Assets._Network.Photon;
-using Assets.lib;
 using System.Text;
 using Assets._Debug;
-using Assets.managers._console.commands;
 using Assets.game;
 
 /// <summary>
@@ -39,9 +32,20 @@ public class HeadlessMasterClient : MonoBehaviour {
     public static string region = "LOCAL";
 
     void Awake() {       
+        instance = this;
+        IsRunning = true;
         // Integer overload, upper bound exclusive: 86400 to 92799 seconds, so the uptime limit
         // falls between 24 hours and about 25.8 hours of Time.time.
         randomTimeExpiration = Random.Range(60 * 60 * 24, 92800);
+    }
+
+    void Start() {
+        ParseArguments(System.Environment.GetCommandLineArgs());
+        InitLogs();
+        GameStateManager.instance.onStateChanged += OnStateChange;
+        GameManager.instance.onGameStartEvent += OnStartGameCallback;
+        GameManager.instance.onGameEndEvent += OnEndGameCallback;
+        CreateRoom();
     }
 
     private void OnStateChange(GameStateType obj) {
@@ -210,6 +214,12 @@ public class HeadlessMasterClient : MonoBehaviour {
     }
 
     void OnDestroy() {
+        if (GameStateManager.instance != null)
+            GameStateManager.instance.onStateChanged -= OnStateChange;
+        if (GameManager.instance != null) {
+            GameManager.instance.onGameStartEvent -= OnStartGameCallback;
+            GameManager.instance.onGameEndEvent -= OnEndGameCallback;
+        }
     }
 
     public static void InitLogs() {

@@ -24,6 +24,10 @@ namespace UnityEngine {
 		public static bool isQuitting => quitRequested || hasQuit;
 		internal static float Clock() => fixedStep > 0 ? (float)clock : (float)watch.Elapsed.TotalSeconds;
 
+		// Outside host names this machine answers for, as a hosts file does: host -> base URL of a server on
+		// this machine (e.g. "http://127.0.0.1:8080"); WWW sends a request for such a host there.
+		public static readonly Dictionary<string, string> hosts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
 		// Registers a scene under the next build index: create makes the objects the scene holds.
 		public static void RegisterScene(string name, Action create) => Engine.scenes.Add(new KeyValuePair<string, Action>(name, create));
 

@@ -1,6 +1,6 @@
 // Stand-in of the engine's API (no engine runs here): WWW and WWWForm doing real HTTP through the
-// framework's HttpClient (and file:// reads); a host that is not this machine fails with an error, as
-// when offline. AssetBundle reads its assets from bytes holding a zip of plain files, Resources from a
+// framework's HttpClient (and file:// reads); a host that is not this machine, nor named in
+// PlayerLoop.hosts, fails with an error, as when offline. AssetBundle reads its assets from bytes holding a zip of plain files, Resources from a
 // folder of plain files (text as TextAsset, images as Texture2D); what they cannot hold comes back null.
 using System;
 using System.Collections.Generic;
@@ -79,6 +79,7 @@ namespace UnityEngine {
 					m_Bytes = await File.ReadAllBytesAsync(uri.LocalPath, cancel.Token);
 					return;
 				}
+				if (PlayerLoop.hosts.TryGetValue(uri.Host, out string local)) uri = new Uri(local.TrimEnd('/') + uri.PathAndQuery);
 				if (!IsThisMachine(uri.Host)) { m_Error = "Could not resolve host: " + uri.Host; return; }
 				var request = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, uri);
 				if (postData != null) request.Content = new ByteArrayContent(postData);

@@ -1,0 +1,116 @@
+// Stand-in for the game's content server (the web server the updater, the language files and the init
+// data are downloaded from; not the real one): serves the files of a folder over HTTP on loopback. In a
+// text file, {name} stands for the address of the stand-in server of that name (the messages file's
+// first line hands the game the backend, matchmaking and chat addresses). Published files are served
+// packed as the content server keeps the init data: gzipped, then Base64.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace Host
+{
+    public sealed class ContentServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        readonly string folder;
+        readonly Dictionary<string, string> published = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        // The addresses that {name} stands for in the served text files.
+        public readonly Dictionary<string, string> Addresses = new Dictionary<string, string>();
+        // The paths asked for, in order, with the status they got.
+        public readonly List<string> Served = new List<string>();
+
+        public ContentServer(string folder, int port)
+        {
+            this.folder = folder;
+            if (port == 0)
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            Url = "http://127.0.0.1:" + port + "/";
+            listener.Prefixes.Add(Url);
+        }
+
+        public string Url { get; private set; }
+
+        // Serves the file under the path, packed.
+        public void Publish(string path, string file)
+        {
+            published[path] = file;
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            Task.Run(Loop);
+        }
+
+        public void Dispose()
+        {
+            if (listener.IsListening)
+                listener.Stop();
+            listener.Close();
+        }
+
+        async Task Loop()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await listener.GetContextAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                using (HttpListenerResponse response = context.Response)
+                {
+                    string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/');
+                    byte[] body = Read(path);
+                    response.StatusCode = body == null ? 404 : 200;
+                    lock (Served)
+                        Served.Add(path + " " + response.StatusCode);
+                    if (body != null)
+                        response.OutputStream.Write(body, 0, body.Length);
+                }
+            }
+        }
+
+        byte[] Read(string path)
+        {
+            string file;
+            if (published.TryGetValue(path, out file))
+                return Encoding.UTF8.GetBytes(Pack(File.ReadAllText(file)));
+            file = Path.GetFullPath(Path.Combine(folder, path));
+            if (!file.StartsWith(Path.GetFullPath(folder)) || !File.Exists(file))
+                return null;
+            if (file.EndsWith(".unity3d"))
+                return File.ReadAllBytes(file);
+            string text = File.ReadAllText(file);
+            foreach (var address in Addresses)
+                text = text.Replace("{" + address.Key + "}", address.Value);
+            return Encoding.UTF8.GetBytes(text);
+        }
+
+        static string Pack(string text)
+        {
+            MemoryStream packed = new MemoryStream();
+            using (GZipStream gzip = new GZipStream(packed, CompressionMode.Compress))
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(text);
+                gzip.Write(bytes, 0, bytes.Length);
+            }
+            return Convert.ToBase64String(packed.ToArray());
+        }
+    }
+}

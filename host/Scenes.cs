@@ -1,0 +1,104 @@
+// The start scenes, as code that creates what each scene holds (the engine's scene files are not here),
+// in build order: the licence gate with LegalityCheck, which goes on to the next scene; "updater", with
+// UpdateManager, its GUI and the managers it finds; "goToMain", which a finished match loads to come back
+// to the next scene, "main", with the game's managers and its state machine. Serialized values that are
+// data come from the settings file; references between the scenes' objects are set here.
+using System;
+using System.Collections.Generic;
+using Assets._Manager;
+using Assets.game;
+using UnityEngine;
+
+namespace Host
+{
+    public static class Scenes
+    {
+        public static void Register(Settings settings, bool headless)
+        {
+            GameObject buildInfo = PlayerLoop.CreatePrefab("BuildInfo");
+            settings.Apply(buildInfo.AddComponent<BuildInfo>());
+            Resources.Register("BuildInfo", buildInfo);
+
+            PlayerLoop.RegisterScene(LoadSceneController.logoScene, () => new GameObject("LegalityCheck").AddComponent<LegalityCheck>());
+            PlayerLoop.RegisterScene(LoadSceneController.updaterScene, () => Updater(settings));
+            PlayerLoop.RegisterScene("goToMain", () => settings.Apply(new GameObject("GoToMain").AddComponent<LoadNextSceneInTime>()));
+            PlayerLoop.RegisterScene("main", () => Main(settings, headless));
+        }
+
+        static T Add<T>(Settings settings, string name = null) where T : Component
+        {
+            return settings.Apply(new GameObject(name ?? typeof(T).Name).AddComponent<T>());
+        }
+
+        static T Child<T>(Component parent, string name) where T : Component
+        {
+            GameObject child = new GameObject(name);
+            child.transform.parent = parent.transform;
+            return child.AddComponent<T>();
+        }
+
+        static void Updater(Settings settings)
+        {
+            UpdateManager updater = Add<UpdateManager>(settings);
+            DontDestroyUpdaterGUI gui = Add<DontDestroyUpdaterGUI>(settings, "UpdaterGUI");
+            gui.gameObject.AddComponent<dfGUIManager>();
+            gui.gameObject.AddComponent<dfLanguageManager>();
+            dfPanel container = Child<dfPanel>(gui, "Container");
+            updater.guiContainers = new List<GameObject> { container.gameObject };
+            updater.progressBarPanel = Child<dfPanel>(container, "ProgressBarPanel");
+            updater.progressBar = Child<dfProgressBar>(updater.progressBarPanel, "ProgressBar");
+            updater.progressLabel = Child<dfLabel>(updater.progressBarPanel, "ProgressLabel");
+            updater.labelDownloading = Child<dfLabel>(container, "LabelDownloading");
+            updater.labelSize = Child<dfLabel>(container, "LabelSize");
+            updater.labelLoading = Child<dfLabel>(container, "LabelLoading");
+            updater.labelIncompatible = Child<dfLabel>(container, "LabelIncompatible").gameObject;
+            updater.labelIncompatible.SetActive(false);
+
+            Add<LanguageManager>(settings);
+            Add<FileDownloader>(settings);
+            Add<QualityManager>(settings);
+        }
+
+        static void Main(Settings settings, bool headless)
+        {
+            DontDestroyGUI gui = Add<DontDestroyGUI>(settings, "GUI");
+            gui.gameObject.AddComponent<dfGUIManager>();
+            gui.gameObject.AddComponent<dfLanguageManager>();
+            GUIManager guiManager = Add<GUIManager>(settings);
+            guiManager.guiCamera = Child<Camera>(gui, "GUI Camera");
+            guiManager.guiContainer = gui.transform;
+            Add<LayoutManager>(settings);
+
+            Add<DebugConsole>(settings);
+            Add<DebugManager>(settings);
+            Add<DataLoader>(settings);
+            Add<DataPackageManager>(settings);
+            Add<InitDataManager>(settings);
+            Add<ServiceManager>(settings);
+            Add<PlayerManager>(settings);
+            NetworkManager network = Add<NetworkManager>(settings);
+            network.MasterServerAdress = (string)settings.Server("photon")["master"];
+            Add<SocialManager>(settings);
+            Add<InAppPurchaseManager>(settings);
+            Add<AudioManager>(settings);
+            Add<MapManager>(settings);
+
+            GameStates states = Add<GameStates>(settings);
+            List<GameStateItem> items = new List<GameStateItem>();
+            foreach (GameStateType type in Enum.GetValues(typeof(GameStateType)))
+                if (type != GameStateType.None)
+                {
+                    GameObject state = new GameObject(type + "State");
+                    state.transform.parent = states.transform;
+                    items.Add(new GameStateItem { Type = type, State = (GameState)state.AddComponent(typeof(GameState).Assembly.GetType(type + "State")) });
+                }
+            states.stateItems = items.ToArray();
+            Add<GameStateManager>(settings);
+
+            // GameManager.Start enters the state machine, so it starts after the managers it uses.
+            Add<GameManager>(settings);
+            if (headless)
+                Add<HeadlessMasterClient>(settings);
+        }
+    }
+}

@@ -1,3 +1,4 @@
+using Assets._Network.Codes;
 using System;
 using ExitGames.Client.Photon;
 using UnityEngine;

@@ -1,4 +1,5 @@
 using ExitGames.Client.Photon;
+using Assets._Network.Codes;
 
 /// <summary>
 /// Records each set key in modified, so only changed values are sent.

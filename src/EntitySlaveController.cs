@@ -198,7 +198,7 @@ internal abstract class EntitySlaveController : IEntityController
             while (propertiesQueue.First.Next != null && propertiesQueue.First.Next.Value.Key <= minTimeDelayed)
             {
                 var overdueProperties = propertiesQueue.First.Value.Value;
-                if (overdueProperties.Contains((byte)ElementProperty.Reliable) && (bool)overdueProperties[(byte)ElementProperty.Reliable])
+                if (overdueProperties.Contains((byte)EntityProperty.Reliable) && (bool)overdueProperties[(byte)EntityProperty.Reliable])
                 {
                     HandleIncommingData(overdueProperties, true);
                 }
@@ -227,7 +227,7 @@ internal abstract class EntitySlaveController : IEntityController
         while (propertiesQueue.Count != 0)
         {
             var queuedProperties = propertiesQueue.First.Value.Value;
-            if (queuedProperties.Contains((byte)ElementProperty.Reliable) && (bool)queuedProperties[(byte)ElementProperty.Reliable])
+            if (queuedProperties.Contains((byte)EntityProperty.Reliable) && (bool)queuedProperties[(byte)EntityProperty.Reliable])
             {
                 HandleIncommingData(queuedProperties, true);
             }
@@ -245,9 +245,9 @@ internal abstract class EntitySlaveController : IEntityController
         {
             UpdateProperties(prop, reliable);
 
-            if (prop.Contains((byte)ElementProperty.Actions))
+            if (prop.Contains((byte)EntityProperty.Actions))
             {
-                foreach (var entry in (Dictionary<byte, object>)prop[(byte)ElementProperty.Actions])
+                foreach (var entry in (Dictionary<byte, object>)prop[(byte)EntityProperty.Actions])
                 {
                     PlayAction((Hashtable)entry.Value);
                 }
@@ -334,23 +334,23 @@ internal abstract class EntitySlaveController : IEntityController
     {
         // A packet with the same sequence number as the tail is merged into it; reliable wins, and
         // any key except id, sequence and reliable is overwritten by the newer value.
-        int sequenceNumber = (int)hashtable[(byte)ElementProperty.SequenceNumber];
+        int sequenceNumber = (int)hashtable[(byte)EntityProperty.Time];
 
         if (propertiesQueue.Count != 0)
         {
             if (propertiesQueue.Last.Value.Key == sequenceNumber)
             {
-                var reliableInOrder = propertiesQueue.Last.Value.Value[(byte)ElementProperty.Reliable];
-                var reliableInCome = hashtable[(byte)ElementProperty.Reliable];
+                var reliableInOrder = propertiesQueue.Last.Value.Value[(byte)EntityProperty.Reliable];
+                var reliableInCome = hashtable[(byte)EntityProperty.Reliable];
                 if (reliableInOrder == reliableInCome)
                     DebugManager.LogError("Not good, duplicate packets: " + (reliableInOrder != null && (bool)reliableInOrder ? "reliable" : "unreliable") + " and " + (reliableInCome != null && (bool)reliableInCome ? "reliable" : "unreliable"), this);
                 foreach (DictionaryEntry entry in hashtable)
                 {
-                    if ((byte)entry.Key == (byte)ElementProperty.Id || (byte)entry.Key == (byte)ElementProperty.SequenceNumber || (byte)entry.Key == (byte)ElementProperty.Reliable)
+                    if ((byte)entry.Key == (byte)EntityProperty.ID || (byte)entry.Key == (byte)EntityProperty.Time || (byte)entry.Key == (byte)EntityProperty.Reliable)
                         continue;
-                    if (hashtable.ContainsKey((byte)ElementProperty.Reliable) && (bool)hashtable[(byte)ElementProperty.Reliable])
+                    if (hashtable.ContainsKey((byte)EntityProperty.Reliable) && (bool)hashtable[(byte)EntityProperty.Reliable])
                     {
-                        propertiesQueue.Last.Value.Value[(byte)ElementProperty.Reliable] = true;
+                        propertiesQueue.Last.Value.Value[(byte)EntityProperty.Reliable] = true;
                     }
                     propertiesQueue.Last.Value.Value[entry.Key] = entry.Value;
                 }
@@ -390,7 +390,7 @@ internal abstract class EntitySlaveController : IEntityController
     {
         if (!isInitialized || Entity == null)
         {
-            var id = (int)hashtable[(byte)ElementProperty.SequenceNumber];
+            var id = (int)hashtable[(byte)EntityProperty.Time];
             Debug.LogWarning("Entity not set in PlayActions for id: " + id);
             hashtable.Clear();
             return hashtable;
@@ -411,24 +411,24 @@ internal abstract class EntitySlaveController : IEntityController
     {
         if (!isInitialized || Entity == null)
         {
-            var id = (int)hashtable[(byte)ElementProperty.Id];
+            var id = (int)hashtable[(byte)EntityProperty.ID];
             Debug.LogWarning("Entity not set in UpdateProperties for id: " + id);
             hashtable.Clear();
             return hashtable;
         }
 
-        if (hashtable.ContainsKey((byte)ElementProperty.IsManualRespawning))
+        if (hashtable.ContainsKey((byte)EntityProperty.ManualRespawning))
         {
-            var isManualRespawning = (bool)hashtable[(byte)ElementProperty.IsManualRespawning];
+            var isManualRespawning = (bool)hashtable[(byte)EntityProperty.ManualRespawning];
             Entity.IsManualRespawning = isManualRespawning;
         }
 
         // An inactive dead entity is only reactivated when the same packet carries a non-dead
         // state.
-        if (hashtable.ContainsKey((byte)ElementProperty.Active))
+        if (hashtable.ContainsKey((byte)EntityProperty.Active))
         {
-            var lastState = hashtable[(byte)ElementProperty.State];
-            bool active = (bool)hashtable[(byte)ElementProperty.Active];
+            var lastState = hashtable[(byte)EntityProperty.State];
+            bool active = (bool)hashtable[(byte)EntityProperty.Active];
             if (active && !Entity.Active && Entity.State == EntityState.Dead)
             {
                 if (lastState == null || (byte)lastState == (byte)EntityState.Dead)
@@ -437,49 +437,49 @@ internal abstract class EntitySlaveController : IEntityController
                 }
                 else
                 {
-                    Entity.Active = (bool)hashtable[(byte)ElementProperty.Active];
+                    Entity.Active = (bool)hashtable[(byte)EntityProperty.Active];
                 }
             }
             else
             {
-                Entity.Active = (bool)hashtable[(byte)ElementProperty.Active];
+                Entity.Active = (bool)hashtable[(byte)EntityProperty.Active];
             }
         }
 
-        if (hashtable.ContainsKey((byte)ElementProperty.LostLife))
+        if (hashtable.ContainsKey((byte)EntityProperty.LostLife))
         {
-            if ((float)hashtable[(byte)ElementProperty.LostLife] > Entity.LostLife && IsLocalInput)
+            if ((float)hashtable[(byte)EntityProperty.LostLife] > Entity.LostLife && IsLocalInput)
             {
-                DebugManager.Log("Lost life: " + (float)hashtable[(byte)ElementProperty.LostLife] + ", was: " + Entity.LostLife, this);
+                DebugManager.Log("Lost life: " + (float)hashtable[(byte)EntityProperty.LostLife] + ", was: " + Entity.LostLife, this);
             }
-            Entity.LostLife = (float)hashtable[(byte)ElementProperty.LostLife];
+            Entity.LostLife = (float)hashtable[(byte)EntityProperty.LostLife];
         }
 
         #region LastHitter
-        if (hashtable.ContainsKey((byte)ElementProperty.LastHitter))
+        if (hashtable.ContainsKey((byte)EntityProperty.LastHitter))
         {
-            int lastHitterId = (int)hashtable[(byte)ElementProperty.LastHitter];
+            int lastHitterId = (int)hashtable[(byte)EntityProperty.LastHitter];
             Entity.LastHitter = lastHitterId == -1 ? null : (IAttackerControllable)EntityManager.instance.GetEntity(lastHitterId);
         }
         #endregion
 
         #region Killer
-        if (hashtable.ContainsKey((byte)ElementProperty.Killer))
+        if (hashtable.ContainsKey((byte)EntityProperty.Killer))
         {
-            int killerId = (int)hashtable[(byte)ElementProperty.Killer];
+            int killerId = (int)hashtable[(byte)EntityProperty.Killer];
             Entity.Killer = killerId == -1 ? null : (IAttackerControllable)EntityManager.instance.GetEntity(killerId);
         }
         #endregion
 
         #region LastHeroHitter
-        if (hashtable.ContainsKey((byte)ElementProperty.LastHeroHitter))
+        if (hashtable.ContainsKey((byte)EntityProperty.LastHeroHitter))
         {
-            int lastHeroHtterId = (int)hashtable[(byte)ElementProperty.LastHeroHitter];
+            int lastHeroHtterId = (int)hashtable[(byte)EntityProperty.LastHeroHitter];
             Entity.LastHeroHitter = lastHeroHtterId == -1 ? null : (IHeroControllable)EntityManager.instance.GetEntity(lastHeroHtterId);
         }
         #endregion
 
-        if (hashtable.ContainsKey((byte)ElementProperty.Position))
+        if (hashtable.ContainsKey((byte)EntityProperty.Position))
         {
             if (IsLocalInput)
             {
@@ -490,7 +490,7 @@ internal abstract class EntitySlaveController : IEntityController
             {
                 ((Hero)Entity).FireOnTeleportBlinkEvent();
             }
-            Entity.FixedPosition = (Vector3)hashtable[(byte)ElementProperty.Position];
+            Entity.FixedPosition = (Vector3)hashtable[(byte)EntityProperty.Position];
             if (Entity.State == EntityState.Teleport)
             {
                 ((Hero)Entity).FireOnTeleportBlinkedEvent();
@@ -499,13 +499,13 @@ internal abstract class EntitySlaveController : IEntityController
 
         // Processed after Killer and Position, which the death and respawn branches below depend
         // on.
-        if (hashtable.ContainsKey((byte)ElementProperty.ExtendedState))
+        if (hashtable.ContainsKey((byte)EntityProperty.ExtendedState))
         {
-            Entity.ExtendedState = (ExtendedState)(byte)hashtable[(byte)ElementProperty.ExtendedState];
+            Entity.ExtendedState = (ExtendedState)(byte)hashtable[(byte)EntityProperty.ExtendedState];
         }
-        if (hashtable.ContainsKey((byte)ElementProperty.State))
+        if (hashtable.ContainsKey((byte)EntityProperty.State))
         {
-            var newState = (EntityState)(byte)hashtable[(byte)ElementProperty.State];
+            var newState = (EntityState)(byte)hashtable[(byte)EntityProperty.State];
 
             //handle entity kills and deaths due to different processing 
             if (newState == EntityState.Dead && Entity.Killer != null && newState != Entity.State)
@@ -521,7 +521,7 @@ internal abstract class EntitySlaveController : IEntityController
             {
                 // Respawn uses the current FixedPosition, which is only fresh if this packet also
                 // carried a position.
-                if (!hashtable.ContainsKey((byte)ElementProperty.Position))
+                if (!hashtable.ContainsKey((byte)EntityProperty.Position))
                 {
                     DebugManager.LogWarning("Entity Network Respawn Error - no FixedPosition supplied!");
                 }
@@ -533,38 +533,38 @@ internal abstract class EntitySlaveController : IEntityController
             }
         }
 
-        if (hashtable.ContainsKey((byte)ElementProperty.isTargetable))
+        if (hashtable.ContainsKey((byte)EntityProperty.IsTargetable))
         {
-            Entity.IsTargetable = (bool)hashtable[(byte)ElementProperty.isTargetable];
+            Entity.IsTargetable = (bool)hashtable[(byte)EntityProperty.IsTargetable];
         }
 
-        if (hashtable.ContainsKey((byte)ElementProperty.isVisibleForEnemies))
+        if (hashtable.ContainsKey((byte)EntityProperty.VisibleForEnemies))
         {
-            Entity.IsVisibleForEnemies = (bool)hashtable[(byte)ElementProperty.isVisibleForEnemies];
+            Entity.IsVisibleForEnemies = (bool)hashtable[(byte)EntityProperty.VisibleForEnemies];
         }
 
-        if (hashtable.ContainsKey((byte)ElementProperty.Name))
+        if (hashtable.ContainsKey((byte)EntityProperty.Name))
         {
-            Entity.EntityName = (string)hashtable[(byte)ElementProperty.Name];
+            Entity.EntityName = (string)hashtable[(byte)EntityProperty.Name];
         }
 
         #region Experience
-        if (hashtable.ContainsKey((byte)ElementProperty.Experience))
+        if (hashtable.ContainsKey((byte)EntityProperty.Experience))
         {
-            Entity.Exp = (int)hashtable[(byte)ElementProperty.Experience];
+            Entity.Exp = (int)hashtable[(byte)EntityProperty.Experience];
         }
         #endregion
 
-        if (hashtable.ContainsKey((byte)ElementProperty.DamageRedirectInfoes))
+        if (hashtable.ContainsKey((byte)EntityProperty.DamageRedirectList))
         {
-            var redirectDic = (Dictionary<byte, object>)hashtable[(byte)ElementProperty.DamageRedirectInfoes];
+            var redirectDic = (Dictionary<byte, object>)hashtable[(byte)EntityProperty.DamageRedirectList];
             Entity.DamageRedirectList.UpdateProperties(redirectDic);
         }
 
         // Reseeding keeps this copy's random results in step with the sender's generator.
-        if (hashtable.ContainsKey((byte)ElementProperty.RandomSeed))
+        if (hashtable.ContainsKey((byte)EntityProperty.Seed))
         {
-            int seed = (int)hashtable[(byte)ElementProperty.RandomSeed];
+            int seed = (int)hashtable[(byte)EntityProperty.Seed];
             Entity.LocalEntity.RandomGenerator = new System.Random(seed);
         }
 

@@ -5,6 +5,7 @@ using Assets._Controller.Dispatcher;
 using Assets._Debug;
 using Assets._Inventory.New;
 using Assets._Network;
+using Codes = Assets._Network.Codes;
 using ExitGames.Client.Photon;
 using Pathfinding;
 using UnityEngine;

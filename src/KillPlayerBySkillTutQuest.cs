@@ -4,6 +4,7 @@ using Assets._Client;
 using Assets._CommandLineVariables;
 using Assets._Controller;
 using Assets._Controllable;
+using Dispatcher = Assets._Controller.Dispatcher;
 
 public class KillPlayerBySkillTutQuest : Quest
 {

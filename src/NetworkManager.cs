@@ -12,6 +12,7 @@ using ExitGames.Client.Photon.Lite;
 using MatchmakingClient;
 using Assets._Manager;
 using Assets._Network;
+using Codes = Assets._Network.Codes;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public partial class NetworkManager : Singleton<NetworkManager>

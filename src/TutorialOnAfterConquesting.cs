@@ -1,7 +1,6 @@
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
 using Assets.game;
-using MatchmakingClient.Network;
 using System;
 using UnityEngine;
 

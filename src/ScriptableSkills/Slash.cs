@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using QuickSocket;
 
 using Assets._Controllable;
 using Assets._Controllable.BasicEntity;

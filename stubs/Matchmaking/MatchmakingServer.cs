@@ -1,0 +1,366 @@
+// Stand-in for the game's matchmaking server (not the real one). It speaks the protocol of the
+// game's MatchmakingClient.QuickGameClient: one JSON object a line each way over TCP on loopback.
+// Room requests queue by room tag (the mode), branch and dev flag; a queue is answered with a room
+// on the Photon master of this machine once enough players wait, or at once for one request in a
+// mode that fills the room with bots (seats of user id -1). A party asks for a token that its other
+// members join with; it queues once all of them joined. Cancelling, or losing the connection,
+// leaves the queue and breaks up the party.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
+
+namespace Matchmaking
+{
+    public sealed class MatchmakingSettings
+    {
+        public int Port = 5005;
+        public string PhotonAddress = "localhost:5055";
+        public int PlayersToStart = 2;
+        public int TeamSize = 3;
+        public byte[] BotTags = { 3, 4, 5 };
+        public int ExtendWaitSeconds = 30;
+    }
+
+    public sealed class MatchmakingServer : IDisposable
+    {
+        private readonly MatchmakingSettings settings;
+        private readonly TcpListener listener;
+        private readonly object gate = new object();
+        private readonly List<Ticket> queue = new List<Ticket>();
+        private readonly Dictionary<string, Ticket> parties = new Dictionary<string, Ticket>();
+        private readonly Dictionary<string, int> devPlayers = new Dictionary<string, int>();
+        private readonly List<Client> clients = new List<Client>();
+        private Timer timer;
+        private int rooms;
+
+        private sealed class Client
+        {
+            public TcpClient Socket;
+            public StreamWriter Writer;
+            public Ticket Ticket;
+        }
+
+        private sealed class Member
+        {
+            public Client Client;
+            public string Name;
+            public int UserId;
+        }
+
+        /// <summary>
+        /// A request waiting for a room: one player, or a party (Token set) whose Expected players
+        /// have not all joined yet.
+        /// </summary>
+        private sealed class Ticket
+        {
+            public string Branch;
+            public byte Tag;
+            public bool Dev;
+            public string Map;
+            public string Token;
+            public List<string> Expected = new List<string>();
+            public List<Member> Members = new List<Member>();
+            public DateTime Since;
+            public bool ExtendSent;
+        }
+
+        public MatchmakingServer(MatchmakingSettings settings)
+        {
+            this.settings = settings;
+            listener = new TcpListener(IPAddress.Loopback, settings.Port);
+        }
+
+        public string Address
+        {
+            get { return "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port; }
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            new Thread(AcceptLoop) { IsBackground = true, Name = "Matchmaking accept" }.Start();
+            timer = new Timer(state => OfferOtherModes(), null, 1000, 1000);
+        }
+
+        public void Dispose()
+        {
+            if (timer != null)
+            {
+                timer.Dispose();
+            }
+            listener.Stop();
+            lock (gate)
+            {
+                foreach (Client client in clients.ToArray())
+                {
+                    client.Socket.Close();
+                }
+            }
+        }
+
+        private void AcceptLoop()
+        {
+            while (true)
+            {
+                TcpClient socket;
+                try
+                {
+                    socket = listener.AcceptTcpClient();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                var client = new Client { Socket = socket, Writer = new StreamWriter(socket.GetStream(), new UTF8Encoding(false)) { NewLine = "\n", AutoFlush = true } };
+                lock (gate)
+                {
+                    clients.Add(client);
+                }
+                new Thread(() => Serve(client)) { IsBackground = true, Name = "Matchmaking client" }.Start();
+            }
+        }
+
+        private void Serve(Client client)
+        {
+            try
+            {
+                var reader = new StreamReader(client.Socket.GetStream(), Encoding.UTF8);
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    var request = (JsonObject)JsonNode.Parse(line);
+                    lock (gate)
+                    {
+                        Handle(client, request);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            lock (gate)
+            {
+                Leave(client);
+                clients.Remove(client);
+            }
+            client.Socket.Close();
+        }
+
+        private void Handle(Client client, JsonObject request)
+        {
+            string operation = (string)request["Operation"];
+            string branch = (string)request["Branch"] ?? string.Empty;
+            JsonArray players = request["Players"] as JsonArray;
+            switch (operation)
+            {
+                case "RequestRoom":
+                case "RequestDevRoom":
+                    Leave(client);
+                    var ticket = new Ticket
+                    {
+                        Branch = branch,
+                        Tag = (byte)request["Tag"],
+                        Dev = operation == "RequestDevRoom",
+                        Map = (string)request["Map"],
+                        Since = DateTime.UtcNow
+                    };
+                    ticket.Members.Add(NewMember(client, players[0]));
+                    client.Ticket = ticket;
+                    if (players.Count == 1)
+                    {
+                        Reply(client, operation, "Ok", null, null);
+                        Enqueue(ticket);
+                        return;
+                    }
+                    ticket.Token = Guid.NewGuid().ToString("N");
+                    ticket.Expected.AddRange(players.Skip(1).Select(player => (string)player["Name"]));
+                    parties[ticket.Token] = ticket;
+                    Reply(client, operation, "Success", ticket.Token, Address);
+                    return;
+                case "JoinParty":
+                    Leave(client);
+                    Ticket party;
+                    Member member = NewMember(client, players[0]);
+                    if (!parties.TryGetValue((string)request["Token"] ?? string.Empty, out party) || !party.Expected.Remove(member.Name))
+                    {
+                        Reply(client, operation, "Error", null, null);
+                        return;
+                    }
+                    party.Members.Add(member);
+                    client.Ticket = party;
+                    Reply(client, operation, "Ok", party.Token, Address);
+                    if (party.Expected.Count == 0)
+                    {
+                        parties.Remove(party.Token);
+                        party.Since = DateTime.UtcNow;
+                        Enqueue(party);
+                    }
+                    return;
+                case "Cancel":
+                    Leave(client);
+                    Reply(client, operation, "Ok", null, null);
+                    return;
+                case "SetDevParams":
+                    devPlayers[branch] = (int)request["Value"];
+                    Reply(client, operation, "Ok", null, null);
+                    return;
+            }
+        }
+
+        private static Member NewMember(Client client, JsonNode player)
+        {
+            return new Member { Client = client, Name = (string)player["Name"], UserId = (int)player["UserID"] };
+        }
+
+        private void Enqueue(Ticket ticket)
+        {
+            queue.Add(ticket);
+            foreach (Member member in ticket.Members)
+            {
+                Status(member.Client, "PoolSearch", settings.ExtendWaitSeconds);
+            }
+            Match(ticket);
+        }
+
+        /// <summary>
+        /// Makes rooms for the queue the ticket joined: one per ticket where bots fill the room, else
+        /// one for the first waiting players once they are enough for the mode.
+        /// </summary>
+        private void Match(Ticket joined)
+        {
+            List<Ticket> waiting = queue.Where(ticket => ticket.Branch == joined.Branch && ticket.Tag == joined.Tag && ticket.Dev == joined.Dev).ToList();
+            if (settings.BotTags.Contains(joined.Tag))
+            {
+                foreach (Ticket ticket in waiting)
+                {
+                    MakeRoom(new List<Ticket> { ticket });
+                }
+                return;
+            }
+
+            int needed = joined.Dev ? (devPlayers.ContainsKey(joined.Branch) ? devPlayers[joined.Branch] : 1) : settings.PlayersToStart;
+            var chosen = new List<Ticket>();
+            int count = 0;
+            foreach (Ticket ticket in waiting)
+            {
+                if (count + ticket.Members.Count <= 2 * settings.TeamSize)
+                {
+                    chosen.Add(ticket);
+                    count += ticket.Members.Count;
+                }
+            }
+            if (count >= Math.Min(needed, 2 * settings.TeamSize))
+            {
+                MakeRoom(chosen);
+            }
+        }
+
+        private void MakeRoom(List<Ticket> tickets)
+        {
+            var first = new List<int>();
+            var second = new List<int>();
+            bool bots = settings.BotTags.Contains(tickets[0].Tag);
+            foreach (Ticket ticket in tickets)
+            {
+                queue.Remove(ticket);
+                List<int> team = bots || first.Count <= second.Count ? first : second;
+                team.AddRange(ticket.Members.Select(member => member.UserId));
+            }
+
+            var room = new JsonObject
+            {
+                ["Name"] = tickets[0].Branch + "-room-" + (++rooms),
+                ["Map"] = tickets[0].Map,
+                ["Server"] = settings.PhotonAddress,
+                ["Tag"] = tickets[0].Tag,
+                ["FirstTeam"] = Seats(first),
+                ["SecondTeam"] = Seats(second)
+            };
+            foreach (Member member in tickets.SelectMany(ticket => ticket.Members))
+            {
+                member.Client.Ticket = null;
+                Status(member.Client, "MatchFound", 0);
+                Send(member.Client, new JsonObject { ["Event"] = "RoomFound", ["Status"] = "Successful", ["Room"] = room.DeepClone() });
+            }
+        }
+
+        private JsonArray Seats(List<int> userIds)
+        {
+            var seats = new JsonArray();
+            for (int i = 0; i < Math.Max(settings.TeamSize, userIds.Count); i++)
+            {
+                seats.Add(i < userIds.Count ? userIds[i] : -1);
+            }
+            return seats;
+        }
+
+        /// <summary>
+        /// The client leaves what it waits in; a party it was in breaks up, and the other members
+        /// learn who left.
+        /// </summary>
+        private void Leave(Client client)
+        {
+            Ticket ticket = client.Ticket;
+            if (ticket == null)
+            {
+                return;
+            }
+            queue.Remove(ticket);
+            if (ticket.Token != null)
+            {
+                parties.Remove(ticket.Token);
+            }
+            Member leaver = ticket.Members.First(member => member.Client == client);
+            foreach (Member member in ticket.Members)
+            {
+                member.Client.Ticket = null;
+                if (member != leaver)
+                {
+                    Status(member.Client, "NotInParty", leaver.UserId);
+                }
+            }
+        }
+
+        private void OfferOtherModes()
+        {
+            lock (gate)
+            {
+                foreach (Ticket ticket in queue.Where(ticket => !ticket.ExtendSent && (DateTime.UtcNow - ticket.Since).TotalSeconds >= settings.ExtendWaitSeconds))
+                {
+                    ticket.ExtendSent = true;
+                    foreach (Member member in ticket.Members)
+                    {
+                        Status(member.Client, "ExtendWait", -1);
+                    }
+                }
+            }
+        }
+
+        private void Reply(Client client, string operation, string status, string token, string server)
+        {
+            Send(client, new JsonObject { ["Event"] = "RequestReturn", ["Operation"] = operation, ["Status"] = status, ["Token"] = token, ["Server"] = server });
+        }
+
+        private void Status(Client client, string status, int value)
+        {
+            Send(client, new JsonObject { ["Event"] = "StatusUpdate", ["Status"] = status, ["Value"] = value });
+        }
+
+        private static void Send(Client client, JsonObject message)
+        {
+            try
+            {
+                client.Writer.WriteLine(message.ToJsonString());
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

@@ -90,6 +90,15 @@ public class ReplaySerializer : IDisposable
             OnGameEnd(winner, gameStartedTimeInSeconds);
         }
 
+        // The replay file holds the header first, then the recording, as ReplayDeSerializer reads it.
+        filename = Path.Combine(UnityEngine.Application.temporaryCachePath, "replays/replay" + matchID);
+        Directory.CreateDirectory(Path.GetDirectoryName(filename));
+        using (FileStream file = File.Create(filename))
+        {
+            CopyStream(header, file);
+            CopyStream(mainStream, file);
+        }
+
         Dispose();
     }
 

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Matchmaking;
+using MatchmakingClient;
+using QuickgameData;
+using Xunit;
+
+/// <summary>
+/// The game's matchmaking client against the matchmaking stand-in, started on a free loopback port
+/// for each test; QuickGameClient.serverAddress points there as NetworkManager sets it from its
+/// settings. Other players are further clients. Events are taken as the game takes them: by calling
+/// Service on this thread.
+/// </summary>
+public class MatchmakingTests : IDisposable
+{
+    private const string PhotonMaster = "localhost:5055";
+    private readonly MatchmakingServer server;
+
+    public MatchmakingTests()
+    {
+        server = new MatchmakingServer(new MatchmakingSettings { Port = 0, PhotonAddress = PhotonMaster, PlayersToStart = 2, TeamSize = 3 });
+        server.Start();
+        QuickGameClient.serverAddress = server.Address;
+        QuickGameClient.serverBranch = "default8";
+    }
+
+    public void Dispose()
+    {
+        server.Dispose();
+    }
+
+    private sealed class Player
+    {
+        public readonly QuickGameClient Client;
+        public readonly PlayerData Data;
+        public readonly List<QuickgameStatus> Returns = new List<QuickgameStatus>();
+        public readonly List<QuickgameStatus> Statuses = new List<QuickgameStatus>();
+        public string Token;
+        public string TokenServer;
+        public RoomData Room;
+
+        public Player(QuickGameClient client, int userId)
+        {
+            Client = client;
+            Data = new PlayerData { Id = 1, Name = "player" + userId, UserID = userId };
+            client.OnRequestReturn += (operation, code, gameId, address) => { Returns.Add(code); Token = gameId; TokenServer = address; };
+            client.OnStatusUpdate += (code, value) => Statuses.Add(code);
+            client.OnRoomFound += (code, room) => { if (code == QuickgameStatus.Successful) Room = room; };
+        }
+    }
+
+    private static void Pump(Func<bool> done, params Player[] players)
+    {
+        Pump(10, done, players);
+    }
+
+    private static void Pump(double seconds, Func<bool> done, params Player[] players)
+    {
+        DateTime deadline = DateTime.UtcNow.AddSeconds(seconds);
+        while (!done() && DateTime.UtcNow < deadline)
+        {
+            foreach (Player player in players)
+            {
+                player.Client.Service();
+            }
+            Thread.Sleep(5);
+        }
+    }
+
+    [Fact]
+    public void RoomRequestAsThePlayMenuMakesItIsAnsweredWithARoomOnThePhotonMaster()
+    {
+        var me = new Player(QuickGameClient.Instance, 7);
+        var other = new Player(new QuickGameClient(), 8);
+
+        me.Client.RequestRoom(me.Data, "3x3_arena", RoomTag.PVP);
+        Pump(() => me.Statuses.Contains(QuickgameStatus.PoolSearch), me);
+        Assert.Null(me.Room);
+        other.Client.RequestRoom(other.Data, "3x3_arena", RoomTag.PVP, null);
+        Pump(() => me.Room != null && other.Room != null, me, other);
+
+        Assert.Equal(QuickgameStatus.Ok, me.Returns.Single());
+        Assert.NotNull(me.Room);
+        Assert.Equal(other.Room.Name, me.Room.Name);
+        Assert.Equal(PhotonMaster, me.Room.Server);
+        Assert.Equal("3x3_arena", me.Room.Map);
+        Assert.Equal((byte)RoomTag.PVP, me.Room.Tag);
+        Assert.Equal(new[] { 7, -1, -1 }, me.Room.FirstTeam);
+        Assert.Equal(new[] { 8, -1, -1 }, me.Room.SecondTeam);
+    }
+
+    [Fact]
+    public void CancelledRequestLeavesTheQueue()
+    {
+        var leaver = new Player(new QuickGameClient(), 1);
+        var second = new Player(new QuickGameClient(), 2);
+        var third = new Player(new QuickGameClient(), 3);
+
+        leaver.Client.RequestRoom(leaver.Data, "map", RoomTag.PVP);
+        Pump(() => leaver.Statuses.Contains(QuickgameStatus.PoolSearch), leaver);
+        leaver.Client.RequestCancel();
+        Pump(() => leaver.Returns.Count == 2, leaver);
+        second.Client.RequestRoom(second.Data, "map", RoomTag.PVP);
+        Pump(0.5, () => second.Room != null, leaver, second);
+        Assert.Null(second.Room);
+
+        third.Client.RequestRoom(third.Data, "map", RoomTag.PVP);
+        Pump(() => second.Room != null && third.Room != null, leaver, second, third);
+        Assert.Null(leaver.Room);
+        Assert.Equal(new[] { 2, -1, -1 }, second.Room.FirstTeam);
+        Assert.Equal(new[] { 3, -1, -1 }, second.Room.SecondTeam);
+    }
+
+    [Fact]
+    public void PartyGetsATokenItsFriendJoinsAndOneTeam()
+    {
+        var inviter = new Player(new QuickGameClient(), 4);
+        var friend = new Player(new QuickGameClient(), 5);
+
+        inviter.Client.RequestRoom(inviter.Data, new List<PlayerData> { inviter.Data, new PlayerData { Name = friend.Data.Name } }, "map", RoomTag.COOP_EASY, null);
+        Pump(() => inviter.Token != null, inviter);
+        Assert.Equal(QuickgameStatus.Success, inviter.Returns.Single());
+        Assert.Null(inviter.Room);
+
+        friend.Client.JoinParty(friend.Data, inviter.Token, inviter.TokenServer, null);
+        Pump(() => inviter.Room != null && friend.Room != null, inviter, friend);
+        Assert.Equal(new[] { 4, 5, -1 }, inviter.Room.FirstTeam);
+        Assert.Equal(inviter.Room.Name, friend.Room.Name);
+    }
+
+    [Fact]
+    public void UnreachableOrLostServerEndsTheRequestWithAnError()
+    {
+        var player = new Player(new QuickGameClient(), 6);
+        TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        string nobody = "127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port;
+        closed.Stop();
+        QuickGameClient.serverAddress = nobody;
+        player.Client.RequestRoom(player.Data, "map", RoomTag.PVP);
+        Pump(() => player.Returns.Count > 0, player);
+        Assert.Equal(QuickgameStatus.Error, player.Returns.Single());
+
+        QuickGameClient.serverAddress = server.Address;
+        player.Client.RequestRoom(player.Data, "map", RoomTag.PVP);
+        Pump(() => player.Statuses.Contains(QuickgameStatus.PoolSearch), player);
+        server.Dispose();
+        Pump(() => player.Statuses.Contains(QuickgameStatus.Error), player);
+        Assert.Contains(QuickgameStatus.Error, player.Statuses);
+    }
+}

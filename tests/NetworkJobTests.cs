@@ -1,0 +1,140 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Assets._Client;
+using Assets._Network;
+using Assets._Network.Codes;
+using Assets._Network.Photon;
+using Assets.game;
+using Assets.maps;
+using ExitGames.Client.Photon;
+using Matchmaking;
+using MatchmakingClient;
+using QuickgameData;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The network jobs that run through NetworkManager: a room the matchmaking stand-in found is joined
+/// on the Photon master of this machine, and a recorded replay is read back. The scene holds what the
+/// start scene gives these managers.
+/// </summary>
+public class NetworkJobTests : IDisposable
+{
+    private readonly NetworkManager network;
+    private readonly BuildInfo build;
+
+    public NetworkJobTests()
+    {
+        PlayerLoop.Reset();
+        build = new GameObject("BuildInfo").AddComponent<BuildInfo>();
+        build.version = "1.0";
+        build.branch = "default8";
+        new GameObject("GameStateManager").AddComponent<GameStateManager>();
+        new GameObject("GameManager").AddComponent<GameManager>();
+        var maps = new GameObject("MapManager").AddComponent<MapManager>();
+        maps.maps = new[] { new Map { mapName = "3x3_arena", mapType = MapType.Map3x3 } };
+        network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
+    }
+
+    public void Dispose()
+    {
+        PlayerLoop.Reset();
+        NetworkManager.InjectedMatchmakingAdress = string.Empty;
+    }
+
+    private static void RunUntil(Func<bool> done)
+    {
+        DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+        while (!done() && DateTime.UtcNow < deadline)
+        {
+            PlayerLoop.RunFrame();
+            Thread.Sleep(5);
+        }
+    }
+
+    [Fact]
+    public void RoomFoundForThePlayMenuIsJoinedByNetworkManager()
+    {
+        using (var server = new MatchmakingServer(new MatchmakingSettings { Port = 0, PhotonAddress = "localhost:5055" }))
+        {
+            server.Start();
+            NetworkManager.InjectedMatchmakingAdress = server.Address;
+            PlayerLoop.RunFrame();
+            Assert.Equal(server.Address, QuickGameClient.serverAddress);
+
+            RoomData found = null;
+            QuickGameClient.Instance.OnRoomFound += (code, room) => found = room;
+            QuickGameClient.Instance.RequestRoom(new PlayerData { Name = "player", UserID = 7 }, "3x3_arena", RoomTag.COOP_EASY, null);
+            RunUntil(() => found != null);
+            Assert.NotNull(found);
+
+            // The game server's headless master opens the room the matchmaking server named.
+            var host = new PhotonGame { MasterServerAddress = found.Server, AutoJoinLobby = false };
+            host.Connect();
+            for (int i = 0; i < 200 && host.State != Assets._Network.Photon.LoadbalancingApi.ClientState.Authenticated; i++)
+            {
+                host.loadBalancingPeer.Service();
+                Thread.Sleep(5);
+            }
+            host.OpCreateRoom(found.Name, true, true, 11);
+            host.loadBalancingPeer.Service();
+
+            RoomLobbyLogic.RoomData = found;
+            network.JoinHeadlessRoom(found, false);
+            RunUntil(() => network.lobby.IsInRoom);
+            Assert.Equal(found.Name, network.CurrentRoom.idName);
+        }
+    }
+
+    [Fact]
+    public void ReplayWrittenByTheSerializerReadsBackWithItsHeaderAndPackets()
+    {
+        PlayerLoop.RunFrame();
+        build.stage = Stage.PRODUCTION;
+        IPlayer[] players = { new PlayerInfo("player", build.FullVersion) { Team = Team.West } };
+        var serializer = new ReplaySerializer(MapType.Map3x3, "3x3_arena", players);
+        GameManager.instance.StartGame();
+        for (int id = 1; id <= 2; id++)
+        {
+            var packet = new PropertiesPacket();
+            packet.AddData(new ExitGames.Client.Photon.Hashtable { { EntityProperty.ID, id }, { EntityProperty.LostLife, 5f * id } });
+            serializer.Serialize(packet);
+        }
+        serializer.UploadFile();
+
+        string file = Path.Combine(Application.temporaryCachePath, "replays/replay" + network.CurrentRoom.matchID);
+        var listener = new HttpListener();
+        var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        listener.Start();
+        listener.BeginGetContext(result =>
+        {
+            HttpListenerContext context = listener.EndGetContext(result);
+            byte[] bytes = File.ReadAllBytes(file);
+            context.Response.ContentLength64 = bytes.Length;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }, null);
+
+        ReplayDeSerializer replay = ReplayDeSerializer.GetReplayDeSerializer("127.0.0.1:" + port, network.CurrentRoom.matchID.ToString());
+        listener.Close();
+        Assert.Equal(build.FullVersion, replay.FullVersion);
+        Assert.Equal(MapType.Map3x3, replay.MapType);
+        Assert.Equal("3x3_arena", replay.MapAsset);
+        Assert.Equal(Team.None, replay.WinnerTeam);
+        Assert.Equal("player", replay.Players.Single().Name);
+        for (int id = 1; id <= 2; id++)
+        {
+            Hashtable entity = replay.GetNewPropertiesPacket().Single();
+            Assert.Equal(id, entity[(byte)EntityProperty.ID]);
+            Assert.Equal(5f * id, entity[(byte)EntityProperty.LostLife]);
+        }
+        Assert.Null(replay.GetNewPropertiesPacket());
+    }
+}

@@ -1,5 +1,6 @@
 using Assets._Network.Codes;
 using System;
+using Assets._Network.Codes;
 using ExitGames.Client.Photon;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 // Stand-in for the small support types of the Daikon Forge GUI library (focus event arguments, the
-// event category attribute, the list type, touch data, render data, vector and rectangle helpers);
-// the library is not served by any registry.
+// event category attribute, the list type, touch data, render data, rectangle test); the
+// library is not served by any registry.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,18 +53,14 @@ public class dfList<T> : List<T>
 /// <summary>One tracked touch.</summary>
 public class dfTouchInfo
 {
-	public dfTouchInfo(int fingerId, TouchPhase phase, int tapCount, Vector2 position, Vector2 deltaPosition, float deltaTime)
+	public dfTouchInfo(int tapCount, Vector2 position, Vector2 deltaPosition, float deltaTime)
 	{
-		this.fingerId = fingerId;
-		this.phase = phase;
 		this.tapCount = tapCount;
 		this.position = position;
 		this.deltaPosition = deltaPosition;
 		this.deltaTime = deltaTime;
 	}
 
-	public int fingerId { get; private set; }
-	public TouchPhase phase { get; private set; }
 	public int tapCount { get; private set; }
 	public Vector2 position { get; private set; }
 	public Vector2 deltaPosition { get; private set; }
@@ -74,15 +70,6 @@ public class dfTouchInfo
 /// <summary>The geometry a control renders; nothing is rendered here.</summary>
 public class dfRenderData
 {
-}
-
-public static class dfVectorExtensions
-{
-	/// <summary>The vector with each component rounded to the nearest whole number.</summary>
-	public static Vector3 RoundToInt(this Vector3 vector)
-	{
-		return new Vector3(Mathf.RoundToInt(vector.x), Mathf.RoundToInt(vector.y), Mathf.RoundToInt(vector.z));
-	}
 }
 
 public static class dfRectExtensions

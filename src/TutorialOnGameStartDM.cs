@@ -1,10 +1,7 @@
-using _GUI._WoodUI.Popup;
 using Assets;
 using Assets._Controllable.BasicEntity;
 using Assets._Tutorial;
 using UnityEngine;
-using _GUI._WoodUI.HUD;
-using _GUI._WoodUI.HUD.Item;
 using Assets._Manager;
 using Assets.maps;
 using Assets.terrain;

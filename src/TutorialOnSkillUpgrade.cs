@@ -1,13 +1,10 @@
 using System;
-using _GUI._WoodUI.Popup;
 using Assets;
 using Assets._Combat.Skills;
 using Assets._Controllable._EntityPreferences;
 using Assets._Controllable.BasicEntity;
 using Assets._Tutorial;
 using UnityEngine;
-using _GUI._WoodUI.HUD;
-using _GUI._WoodUI.HUD.Item;
 using Assets._Manager;
 using Assets._Manager.Effect;
 using Assets.maps;

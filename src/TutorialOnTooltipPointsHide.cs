@@ -3,7 +3,6 @@ using Assets._Tutorial;
 using _GUI._Daikon.Popup;
 using Assets.game;
 using UnityEngine;
-using _GUI._WoodUI.HUD;
 using _GUI._Daikon.HUD;
 using Assets.terrain;
 using _GUI._DFGUI.Core.Attributes;

@@ -1,12 +1,9 @@
 using System;
-using _GUI._WoodUI.Popup;
 using Assets;
 using Assets._Controllable.Conquest;
 using Assets._Manager.Effect;
 using Assets._Tutorial;
 using UnityEngine;
-using _GUI._WoodUI.HUD;
-using _GUI._WoodUI.HUD.Item;
 using Assets._Manager;
 using Assets.maps;
 using Assets.terrain;

@@ -6,7 +6,6 @@ using Assets;
 using Assets.maps;
 using Match = System.Text.RegularExpressions.Match;
 using Regex = System.Text.RegularExpressions.Regex;
-using Settings = SettingsController.S;
 using Rect = UnityEngine.Rect;
 
 [Serializable]

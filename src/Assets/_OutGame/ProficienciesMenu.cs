@@ -9,6 +9,7 @@ using UnityEngine;
 
 namespace Assets._OutGame
 {
+	using _GUI = global::_GUI;
 	/// <summary>
 	/// Character page where the hero's level sets the pool of proficiency points, spent one at a
 	/// time on the item or skill track by click or by dragging its zipper.

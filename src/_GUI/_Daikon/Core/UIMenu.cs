@@ -51,6 +51,11 @@ namespace _GUI._Daikon.Core
 
         public static event Action<UIMenu> onMenuShow;
 
+        public T As<T>() where T : UIMenu
+        {
+            return (T)this;
+        }
+
         public delegate void OnChildMenuChange(UIMenu currentChild, UIMenu nextChild);
 
         public event OnChildMenuChange onChildMenuChange;

@@ -12,6 +12,7 @@ using Assets.game;
 
 namespace _GUI._Daikon.Item
 {
+    using Item = Assets._Inventory.New.Item;
 	
     /// <summary>
     /// One consumable button. It shows the item's icon and count, a cooldown ring and seconds

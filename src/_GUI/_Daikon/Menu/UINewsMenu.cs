@@ -19,6 +19,7 @@ using Assets._OutGame.Popup;
 
 namespace _GUI._Daikon.Menu
 {
+    using Item = Galmetec.ServerEngine.Client.Model.Item;
 	public class UINewsMenu : UIMenu
 	{
         public static UINewsMenu instance;

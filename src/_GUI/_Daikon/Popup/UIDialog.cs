@@ -83,7 +83,7 @@ namespace _GUI._Daikon.Popup
 			currentButtonRightDelegate = null;
 		}
 
-		public void Show(string text, DialogType type, bool displayFullScreenBackground = false)
+		public void Show(string text, DialogType type = DialogType.OK, bool displayFullScreenBackground = false)
 		{
 			Show(text, type, null, null, displayFullScreenBackground);
 		}

@@ -73,7 +73,7 @@ namespace Assets._GUI._Daikon.Popup
 						!Assets._Others.Tools.GalmetecPrefs.HasKey(PrefsKeys.ArmorSalvagePopup))
 						UITutorialPopup.instance.ShowPopupProportional(
 							LanguageManager.GetLocalizedString(LocalizationKey.POPUP_SALVAGE), DialogSize.Medium,
-							OnCloseSalvagePopup);
+							OnCloseSalvagePopup, DialogType.OneOkButton);
 					else
 					{
 						ServiceManager.instance.SalvageItem(OnSalvageItem, item.Id);

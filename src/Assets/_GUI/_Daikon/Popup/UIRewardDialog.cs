@@ -10,7 +10,6 @@ using Galmetec.ServerEngine.Client.Threading;
 using _GUI._Daikon.Core;
 using _GUI._Daikon.Popup;
 using UnityEngine;
-using GUIAudioEventCode = Assets.GUIAudioEventCode;
 using MysteriousChest = Galmetec.ServerEngine.Client.Model.MysteriousChest;
 using Reward = Galmetec.ServerEngine.Client.Model.Reward;
 
@@ -912,8 +911,8 @@ namespace Assets._GUI._Daikon.Popup
                         UIDialog.instance.Show(
                             LanguageManager.GetLocalizedString(LocalizationKey.POPUP_CANT_SALVAGE),
                             UIDialog.DialogType.CANCEL_OK,
-                            new UIDialog.OnButtonClick(() => { }),
-                            new UIDialog.OnButtonClick(() => { AcceptedSalvagePlunder(); }));
+                            new[] { new UIDialog.OnButtonClick(() => { }),
+                            new UIDialog.OnButtonClick(() => { AcceptedSalvagePlunder(); }) });
                     }
                 }
             }
@@ -1018,8 +1017,8 @@ namespace Assets._GUI._Daikon.Popup
                         UIDialog.instance.Show(
                             LanguageManager.GetLocalizedString(LocalizationKey.POPUP_CANT_SALVAGE),
                             UIDialog.DialogType.CANCEL_OK,
-                            new UIDialog.OnButtonClick(() => { }),
-                            new UIDialog.OnButtonClick(() => { AcceptedMysteriousChestSalvage(); }));
+                            new[] { new UIDialog.OnButtonClick(() => { }),
+                            new UIDialog.OnButtonClick(() => { AcceptedMysteriousChestSalvage(); }) });
                     }
                 }
             }

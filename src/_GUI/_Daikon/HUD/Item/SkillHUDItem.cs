@@ -127,7 +127,7 @@ namespace _GUI._Daikon.HUD.Item {
             }
         }
 
-        public void SetLevel(int lvl, bool effect) {
+        public void SetLevel(int lvl, bool effect = false) {
             // Only rewrites the label when the level changes; effect is not used.
             if (levelValue != lvl) {
                 levelValue = lvl;

@@ -19,6 +19,8 @@ using UnityEngine;
 namespace _GUI._Daikon.Menu.Champion
 {
 	using Assets._OutGame.Boosters.UI;
+	using Item = Galmetec.ServerEngine.Client.Model.Item;
+	using CharacterRotation = Assets._OutGame.CharacterRotation;
 	
 	public class UIShopMenu : UIMenu
 	{
@@ -478,7 +480,7 @@ namespace _GUI._Daikon.Menu.Champion
 
 		object IAPInit(string[] args)
 		{
-			IAP.init("com.fuerogames.twba");
+			Prime31.IAP.init("com.fuerogames.twba");
 			return null;
 		}
 

@@ -8,6 +8,7 @@ using Assets._Manager;
 using _GUI._Daikon.Core;
 
 namespace _GUI._Daikon.Menu.Profile{
+    using Item = Galmetec.ServerEngine.Client.Model.Item;
     
     public class UICharacterMenu : UIMenu {
         public static UICharacterMenu instance;

@@ -3,6 +3,7 @@ using UnityEngine;
 using _GUI._Daikon.Core;
 using _GUI._Daikon.Item;
 using _GUI._Daikon.Popup;
+using Assets._GUI._Daikon.Popup;
 using Assets._Client;
 using Assets._Manager;
 using Galmetec.ServerEngine.Client.Model;

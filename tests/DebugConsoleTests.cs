@@ -1,0 +1,28 @@
+using Assets._Debug;
+using Assets._Manager;
+using UnityEngine;
+using Xunit;
+
+public class DebugConsoleTests
+{
+    // Lines typed into the console, with the commands the debug manager joins at its start: a command
+    // prints its handler's answer, a cheat on the local hero goes through DebugManager.RemoteCommand
+    // (offline and with no hero it says so), and an unknown word is reported.
+    [Fact]
+    public void TypedLinesRunTheirHandlersAndUnknownWordsAreReported()
+    {
+        PlayerLoop.Reset();
+        var debug = new GameObject("Debug");
+        debug.AddComponent<BuildInfo>();
+        debug.AddComponent<DebugConsole>();
+        debug.AddComponent<PlayerManager>();
+        debug.AddComponent<NetworkManager>().isMultiplayer = false;
+        debug.AddComponent<DebugManager>().Start();
+
+        Assert.Equal(Application.dataPath, DebugConsole.Execute("DataPath"));
+        Assert.Equal(Application.dataPath, DebugConsole.LastLogMessage());
+        Assert.Equal("no localhero", DebugConsole.Execute("WinGame"));
+        Assert.Equal("Command nosuchword not found", DebugConsole.Execute("nosuchword"));
+        Assert.Equal("Command nosuchword not found", DebugConsole.LastLogMessage());
+    }
+}

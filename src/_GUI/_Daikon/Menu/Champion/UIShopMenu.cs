@@ -22,6 +22,8 @@ namespace _GUI._Daikon.Menu.Champion
 	using CharacterRotation = Assets._OutGame.CharacterRotation;
 	using Hero = Assets._OutGame.Hero;
 	using Assets._OutGame.Boosters.UI;
+	using Item = Galmetec.ServerEngine.Client.Model.Item;
+	using CharacterRotation = Assets._OutGame.CharacterRotation;
 	
 	public class UIShopMenu : UIMenu
 	{
@@ -481,7 +483,7 @@ namespace _GUI._Daikon.Menu.Champion
 
 		object IAPInit(string[] args)
 		{
-			IAP.init("com.fuerogames.twba");
+			Prime31.IAP.init("com.fuerogames.twba");
 			return null;
 		}
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Assets._Manager;
 using Assets.game;
+using Assets._Client;
 
 /// <summary>
 /// Final state of a match: marks the room ended, plays the result sound and shows the score.

@@ -6,7 +6,6 @@ using Assets._Controllable.BasicEntity;
 using System.Collections.Generic;
 using Assets._Client;
 using Assets._Controller;
-using Assets._Controller._Hero;
 
 public class ArenaMinesCpDeath : MonoBehaviour
 {

@@ -1,19 +1,14 @@
 using UnityEngine;
-using Assets._AssetManager;
 using Assets._Manager;
 
 using Assets._Controllable.BasicEntity;
-using Assets._Manager.QTree;
 
 using System.Collections;
 
-using Assets._Network.Receiver.BasicEntity;
-using Assets._Network.Serializer.BasicEntity;
 
 using Assets._Network.Codes;
 using Assets._Network.Sender.BasicEntity;
 
-using Assets._Network.Serializer.Commands;
 
 /// <summary>
 /// A stationary attacking spawn with at most one skill, a limited lifetime and an owning entity.
@@ -167,7 +162,7 @@ public class AttackingSpawn : Attacker, IAttackerControllable, IEntityControllab
     {
         OnUseSkill();
 
-        State = EntityState.Attacking;
+        State = EntityState.Attack;
 
         if (skill == null)
         {

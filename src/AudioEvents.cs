@@ -82,14 +82,14 @@ public class AudioEvents : MonoBehaviour
     }
 
     /// <summary>
-    /// Default plays the fallback code and Custom looks up the control's own code in eventsGUI.
+    /// Global plays the fallback code and Custom looks up the control's own code in eventsGUI.
     /// CustomFile plays the control's AudioEvent directly. Any other type, or a lookup that finds
     /// nothing, plays no sound.
     /// </summary>
     private void PlayGUIAudioEvent(AudioEvent guiAudioEvent, GUIAudioEventCode guiAudioEventCode, GUIAudioEventType guiAudioEventType, GUIAudioEventCode defaultGUIAudioEventCode)
     {
         AudioEvent e = null;
-        if (guiAudioEventType == GUIAudioEventType.Default)
+        if (guiAudioEventType == GUIAudioEventType.Global)
         {
             e = GetGUIAudioEvent(defaultGUIAudioEventCode);
         }

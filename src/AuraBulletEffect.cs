@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using Assets._Controllable.BasicEntity;
 
-using Assets._MonoManagers;
 
 using Assets._Controllable._EntityPreferences;
 using QTree;

@@ -166,7 +166,7 @@ public class AvatarManager : Singleton<AvatarManager>
                 this.AllAvailableAvatars.AddRange(seasonAvatar.SpecialAvatars);
             }
 
-            // Pass 1 adds Gold hero avatars and pass 2 adds Silver, each for both kills and wins,
+            // Pass 1 adds First hero avatars and pass 2 adds Top25, each for both kills and wins,
             // all at required rank 16.
             for(int i = 1 ; i <= 2 ; i++)
             {
@@ -176,7 +176,7 @@ public class AvatarManager : Singleton<AvatarManager>
                     {
                         AvatarId = avatarRank.GetAvatarHeroKillRankId(i),
                         HeroAvatarRankType = AvatarModel.HeroAvatarType.Kills,
-                        HeroAvatarRank = (AvatarModel.AvatarRank)(i == 1 ? AvatarModel.AvatarRank.Gold : AvatarModel.AvatarRank.Silver),
+                        HeroAvatarRank = (AvatarModel.AvatarRank)(i == 1 ? AvatarModel.AvatarRank.First : AvatarModel.AvatarRank.Top25),
                         HeroId = avatarRank.HeroId,
                         requiredRank = 16,
                         IsCurrentSeason = avatarRank.SeasonNumber == avatarData.CurrentSeason,
@@ -189,7 +189,7 @@ public class AvatarManager : Singleton<AvatarManager>
                     {
                         AvatarId = avatarRank.GetAvatarHeroWinRankId(i),
                         HeroAvatarRankType = AvatarModel.HeroAvatarType.Wins,
-                        HeroAvatarRank = (AvatarModel.AvatarRank)(i == 1 ? AvatarModel.AvatarRank.Gold : AvatarModel.AvatarRank.Silver),
+                        HeroAvatarRank = (AvatarModel.AvatarRank)(i == 1 ? AvatarModel.AvatarRank.First : AvatarModel.AvatarRank.Top25),
                         HeroId = avatarRank.HeroId,
                         requiredRank = 16,
                         IsCurrentSeason = avatarRank.SeasonNumber == avatarData.CurrentSeason,

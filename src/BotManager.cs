@@ -13,7 +13,7 @@ using Assets._Skins;
 using Assets._OutGame;
 using Assets.game;
 using UnityEngine;
-using Assets._Others.Names;
+using static Assets._Others.Names;
 using System.Runtime.CompilerServices;
 using Assets._AI;
 

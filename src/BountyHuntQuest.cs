@@ -271,7 +271,7 @@ public class BountyHuntQuest : Quest
     public void OnAllSpawnsDead(IAttackerControllable killer, SpawnerContainer spawnerContainer)
     {
         this.bountyJungleCamps[this.LastTarget].spawnerContainer.onAllSpawnsDead -= this.OnAllSpawnsDead;
-        var enumerable = EntityManager.instance.GetEntitiesOfType(killer.EntityTeam, Assets._Controllable.BasicEntity.EType.HERO);
+        var enumerable = EntityManager.instance.GetEntitiesOfType(killer.EntityTeam, Assets._Controllable.BasicEntity.EType.Hero);
         // Any team other than East counts as West here.
         int teamStage = (killer.EntityTeam != Team.East) ? this.WestTeamStage : this.EastTeamStage;
         foreach (Entity entity in enumerable)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Valdavio;
 using Assets._Controllable.BasicEntity;
 using UnityEngine;
 

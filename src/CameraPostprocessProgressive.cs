@@ -34,7 +34,7 @@ public class CameraPostprocessProgressive : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		// Example: awake at 10 s with lifeTime 5 is destroyed on the first frame after 15 s.
-		float deadTime = awakeTime + lifeTime;
+		float deadTime = awakeTime + this.lifeTime;
 		if (deadTime < Time.time) {
 			Destroy (this);
 			return;

@@ -7,7 +7,6 @@ using Assets._AI.Controller.BasicEntity.Chest;
 using Assets._Controllable.BasicEntity;
 using Assets._Network.Sender.BasicEntity;
 
-using Assets._Controllable.BasicEntity.Chest;
 
 public class ChestMasterController : EntityMasterController{
 

@@ -30,7 +30,7 @@ public class ChestVendorMasterController : EntityMasterController{
     public void OnGameStart(){
         // Unsubscribes first so a repeated start event does not hand items out twice.
         Singleton<GameManager>.instance.onGameStartEvent -= OnGameStart;
-        foreach (var entity in Singleton<EntityManager>.instance.GetEntitiesOfType(EType.Mover))
+        foreach (var entity in Singleton<EntityManager>.instance.GetEntitiesOfType(EType.Hero))
             TryAddItemToHero(entity);
     }
 

@@ -4,7 +4,6 @@ using Assets._Network.Sender.BasicEntity;
 using ExitGames.Client.Photon;
 using UnityEngine;
 
-using Assets._Controllable.BasicEntity.Chest;
 
 public class ChestVendorSender : EntitySender
 {

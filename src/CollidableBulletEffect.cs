@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets._Controllable.BasicEntity;
 using QTree;
 using UnityEngine;
-using VfxSetup;
 using Object = UnityEngine.Object;
 
 /// <summary>

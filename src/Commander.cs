@@ -1,5 +1,4 @@
 using Assets._Controllable.BasicEntity;
-using Assets._Ennemies;
 using Assets._Manager;
 using Assets._Others.Interfaces;
 using Assets._Network.Codes;

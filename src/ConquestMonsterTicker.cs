@@ -1,6 +1,5 @@
 using Assets._Client;
 using Assets.game;
-using Assets.game.monster;
 using UnityEngine;
 using Assets._Controllable.BasicEntity;
 

@@ -1,7 +1,6 @@
 using ExitGames.Client.Photon;
 using Assets._Client;
 using Assets._Controllable.BasicEntity;
-using Assets._AI.Controller.Tower;
 
 /// <summary>
 /// Client-side capture point that copies capture state out of replicated updates.

@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using Assets._Master;
-using Assets._Slave;
 using Assets._Client;
 using System.Linq;
 using Assets._Controllable;

@@ -254,7 +254,7 @@ public class ConquestVisual : AttackerVisual
             yield return new WaitForSeconds(0.1f);
         }
         // Every type other than Point is named as a lever.
-        string conquestName = conquest.conquestType == ConquestPointType.Point ? "Conquest Point" : "Lever";
+        string conquestName = conquest.conquestType == ConquestPointType.ConquestPoint ? "Conquest Point" : "Lever";
         PersistentSingleton<GUIManager>.instance.GameLayout.HUDGameMessage.AddMessage(conquestName + " is UNLOCKED!", GameMessageType.CONQUEST_UNLOCKED);
         AudioManager.instance.PlayAnnouncer(AnnouncerAudioEventCode.CONQUEST_UNLOCKED);
     }
@@ -298,7 +298,7 @@ public class ConquestVisual : AttackerVisual
             {
                 // The destruction style is chosen relative to the local hero: own team, never
                 // captured, or enemy.
-                life.StartDestruction(hero.EntityTeam == conquest.LastCaptureTeam ? ArenaMinesCpDeath.CaptureType.SAME : conquest.LastCaptureTeam == Team.None ? ArenaMinesCpDeath.CaptureType.NONE : ArenaMinesCpDeath.CaptureType.ENEMY);
+                life.StartDestruction(hero.EntityTeam == conquest.LastCaptureTeam ? ArenaMinesCpDeath.CaptureType.Ally : conquest.LastCaptureTeam == Team.None ? ArenaMinesCpDeath.CaptureType.None : ArenaMinesCpDeath.CaptureType.Enemy);
             }
             if (MinimapScreener.instance && MinimapScreener.instance.pawnDrawer)
             {

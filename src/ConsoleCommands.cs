@@ -14,8 +14,6 @@ using ExitGames.Client.Photon;
 
 using Assets._Controllable.BasicEntity;
 using Assets._Game.FreeFlyCamera;
-using Assets._Game.FreeFlyCamera.DataClasses;
-using Assets._Controllable.BasicEntity.Hero.CharacterController;
 using Assets._Debug;
 using _GUI._Daikon.Screen;
 using Assets._GUI._Daikon.Menu.Shop.Page;
@@ -629,7 +627,7 @@ public class ConsoleCommands : MonoBehaviour
             GameObject go = new GameObject("StreamMusic");
             var emiter = go.AddComponent<AudioEmitter>();
             emiter.m_PlayMode = AudioEmitter.PlayMode.Interrupt;
-            var queen = GUIManager.instance.MenuLayout.AudioEvents.GetMusicAudioEvent(Random.value<0.5f?MusicAudioEventCode.MAIN_EN:MusicAudioEventCode.MAIN_RU);
+            var queen = GUIManager.instance.MenuLayout.AudioEvents.GetMusicAudioEvent(Random.value<0.5f?MusicAudioEventCode.MENU_THEME:MusicAudioEventCode.LOBBY_THEME);
             queen.m_Loop = true;
             queen.m_AudioCategory = AudioManager.instance.categoryMusic;
             emiter.startPlayPoint = 0.5f * i;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Assets._Manager;
 using Assets._Client;
-using Assets._CommandLineVariables;
 using Assets._Controllable;
 using Assets._Controllable._EntityPreferences;
 

@@ -199,7 +199,7 @@ public class EffectManager : Singleton<EffectManager>
 
     public static void LevelUp(Transform target)
     {
-        SimpleEffect levelUpEffect = CreateFxEffect(Instance.levelUpPrefab, target, target.position, Quaternion.identity, -1);
+        SimpleEffect levelUpEffect = CreateFxEffect(instance.levelUpPrefab, target, target.position, Quaternion.identity, -1);
         levelUpEffect.Initialize(target);
     }
 
@@ -369,6 +369,11 @@ public class EffectManager : Singleton<EffectManager>
         return effect.GetComponent<T>();
     }
 
+    public static T CreateFxEffect<T>(T prefab, Transform parent, Vector3 position) where T : Component
+    {
+        return CreateFxEffect(prefab, parent, position, Quaternion.identity);
+    }
+
     public static T CreateFxEffect<T>(T prefab) where T : MonoBehaviour
     {
         if (prefab == null)
@@ -487,8 +492,8 @@ public class EffectManager : Singleton<EffectManager>
 			// The object is hidden and parented under the manager right away, so it disappears
 			// now, even though it only joins the pool after the delay.
 			effect.GameObject.SetActive( false );
-			effect.transform.parent = Instance.trans;
-			Instance.StartCoroutine(ReleaseAfterTimeCorutine(effect, time));
+			effect.transform.parent = instance.trans;
+			instance.StartCoroutine(ReleaseAfterTimeCorutine(effect, time));
 		}
 	}
 
@@ -503,7 +508,7 @@ public class EffectManager : Singleton<EffectManager>
     static void PoolEffect(IPoolableEffect effect, Queue<IPoolableEffect> list)
     {
         effect.gameObject.SetActive( false );
-        effect.transform.parent = Instance.trans;
+        effect.transform.parent = instance.trans;
         list.Enqueue( effect );
     }
 
@@ -522,7 +527,7 @@ public class EffectManager : Singleton<EffectManager>
     public static Transform GetFromPull( string name, bool activate = true,  int ownerid = -1 )
     {
         Queue<IPoolableEffect> list;
-        if ( Instance != null && Instance.reusablePool.TryGetValue( name, out list ) )
+        if ( instance != null && instance.reusablePool.TryGetValue( name, out list ) )
         {
             IPoolableEffect effect = null;
             // Each effect is dequeued once at most: a match stops the loop, and a non-match is put
@@ -627,14 +632,14 @@ public class EffectManager : Singleton<EffectManager>
     {
         // The death effect is skipped when the hero is respawning manually or when the device
         // cannot run image effects.
-        if (SystemInfo.supportsImageEffects && SystemInfo.supportsRenderTextures && Instance.afterDeathEffect != null && !entity.IsManualRespawning)
-            Instance.SetupOnDeathPostprocess(entity);
+        if (SystemInfo.supportsImageEffects && SystemInfo.supportsRenderTextures && instance.afterDeathEffect != null && !entity.IsManualRespawning)
+            instance.SetupOnDeathPostprocess(entity);
     }
 
     static void OnLocalPlayerSpawn(IEntityControllable entity)
     {
         if (QualityManager.instance.GameQuality >= EGameQuality.Middle && SystemInfo.supportsImageEffects && SystemInfo.supportsRenderTextures)
-            Instance.SetupInGamePostprocess();
+            instance.SetupInGamePostprocess();
     }
 
     public void ClearPostprocess()

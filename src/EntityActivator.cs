@@ -1,4 +1,3 @@
-using Controller;
 using UnityEngine;
 
 public class EntityActivator : Assets._Controllable.BasicEntity.Attacker, Assets._Controllable.BasicEntity.IAttackerControllable, Assets._Controllable.BasicEntity.IEntityControllable, IEntityActivatorControllable

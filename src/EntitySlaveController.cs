@@ -12,7 +12,6 @@ using Assets._Debug;
 
 using System.Collections;
 using Assets._Controllable._EntityPreferences;
-using Assets._Runtime;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 

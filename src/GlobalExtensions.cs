@@ -13,6 +13,19 @@ public static class GlobalExtensions
         return collection == null || collection.Count == 0;
     }
 
+    public static bool Contains(this string text, string value, bool ignoreCase)
+    {
+        return text.IndexOf(value, ignoreCase ? System.StringComparison.OrdinalIgnoreCase : System.StringComparison.Ordinal) >= 0;
+    }
+
+    /// <summary>
+    /// A copy without the empty or destroyed entries.
+    /// </summary>
+    public static T[] RemoveNulls<T>(this T[] array) where T : Object
+    {
+        return System.Array.FindAll(array, item => item != null);
+    }
+
     /// <summary>
     /// A copy to hand on, so the caller's later changes to the original do not reach it.
     /// </summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using Assets._Manager;
 using Assets._Client;
-using Assets._CommandLineVariables;
 using Assets._Network;
 
 public class GotoTutQuest : Quest

@@ -3,7 +3,6 @@ using System.Linq;
 using Assets._Manager;
 using Assets._Client;
 using Assets._Controllable;
-using Assets._CommandLineVariables;
 
 public class GotoWithAlliesTutQuest : GotoTutQuest
 {

@@ -1,4 +1,3 @@
-using Assets._Data;
 using Assets._Inventory.New;
 using Assets._OutGame;
 using UnityEngine;

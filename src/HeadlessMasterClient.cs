@@ -1,21 +1,14 @@
 using UnityEngine;
 using System.Collections;
-using Assets._Network.SimpleLobby;
-using Assets._GUI._modals;
 using Assets;
 using Assets.maps;
 using System.Collections.Generic;
 using Assets._Client;
 using QuickgameData;
-using Assets.Analytics;
-using Assets._GUI._modals._Daikon.Modal;
-using Assets.Experimental;
 using Assets._GUI;
 using Assets._Network.Photon;
-using Assets.lib;
 using System.Text;
 using Assets._Debug;
-using Assets.managers._console.commands;
 using Assets.game;
 
 /// <summary>

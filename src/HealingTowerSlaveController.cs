@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets._AI.Controller;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable.HealingTower;
+using Assets._Client;
 using ExitGames.Client.Photon;
 using UnityEngine;
 
@@ -73,7 +74,7 @@ class HealingTowerSlaveController : AttackerSlaveController
 				// target with 1000 max life and 5 regen takes 305.
 				if (e.EntityTeam != h.EntityTeam && h.EntityTeam != Team.Jungle)
 				{
-					e.Controller.HandleHit(e.MaxLife*0.3f + e.LifeRegen, HealingTower);
+					e.Controller.HandleHit(e.MaxLife*0.3f + e.LifeRegen, HealingTower, null);
 					if (h.enemyBoosts == null)
 						Debug.LogError("Null enemu boosts for healing tower");
 					else

@@ -17,7 +17,6 @@ using Assets._Network.Sender.NewInventory;
 using Assets._OutGame;
 using Assets._Shop;
 using Assets._Skins;
-using InventoryCore.Common;
 using Assets._Controller;
 using Assets._Controller.Dispatcher;
 using Assets._Client;
@@ -192,7 +191,7 @@ public partial class Hero : Mover,
 
         // Melee heroes use their configured range as the attack range floor; ranged heroes always
         // get 1.5.
-        attackRange.downLimit = initVals.fightStyle == HeroFightStyle.Melee ? initVals.attackRange : 1.5f;
+        attackRange.downLimit = initVals.fightStyle == HeroFightStyle.Meele ? initVals.attackRange : 1.5f;
 
         // Rage heroes start with the whole pool lost, which means they start empty.
         if (SkillEnergyType == EnergyType.Rage)
@@ -410,12 +409,12 @@ public partial class Hero : Mover,
                 _statsGetter[(int) StatisticType.Expertise] = () => expertise;
                 _statsGetter[(int) StatisticType.Health] = () => life;
                 _statsGetter[(int) StatisticType.HealthRegen] = () => lifeRegen;
-                _statsGetter[(int) StatisticType.MagicResistance] = () => magicResistance;
+                _statsGetter[(int) StatisticType.MagicResist] = () => magicResistance;
                 _statsGetter[(int) StatisticType.Mana] = () => mana;
                 _statsGetter[(int) StatisticType.ManaRegen] = () => manaRegen;
-                _statsGetter[(int) StatisticType.MoveSpeed] = () => moveSpeed;
+                _statsGetter[(int) StatisticType.MovementSpeed] = () => moveSpeed;
                 _statsGetter[(int) StatisticType.Vampirism] = () => vampirism;
-                _statsGetter[(int) StatisticType.VisionRange] = () => visibilityRange;
+                _statsGetter[(int) StatisticType.VisibilityRange] = () => visibilityRange;
             }
 
             return _statsGetter;
@@ -632,6 +631,18 @@ public partial class Hero : Mover,
 
         LastKillUpdate();
         UpdateThiefMode();
+    }
+
+    /// <summary>
+    /// Thief mode ends when the boost that turned it on runs out; no preference holds that
+    /// boost, so nothing else expires it.
+    /// </summary>
+    private void UpdateThiefMode()
+    {
+        if (thiefMode && thiefBoost != null && thiefBoost.DeactivationTime < Time.time)
+        {
+            ThiefMode = false;
+        }
     }
 
     private void LastKillUpdate()
@@ -1873,7 +1884,7 @@ public partial class Hero : Mover,
     {
         get
         {
-            return initVals.fightStyle == HeroFightStyle.Melee ? WeaponType.Melee : WeaponType.Range;
+            return initVals.fightStyle == HeroFightStyle.Meele ? WeaponType.Meele : WeaponType.Range;
         }
     }
 

@@ -1,4 +1,3 @@
-using Assets._Local;
 using Assets._Manager;
 using Assets._Network.Codes;
 using ExitGames.Client.Photon;

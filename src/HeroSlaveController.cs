@@ -11,13 +11,11 @@ using Assets._Debug;
 using Assets._Controller;
 using Assets._Common;
 
-using Assets._MonoManagers;
 
 using System.Collections;
 
 using Assets._Controllable._EntityPreferences;
 
-using Assets._UI.HUD.Mobile;
 
 using Assets._Controllable;
 

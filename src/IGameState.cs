@@ -1,6 +1,5 @@
 using UnityEngine;
 using Assets._Controllable.BasicEntity;
-using Assets._Controllable.Impl;
 
 public interface IGameState
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Assets._Manager;
-using Assets._CommandLineVariables;
 using Assets._Controllable;
 
 public class InitTutQuest : Quest

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Client.Data;
 
 public class JobGetAllAchievements : Job
 {

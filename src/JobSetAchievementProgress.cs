@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Client.Data;
 
 
 public class JobSetAchievementProgress : Job

@@ -3,7 +3,6 @@ using Assets._Controllable.BasicEntity;
 using QTree;
 using UnityEngine;
 using System.Collections;
-using VfxSetup;
 
 /// <summary>
 /// A tethered beam that hits everything in a square swept along the attacker-to-bullet line. It

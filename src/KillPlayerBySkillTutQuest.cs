@@ -1,7 +1,6 @@
 using UnityEngine;
 using Assets._Manager;
 using Assets._Client;
-using Assets._CommandLineVariables;
 using Assets._Controller;
 using Assets._Controllable;
 
@@ -48,7 +47,7 @@ public class KillPlayerBySkillTutQuest : Quest
 		// The explosion deals 10000 damage to the local hero so the scripted skill always kills.
 		skill.onCurrentBulletExplode += (pos) => { localHero.Controller.HandleHit(10000,enemyHero,skill); };
 
-		Dispatcher.SkillParams skillParams = new Dispatcher.SkillParams();
+		Assets._Controller.Dispatcher.SkillParams skillParams = new Assets._Controller.Dispatcher.SkillParams();
 		skillParams.targetEntity = localHero;
 		skillParams.endPosition = localHero.Position;
 		skillParams.startPosition = enemyHero.Position;

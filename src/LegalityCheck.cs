@@ -6,7 +6,6 @@ using System.Text;
 using System.Security.Cryptography;
 using System.Globalization;
 using System.Collections.Generic;
-using Assets._FORM.DataSchema;
 using _GUI._Daikon.Popup;
 
 public class LegalityCheck : MonoBehaviour {

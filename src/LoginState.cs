@@ -4,7 +4,6 @@ using _GUI._Daikon.Core;
 using _GUI._Daikon.Menu;
 using _GUI._Daikon.Popup;
 using UnityEngine;
-using Assets.LogicAssets.Game.Engine.PauseSystem;
 using Object = UnityEngine.Object;
 
 

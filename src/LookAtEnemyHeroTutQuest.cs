@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using Assets._Manager;
 using Assets._Client;
-using Assets._CommandLineVariables;
 using Assets._Controllable;
 
 public class LookAtEnemyHeroTutQuest : Quest

@@ -1,6 +1,5 @@
 using Assets._GUI._Daikon.Menu.DailyReward;
 using Assets._Manager;
-using _GUI._Daikon.Base;
 using _GUI._Daikon.Core;
 using _GUI._Daikon.Menu;
 using _GUI._Daikon.Menu.RoomLobby;

@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Daikon_Forge.Tweening.Scripts;
-using Assets._GUI._Daikon.Laboratory;
-using Assets._GUI._Daikon.Laboratory.MysteryChest.Classes;
 using _GUI._Daikon.Menu;
 using Assets._GUI._Daikon.Menu.Summary;
 using Galmetec.ServerEngine.Client.Model;

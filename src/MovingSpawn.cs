@@ -1,13 +1,11 @@
 using UnityEngine;
 
-using Assets._AssetManager;
 using Assets._Manager;
 
 using Assets._Controllable.BasicEntity;
 using Assets._Network.Sender.BasicEntity;
 
 using Assets._Network.Codes;
-using Assets._Manager.QTree;
 
 /// <summary>
 /// A moving spawn with at most one skill, a limited lifetime and an owning entity.

@@ -1,9 +1,7 @@
 using Assets._Controllable.BasicEntity;
-using Assets._Network.Receiver.BasicEntity;
 
 using Assets._Network.Sender.BasicEntity;
 using Assets._Network.Codes;
-using Assets._Network.Serializer.BasicEntity;
 using ExitGames.Client.Photon;
 
 /// <summary>

@@ -409,7 +409,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
             {
                 var hash = packetReliable.GetAllData(this.ServerTimeInMilliSeconds);
 
-                photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.EntityProperty, hash, true, Channel.Reliable, EventCaching.DoNotCache, ReceiverGroup.Others);
+                photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.EntityPropertiesChanged, hash, true, Channel.Reliable, EventCaching.DoNotCache, ReceiverGroup.Others);
                 packetReliable.Clear();
                 packetReliable.lastSendTime = this.ServerTimeInMilliSeconds;
             }
@@ -417,7 +417,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
             if (packet.SomethingToSend)
             {
                 var hash = packet.GetAllData(this.ServerTimeInMilliSeconds);
-                photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.EntityProperty, hash, false, Channel.Unreliable, EventCaching.DoNotCache, ReceiverGroup.Others);
+                photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.EntityPropertiesChanged, hash, false, Channel.Unreliable, EventCaching.DoNotCache, ReceiverGroup.Others);
                 packet.Clear();
                 packet.lastSendTime = this.ServerTimeInMilliSeconds;
             }
@@ -948,7 +948,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
     {
         if (this.isMultiplayer)
         {
-            this.photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.PlayerAndBotData, data, true, 0, EventCaching.ReplaceCache, ReceiverGroup.Others);
+            this.photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.BotPlayerData, data, true, 0, EventCaching.ReplaceCache, ReceiverGroup.Others);
         }
     }
 
@@ -979,11 +979,11 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
         if (allyOnly)
         {
-            this.RaiseEvent(Assets._Network.Codes.GameEvent.Voice, sendData, false, Channel.Voice, this.PlayerTeam, true);
+            this.RaiseEvent(Assets._Network.Codes.GameEvent.VoiceMessage, sendData, false, Channel.Voice, this.PlayerTeam, true);
         }
         else
         {
-            this.RaiseEvent(Assets._Network.Codes.GameEvent.Voice, sendData, false, Channel.Voice, ReceiverGroup.Others);
+            this.RaiseEvent(Assets._Network.Codes.GameEvent.VoiceMessage, sendData, false, Channel.Voice, ReceiverGroup.Others);
         }
     }
 
@@ -1044,18 +1044,18 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
     public void SendPlayerCommands(Hashtable evData, bool reliable = true, byte channel = Channel.InputCommand)
     {
-        this.RaiseEvent(Assets._Network.Codes.GameEvent.PlayerCommand, evData, reliable, channel, ReceiverGroup.MasterClient);
+        this.RaiseEvent(Assets._Network.Codes.GameEvent.PlayerCommands, evData, reliable, channel, ReceiverGroup.MasterClient);
     }
 
     public void SendDebugCommands(Hashtable evData, bool reliable = true, byte channel = Channel.Debug, ReceiverGroup group = ReceiverGroup.MasterClient)
     {
-        this.RaiseEvent(Assets._Network.Codes.GameEvent.DebugCommand, evData, reliable, channel, group);
+        this.RaiseEvent(Assets._Network.Codes.GameEvent.DebugCommands, evData, reliable, channel, group);
     }
 
     public void SendRoomCommands(Hashtable data, bool toMaster = true)
     {
         ReceiverGroup receivers = toMaster ? ReceiverGroup.MasterClient : ReceiverGroup.Others;
-        this.photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.RoomCommand, data, true, 1, EventCaching.DoNotCache, receivers); //has to be true fro StartGameForAll
+        this.photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.RoomCommands, data, true, 1, EventCaching.DoNotCache, receivers); //has to be true fro StartGameForAll
     }
 
     public void SendBundleData(Hashtable data, bool reliable = true, byte channel = Channel.Bundle, ReceiverGroup group = ReceiverGroup.Others)
@@ -1066,7 +1066,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
             bundle[Assets._Network.Codes.BundleProperty.Time] = this.ServerTimeInMilliSeconds;
             bundle[Assets._Network.Codes.BundleProperty.Data] = data;
 
-            this.RaiseEvent(Assets._Network.Codes.GameEvent.BundleData, bundle, reliable, channel, group);
+            this.RaiseEvent(Assets._Network.Codes.GameEvent.BundleChanged, bundle, reliable, channel, group);
         }
     }
 
@@ -1076,7 +1076,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
         bundle[Assets._Network.Codes.BundleProperty.Time] = this.ServerTimeInMilliSeconds;
         bundle[Assets._Network.Codes.BundleProperty.Data] = data;
 
-        this.photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.BundleData, bundle, true, Channel.Bundle, receivers, EventCaching.DoNotCache);
+        this.photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.BundleChanged, bundle, true, Channel.Bundle, receivers, EventCaching.DoNotCache);
     }
 
     public void AddPropertiesToPacket(int id, Hashtable data, bool reliable = false)
@@ -1096,7 +1096,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
     {
         if (packetOfProperties.SomethingToSend)
         {
-            this.photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.EntityProperty, packetOfProperties.GetAllData(this.ServerTimeInMilliSeconds), packetOfProperties.Reliable, packetOfProperties.Channel, receivers, EventCaching.DoNotCache);
+            this.photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.EntityPropertiesChanged, packetOfProperties.GetAllData(this.ServerTimeInMilliSeconds), packetOfProperties.Reliable, packetOfProperties.Channel, receivers, EventCaching.DoNotCache);
         }
     }
 
@@ -1168,7 +1168,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
     public void SendSpawnWave()
     {
-        this.RaiseEvent(Assets._Network.Codes.GameEvent.SpawnWave, null, true, 0, ReceiverGroup.All);
+        this.RaiseEvent(Assets._Network.Codes.GameEvent.SpawnMinions, null, true, 0, ReceiverGroup.All);
     }
 
     public void SendWinner(Assets._Client.Team winner, int westPoints, int eastpoints)
@@ -1177,7 +1177,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
         data[Assets._Network.Codes.EntityProperty.Team] = winner;
         data[Assets._Network.Codes.EntityProperty.WestPoints] = (int)westPoints;
         data[Assets._Network.Codes.EntityProperty.EastPoints] = (int)eastpoints;
-        this.RaiseEvent(Assets._Network.Codes.GameEvent.Winner, data, true, 0, ReceiverGroup.Others);
+        this.RaiseEvent(Assets._Network.Codes.GameEvent.ShowWinner, data, true, 0, ReceiverGroup.Others);
     }
 
     public void SendFinishGame()
@@ -1408,7 +1408,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
                 {
                     controller.UpdateQueues(dataS, packet.ContainsAllEntities);
                 }
-                else if (dataS.ContainsKey((byte)Assets._Network.Codes.EntityProperty.Spawned) && (bool)dataS[(byte)Assets._Network.Codes.EntityProperty.Spawned])
+                else if (dataS.ContainsKey((byte)Assets._Network.Codes.EntityProperty.NewEntity) && (bool)dataS[(byte)Assets._Network.Codes.EntityProperty.NewEntity])
                 {
                     Singleton<EntityManager>.instance.SpawnEntity(dataS);
                 }

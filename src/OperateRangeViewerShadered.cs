@@ -65,7 +65,7 @@ class OperateRangeViewerShadered : MonoBehaviour
     private bool IsAllyHeroNearby()
     {
         var alliedHeroes = EntityManager.instance.GetEntitiesOfType(tower.EntityTeam,
-            EType.TYPE_COMBAT_UNIT);
+            EType.Hero);
         var heroesInRange = alliedHeroes.Where(h => tower.HasInAttackRange(h));
         return heroesInRange.Any();
     }

@@ -180,7 +180,7 @@ public class OutGameCharacterPreview : MonoBehaviour
 		gameObject2.transform.parent = gameObject.transform;
 		gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
 		gameObject2.transform.localRotation = default(Quaternion);
-		SkinManager.SetSkinToGameObject(gameObject, skinName, updateAnimation: true, alterName, weaponName, del);
+		SkinManager.SetSkinToGameObject(gameObject, skinName, lobby: true, alterName, weaponName, del);
 		CurrentCharacterGameObjects.Add(gameObject);
 		Animator componentInChildren2 = gameObject.GetComponentInChildren<Animator>();
 		if (componentInChildren2 != null)
@@ -214,11 +214,11 @@ public class OutGameCharacterPreview : MonoBehaviour
 			// and DownloadMostPlayedSkins do not forward their del, so there it is always null.
 			if (i == hero.Length - 1)
 			{
-				SkinManager.SetSkinToGameObject(gameObject, hero[i].skinName, updateAnimation: true, alterName[i], weaponName[i], del);
+				SkinManager.SetSkinToGameObject(gameObject, hero[i].skinName, lobby: true, alterName[i], weaponName[i], del);
 			}
 			else
 			{
-				SkinManager.SetSkinToGameObject(gameObject, hero[i].skinName, updateAnimation: true, alterName[i], weaponName[i]);
+				SkinManager.SetSkinToGameObject(gameObject, hero[i].skinName, lobby: true, alterName[i], weaponName[i]);
 			}
 		}
 		if (charactersInLine)

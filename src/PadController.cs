@@ -5,17 +5,11 @@ using System.Collections;
 using Assets;
 using Assets._Controllable;
 using Assets._Controllable.BasicEntity;
-using Assets._Controllable.View.Entities;
 using Assets._GUI;
 using _GUI._Daikon.Layout;
 using _GUI._Daikon.Popup;
 using Assets._Manager;
-using Assets._Manager.Database;
-using Assets._Manager.Database.Entity;
-using Assets._Manager.Database.Entity.Skill;
-using Assets._Manager.Database.Json;
 using Assets.game;
-using Assets.Scripts.Controllable.View.DevMenu;
 using UnityEngine;
 using DebugCommand = DebugConsole.DebugCommand;
 
@@ -1353,7 +1347,7 @@ public class PadController : InputController {
          if (PlayerManager.instance.LocalHero != null) {
             if (PlayerManager.instance.LocalHero.IsAutoTargetEnabled) {
                PlayerManager.instance.LocalHero.IsAutoTargetEnabled = false;
-               var vendors = new List<Entity>(EntityManager.instance.GetEntitiesOfType(PlayerManager.instance.LocalHeroTeam, EType.TEAM_VENDOR));
+               var vendors = new List<Entity>(EntityManager.instance.GetEntitiesOfType(PlayerManager.instance.LocalHeroTeam, EType.Vendor));
                if (vendors.Count > 0 && vendors[0] != null) {
                   _teamVendor = vendors[0] as VendorEntity;
                }

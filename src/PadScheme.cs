@@ -1,5 +1,4 @@
 using System;
-using Assets.NavmeshNamespace.Resource.Scripts.Utils;
 
 /// <summary>
 /// Snapshot of a gamepad's state, with sticks and triggers as floats and buttons as bools.

@@ -1,5 +1,4 @@
 using _GUI._Daikon.Menu.Profile;
-using Daikon.Editor.Extensions;
 using System.Collections;
 using System.Linq;
 using UnityEngine;

@@ -5,7 +5,6 @@ using Assets._Manager;
 using Assets._Client;
 using System;
 using Assets._Debug;
-using Assets._Utils.Map;
 
 /// <summary>
 /// Draws minimap markers. Heroes, minions, monsters, sieges and activators become particles at

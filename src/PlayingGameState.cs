@@ -2,7 +2,6 @@ using System.Collections;
 using Assets;
 using Assets._Debug;
 using Assets._Network.Codes;
-using Assets._State;
 using Assets._Manager;
 using _GUI._Daikon.Popup;
 using UnityEngine;
@@ -86,7 +85,7 @@ public class PlayingGameState : GameState
 
         // Reconnect data is kept when there is no winner, so an unfinished match can still be
         // rejoined.
-        if (Singleton<Assets.game.GameManager>.instance.Winner != TeamSide.NONE)
+        if (Singleton<Assets.game.GameManager>.instance.Winner != Assets._Client.Team.None)
         {
             PrefsKeys.RemoveReconnectData();
         }

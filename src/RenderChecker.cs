@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Assets.Log;
 
 // Script attached to GAMEOBJECTS to check for visibility
 public class RenderChecker : MonoBehaviour

@@ -13,7 +13,6 @@ using Assets._OutGame;
 using Assets._Others;
 using Assets._Skins;
 using Assets.game;
-using Assets.framework;
 using Assets.maps;
 using ExitGames.Client.Photon;
 using Galmetec.ServerEngine.Client.Model;

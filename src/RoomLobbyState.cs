@@ -1,6 +1,5 @@
 using Assets._Debug;
 using Assets._Network.Codes;
-using Assets._State;
 using _GUI._Daikon.Popup;
 using _GUI._Daikon.Menu.RoomLobby;
 using QuickgameData;

@@ -2,8 +2,6 @@ using Assets._Controllable;
 using Assets._Controllable.BasicEntity;
 using Assets._GUI._Daikon.HUD;
 using Assets._Manager;
-using Assets.scripts.forDevTimePlaying;
-using Assets.world;
 using _GUI;
 using UnityEngine;
 

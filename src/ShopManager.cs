@@ -5,13 +5,10 @@ using Assets._Inventory;
 using Assets._Inventory.New;
 using Assets._Network.Codes;
 using Assets._Shop;
-using Assets._Visual;
-using _GUI._Sekhmet.Chest;
 using Assets._Common;
 using Assets._Client;
 using Assets._Controllable.BasicEntity;
 using Assets._Network.Photon;
-using Assets._GUI._GUIAux;
 
 /// <summary>
 /// Holds the East, West and chest shops and the vendor list for the match.

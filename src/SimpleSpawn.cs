@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Assets._AssetManager;
 using Assets._Manager;
 
 using Assets._Controllable.BasicEntity;

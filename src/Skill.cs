@@ -5,7 +5,6 @@ using System.Linq;
 using Assets._Common;
 using Assets._Controllable._EntityPreferences;
 using Assets._Controllable.BasicEntity;
-using Assets._Controllable.HeroControllable;
 using Assets._Controller.Dispatcher;
 using Assets._Manager;
 using ScriptableSkills;
@@ -604,7 +603,7 @@ public class Skill : MonoBehaviour
         if (sender.EntityType == EType.Hero && NetworkManager.IsGameMaster)
         {
             var hero = (IHeroControllable)sender;
-            if (hero.SkillEnergyType == EnergyType.Leadership || hero.SkillEnergyType == EnergyType.EnergyWithoutAttackerCheck
+            if (hero.SkillEnergyType == EnergyType.Leadership || hero.SkillEnergyType == EnergyType.Mana
                 || hero.SkillEnergyType == EnergyType.Rage || hero.SkillEnergyType == EnergyType.Focus || hero.SkillEnergyType == EnergyType.Stamina)
                 hero.LostMana += ManaCost;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Assets;
 using Assets._Common;
-using Assets._Controllable._Entities.Drop;
 using Assets._Manager;
 using Galmetec.ServerEngine.Client.Model;
 using Pathfinding.Serialization.JsonFx;

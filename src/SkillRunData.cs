@@ -1,5 +1,4 @@
 using Assets._Controllable.BasicEntity;
-using Assets._Controllable.MovementSkill;
 using UnityEngine;
 
 public class SkillRunData

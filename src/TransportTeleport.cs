@@ -2,7 +2,6 @@ using UnityEngine;
 using Assets._Client;
 using Assets._Controllable;
 using Assets._Controllable.BasicEntity;
-using Assets._Master;
 using QTree;
 
 public class TransportTeleport : MonoBehaviour
@@ -46,7 +45,7 @@ public class TransportTeleport : MonoBehaviour
                 // Only living, idle or running heroes of this team whose controller is the owner
                 // are teleported.
                 if(hero.IsAlive && hero.Controller.IsEntityMaster)
-                if (hero.State == EntityState.Run || hero.State == EntityState.Idle)
+                if (hero.State == EntityState.Run || hero.State == EntityState.Stay)
                 {
                     (hero.Controller as HeroMasterController).Teleport(target, 2f);
                 }

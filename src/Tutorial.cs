@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Scripts._GUI;
 using UnityEngine;
 using Assets._Manager;
 using LinqTools;

@@ -1,20 +1,14 @@
-using _GUI._WoodUI.Popup;
 using Assets;
 using Assets._Controllable.BasicEntity;
 using Assets._Tutorial;
 using UnityEngine;
-using _GUI._WoodUI.HUD;
-using _GUI._WoodUI.HUD.Item;
 using Assets._Manager;
 using Assets.maps;
 using Assets.terrain;
-using Assets.triggers;
-using _GUI._DFGUI.Core;
 using Assets.game;
 using _GUI._Daikon.HUD;
 using Assets._Controllable._EntityPreferences;
 using _GUI._Daikon.Popup;
-using Assets._Manager.network;
 
 /// <summary>
 /// Opening tutorial step: shows the welcome dialog and holds players locked until the dialog is

@@ -1,23 +1,17 @@
 using System;
-using _GUI._WoodUI.Popup;
 using Assets;
 using Assets._Controllable.BasicEntity;
 using Assets._Tutorial;
 using UnityEngine;
-using _GUI._WoodUI.HUD;
-using _GUI._WoodUI.HUD.Item;
 using Assets._Manager;
 using Assets.maps;
 using Assets.terrain;
-using Assets.triggers;
-using _GUI._DFGUI.Core;
 using Assets.game;
 using _GUI._Daikon.HUD;
 using _GUI._Daikon.HUD.Item;
 using Assets._Controllable._EntityPreferences;
 using _GUI._Daikon.Popup;
 using Assets._Controllable;
-using Assets._Manager.network;
 
 /// <summary>
 /// Waits for the start tutorial to finish, then asks the player to raise the first skill.

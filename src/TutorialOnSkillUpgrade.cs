@@ -1,23 +1,15 @@
 using System;
-using _GUI._WoodUI.Popup;
 using Assets;
-using Assets._Combat.Skills;
 using Assets._Controllable._EntityPreferences;
 using Assets._Controllable.BasicEntity;
 using Assets._Tutorial;
 using UnityEngine;
-using _GUI._WoodUI.HUD;
-using _GUI._WoodUI.HUD.Item;
 using Assets._Manager;
-using Assets._Manager.Effect;
 using Assets.maps;
 using Assets.terrain;
-using Assets.triggers;
-using _GUI._DFGUI.Core;
 using _GUI._Daikon.HUD;
 using _GUI._Daikon.HUD.Item;
 using _GUI._Daikon.Popup;
-using Assets._Manager.network;
 using System.Collections.Generic;
 
 /// <summary>
@@ -54,7 +46,7 @@ public class TutorialOnSkillUpgrade : Tutorial
 			hero.GetSkill(1).onSkillLevelChanged += OnSkillLvlChange;
 			hero.GetSkill(2).onSkillLevelChanged += OnSkillLvlChange;
 
-			// A -1000 move-speed boost applied to buildings while this step is shown.
+			// A -1000 move-speed boost applied to minions while this step is shown.
 			uberSlow = new EntityBoost(-1000f, true, BoostType.MSpeed, 10000f, hero);
 
 			return true;
@@ -91,7 +83,7 @@ public class TutorialOnSkillUpgrade : Tutorial
 		HUDSkillTooltip.instance.onHide += OnTooltipHide;
 		HUDSkillTooltip.instance.onShow += OnTooltipShow;
 
-		foreach (Entity entity in EntityManager.instance.GetEntitiesOfType(EType.Building))
+		foreach (Entity entity in EntityManager.instance.GetEntitiesOfType(EType.Minion))
 		{
 			entity.Controller.HandleEntityBoost(uberSlow);
 		}
@@ -171,7 +163,7 @@ public class TutorialOnSkillUpgrade : Tutorial
 		HUDSkillTooltip.instance.tutorialBcgSupport.gameObject.SetActive(false);
         TutorialParticlesContainer.instance.skillIndicator.gameObject.SetActive(false);
 
-		foreach (Entity entity in EntityManager.instance.GetEntitiesOfType(EType.Building))
+		foreach (Entity entity in EntityManager.instance.GetEntitiesOfType(EType.Minion))
 		{
 			entity.Controller.HandleRemoveEntityBoost(uberSlow);
 		}

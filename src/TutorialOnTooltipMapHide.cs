@@ -3,11 +3,8 @@ using Assets._Tutorial;
 using _GUI._Daikon.Popup;
 using Assets.game;
 using UnityEngine;
-using _GUI._WoodUI.HUD;
 using _GUI._Daikon.HUD;
 using Assets.terrain;
-using _GUI._DFGUI.Core.Attributes;
-using Assets._Manager.network;
 
 /// <summary>
 /// Once the minimap step finishes, asks the player to free the camera and waits for the toggle to

@@ -3,11 +3,8 @@ using Assets._Tutorial;
 using _GUI._Daikon.Popup;
 using Assets.game;
 using UnityEngine;
-using _GUI._WoodUI.HUD;
 using _GUI._Daikon.HUD;
 using Assets.terrain;
-using _GUI._DFGUI.Core.Attributes;
-using Assets._Manager.network;
 
 /// <summary>
 /// After TutorialOnNearConquest finishes, points at the minimap and ends when the dialog closes.

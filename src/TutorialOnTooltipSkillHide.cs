@@ -1,22 +1,14 @@
 using System;
-using _GUI._WoodUI.Popup;
 using Assets;
-using Assets._Controllable.Conquest;
-using Assets._Manager.Effect;
 using Assets._Tutorial;
 using UnityEngine;
-using _GUI._WoodUI.HUD;
-using _GUI._WoodUI.HUD.Item;
 using Assets._Manager;
 using Assets.maps;
 using Assets.terrain;
-using Assets.triggers;
-using _GUI._DFGUI.Core;
 using _GUI._Daikon.Popup;
 using Assets.game;
 using Assets._Controllable.BasicEntity;
 using _GUI._Daikon.HUD;
-using Assets._Manager.network;
 
 /// <summary>
 /// After the skill tooltip first hides, asks the player to tap near a capture point and waits until

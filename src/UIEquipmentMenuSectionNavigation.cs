@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using _GUI._Daikon.Managers;
 using UnityEngine;
 
 /// <summary>

@@ -10,7 +10,6 @@ using _GUI._Daikon.Core;
 using _GUI._Daikon.Menu;
 using _GUI._Daikon.Menu.Play;
 using _GUI._Daikon.Popup;
-using _GUI._Debug;
 
 /// <summary>
 /// Party matchmaking dialog with friends: invitation, wait progress per friend, and cancel notice.

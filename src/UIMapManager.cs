@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets._GUI._DFGUI.Scripts.Controls.Galmetec;
 using Assets.DFGUI.Scripts.Controls.Galmetec;
 using Assets.maps;
 using UnityEngine;

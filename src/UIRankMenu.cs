@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using LinqTools;
 using Assets._Manager;
 using Assets._OutGame;
-using Assets._Scripts;
-using Assets._Scripts._Utils.Session;
 using Galmetec.ServerEngine.Client;
 using Galmetec.ServerEngine.Client.Model;
 using Galmetec.ServerEngine.Client.Threading;
@@ -427,14 +425,14 @@ public class UIRankMenu : UIMenu
         else
         {
             DescriptionLabel.Text = LanguageManager.GetLocalizedString
-                (displayType == RankMenuTabType.TeamRank ? LocalizationKey.TEAM_RANK_POSITION : LocalizationKey.RANK_POSITION) + " " + rank;
+                (displayType == RankMenuTabType.TeamRank ? LocalizationKey.TEAM_RANK : LocalizationKey.RANK) + " " + rank;
         }
     }
 
     private void SetupCharacterRankDescription(int heroIx, RankMenuTabType displayType)
     {
         DescriptionLabel.Text = LanguageManager.GetLocalizedString
-            (displayType == RankMenuTabType.CharactersByWin ? LocalizationKey.MOST_WINS_DESCRIPTION : LocalizationKey.MOST_KILLS_DESCRIPTION) + " " + outGameHeroesList[heroIx].HeroInitDataValues.LocalizedEntityName;
+            (displayType == RankMenuTabType.CharactersByWin ? LocalizationKey.CHARACTER_WIN_RANK : LocalizationKey.CHARACTER_KILL_RANK) + " " + outGameHeroesList[heroIx].HeroInitDataValues.LocalizedEntityName;
     }
 
     void OnExitRankClick(dfControl dfControl, dfMouseEventArgs mouseevent)

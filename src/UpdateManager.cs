@@ -5,7 +5,7 @@ using System.Linq;
 using Assets._Manager;
 
 using UnityEngine;
-using Service;
+using Galmetec.ServerEngine.Client.Communication;
 using _GUI._Daikon.Popup;
 
 public class UpdateManager : MonoBehaviour
@@ -491,7 +491,7 @@ public class UpdateManager : MonoBehaviour
 			return UpdateManager.IOSDir;
 		else if (target == UpdateTarget.WP8)
 			return UpdateManager.WP8Dir;
-		else if (target == UpdateTarget.Web)
+		else if (target == UpdateTarget.WebPlayer)
 			return UpdateManager.WebDir;
 		else if (target == UpdateTarget.Windows)
 			return UpdateManager.WindowsDir;

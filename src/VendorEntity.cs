@@ -6,11 +6,8 @@ using Assets._Controllable.BasicEntity;
 using Assets._Controllable._EntityPreferences;
 using Assets._Controller;
 using Assets._Manager;
-using Assets._Others.TempComponents;
 using Assets._Shop;
-using Assets._Skills;
 using Assets._Visuals;
-using Assets._Visuals._System;
 using UnityEngine;
 
 public class VendorEntity : Entity, IVendorEntityControllable

@@ -72,7 +72,7 @@ public class YarpensDwarf : MovingSpawn
 	/// </summary>
 	private void UpdateSiegeBoost()
 	{
-		siegeBoost = new EntityBoost(1.5f*Damage, true, BoostType.Attack, 1.0f, SpawnOwner);
+		siegeBoost = new EntityBoost(1.5f*Damage, true, BoostType.Attack, 1.0f, (IAttackerControllable)SpawnOwner);
 	}
 
 	public void TakeThatDown(int targetId, float captureTime)
@@ -85,7 +85,7 @@ public class YarpensDwarf : MovingSpawn
 
 	public void TakeDown(IEntityControllable target)
 	{
-		var boost = new EntityBoost(1.0f, false, BoostType.Stunned, 0.5f, SpawnOwner);
+		var boost = new EntityBoost(1.0f, false, BoostType.Stunned, 0.5f, (IAttackerControllable)SpawnOwner);
 		target.Controller.HandleEntityBoost(boost);
 
 		if (target.EntityType == EType.Hero)
@@ -99,7 +99,7 @@ public class YarpensDwarf : MovingSpawn
 
 	public void Barrage()
 	{
-		State = EntityState.NEW_CAST;
+		State = EntityState.Cast;
 
 		// Get target
 		var pos = SpawnOwner.Position + SpawnOwner.Trans.forward*UnityEngine.Random.Range(1f, 4f);

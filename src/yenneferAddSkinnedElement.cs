@@ -1,4 +1,3 @@
-using _Client._GUI_Controls;
 using UnityEngine;
 
 

@@ -6,7 +6,6 @@ namespace AbilityCalculator
     using System.Text.RegularExpressions;
 
     using Assets._Controllable.BasicEntity;
-    using Assets._Skills;
     using UnityEngine;
     using global::React;
 

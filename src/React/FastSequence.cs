@@ -1,10 +1,7 @@
 namespace React
 {
     using System.Collections.Generic;
-    using Assets._AI.AttackLogic;
     using Assets._Controllable.BasicEntity;
-    using Assets._Controllable.Commands;
-    using Assets.Scripts.CommandsExecution;
     using UnityEngine;
 
     [ReactNode]

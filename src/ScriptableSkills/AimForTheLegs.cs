@@ -1,6 +1,5 @@
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable._EntityPreferences;
-using @is.ui;
 using UnityEngine;
 
 namespace ScriptableSkills
@@ -99,7 +98,7 @@ namespace ScriptableSkills
         {
             base.OnBulletExplode(pos);
             // The dash animation ends when the bullet explodes.
-            hero.SetAnimationState(0);
+            hero.SetAnimationState(0, 1f);
             if (slashesFX != null)
             {
                 for (int i = 0; i < slashesFX.Length; i++)

@@ -1,10 +1,8 @@
 using Assets._Controllable._EntityPreferences;
-using Assets._Controllable.BasicEntity.Logic;
 using UnityEngine;
 using System.Collections.Generic;
 
 using Assets._Common;
-using Assets._Scripts.Server.Units.Skill.Interface;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable;
 using QTree;

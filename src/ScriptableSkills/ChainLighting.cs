@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets._Controllable;
 using Assets._Controllable.BasicEntity;
-using Assets._Controllable.Bullet;
 using Assets._Controllable._EntityPreferences;
 using Assets.game;
 using UnityEngine;

@@ -117,7 +117,7 @@ namespace ScriptableSkills
                     }
                 }
             }
-            skillParent.RunFunAfterTime(new Skill.AfterTimeRunFun(UpdateCheck), new float?(0.1f));
+            skillParent.RunFunAfterTime(new Skill.AfterTimeRunFun(UpdateCheck), 0.1f);
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace ScriptableSkills
                         else
                         {
                             float time = 0.2f + UnityEngine.Random.Range(-0.1f, 0.1f);
-                            skillParent.RunFunAfterTime(new Skill.AfterTimeRunFun(HitTheBuilding), new float?(time));
+                            skillParent.RunFunAfterTime(new Skill.AfterTimeRunFun(HitTheBuilding), time);
                         }
                     }
                 }
@@ -177,7 +177,7 @@ namespace ScriptableSkills
                 ((Hero)hero.LocalEntity).OnAutoAttackRelease += new OnAutoAttack(OnAutoAttack);
                 // Unsubscribing after the snare time keeps the bonus from firing on a later
                 // attack.
-                skillParent.RunFunAfterTime(new Skill.AfterTimeRunFun(FreeAutoAttackEvent), new float?(snareTime));
+                skillParent.RunFunAfterTime(new Skill.AfterTimeRunFun(FreeAutoAttackEvent), snareTime);
             }
         }
 

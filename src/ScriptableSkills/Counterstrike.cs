@@ -1,7 +1,6 @@
 using System;
 using QTree;
 using UnityEngine;
-using Collections.Talrovel;
 using Assets._Controllable._EntityPreferences;
 using Assets._Controllable.BasicEntity;
 
@@ -122,7 +121,7 @@ namespace ScriptableSkills
 			Vector2 offset = new Vector2(end.x - beg.x, end.z - beg.z).normalized;
 			System.Collections.Generic.List<Entity> victims = QuadTreeFinder.FindInLine(hero.QuadTreePosition, hero.QuadTreePosition + offset * skillParent.ExplosionRange, skillParent.ExplosionRange);
 			foreach (Entity entity in victims) {
-				if (lastBullet != null && !lastBullet.LineVictims.Contains(entity.Id)) {
+				if (lastBullet != null && !((CollidableBulletEffect)lastBullet).LineVictims.Contains(entity.Id)) {
 					OnBulletHit(entity);
 				}
 			}

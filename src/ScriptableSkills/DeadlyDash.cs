@@ -1,5 +1,4 @@
 using UnityEngine;
-using Collections.Talrovel;
 using QTree;
 using Assets._Controllable._EntityPreferences;
 using Assets._Controllable.BasicEntity;

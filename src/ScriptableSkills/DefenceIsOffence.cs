@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets._Common;
 using Assets._Controllable.BasicEntity;
-using Assets._Controllable.Bullet;
 using Assets._Controllable._EntityPreferences;
 using UnityEngine;
 

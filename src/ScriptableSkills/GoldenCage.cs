@@ -6,9 +6,7 @@ using Assets._Controllable;
 using Assets._Controllable._EntityPreferences;
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
-using Assets._Utils;
 using ExitGames.Client.Photon;
-using Data;
 using QTree;
 
 namespace ScriptableSkills
@@ -241,12 +239,12 @@ namespace ScriptableSkills
 			if (PlayerManager.instance.LocalHero != null && PlayerManager.instance.LocalHero.Id == hero.Id) {
 				UnityEngine.Vector3 pos = UnityEngine.Input.mousePosition;
 				UnityEngine.Vector2 joyPos = Singleton<InputManager>.instance.padController != null && Singleton<InputManager>.instance.padController.joystick != null ? Singleton<InputManager>.instance.padController.joystick.TargetDirection : UnityEngine.Vector2.zero;
-				if ((InputManager.MovementType == MovementType.Default && lastMousePos != UnityEngine.Vector3.zero)
+				if ((InputManager.MovementType == MovementType.Tap && lastMousePos != UnityEngine.Vector3.zero)
 					|| (InputManager.MovementType == MovementType.Joystick && lastJoyPos != UnityEngine.Vector2.zero)) {
 					// A mouse swipe must travel more than 10% of screen width between two 0.3 s
 					// samples, e.g. 192 px on a 1920 px screen.
 					float dist = UnityEngine.Screen.width * 0.1f;
-					if ((InputManager.MovementType == MovementType.Default && (lastMousePos - pos).ToVec2XY().sqrMagnitude > dist * dist) ||
+					if ((InputManager.MovementType == MovementType.Tap && (lastMousePos - pos).ToVec2XY().sqrMagnitude > dist * dist) ||
 						(InputManager.MovementType == MovementType.Joystick && (joyPos - lastJoyPos).sqrMagnitude > 0.5f)) {
 						if (YenCageHits < 9) {
 							YenCageHits++;

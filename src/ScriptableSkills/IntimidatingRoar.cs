@@ -3,7 +3,6 @@ using Assets._Controllable;
 using Assets._Controllable._EntityPreferences;
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
-using Data;
 using UnityEngine;
 
 namespace ScriptableSkills

@@ -4,7 +4,6 @@ using Assets._Manager;
 using System.Collections.Generic;
 using Assets._Controllable.BasicEntity;
 using Assets._Client;
-using Assets._System.Data;
 using System;
 using Assets._Controllable;
 using Assets._Controllable._EntityPreferences;
@@ -24,7 +23,7 @@ namespace ScriptableSkills
 
         public override bool Activate()
         {
-            ICollection<Entity> kayrans = EntityManager.instance.GetEntitiesOfType(Team.Jungle, EType.Mover);
+            ICollection<Entity> kayrans = EntityManager.instance.GetEntitiesOfType(Team.Jungle, EType.Monster);
             foreach (Entity kayran in kayrans)
             {
                 // Only one living Kayran at a time: any live neutral mover whose name contains

@@ -4,7 +4,6 @@ using Assets._Controllable;
 using Assets._Controllable._EntityPreferences;
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
-using Data;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

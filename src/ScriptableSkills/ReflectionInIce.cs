@@ -38,6 +38,14 @@ namespace ScriptableSkills
             PassiveHailstorm
         }
 
+        /// <summary>
+        /// Keys of what this skill keeps in its ScriptableData for other skills to read.
+        /// </summary>
+        public enum ScriptableType
+        {
+            Transforms = (int)UsedFX.Reflection
+        }
+
         public ReflectionInIce()
             : base()
         {

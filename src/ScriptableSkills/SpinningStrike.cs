@@ -1,6 +1,5 @@
 using QTree;
 using UnityEngine;
-using Collections.Talrovel;
 using Assets._Controllable._EntityPreferences;
 using Assets._Controllable.BasicEntity;
 

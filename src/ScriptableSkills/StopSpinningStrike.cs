@@ -1,4 +1,3 @@
-using Collections.Talrovel;
 
 namespace ScriptableSkills
 {

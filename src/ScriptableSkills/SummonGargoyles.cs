@@ -1,7 +1,6 @@
 using System;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable._EntityPreferences;
-using GameModes;
 using QTree;
 using UnityEngine;
 

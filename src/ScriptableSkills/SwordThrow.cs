@@ -177,7 +177,7 @@ namespace ScriptableSkills
 
         void OnHandleHit(float dmg, IAttackerControllable attacker, Skill skill)
         {
-            if (hero.State == EntityState.Attack || hero.State == EntityState.Idle)
+            if (hero.State == EntityState.Attack || hero.State == EntityState.Stay)
             {
                 // 25% chance against a targetable mover within range 2 that dealt more than 5
                 // damage.

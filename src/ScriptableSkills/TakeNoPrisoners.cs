@@ -8,8 +8,6 @@ using Assets._Network;
 using Assets._Common;
 using Assets._Controllable._EntityPreferences;
 using Assets._Manager;
-using Assets._Controllable.Structures;
-using Assets._Controllable.Items;
 
 namespace ScriptableSkills
 {

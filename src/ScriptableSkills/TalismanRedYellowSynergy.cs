@@ -1,6 +1,4 @@
-using Assets._Common.Enums;
 using Assets._Controllable.BasicEntity;
-using Assets._Controllable._EntityEventArgs;
 using Assets._Controllable._EntityPreferences;
 
 namespace ScriptableSkills

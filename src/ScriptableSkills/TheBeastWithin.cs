@@ -3,7 +3,6 @@ using Assets._Common;
 using Assets._Controllable._EntityPreferences;
 using Assets._Controllable.BasicEntity;
 using UnityEngine;
-using Client;
 
 namespace ScriptableSkills
 {

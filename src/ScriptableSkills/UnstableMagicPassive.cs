@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable._EntityPreferences;
-using Assets.LocationMap;
-using Pelsatia.Game.Events.Arguments;
 using QTree;
 using UnityEngine;
 

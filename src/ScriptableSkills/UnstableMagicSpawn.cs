@@ -1,7 +1,5 @@
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable._EntityPreferences;
-using Assets.LocationMap;
-using Pelsatia.Game.Events.Arguments;
 using QTree;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using QTree;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable._EntityPreferences;
 using Assets._Effects.Skills.ScriptableSkills;
-using Skills;
 using System;
 using UnityEngine;
 

@@ -133,8 +133,8 @@ namespace ScriptableSkills {
             var skillAudioEventCode = SkillAudioEventCode.WayOfSign1; 
 
             if (skillParent.Level == 4) { // Mastery
-                skillAudioEventCode = isElixirEnabled ?  SkillAudioEventCode.WayOfSign1EnhancedAndMastered :
-                    SkillAudioEventCode.WayOfSign1Mastered;
+                skillAudioEventCode = isElixirEnabled ?  SkillAudioEventCode.WayOfSign2Enhanced :
+                    SkillAudioEventCode.WayOfSign2;
             } else if (isElixirEnabled) {
                 skillAudioEventCode = SkillAudioEventCode.WayOfSign1Enhanced;
             }

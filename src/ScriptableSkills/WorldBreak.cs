@@ -84,7 +84,7 @@ namespace ScriptableSkills
         {
             enemies.Clear();
 
-            var heroes = EntityManager.instance.GetEntitiesOfType(Assets._Controllable.BasicEntity.EType.HERO);
+            var heroes = EntityManager.instance.GetEntitiesOfType(Assets._Controllable.BasicEntity.EType.Hero);
             foreach (var he in heroes)
                 if (he.EntityTeam != hero.EntityTeam)
                     enemies.Add(he);
@@ -131,13 +131,13 @@ namespace ScriptableSkills
 			if(SkillHeroIsLocal)
 			{
                 // Saved so FinishSkill can restore the camera mode.
-                camWasFreeMode = HUD.HUDToggleCamera.instance.SilenceChecked;
+                camWasFreeMode = _GUI._Daikon.HUD.HUDToggleCamera.instance.SilenceChecked;
                 ShowSkillMessage(LanguageManager.GetLocalizedString(LocalizationKey.OMNI_SLASH_INFO));
                 PersistentSingleton<GUIManager>.instance.GameLayout.ChannelingHUDItem.StartChanneling(skillParent.WorkTime, skillParent.Icon);
 			}
             UpdateVisibleIndicator();
 			activeEndTime = Time.time + skillParent.WorkTime;
-			var heroes = EntityManager.instance.GetEntitiesOfType(EType.HERO);
+			var heroes = EntityManager.instance.GetEntitiesOfType(EType.Hero);
 			
 			foreach(var he in heroes)
             {
@@ -230,7 +230,7 @@ namespace ScriptableSkills
         {
             if (SkillHeroIsLocal)
             {
-                HUD.HUDToggleCamera.instance.SilenceChecked = camWasFreeMode;
+                _GUI._Daikon.HUD.HUDToggleCamera.instance.SilenceChecked = camWasFreeMode;
                 ClickableObject.BlockAllClicks = false;
                 CameraController.instance.SmoothLookAtPoint(hero.Position);
             }
@@ -244,8 +244,8 @@ namespace ScriptableSkills
 
         void UpdateVisualTargeting()
         {
-            if (!HUD.HUDToggleCamera.instance.Checked)
-                HUD.HUDToggleCamera.instance.SilenceChecked = true;
+            if (!_GUI._Daikon.HUD.HUDToggleCamera.instance.Checked)
+                _GUI._Daikon.HUD.HUDToggleCamera.instance.SilenceChecked = true;
 
             if (hero.AttackTarget != null)
                 CameraController.instance.SmoothLookAtPoint(hero.AttackTarget.Position);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Collections.Talrovel;
 using ScriptableSkills;
 using UnityEngine;
 using Assets._Controllable._EntityPreferences;

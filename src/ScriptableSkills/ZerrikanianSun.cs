@@ -2,8 +2,6 @@ using Assets._Common;
 using Assets._Controllable;
 using Assets._Controllable._EntityPreferences;
 using Assets._Controllable.BasicEntity;
-using Assets._Controllable.BasicEntity.Logic;
-using Assets._Scripts.Server.Units.Skill.Interface;
 using UnityEngine;
 
 namespace ScriptableSkills

@@ -1,4 +1,3 @@
-using Assets._Common.SkillDescription;
 using Assets._Manager;
 using HoloToolkit.Unity;
 using Pathfinding.Serialization.JsonFx;

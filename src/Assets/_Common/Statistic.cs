@@ -27,7 +27,7 @@ namespace Assets._Common
         /// <param name="unique">if set to <c>true</c> [unique].</param>
         /// <param name="givesPercentage">if set to <c>true</c> [gives percentage].</param>
         /// <param name="isFlatValue">if set to <c>true</c> value is not percentage but metric value.</param>
-        public Statistic(StatisticType type, float value, bool unique, bool givesPercentage = false, bool isFlatValue = false)
+        public Statistic(StatisticType type, float value, bool unique = false, bool givesPercentage = false, bool isFlatValue = false)
         {
             Type = type;
             Value = value;

@@ -14,36 +14,27 @@ using System.Text;
 using System.Threading;
 
 
-using Assets._Children;
 
-using DL; // for strings
 
 using Assets._Controller;
 using _GUI._Daikon.HUD;
 using Assets._Manager;
 using UnityEngine;
 
-using Assets._Others.Statics;
 
 using System.Diagnostics;
 
 using Debug = UnityEngine.Debug;
 
-using Assets._NewGui;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable._EntityPreferences;
 using Assets.game;
 
 using Assets._Others.Tools;
 
-using _GUI.IAP;
 
-using Assets._Controllable._Heroes;
 
-using Assets._Controllable.Trees;
 
-using Assets._Controllable.Minions;
-using Assets._Controllable.Towers;
 
 using MatchmakingClient;
 
@@ -562,7 +553,7 @@ namespace Assets._Debug {
         #endregion
 
         
-        public static void Log(string str, object context, UnityEngine.Object gameObject = null, LogType type = LogType.Log) {
+        public static void Log(string str, object context = null, UnityEngine.Object gameObject = null, LogType type = LogType.Log) {
             StringBuilder sb = new StringBuilder();
 
             // The GUI time column is the game time while playing, -1 when not playing, and -997
@@ -601,7 +592,7 @@ namespace Assets._Debug {
                 gameObject = gameObject
             });
         }
-        public static void AddBgLog(LogType type, StringBuilder builder, StackTrace stackTrace, UnityEngine.Object gameObject = null) {
+        public static void AddBgLog(LogType type, StringBuilder builder, StackTrace stackTrace = null, UnityEngine.Object gameObject = null) {
             logs_bg.TryEnqueue(new LogMessage {
                 type = type,
                 message = builder,

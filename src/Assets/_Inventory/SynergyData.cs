@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets._Common;
-using Assets._Definitions;
 using UnityEngine;
 
 namespace Assets._Inventory

@@ -700,7 +700,10 @@ namespace Assets._Manager
             {LocalizationKey.TOP25, "Finish season 2nd to 25th" },  
             {LocalizationKey.FIRST, "first" }, 
             {LocalizationKey.RANK, "Rank" },
-            {LocalizationKey.TEAM_RANK, "Team rank" }
+            {LocalizationKey.TEAM_RANK, "Team rank" },
+            {LocalizationKey.LOADING_WAIT_SERVER, "Waiting for server" },
+            {LocalizationKey.LOADING_SCREEN_READY, "Ready" },
+            {LocalizationKey.IN_GAME_JOINING, "Joining" }
 		};
 
 		/// <summary>
@@ -774,9 +777,9 @@ namespace Assets._Manager
 					return text;
 				}
                 // Reverse lookup by enum name. When no name matches, FirstOrDefault yields a
-                // default pair, and its Key is compared against NONE.
+                // default pair, whose Key names another string, so the names are compared.
                 LocalizationKey lKey = keysStrings.FirstOrDefault(s => s.Value == key).Key;
-				if (lKey == LocalizationKey.NONE)
+				if (keysStrings[lKey] != key)
 				{
 					return null;
 				}

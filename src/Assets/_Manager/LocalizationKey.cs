@@ -451,6 +451,9 @@ namespace Assets._Manager
         WINS_RANK,
         RANK,
         TEAM_RANK,
+        LOADING_WAIT_SERVER,
+        LOADING_SCREEN_READY,
+        IN_GAME_JOINING,
     }
 
 }

@@ -5,14 +5,12 @@ using System;
 using System.Linq;
 using System.Text;
 using Assets._Mutagens;
-using Assets._Helper;
 using Assets._Controllable.BasicEntity;
 using Assets._Debug;
 using Assets;
 using Assets._Common;
 using Assets._Shop;
 using Assets._Mutagens.New;
-using Assets._Stats;
 using Mutagen = Galmetec.ServerEngine.Client.Model.Mutagen;
 
 namespace Assets._Manager

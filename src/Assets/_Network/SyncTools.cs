@@ -104,9 +104,9 @@ namespace Assets._Network
                         // Every key must be a boxed byte, or the cast throws.
                         it += "   " + (EntityProperty)((byte)key) + "(" + key + "): ";
 
-                        // For TargetId the resolved entity text is added before the raw value, and
+                        // For AttackTarget the resolved entity text is added before the raw value, and
                         // then the raw id is printed again by the else branch below.
-                        if ((byte)key == (byte)EntityProperty.TargetId)
+                        if ((byte)key == (byte)EntityProperty.AttackTarget)
                         {
                             IEntityControllable targetEntity = null;
 
@@ -146,7 +146,7 @@ namespace Assets._Network
                 {
                     it += "   " + (EntityProperty)((byte)key) + "(" + key + "): ";
 
-                    if ((byte)key == (byte)EntityProperty.TargetId)
+                    if ((byte)key == (byte)EntityProperty.AttackTarget)
                     {
                         IEntityControllable targetEntity = null;
 
@@ -186,7 +186,7 @@ namespace Assets._Network
                     if ((byte)key == CommandProperty.Action)
                         it += ((CommandAction)((byte)data[key])).ToString();
 
-                    if ((byte)key == CommandProperty.ShopCategory)
+                    if ((byte)key == CommandProperty.ItemCategory)
                         it += ((Assets._Shop.ShopCategory)((byte)data[key])).ToString() + "(" + data[key] + ")\n";
                     else
                         it += data[key] + "\n";
@@ -331,7 +331,7 @@ namespace Assets._Network
                 {
                     it += "   " + (ActionProperty)((byte)key) + "(" + key + "): ";
 
-                    if ((byte)key == (byte)ActionProperty.TargetId)
+                    if ((byte)key == (byte)ActionProperty.AttackTarget)
                     {
                         IEntityControllable targetEntity = null;
 

@@ -7,8 +7,6 @@ using UnityEngine;
 using _GUI._Daikon.Popup;
 using _GUI._Daikon.Menu;
 using _GUI._Daikon.Menu.Profile;
-using _GUI._Daikon.Menu.Inventory.Skins;
-using Client.Managers.Network;
 
 using Galmetec.ServerEngine.Client;
 using Galmetec.ServerEngine.Client.Model;
@@ -18,7 +16,6 @@ using Galmetec.Serverengine.Common.DataModel;
 using Assets._Manager;
 using Assets._Others.Tools;
 using Assets._OutGame;
-using Assets._OutGame.Equipment;
 
 namespace Assets._OutGame
 {

@@ -295,7 +295,7 @@ namespace Assets._OutGame
         public void SetPosition(EquipmentSlot slotToPlace, Vector3 positionToPlace, Vector2 itemPosition, int pageToPlace)
         {
             slotToPlace.Slot.Controls[pageToPlace].AddControl(Control);
-            if (slotToPlace.ItemType == EquipmentItemType.Inventory)
+            if (slotToPlace.ItemType == EquipmentItemType.None)
             {
                 Control.RelativePosition = positionToPlace;
             }
@@ -342,7 +342,7 @@ namespace Assets._OutGame
 
         public void Equip(EquipmentSlot slotToPlace, Vector3 positionToPlace, int pageToPlace)
         {
-            if (slotToPlace.ItemType == EquipmentItemType.Inventory)
+            if (slotToPlace.ItemType == EquipmentItemType.None)
             {
                 slotToPlace.Slot.Controls[pageToPlace].AddControl(Control);
                 Control.Position = positionToPlace;

@@ -9,7 +9,6 @@ using Assets._Common;
 using Assets._Manager;
 
 using _GUI._Daikon.Core;
-using _GUI._Daikon.Extension;
 using _GUI._Daikon.Menu.Profile;
 
 using Galmetec.ServerEngine.Client.Model;

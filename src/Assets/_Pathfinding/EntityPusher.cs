@@ -2,18 +2,13 @@ using System.Linq;
 using Assets._Controller;
 using Assets._Controllable;
 using Assets._Controllable.BasicEntity;
-using Assets._Controllable.Special;
 using DarkTonic.MasterAudio;
 using UnityEngine;
 
-using Assets._UI;
 
 using Assets._Effects;
-using Assets.Special.Audio;
-using _GUI._Daikon.HUD.Info;
 using Pathfinding;
 
-using Assets._AI.Pathfinding;
 
 #pragma warning disable 0618
 
@@ -124,12 +119,12 @@ namespace Assets._Pathfinding {
             if (!pushFrom.HasInRange(desiredPosition, e.Radius))
                 return Vector3.zero;
 
-            Vector2 inter1 = Vector2.zero, inter2 = Vector2.zero;
-            if (IntersectionsBetweenLineAndCircle(pushFrom.Position.ToVec2XZ(), e.Radius+pushFrom.Radius, e.Position.ToVec2XZ(), desiredPosition.ToVec2XZ(), out inter1, out inter2))
+            var inter = IntersectionsBetweenLineAndCircle(pushFrom.Position.ToVec2XZ(), e.Radius+pushFrom.Radius, e.Position.ToVec2XZ(), desiredPosition.ToVec2XZ());
+            if (inter != null)
                 {
                 // Of the two crossings, the one nearer the start position is taken, so the unit
                 // stops before entering the circle rather than passing through it.
-                var nearest = Closer(e.Position, inter1, inter2);
+                var nearest = Closer(e.Position, inter.first, inter.second);
                 var pushVec = nearest - desiredPosition.ToVec2XZ();
                 return CheckAgainstNavmesh(desiredPosition, pushVec.ToVec3xz());
             }
@@ -161,11 +156,11 @@ namespace Assets._Pathfinding {
         /// </summary>
         public static Entity FindEntityToPushAwayFrom(IEntityControllable e, Vector3 predictedLocation){
             var nearestMover =
-                Singleton<EntityManager>.instance.GetEnemyEntitiesOfType(e, EType.Mover)
+                Singleton<EntityManager>.instance.GetEnemyEntitiesOfType(e, EType.Hero)
                     .Where(eH => eH.HasInRange(predictedLocation, e.Radius)).FirstOrDefault();
             if (nearestMover == null)
                 nearestMover =
-                    Singleton<EntityManager>.instance.GetEntitiesOfType(e.EntityTeam, EType.Mover)
+                    Singleton<EntityManager>.instance.GetEntitiesOfType(e.EntityTeam, EType.Hero)
                         .Where(eH => eH.Id != e.Id && eH.HasInRange(predictedLocation, e.Radius)).FirstOrDefault();
             return nearestMover;
         }

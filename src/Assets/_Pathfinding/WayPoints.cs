@@ -1,6 +1,5 @@
 using UnityEngine;
 using Assets._Client;
-using Assets._Controllable.Spells;
 using Assets._Debug;
 
 namespace Assets._Pathfinding

@@ -4,22 +4,13 @@ using Assets._Client;
 using Assets._Common;
 using Assets._Controllable.BasicEntity;
 using Assets._Debug;
-using Assets._Interfaces;
-using Assets._Interfaces.Controllable;
-using Assets._Interfaces.Controllable.Controllers;
 using Assets._Manager;
 using Assets._Network;
 using Assets._Network.Codes;
 using Assets._Network.Delegates;
-using Assets._Packet;
-using Assets._Utils;
 using _GUI._Daikon.Screen;
-using UI.Alerts;
 using UnityEngine;
 using Boo.Lang.Runtime;
-using UI.Dialog;
-using AppModules.Dialog;
-using AssemblyCSharp._Network.Client.Protocol;
 using Object = UnityEngine.Object;
 
 namespace Assets.game
@@ -387,7 +378,7 @@ namespace Assets.game
 					Singleton<AchievementManager>.instance.AddProgressToAchievement("500_wins_as_a_magic_char", 1);
 					Singleton<AchievementManager>.instance.AddProgressToAchievement("1000_wins_as_a_magic_char", 1);
 				}
-				if (Singleton<PlayerManager>.instance.LocalHero.PowerType == AttackPowerType.Physical) {
+				if (Singleton<PlayerManager>.instance.LocalHero.PowerType == AttackPowerType.Physic) {
 					Singleton<AchievementManager>.instance.AddProgressToAchievement("100_wins_as_a_physical_char", 1);
 					Singleton<AchievementManager>.instance.AddProgressToAchievement("500_wins_as_a_physical_char", 1);
 					Singleton<AchievementManager>.instance.AddProgressToAchievement("1000_wins_as_a_physical_char", 1);

@@ -248,7 +248,7 @@ public class MapManager : Singleton<MapManager>{
 				Debug.Log("Load Main Bundle => " + s);
 				 yield return StartCoroutine(this.LoadLevel(s));
 			} else {
-				UpdateManager.instance.GetAssetBundle(s);
+				UpdateManager.instance.FindBundleOrLoad(s, null);
 			}
 		}
 	}

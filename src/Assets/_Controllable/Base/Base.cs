@@ -1,6 +1,5 @@
 using Assets._Controllable.BasicEntity;
 using Assets._Visuals;
-using ClientBot.MovementBT;
 using System.Linq;
 using UnityEngine;
 

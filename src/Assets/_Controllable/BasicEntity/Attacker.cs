@@ -10,6 +10,7 @@ using Assets._Controller;
 using Holoville.HOTween.Plugins;
 using ScriptableSkills;
 using Assets._Debug;
+using Assets._Network.Codes;
 
 namespace Assets._Controllable.BasicEntity
 {
@@ -186,7 +187,7 @@ namespace Assets._Controllable.BasicEntity
 
         if (wasIdleAnim)
         {
-          UpdateAnimation(EntityState.Idle, State);
+          UpdateAnimation(EntityState.Stay, State);
         }
         wasIdleAnim = false;
 
@@ -217,7 +218,7 @@ namespace Assets._Controllable.BasicEntity
           RotateTowardsNow(AttackTarget.Position - Position);
           // Only the latest bullet is tracked; a newer shot replaces the reference before the
           // earlier bullet hits.
-          lastSimpleBullet = EffectManager.ShotBullet(SimpleAttackBullet, entityTarget.Trans, this, Damage);
+          lastSimpleBullet = EffectManager.ShotBullet(SimpleAttackBullet, entityTarget.Trans, this, Damage, null);
           lastSimpleBullet.onHit += OnSimpleBulletHit;
           if (OnAutoAttackRelease != null) OnAutoAttackRelease(this, entityTarget);
           if (onAttackFired != null)
@@ -238,7 +239,7 @@ namespace Assets._Controllable.BasicEntity
           // switched back before the next swing.
           if (State == EntityState.Attack && Time.time < lastAttackTime + AttackInterval)
           {
-            UpdateAnimation(state, EntityState.Idle);
+            UpdateAnimation(state, EntityState.Stay);
             wasIdleAnim = true;
           }
         }
@@ -773,7 +774,7 @@ namespace Assets._Controllable.BasicEntity
       set
       {
         if (_lastCastedSkill == value) return;
-        OnPropertyChanged(EntityProperty.LastSkill, value != null ? value.MyId : -1);
+        OnPropertyChanged(EntityProperty.LastCastedSkillId, value != null ? value.MyId : -1);
         _lastCastedSkill = value;
       }
     }

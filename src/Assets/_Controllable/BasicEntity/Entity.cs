@@ -609,7 +609,7 @@ public abstract class Entity : MonoBehaviour, IEntityControllable, IEntityPoolab
 
 		if (InputManager.Controller.CurrentTargetSkill != null)
 		{
-			if (InputManager.Controller.CurrentTargetSkill.Type == SkillType.Target || InputManager.Controller.CurrentTargetSkill.Type == SkillType.TargetSupport || InputManager.Controller.CurrentTargetSkill.Type == SkillType.TargetAny)
+			if (InputManager.Controller.CurrentTargetSkill.Type == SkillType.TargetShot || InputManager.Controller.CurrentTargetSkill.Type == SkillType.TargetSupport || InputManager.Controller.CurrentTargetSkill.Type == SkillType.TargetAny)
 			{
 				if (this.isSelectionVisible)
 				{

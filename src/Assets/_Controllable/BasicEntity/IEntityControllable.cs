@@ -9,9 +9,6 @@ using Assets._Controllable.Minion;
 using Assets._Maps;
 using Assets._Network;
 using Assets._Network.Tools;
-using Assets._Sync.Tools;
-using Assets._Tools;
-using Assets.Scripts._Core.Common.Serialization;
 using QTree;
 
 namespace Assets._Controllable.BasicEntity
@@ -37,7 +34,8 @@ namespace Assets._Controllable.BasicEntity
         MinionAssist,
         Victim,
         TowerKiller,
-        TowerAssist
+        TowerAssist,
+        OnlyDeathCheck
     }
 
     public enum RewardKillState

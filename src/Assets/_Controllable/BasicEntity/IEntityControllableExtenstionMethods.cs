@@ -1,4 +1,3 @@
-using System.Ext;
 using UnityEngine;
 
 namespace Assets._Controllable.BasicEntity

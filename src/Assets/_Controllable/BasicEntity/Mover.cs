@@ -5,7 +5,6 @@ using Assets._Client;
 using Assets._Common;
 using Assets._Controller;
 using Assets._Controllable._EntityPreferences;
-using Assets._Controllable.Helper;
 using Assets._Network;
 using Assets._Network.Codes;
 using UnityEngine;

@@ -5,7 +5,6 @@ using Assets._Shop;
 using ExitGames.Client.Photon;
 using System.Collections.Generic;
 using ItemAttribute = Assets._Network.Codes.InventoryProperty;
-using Assets._Helper;
 
 namespace Assets._Inventory.New
 {

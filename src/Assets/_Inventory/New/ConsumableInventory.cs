@@ -1,6 +1,5 @@
 using Assets._Common;
 using Assets._Controllable.BasicEntity;
-using Assets._Helper;
 using Assets._Shop;
 using ExitGames.Client.Photon;
 using System.Collections.Generic;

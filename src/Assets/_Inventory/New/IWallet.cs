@@ -19,6 +19,7 @@ namespace Assets._Inventory.New
         float TotalCash { get; set; }
         float TotalCashSpend { get; set; }
         float CashIncrease { get; set; }
+        void AddCashChangedDelegate(CashChangeHandler updateCash);
         /// <summary>
         /// Updates the wallet from network properties, as the inventory does.
         /// </summary>

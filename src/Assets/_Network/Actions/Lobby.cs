@@ -5,7 +5,6 @@ using Assets._Debug;
 using Assets._Manager;
 using Assets._Network.Codes;
 using Assets._Network.Delegates;
-using Assets._Network.Exceptions;
 using Assets._Network.Photon;
 using Assets._Network.Photon.LoadbalancingApi;
 using Assets.maps;

@@ -1,7 +1,6 @@
 using System.Collections;
 using Assets._Controller.Dispatcher;
 using Assets._Controllable.BasicEntity;
-using Assets._Controllable.AIControllable.AICBasic;
 
 namespace Assets._Network.Codes
 {

@@ -66,6 +66,11 @@ namespace Assets._Network.Sender
             }
         }
 
+        public void AddCashChangedDelegate(CashChangeHandler updateCash)
+        {
+            Wallet.AddCashChangedDelegate(updateCash);
+        }
+
         public void UpdateProperties(Hashtable hashtable)
         {
             Wallet.UpdateProperties(hashtable);

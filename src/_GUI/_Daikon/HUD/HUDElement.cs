@@ -64,7 +64,7 @@ namespace _GUI._Daikon.HUD
 				return true;
 			}
 			
-			GameMode gm = GameMode.Unset;
+			GameMode gm = 0;
 			foreach(HUDElementGameMode ggm in GameModes) {
 				if(ggm.Show) {
 					// Modes marked Show are OR-ed into one byte mask.

@@ -2,7 +2,6 @@ using System.Collections;
 using Assets;
 using Assets._Manager;
 using Assets._GUI._Daikon.HUD;
-using Assets.GUI._LobbyGUI;
 using UnityEngine;
 
 namespace _GUI._Daikon.HUD

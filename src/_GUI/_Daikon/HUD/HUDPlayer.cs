@@ -1,8 +1,6 @@
 using System;
 using _GUI._Daikon.Layout;
-using _GUI._Daikon.Layout.Shop;
 using Assets._Controllable.BasicEntity;
-using Assets._Controllable.Additional.Quests;
 using Assets._Manager;
 using dfTools._Daikon.Buttons;
 using UnityEngine;

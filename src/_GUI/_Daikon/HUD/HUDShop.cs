@@ -456,7 +456,7 @@ namespace _GUI._Daikon.HUD
                 DisplayFullSlotsHighlight(hudSlot.ShopCategory);
             }
             DisableHighlight();
-            PlayerManager.InputDispatcher.BuyItem(item.Id, _supportedShop.Vendor);
+            PlayerManager.InputDispatcher.BuyItem(item.Id, (VendorEntity)_supportedShop.Vendor);
             UpdateHUDShopItemsPurchasability();
             UpdateShopCategoryLockState(CurrentSelectedCategory);
             return true;

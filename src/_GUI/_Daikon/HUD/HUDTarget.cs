@@ -1,5 +1,4 @@
 using Assets._Controllable.BasicEntity;
-using dfTools._Daikon.Buttons;
 using SimpleJSON;
 using UnityEngine;
 

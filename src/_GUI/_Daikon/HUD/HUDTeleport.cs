@@ -1,9 +1,7 @@
 using UnityEngine;
-using _Client;
 using Assets;
 using Assets._Controllable;
 using Assets._Manager;
-using Assets._Client.Bmi;
 
 namespace _GUI._Daikon.HUD {
 	public class HUDTeleport : HUDElement {

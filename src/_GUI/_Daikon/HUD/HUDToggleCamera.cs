@@ -1,7 +1,4 @@
 using UnityEngine;
-using _GUI._Daikon.Transitions;
-using _GUI._Daikon.Transitions.Attachments;
-using _GUI._Daikon._Transit;
 
 namespace _GUI._Daikon.HUD
 {

@@ -8,8 +8,6 @@ using Assets._Controllable;
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
 using _GUI._Daikon.Item;
-using Assets.SkillEffects;
-using Messages;
 
 namespace _GUI._Daikon.HUD {
     /// <summary>

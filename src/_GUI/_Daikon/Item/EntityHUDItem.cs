@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Assets;
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
-using Assets.Items;
 using _GUI._Daikon.HUD;
 using UnityEngine;
 

@@ -1,21 +1,12 @@
 using UnityEngine;
 using Assets;
-using Assets.managers._console.commands;
-using Assets._GUI._modals._Daikon.Modal;
 using Assets._Network;
-using Assets.Analytics;
 using Assets._Network.Photon;
 using Assets.game;
-using Assets.tutorials._GUI;
 using Assets._Client;
 using Assets._GUI;
-using Assets.dataContainer;
-using Assets._Data;
-using Assets._GUI._modals;
 using Matrix.Xml;
-using Assets._Network.SimpleLobby;
 using Assets.maps;
-using Assets._GUI._modals._Daikon;
 
 namespace _GUI._Daikon.Item {
     public class HUDSummaryListItem : MonoBehaviour {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Assets._Controllable._EntityPreferences;
-using Assets._Mech._Coupling;
-using Assets._Skill;
 using System.Collections.Generic;
 using Assets._Client;
 using Assets._Controllable.BasicEntity;

@@ -1,6 +1,5 @@
 namespace _GUI._Daikon.Menu
 {
-    using _GUI._Daikon.Base;
     using _GUI._Daikon.Core;
     using _GUI._Daikon.Popup;
 

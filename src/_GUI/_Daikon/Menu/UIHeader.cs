@@ -4,7 +4,6 @@ using System.Linq;
 using Assets;
 using Assets._Manager;
 using Assets._OutGame;
-using Client.Level;
 using Galmetec.ServerEngine.Client.Model;
 using MatchmakingClient;
 using QuickgameData;

@@ -4,12 +4,8 @@ using UnityEngine;
 
 using _GUI._Daikon.Core;
 using _GUI._Daikon.Layout;
-using _GUI._Matrix.Contract;
 using Assets._Debug;
-using Assets.Tutorial;
 using Assets._Manager;
-using Assets._GUI._Daikon.Layout;
-using Assets._Scripts._Daikon.OutGame;
 
 
 namespace _GUI._Daikon.Menu

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Collections;
 using Assets._GUI._Daikon;
 using Assets._GUI._Daikon.Menu;
-using Assets._OutGame.Building;
 using Assets._OutGame;
 using Galmetec.ServerEngine.Client.Model;
 using Assets._Manager;
@@ -15,7 +14,6 @@ using _GUI._Daikon.Core;
 using _GUI._Daikon.Popup;
 using _GUI._Daikon.Menu.Champion;
 using _GUI._Daikon.Menu.Profile;
-using Assets._OutGame.Popup;
 
 namespace _GUI._Daikon.Menu
 {

@@ -5,12 +5,10 @@ namespace _GUI._Daikon.Popup
 
     using UnityEngine;
 
-    using Assets.Debugging;
 
     using Assets._Manager;
 
     using _GUI._Daikon.Core;
-    using _GUI._Daikon.Popup.Dialogs;
     using Assets._Debug;
 
     /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Assets._Controllable.BasicEntity;
-using Assets._Controller.Base;
 
 namespace Assets._AI.Controller.Base
 {

@@ -1,5 +1,4 @@
 using Assets._Controllable.BasicEntity;
-using Assets._Game.Quadrant;
 using Assets._Manager;
 using Assets._Network.DataSerializer.Entity;
 using ExitGames.Client.Photon;

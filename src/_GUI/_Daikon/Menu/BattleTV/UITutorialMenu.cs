@@ -1,6 +1,5 @@
 namespace _GUI._Daikon.Menu.BattleTV
 {
-    using global::_GUI._Daikon.Base;
     using global::_GUI._Daikon.Core;
     using global::_GUI._Daikon.Popup;
 

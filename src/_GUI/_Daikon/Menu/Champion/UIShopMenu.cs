@@ -3,14 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using _GUI._Daikon.Core;
-using _OutGame;
 using Assets._GUI._Daikon.Menu.Shop;
 using Assets._GUI._Daikon.Menu.Shop.Page;
 using Assets._GUI._Daikon.Menu.Shop.Panel;
 using Assets._OutGame;
-using Assets.Scripts;
-using Assets.Scripts.Managers;
-using Assets.Scripts.Misc;
 using Galmetec.ServerEngine.Client.Model;
 using Galmetec.ServerEngine.Client.Threading;
 using MatchmakingClient;
@@ -21,7 +17,6 @@ namespace _GUI._Daikon.Menu.Champion
 	using Item = Galmetec.ServerEngine.Client.Model.Item;
 	using CharacterRotation = Assets._OutGame.CharacterRotation;
 	using Hero = Assets._OutGame.Hero;
-	using Assets._OutGame.Boosters.UI;
 	
 	public class UIShopMenu : UIMenu
 	{

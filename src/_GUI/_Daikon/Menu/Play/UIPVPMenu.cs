@@ -4,11 +4,9 @@ using Assets._Manager;
 using Assets._Network;
 using Assets.maps;
 using MatchmakingClient;
-using PlayerStats;
 using QuickgameData;
 using UnityEngine;
 using _GUI._Daikon.Core;
-using _GUI._Daikon.GUI;
 using _GUI._Daikon.Popup;
 
 

@@ -6,13 +6,10 @@ namespace _GUI._Daikon.Menu.Play
     using Assets.maps;
     using Assets._Debug;
     using Assets._Manager;
-    using Assets.Server;
     using Assets._Network;
-    using Assets._Network.Controllers.Player.Providers;
 
     using _GUI._Daikon.Core;
     using _GUI._Daikon.Popup;
-    using _GUI._Daikon.Popup.Dialogs;
 
     using Galmetec.ServerEngine.Client.Communication;
     using Galmetec.ServerEngine.Client;

@@ -1,8 +1,5 @@
-using _DevTools._Debug.StandaloneConsole;
 using _GUI._Daikon.Core;
-using _GUI._Daikon.GUI;
 using _GUI._Daikon.Menu.Play;
-using _GUI._Debug;
 using System.Collections;
 using UnityEngine;
 

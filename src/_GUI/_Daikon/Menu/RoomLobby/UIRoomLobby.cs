@@ -215,8 +215,8 @@ public class UIRoomLobby : _GUI._Daikon.Core.UIMenu {
 		{
 			// Offline, the local player gets the default slot and team and no hero before the
 			// first refresh draws it.
-			NetworkManager.instance.LocalPlayer.SlotNumber = RoomLobbyLogic.GetDefaultSlot();
-			NetworkManager.instance.LocalPlayer.Team = RoomLobbyLogic.GetDefaultTeam();
+			NetworkManager.instance.LocalPlayer.SlotNumber = RoomLobbyLogic.GetDefaultSlot(false);
+			NetworkManager.instance.LocalPlayer.Team = RoomLobbyLogic.GetDefaultTeam(false);
 			NetworkManager.instance.LocalPlayer.CharacterName = string.Empty;
 			NetworkManager.instance.LocalPlayer.Avatar = AvatarManager.instance.CurrentAvatar.AvatarId;
 		}

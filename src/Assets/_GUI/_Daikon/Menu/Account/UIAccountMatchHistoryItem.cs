@@ -97,7 +97,7 @@ namespace Assets._GUI._Daikon.Menu.Account
             }
             else
             {
-                GameModeLabel.Text = LanguageManager.GetLocalizedString(match.IsRanked ? LocalizationKey.RANKED : LocalizationKey.CASUAL);
+                GameModeLabel.Text = LanguageManager.GetLocalizedString(match.IsRanked ? LocalizationKey.RANKED_GAME : LocalizationKey.NON_RANKED_GAME);
             }
         }
 

@@ -4,12 +4,8 @@ using Assets._Manager;
 using Galmetec.ServerEngine.Client.Model;
 using Galmetec.ServerEngine.Client.Threading;
 using UnityEngine;
-using _GUI._Daikon.Inventory;
 using _GUI._Daikon.Menu;
-using _GUI._Daikon.Premium;
-using _GUI._Daikon.Shared;
 using _GUI._Daikon.Popup;
-using _GUI._Daikon.BattleStation;
 using _GUI._Daikon.Menu.Champion;
 
 namespace Assets._GUI._Daikon.Menu.Shop.Page {

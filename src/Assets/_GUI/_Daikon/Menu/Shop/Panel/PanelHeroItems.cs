@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using _GUI._Daikon.Menu.Champion;
 using Assets._GUI._Daikon.Menu.Shop.Page;
-using Assets._Manager.Input;
 using Assets._OutGame;
 using UnityEngine;
 using System.Linq;

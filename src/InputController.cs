@@ -1,8 +1,6 @@
-using Matrix.State;
 using System;
 using UnityEngine;
 using _GUI;
-using Matrix.Util;
 using Assets._Controller.Dispatcher;
 using Assets._Controllable;
 using Assets._Controllable.BasicEntity;

@@ -3,6 +3,7 @@ using Assets._Manager;
 using Assets._Client;
 using Assets._Controller;
 using Assets._Controllable;
+using Dispatcher = Assets._Controller.Dispatcher;
 
 public class KillPlayerBySkillTutQuest : Quest
 {

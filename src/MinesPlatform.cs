@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using Pathfinding;
 using Assets._Network.Codes;
+using Assets.Game.Maps.InhibitorExtras;
 
 /// <summary>
 /// A platform cycles Active, AboutToFall, Falling, Rising and back to Active. The state is synced

@@ -1,5 +1,4 @@
 using Assets._Manager;
-using HoloToolkit.Unity;
 using Pathfinding.Serialization.JsonFx;
 using System;
 using System.Collections.Generic;

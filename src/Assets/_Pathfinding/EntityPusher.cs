@@ -2,7 +2,6 @@ using System.Linq;
 using Assets._Controller;
 using Assets._Controllable;
 using Assets._Controllable.BasicEntity;
-using DarkTonic.MasterAudio;
 using UnityEngine;
 
 

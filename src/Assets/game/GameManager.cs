@@ -10,7 +10,6 @@ using Assets._Network.Codes;
 using Assets._Network.Delegates;
 using _GUI._Daikon.Screen;
 using UnityEngine;
-using Boo.Lang.Runtime;
 using Object = UnityEngine.Object;
 
 namespace Assets.game

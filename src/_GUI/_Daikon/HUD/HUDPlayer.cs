@@ -2,7 +2,6 @@ using System;
 using _GUI._Daikon.Layout;
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
-using dfTools._Daikon.Buttons;
 using UnityEngine;
 
 namespace _GUI._Daikon.HUD

@@ -1,5 +1,4 @@
 using Assets._Controllable.BasicEntity;
-using SimpleJSON;
 using UnityEngine;
 
 namespace _GUI._Daikon.HUD

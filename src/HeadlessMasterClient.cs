@@ -218,6 +218,6 @@ public class HeadlessMasterClient : MonoBehaviour {
         // The stack trace is added only for errors and exceptions.
         if (type == LogType.Error || type == LogType.Exception)
             sb.Append(stackTrace);
-        DebugManager.AddBgLog(type, sb);
+        DebugManager.AddBgLog((DebugManager.LogType)type, sb);
     }
 }

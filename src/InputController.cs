@@ -567,14 +567,14 @@ public abstract class InputController : MonoBehaviour, IInputController
 	{
 		if( Hero == null )
 			return;
-		ConsumableInventory	consumable	= ((Hero)Hero.LocalEntity).ConsumableInventory;
-		ItemSlot			slot		= consumable.GetSlot( index );
+		var					consumable	= ((Hero)Hero.LocalEntity).ConsumableInventory;
+		ItemSlot			slot		= (ItemSlot)consumable.GetSlot( index );
 		HUDPlayerEquipmentItem item		= HUDConsumables.instance.consumablesList[index];
 		// Inactive buttons, empty slots and locked inventories return without raising any event.
 		if( item.IsActive == false || slot == null || slot.Item == null || consumable.ItemsLocked )
 			return;
 		
-		Item i							= slot.Item;
+		Item i							= (Item)slot.Item;
 		
 		if( 	slot != null 
 			&&	Hero.State != EntityState.Dead

@@ -1245,7 +1245,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
         }
 
         //ping test with lag Stop
-        if (data.ContainsKey((byte)Assets._Network.SyncTools.SyncToolsCommand.PingTestWithLagAnswer))
+        if (data.ContainsKey((byte)Assets._Network.SyncTools.SyncToolsCommand.PingAnswerWithLag))
         {
             int pingTime = ((int)data[(byte)Assets._Network.SyncTools.SyncToolsCommand.PingTestWithLag]);
             this.StartCoroutine(PingOutput(pingTime + InterpolationTimeLagInMilliseconds, this.photonInstance.currentPhotonRoom.GetPlayer(sender).Name));

@@ -67,15 +67,15 @@ public class RestrictedArea : MonoBehaviour
 	IEnumerator LockInput ()
 	{
 		// The joystick state is saved so it is re-enabled only if it was on before the lock.
-		bool joystickControllerOn = Assets._Client.InputManager.Controller.Joystick.IsEnabled;
+		bool joystickControllerOn = InputManager.Controller.Joystick.IsEnabled;
 
-		Assets._Client.InputManager.Controller.Joystick.Disable();
+		InputManager.Controller.Joystick.Disable();
 		Singleton<InputManager>.instance.enabled = false;
 		yield return new WaitForSeconds(lockInputTime);
 		Singleton<InputManager>.instance.enabled = true;
 
 		if(joystickControllerOn)
-			Assets._Client.InputManager.Controller.Joystick.Enable();
+			InputManager.Controller.Joystick.Enable();
 
 		// Re-checks right after unlocking so a hero still outside is pushed and locked again.
 		CheckHeroPosition();

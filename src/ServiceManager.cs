@@ -1929,7 +1929,7 @@ public class ServiceManager : PersistentSingleton<ServiceManager>
         if (GameStateManager.Current.Type!= GameStateType.AfterGame)
         {
             _GUI._Daikon.Popup.UIPopup.instance.Show(_GUI._Daikon.Popup.UIPopup.PopupType.SESSION_EXPIRED,
-                                                     new _GUI._Daikon.Popup.UIDialog.OnButtonClick(OnSessionErrorOK));
+                                                     new[] { new _GUI._Daikon.Popup.UIDialog.OnButtonClick(OnSessionErrorOK) });
         }        
     }
 

@@ -4,6 +4,7 @@ using Assets._Controllable._EntityPreferences;
 using Assets._Controllable.BasicEntity;
 using Assets._Tutorial;
 using UnityEngine;
+using Assets.game;
 using Assets._Manager;
 using Assets.maps;
 using Assets.terrain;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Assets.game;
 using _GUI._Daikon.Popup;
 using Assets._Manager;
 using _GUI._Daikon.Menu.RoomLobby;

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Assets._Common;
+using Assets._Controller;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable._EntityPreferences;
 

@@ -1,6 +1,8 @@
 using Assets._Client;
 using Assets._Controllable.BasicEntity;
 using Assets._Controller;
+using Assets._Manager;
+using Assets.game;
 using UnityEngine;
 
 namespace Assets._Tutorial

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using _GUI._Daikon.Core;
 using _GUI._Daikon.Menu.Play;
 using _GUI._Daikon.Popup;
+using Assets._Manager;
 using QuickgameData;
 using UnityEngine;
 

@@ -122,12 +122,12 @@ namespace _GUI._Daikon.Menu
 					int last = PlayerPrefs.GetInt("lastDpi");
 					// The slider holds a ratio of target DPI to device DPI. With lastDpi 240 and
 					// Screen.dpi 320 the slider is 0.75.
-					screenSlider.Value = (float)last / (float)Screen.dpi;
+					screenSlider.Value = (float)last / (float)UnityEngine.Screen.dpi;
 				}
 				else
 				{
 					float calDpi = QualityManager.instance.GetCalculatedDpi();
-					screenSlider.Value = calDpi / (float)Screen.dpi;
+					screenSlider.Value = calDpi / (float)UnityEngine.Screen.dpi;
 				}
 				
 				if (!QualityManager.instance.GetLastQuality(out defaultQuality))
@@ -230,7 +230,7 @@ namespace _GUI._Daikon.Menu
 				int prevDpi = QualityManager.LastDpi;
 				if (prevDpi > 0)
 				{
-					screenSlider.Value = (float)prevDpi / Screen.dpi;
+					screenSlider.Value = (float)prevDpi / UnityEngine.Screen.dpi;
 				}
 				else
 				{
@@ -376,7 +376,7 @@ namespace _GUI._Daikon.Menu
 				if (Application.platform != RuntimePlatform.IPhonePlayer)
 				{
 					// The cast truncates: 320 × 0.75 gives 240.
-					int newDpi = (int)(Screen.dpi * screenSlider.Value);
+					int newDpi = (int)(UnityEngine.Screen.dpi * screenSlider.Value);
 					QualityManager.instance.SetDpi(newDpi);
 					QualityManager.instance.SaveLastDpi(newDpi);
 					

@@ -911,8 +911,8 @@ namespace Assets._GUI._Daikon.Popup
                         UIDialog.instance.Show(
                             LanguageManager.GetLocalizedString(LocalizationKey.POPUP_CANT_SALVAGE),
                             UIDialog.DialogType.CANCEL_OK,
-                            new UIDialog.OnButtonClick(() => { }),
-                            new UIDialog.OnButtonClick(() => { AcceptedSalvagePlunder(); }));
+                            new[] { new UIDialog.OnButtonClick(() => { }),
+                            new UIDialog.OnButtonClick(() => { AcceptedSalvagePlunder(); }) });
                     }
                 }
             }
@@ -1017,8 +1017,8 @@ namespace Assets._GUI._Daikon.Popup
                         UIDialog.instance.Show(
                             LanguageManager.GetLocalizedString(LocalizationKey.POPUP_CANT_SALVAGE),
                             UIDialog.DialogType.CANCEL_OK,
-                            new UIDialog.OnButtonClick(() => { }),
-                            new UIDialog.OnButtonClick(() => { AcceptedMysteriousChestSalvage(); }));
+                            new[] { new UIDialog.OnButtonClick(() => { }),
+                            new UIDialog.OnButtonClick(() => { AcceptedMysteriousChestSalvage(); }) });
                     }
                 }
             }

@@ -117,7 +117,7 @@ namespace _GUI._Daikon.Menu.Play
         /// </summary>
         private static object NoBots(string[] args)
         {
-            Actions.Lobby.addBots = false;
+            Assets._Network.Actions.Lobby.addBots = false;
             DebugManager.options[DebugOption.bots] = false;
             return "nobots";
         }

@@ -1,5 +1,4 @@
 using Assets._Controllable.BasicEntity;
-using dfTools._Daikon.Buttons;
 using UnityEngine;
 
 namespace _GUI._Daikon.HUD

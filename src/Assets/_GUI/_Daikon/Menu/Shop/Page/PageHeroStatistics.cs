@@ -15,6 +15,7 @@ using Assets._Manager;
 
 namespace Assets._GUI._Daikon.Menu.Shop.Page
 {
+    using Hero = Assets._OutGame.Hero;
     /// <summary>
     /// Shows a hero's three active skills and one passive skill.
     /// </summary>

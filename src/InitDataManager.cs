@@ -6,16 +6,11 @@ using Assets._GalmetecServerEngine;
 using Assets._Inventory.New;
 using Assets._Manager;
 using Assets._OutGame;
-using Assets._Others.Constants;
 using Assets._Others.Tools;
 using Assets._Shop;
-using Galmetec.Common.Extension;
-using Galmetec.ServerEngine.DTOs.Shared;
-using SkillMessaging;
 using UnityEngine;
 using System.IO;
 using System.Linq;
-using Galmetec.ServerEngine.Client.Constant;
 using Galmetec.ServerEngine.Client.Threading;
 
 public class InitDataManager : PersistentSingleton<InitDataManager> 

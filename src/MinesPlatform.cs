@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Assets._Controllable.Entity.Components;
 using System.Linq;
 using Pathfinding;
 using Assets._Network.Codes;

@@ -5,7 +5,6 @@ using System.Linq;
 using Assets._Manager;
 
 using UnityEngine;
-using Service;
 using _GUI._Daikon.Popup;
 
 public class UpdateManager : MonoBehaviour

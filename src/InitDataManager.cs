@@ -8,12 +8,9 @@ using Assets._Manager;
 using Assets._OutGame;
 using Assets._Others.Tools;
 using Assets._Shop;
-using Galmetec.Common.Extension;
-using Galmetec.ServerEngine.DTOs.Shared;
 using UnityEngine;
 using System.IO;
 using System.Linq;
-using Galmetec.ServerEngine.Client.Constant;
 using Galmetec.ServerEngine.Client.Threading;
 
 public class InitDataManager : PersistentSingleton<InitDataManager> 

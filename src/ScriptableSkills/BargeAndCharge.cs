@@ -31,7 +31,7 @@ namespace ScriptableSkills
 			stunEnemyTimeStr 		= GetScriptableVal(2);
 			stunZoltanTimeStr 		= GetScriptableVal(1);
 
-			hero.LocalEntity.OnAutoAttackStart += BrawlerUpdate;
+			((Hero)hero.LocalEntity).OnAutoAttackStart += BrawlerUpdate;
 		}
 
 		float customDmgScale;

@@ -27,7 +27,7 @@ namespace ScriptableSkills
 
 			dmgStr 	    = commands[0];
 			dmgBoostStr = commands[1];
-			hero.LocalEntity.OnAutoAttackRelease 	+= OnAutoAttack;
+			((Hero)hero.LocalEntity).OnAutoAttackRelease 	+= OnAutoAttack;
 		}
 		
 		public void OnAutoAttack(IAttackerControllable attacker, IEntityControllable target)

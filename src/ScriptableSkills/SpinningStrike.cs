@@ -23,7 +23,7 @@ namespace ScriptableSkills
 			// The disarm lasts effectively indefinitely, 1e5 s, and is removed explicitly when the
 			// bullet explodes.
 			selfDisarm		= new EntityBoost(1f, false, BoostType.Disarm, 1e+5f, hero, skillParent, "Spinning Strike");
-			hero.LocalEntity.onStanceChange 	+= OnStanceChange;
+			((Hero)hero.LocalEntity).onStanceChange 	+= OnStanceChange;
 		}
 
 		float customDmgScale;

@@ -1,3 +1,4 @@
+using Assets._Network.Codes;
 using System;
 using Assets._Network.Codes;
 using ExitGames.Client.Photon;

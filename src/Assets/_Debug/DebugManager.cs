@@ -14,36 +14,27 @@ using System.Text;
 using System.Threading;
 
 
-using Assets._Children;
 
-using DL; // for strings
 
 using Assets._Controller;
 using _GUI._Daikon.HUD;
 using Assets._Manager;
 using UnityEngine;
 
-using Assets._Others.Statics;
 
 using System.Diagnostics;
 
 using Debug = UnityEngine.Debug;
 
-using Assets._NewGui;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable._EntityPreferences;
 using Assets.game;
 
 using Assets._Others.Tools;
 
-using _GUI.IAP;
 
-using Assets._Controllable._Heroes;
 
-using Assets._Controllable.Trees;
 
-using Assets._Controllable.Minions;
-using Assets._Controllable.Towers;
 
 using MatchmakingClient;
 
@@ -184,6 +175,66 @@ namespace Assets._Debug {
             DebugConsole.RegisterCommand("inventories", ListInventories);
             DebugConsole.RegisterCommand("strong", Strong);
             DebugConsole.RegisterCommand("mm", MMParams);
+            DebugConsole.RegisterRemoteCommand("WinGame", ConsoleCommands.WinGame);
+            DebugConsole.RegisterRemoteCommand("LoseGame", ConsoleCommands.LoseGame);
+            DebugConsole.RegisterRemoteCommand("SetMoney", ConsoleCommands.SetMoney);
+            DebugConsole.RegisterCommand("RemoveColliders", ConsoleCommands.RemoveColliders);
+            DebugConsole.RegisterCommand("DrawRange", ConsoleCommands.DrawRange);
+            DebugConsole.RegisterCommand("PrintCameraRatios", ConsoleCommands.PrintCameraRatios);
+            DebugConsole.RegisterCommand("PrintResolutions", ConsoleCommands.PrintResolutions);
+            DebugConsole.RegisterCommand("FindInRange", ConsoleCommands.FindInRange);
+            DebugConsole.RegisterCommand("ZoomProgress", ConsoleCommands.ZoomProgress);
+            DebugConsole.RegisterCommand("RandomError", ConsoleCommands.RandomError);
+            DebugConsole.RegisterCommand("DeletePrefs", ConsoleCommands.DeletePrefs);
+            DebugConsole.RegisterCommand("Login", ConsoleCommands.Login);
+            DebugConsole.RegisterCommand("ForceCrash", ConsoleCommands.ForceCrash);
+            DebugConsole.RegisterCommand("ShaderBenchmark", ConsoleCommands.ShaderBenchmark);
+            DebugConsole.RegisterCommand("GPUTest", ConsoleCommands.GPUTest);
+            DebugConsole.RegisterCommand("CurrentDPI", ConsoleCommands.CurrentDPI);
+            DebugConsole.RegisterCommand("CurrentResolution", ConsoleCommands.CurrentResolution);
+            DebugConsole.RegisterCommand("SetDPI", ConsoleCommands.SetDPI);
+            DebugConsole.RegisterCommand("ObjectBenchmark", ConsoleCommands.ObjectBenchmark);
+            DebugConsole.RegisterCommand("DPIBenchmark", ConsoleCommands.DPIBenchmark);
+            DebugConsole.RegisterCommand("ComponentBenchmark", ConsoleCommands.ComponentBenchmark);
+            DebugConsole.RegisterCommand("ClearComponents", ConsoleCommands.ClearComponents);
+            DebugConsole.RegisterCommand("ScaleTextures", ConsoleCommands.ScaleTextures);
+            DebugConsole.RegisterCommand("StreamAdditionalMusic", ConsoleCommands.StreamAdditionalMusic);
+            DebugConsole.RegisterCommand("LoadScene", ConsoleCommands.LoadScene);
+            DebugConsole.RegisterCommand("ForceQuality", ConsoleCommands.ForceQuality);
+            DebugConsole.RegisterCommand("SetTimeScale", ConsoleCommands.SetTimeScale);
+            DebugConsole.RegisterCommand("SetSlot", ConsoleCommands.SetSlot);
+            DebugConsole.RegisterCommand("SetServers", ConsoleCommands.SetServers);
+            DebugConsole.RegisterCommand("Remove", ConsoleCommands.Remove);
+            DebugConsole.RegisterCommand("HUDUnitsZTest", ConsoleCommands.HUDUnitsZTest);
+            DebugConsole.RegisterCommand("SetResolution", ConsoleCommands.SetResolution);
+            DebugConsole.RegisterCommand("DataPath", ConsoleCommands.DataPath);
+            DebugConsole.RegisterCommand("PersistDataPath", ConsoleCommands.PersistDataPath);
+            DebugConsole.RegisterCommand("CachePath", ConsoleCommands.CachePath);
+            DebugConsole.RegisterCommand("AllPaths", ConsoleCommands.AllPaths);
+            DebugConsole.RegisterCommand("GetFreeRAM", ConsoleCommands.GetFreeRAM);
+            DebugConsole.RegisterCommand("GetUsedRAM", ConsoleCommands.GetUsedRAM);
+            DebugConsole.RegisterCommand("UnlockCharacters", ConsoleCommands.UnlockCharacters);
+            DebugConsole.RegisterCommand("EnableCharacter", ConsoleCommands.EnableCharacter);
+            DebugConsole.RegisterCommand("Restart", ConsoleCommands.Restart);
+            DebugConsole.RegisterCommand("ProcessInfo", ConsoleCommands.ProcessInfo);
+            DebugConsole.RegisterCommand("StartProcess", ConsoleCommands.StartProcess);
+            DebugConsole.RegisterCommand("CheckCashParse", ConsoleCommands.CheckCashParse);
+            DebugConsole.RegisterCommand("GAClientID", ConsoleCommands.GAClientID);
+            DebugConsole.RegisterCommand("GASendReferrer", ConsoleCommands.GASendReferrer);
+            DebugConsole.RegisterCommand("GAGetReferrer", ConsoleCommands.GAGetReferrer);
+            DebugConsole.RegisterCommand("GameAnalyticsSendCustomEvent", ConsoleCommands.GameAnalyticsSendCustomEvent);
+            DebugConsole.RegisterCommand("NullTest", ConsoleCommands.NullTest);
+            DebugConsole.RegisterCommand("NullTest2", ConsoleCommands.NullTest2);
+            DebugConsole.RegisterCommand("Vibrate", ConsoleCommands.Vibrate);
+            DebugConsole.RegisterCommand("SetVibrationMode", ConsoleCommands.SetVibrationMode);
+            DebugConsole.RegisterCommand("GetVibrationMode", ConsoleCommands.GetVibrationMode);
+            DebugConsole.RegisterCommand("TestLocalNotification", ConsoleCommands.TestLocalNotification);
+            DebugConsole.RegisterCommand("TestLocalNotificationWithText", ConsoleCommands.TestLocalNotificationWithText);
+            DebugConsole.RegisterCommand("TestLocalDailyNotification", ConsoleCommands.TestLocalDailyNotification);
+            DebugConsole.RegisterCommand("SetDBHeroesLevels", ConsoleCommands.SetDBHeroesLevels);
+            DebugConsole.RegisterCommand("AddDBItems", ConsoleCommands.AddDBItems);
+            DebugConsole.RegisterCommand("XmppDebug", ConsoleCommands.XmppDebug);
+            DebugConsole.RegisterCommand("PrintSkillQueue", ConsoleCommands.PrintSkillQueue);
 
             // Record the main thread only after setup is done; isInited is set last so
             // IsMainThread never sees a null mainThread.
@@ -562,7 +613,7 @@ namespace Assets._Debug {
         #endregion
 
         
-        public static void Log(string str, object context, UnityEngine.Object gameObject = null, LogType type = LogType.Log) {
+        public static void Log(string str, object context = null, UnityEngine.Object gameObject = null, LogType type = LogType.Log) {
             StringBuilder sb = new StringBuilder();
 
             // The GUI time column is the game time while playing, -1 when not playing, and -997
@@ -601,7 +652,7 @@ namespace Assets._Debug {
                 gameObject = gameObject
             });
         }
-        public static void AddBgLog(LogType type, StringBuilder builder, StackTrace stackTrace, UnityEngine.Object gameObject = null) {
+        public static void AddBgLog(LogType type, StringBuilder builder, StackTrace stackTrace = null, UnityEngine.Object gameObject = null) {
             logs_bg.TryEnqueue(new LogMessage {
                 type = type,
                 message = builder,

@@ -1,0 +1,5 @@
+using Assets._Controllable.BasicEntity;
+
+public interface ITowerControllable : IAttackerControllable
+{
+}

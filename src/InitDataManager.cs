@@ -6,12 +6,10 @@ using Assets._GalmetecServerEngine;
 using Assets._Inventory.New;
 using Assets._Manager;
 using Assets._OutGame;
-using Assets._Others.Constants;
 using Assets._Others.Tools;
 using Assets._Shop;
 using Galmetec.Common.Extension;
 using Galmetec.ServerEngine.DTOs.Shared;
-using SkillMessaging;
 using UnityEngine;
 using System.IO;
 using System.Linq;
@@ -442,14 +440,14 @@ public class InitDataManager : PersistentSingleton<InitDataManager>
         }
     }
 
-    public List<Hero> OutGameHeroes
+    public List<Assets._OutGame.Hero> OutGameHeroes
     {
         get
         {
             // Created lazily and stored, so items added through the returned list persist.
             if (ModelsContainer.OutGameHeroes == null)
             {
-                ModelsContainer.OutGameHeroes = new List<Hero>();
+                ModelsContainer.OutGameHeroes = new List<Assets._OutGame.Hero>();
             }
 
             return ModelsContainer.OutGameHeroes;
@@ -772,13 +770,13 @@ public class InitDataManager : PersistentSingleton<InitDataManager>
         get { return dataLoaded; }
     }
 
-    private static List<Hero> _outGameHeroData;
+    private static List<Assets._OutGame.Hero> _outGameHeroData;
 
-    public static List<Hero> OutGameHeroData
+    public static List<Assets._OutGame.Hero> OutGameHeroData
     {
         get
         {
-            return new List<Hero>();
+            return new List<Assets._OutGame.Hero>();
         }
         set { _outGameHeroData = value; }
     }

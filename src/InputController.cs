@@ -1,13 +1,11 @@
 using System;
 using UnityEngine;
 using _GUI;
-using _GUI.HUD;
 using Assets._Controller.Dispatcher;
 using Assets._Controllable;
 using Assets._Controllable.BasicEntity;
 using Assets._Inventory.New;
 using Assets._Manager;
-using Assets._GUI._Daikon.Remote;
 using _GUI._Daikon.Item;
 using _GUI._Daikon;
 using _GUI._Daikon.HUD;
@@ -569,14 +567,14 @@ public abstract class InputController : MonoBehaviour, IInputController
 	{
 		if( Hero == null )
 			return;
-		ConsumableInventory	consumable	= ((Hero)Hero.LocalEntity).ConsumableInventory;
-		ItemSlot			slot		= consumable.GetSlot( index );
+		var					consumable	= ((Hero)Hero.LocalEntity).ConsumableInventory;
+		ItemSlot			slot		= (ItemSlot)consumable.GetSlot( index );
 		HUDPlayerEquipmentItem item		= HUDConsumables.instance.consumablesList[index];
 		// Inactive buttons, empty slots and locked inventories return without raising any event.
 		if( item.IsActive == false || slot == null || slot.Item == null || consumable.ItemsLocked )
 			return;
 		
-		Item i							= slot.Item;
+		Item i							= (Item)slot.Item;
 		
 		if( 	slot != null 
 			&&	Hero.State != EntityState.Dead

@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Daikon_Forge.Tweening.Scripts;
-using Assets._GUI._Daikon.Laboratory;
-using Assets._GUI._Daikon.Laboratory.MysteryChest.Classes;
 using _GUI._Daikon.Menu;
 using Assets._GUI._Daikon.Menu.Summary;
 using Galmetec.ServerEngine.Client.Model;
@@ -244,7 +242,7 @@ public class MatchSummaryState : GameState
         if (cachedHero == null)
             return;
 
-        Hero hero = PersistentSingleton<InitDataManager>.instance.OutGameHeroes.FirstOrDefault(h => h.GetEntityName() == cachedHero.EntityName);
+        Assets._OutGame.Hero hero = PersistentSingleton<InitDataManager>.instance.OutGameHeroes.FirstOrDefault(h => h.GetEntityName() == cachedHero.EntityName);
 
         if (hero == null)
             return;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using LinqTools;
 using Assets._Manager;
 using Assets._OutGame;
-using Assets._Scripts;
-using Assets._Scripts._Utils.Session;
 using Galmetec.ServerEngine.Client;
 using Galmetec.ServerEngine.Client.Model;
 using Galmetec.ServerEngine.Client.Threading;
@@ -24,7 +22,7 @@ using UnityEngine;
 public class UIRankMenu : UIMenu
 {
     public static UIRankMenu instance;
-    private List<Hero> outGameHeroesList;
+    private List<Assets._OutGame.Hero> outGameHeroesList;
 
     public TopRankListItem TopRankListItemPrefab;
     public GameObject Preloader;
@@ -174,7 +172,7 @@ public class UIRankMenu : UIMenu
         allTeamRankData = new Dictionary<int, RankData>();
         allCharacterKillRankData = new Dictionary<int, RankData>();
         allCharacterWinRankData = new Dictionary<int, RankData>();
-        outGameHeroesList = new List<Hero>();
+        outGameHeroesList = new List<Assets._OutGame.Hero>();
 
         Preloader.SetActive(true);
         CurrentlySelectedRank = UserProfile.MaxRank;
@@ -426,14 +424,14 @@ public class UIRankMenu : UIMenu
         else
         {
             DescriptionLabel.Text = LanguageManager.GetLocalizedString
-                (displayType == RankMenuTabType.TeamRank ? LocalizationKey.TEAM_RANK_POSITION : LocalizationKey.RANK_POSITION) + " " + rank;
+                (displayType == RankMenuTabType.TeamRank ? LocalizationKey.TEAM_RANK : LocalizationKey.RANK) + " " + rank;
         }
     }
 
     private void SetupCharacterRankDescription(int heroIx, RankMenuTabType displayType)
     {
         DescriptionLabel.Text = LanguageManager.GetLocalizedString
-            (displayType == RankMenuTabType.CharactersByWin ? LocalizationKey.MOST_WINS_DESCRIPTION : LocalizationKey.MOST_KILLS_DESCRIPTION) + " " + outGameHeroesList[heroIx].HeroInitDataValues.LocalizedEntityName;
+            (displayType == RankMenuTabType.CharactersByWin ? LocalizationKey.CHARACTER_WIN_RANK : LocalizationKey.CHARACTER_KILL_RANK) + " " + outGameHeroesList[heroIx].HeroInitDataValues.LocalizedEntityName;
     }
 
     void OnExitRankClick(dfControl dfControl, dfMouseEventArgs mouseevent)

@@ -6,19 +6,16 @@ using _GUI._Daikon.Core;
 using _GUI._Daikon.Menu;
 using _GUI._Daikon.Menu.Champion;
 using _GUI._Daikon.Menu.Profile;
-using _scripts.Game.Mutators.Item_Bonuses;
-using Assets._GUI.Shaders;
 using Assets._Manager;
-using Assets._Manager.Achievements;
 using Assets._OutGame;
 using Assets.maps;
-using Assets.Scripts;
 using Galmetec.ServerEngine.Client.Model;
 using Galmetec.ServerEngine.Client.Threading;
 using UnityEngine;
 
 namespace Assets._GUI._Daikon.Menu.Account
 {
+    using Hero = Assets._OutGame.Hero;
     public class UIAccountMenu : UIMenu
     {
         public static UIAccountMenu instance;

@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 using _GUI._Daikon.Menu.Champion;
 using Assets._GUI._Daikon.Menu.Shop.Page;
-using Assets._Manager.Input;
 using Assets._OutGame;
 using UnityEngine;
 using System.Linq;
 
 namespace Assets._GUI._Daikon.Menu.Shop.Panel
 {
+    using Hero = Assets._OutGame.Hero;
     /// <summary>
     /// Lists a hero's items for the selected ribbon as a two-column grid of buy pages with gamepad
     /// navigation.

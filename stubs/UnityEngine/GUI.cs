@@ -41,6 +41,11 @@ namespace UnityEngine {
 		internal GUILayoutOption() { }
 	}
 
+	public static class GUIUtility {
+		// The system clipboard: no device here, so the text is held in memory.
+		public static string systemCopyBuffer { get; set; } = "";
+	}
+
 	public static class GUI {
 		public delegate void WindowFunction(int id);
 		public static bool enabled { get; set; } = true;

@@ -11,7 +11,6 @@ using _GUI._Daikon.Menu.Profile;
 using Galmetec.ServerEngine.Client;
 using Galmetec.ServerEngine.Client.Model;
 using Galmetec.ServerEngine.Client.Threading;
-using Galmetec.Serverengine.Common.DataModel;
 
 using Assets._Manager;
 using Assets._Others.Tools;

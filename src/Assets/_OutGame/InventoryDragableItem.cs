@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Galmetec.ServerEngine.Client;
 using Galmetec.ServerEngine.Client.Model;
-using Galmetec.ServerEngine.Client.Managers;
 
 namespace Assets._OutGame
 {

@@ -250,7 +250,7 @@ namespace Galmetec.ServerEngine.Client.Model
             get
             {
                 EquipmentItemCheck();
-                return _equipmentItem == null ? EquipmentItemProficiencyTier.Easy : _equipmentItem.ProficiencyTier;
+                return _equipmentItem == null ? EquipmentItemProficiencyTier.Tier0 : _equipmentItem.ProficiencyTier;
             }
         }
 

@@ -8,7 +8,6 @@ using UnityEngine.SocialPlatforms.Impl;
 namespace Assets._GUI._Daikon.Menu.Shop.Page
 {
     using System.Collections.Generic;
-    using Galmetec.Buffers.Skills;
     using Galmetec.ServerEngine.Client.Model;
 
 

@@ -3,7 +3,6 @@ using Assets._GUI._Daikon.Menu.Shop.Interfaces;
 using Assets._GUI._Daikon.Menu.Shop.Utilities;
 using _GUI._Daikon.Popup;
 using Assets._Manager;
-using Galmetec.Buffers.Skills;
 using Galmetec.ServerEngine.Client.Model;
 using UnityEngine;
 

@@ -3,8 +3,6 @@ using UnityEngine;
 using System.Linq;
 
 using Assets._OutGame;
-using Galmetec.Buffers.Entities;
-using Galmetec.Buffers.Skills;
 using Galmetec.ServerEngine.Client;
 using Galmetec.ServerEngine.Client.Model;
 

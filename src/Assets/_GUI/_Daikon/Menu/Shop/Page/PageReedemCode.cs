@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 using _GUI._Daikon.Popup;
-using Galmetec.Buffers.Cache;
 using Galmetec.ServerEngine.Client.Model;
 using Galmetec.ServerEngine.Client.Threading;
 using UnityEngine;

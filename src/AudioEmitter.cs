@@ -75,8 +75,8 @@ public class AudioEmitter : MonoBehaviour
         {
             source.clip = audioEvent.m_AudioClip;
             source.loop = audioEvent.m_Loop;
-            source.time = startPlayPoint;
             source.Play();
+            source.time = startPlayPoint;
         }
         else if (audioEvent.m_AudioClip != null)
         {

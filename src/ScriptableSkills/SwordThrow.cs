@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Assets._Common;
+using Assets._Controller;
 using Assets._Controllable.BasicEntity;
 using Assets._Controllable._EntityPreferences;
 
@@ -177,7 +178,7 @@ namespace ScriptableSkills
 
         void OnHandleHit(float dmg, IAttackerControllable attacker, Skill skill)
         {
-            if (hero.State == EntityState.Attack || hero.State == EntityState.Idle)
+            if (hero.State == EntityState.Attack || hero.State == EntityState.Stay)
             {
                 // 25% chance against a targetable mover within range 2 that dealt more than 5
                 // damage.

@@ -3,7 +3,6 @@ using Assets._Controllable;
 using UnityEngine;
 
 using Assets._AI.Controller.BasicEntity;
-using Assets._AI.Controller.BasicEntity.Chest;
 using Assets._Controllable.BasicEntity;
 using Assets._Network.Sender.BasicEntity;
 

@@ -142,6 +142,12 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
     public static float PositionUpdateIntervalInSeconds = 0.06f;
 
+    /// <summary>
+    /// Skill rating at which RoomLobbyLogic.GetDefaultLevel gives a player its highest level, 0.5;
+    /// the starting rating of 1200 gives 0.25.
+    /// </summary>
+    public const float MaxSkillRating = 2400f;
+
     public static Assets._Network.Tools.ConnectionQualityAssesment connectionQuality = new Assets._Network.Tools.ConnectionQualityAssesment();
 
     Assets._Network.PropertiesPacket packet = new Assets._Network.PropertiesPacket();
@@ -736,6 +742,14 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
         bool result = this.photonInstance.currentPhotonRoom.PlayersList.All(player => player.LoadingProgress >= 1);
         return result;
+    }
+
+    /// <summary>
+    /// How many of the room's players, the master client included, have finished loading the match.
+    /// </summary>
+    public int PeersLoaded
+    {
+        get { return GetPlayersInRoom(true).Count(player => player.LoadingProgress >= 1); }
     }
 
     public IEnumerable<Assets._Client.PlayerInfo> PlayersStillLoadingGame()

@@ -1057,7 +1057,7 @@ public class XmppClient : PersistentSingleton<XmppClient>, IMessageClient
                         }
                         i++;
                     }
-					matchmakingWithFriends.Invite(invited, "3x3_arena_pvp_cp_10", MatchmakingMode.PVP);
+					matchmakingWithFriends.Invite(invited, "3x3_arena_pvp_cp_10", MatchmakingMode.PVP, QuickgameData.RoomTag.PVP);
                     currenState = State.lobby;
                 }
                 break;

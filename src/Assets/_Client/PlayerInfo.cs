@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Assets._Skins;
 
 namespace Assets._Client
@@ -78,6 +79,15 @@ namespace Assets._Client
         public int FpsValue { get; set; }
         public string Avatar { get; set; }
         public bool IsTeam { get; set; }
+
+        /// <summary>
+        /// Whether this player has finished loading the match. A bot has nothing to load; a player is
+        /// looked up by ID among the room's players, since the roster the master sends holds copies.
+        /// </summary>
+        public bool Loaded
+        {
+            get { return IsBot || NetworkManager.instance.GetPlayersInRoom(true).Any(p => p.ID == ID && p.LoadingProgress >= 1); }
+        }
 
         /// <summary>
         /// Uses -1 as "not assigned" for ID, HeroID, SlotNumber and UserDBID, so zero is never

@@ -16,6 +16,16 @@ namespace Assets._Network.Actions
 {
     public class Lobby
     {
+        /// <summary>
+        /// Photon event codes of the room commands; PhotonGame.OnEvent reads them as GameEvent.Start and
+        /// GameEvent.SyncTools.
+        /// </summary>
+        public enum CommandEvent : byte
+        {
+            StartGame = (byte)GameEvent.Start,
+            PingTest = (byte)GameEvent.SyncTools
+        }
+
         private PhotonGame photonInstance;
         private int maxRetrys = 10;
         private float retryInterval;

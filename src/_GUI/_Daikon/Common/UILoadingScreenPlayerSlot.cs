@@ -9,6 +9,7 @@ namespace _GUI._Daikon.Common
         public dfTextureSprite playerAvatar;
         public dfTextureSprite playerPortrait;
         public dfLabel playerName;
+        public dfLabel statusLabel;
         public float loadProgress;
         public dfSprite selectHighlight;
         public dfSprite selectHighlightFrame;

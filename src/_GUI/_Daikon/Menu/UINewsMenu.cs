@@ -237,7 +237,7 @@ namespace _GUI._Daikon.Menu
 
                 if (!displayedOfflinePopup)
                 {
-                    UITutorialPopup.instance.ShowPopupProportional(LanguageManager.GetLocalizedString(LocalizationKey.POPUP_OFFLINE_TWEAK_PROFICIENCIES), DialogSize.Medium, OnCloseOfflinePopup);
+                    UITutorialPopup.instance.ShowPopupProportional(LanguageManager.GetLocalizedString(LocalizationKey.POPUP_OFFLINE_TWEAK_PROFICIENCIES), DialogSize.Medium, OnCloseOfflinePopup, DialogType.OneOkButton);
                 }
             }
             else

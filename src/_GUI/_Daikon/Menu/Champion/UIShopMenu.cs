@@ -476,7 +476,7 @@ namespace _GUI._Daikon.Menu.Champion
 
 		object IAPInit(string[] args)
 		{
-			IAP.init("com.fuerogames.twba");
+			Prime31.IAP.init("com.fuerogames.twba");
 			return null;
 		}
 

@@ -57,16 +57,19 @@ namespace Assets._AI.Controller.BasicEntity
         }
 
         /// <summary>
-        /// Run while the attack target is out of reach, while the joystick is held or while the
-        /// move target is not reached; the path may move the unit in the same states the slave lets
-        /// its path move it.
+        /// Run while the attack (or followed) target is out of reach, while the joystick is held or
+        /// while the move target is not reached; the path may move the unit in the same states the
+        /// slave lets its path move it.
         /// </summary>
         protected virtual void UpdateMovement()
         {
             if (Mover.State != EntityState.Cast && Mover.State != EntityState.Attack && Mover.State != EntityState.Teleport)
             {
                 var target = Mover.AttackTarget;
-                bool chasing = target != null && (!Mover.IsEnemy(target) || !Mover.HasInAttackRange(target));
+                // An ally is followed: the path goes where it is, up to attack range.
+                if (target != null && !Mover.IsEnemy(target))
+                    Mover.ChangeOnlyTargetPosition(target.Position);
+                bool chasing = target != null && !Mover.HasInAttackRange(target);
                 Vector3 toTarget = Mover.MoveTargetPosition - Mover.Position;
                 toTarget.y = 0;
                 bool away = target == null && toTarget.sqrMagnitude > arriveDistance * arriveDistance;

@@ -38,8 +38,6 @@ using Assets._Others.Tools;
 
 using MatchmakingClient;
 
-using Loader = Assets._NewGui.Loader;
-using BootLoader = Assets._NewGui.BootLoader;
 
 using Assets._Network;
 using Assets._Network.Codes;

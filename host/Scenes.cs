@@ -5,8 +5,12 @@
 // data come from the settings file; references between the scenes' objects are set here.
 using System;
 using System.Collections.Generic;
+using _GUI._Daikon.Popup;
+using Assets._Debug;
 using Assets._Manager;
 using Assets.game;
+using Assets.maps;
+using MFramework;
 using UnityEngine;
 
 namespace Host
@@ -37,6 +41,13 @@ namespace Host
             return child.AddComponent<T>();
         }
 
+        static dfButton Button(Settings settings, Component parent, string name)
+        {
+            dfButton button = settings.Apply(Child<dfButton>(parent, name));
+            button.gameObject.AddComponent<ControlNavigation>();
+            return button;
+        }
+
         static void Updater(Settings settings)
         {
             UpdateManager updater = Add<UpdateManager>(settings);
@@ -54,6 +65,16 @@ namespace Host
             updater.labelIncompatible = Child<dfLabel>(container, "LabelIncompatible").gameObject;
             updater.labelIncompatible.SetActive(false);
 
+            // The updater's popup, which UpdateManager shows before the layouts are loaded.
+            UIPopup popup = Child<dfPanel>(gui, "Popup").gameObject.AddComponent<UIPopup>();
+            popup.Dialog = Child<dfPanel>(popup, "Dialog").gameObject.AddComponent<UIDialog>();
+            popup.Dialog.textMessage = Child<dfLabel>(popup.Dialog, "Message");
+            popup.Dialog.buttonLeft = Button(settings, popup.Dialog, "ButtonLeft");
+            popup.Dialog.buttonCenter = Button(settings, popup.Dialog, "ButtonCenter");
+            popup.Dialog.buttonRight = Button(settings, popup.Dialog, "ButtonRight");
+            popup.Dialog.FullScreenBackground = Child<dfPanel>(popup, "FullScreenBackground");
+            popup.Dialog.preloader = Child<dfSprite>(popup.Dialog, "Preloader").gameObject;
+
             Add<LanguageManager>(settings);
             Add<FileDownloader>(settings);
             Add<QualityManager>(settings);
@@ -69,6 +90,7 @@ namespace Host
             guiManager.guiContainer = gui.transform;
             Add<LayoutManager>(settings);
 
+            Add<LogCatcher>(settings);
             Add<DebugConsole>(settings);
             Add<DebugManager>(settings);
             Add<DataLoader>(settings);
@@ -80,8 +102,24 @@ namespace Host
             network.MasterServerAdress = (string)settings.Server("photon")["master"];
             Add<SocialManager>(settings);
             Add<InAppPurchaseManager>(settings);
-            Add<AudioManager>(settings);
+            AudioManager audio = Add<AudioManager>(settings);
+            audio.categoryGUI = ScriptableObject.CreateInstance<AudioCategory>();
+            audio.categoryMusic = ScriptableObject.CreateInstance<AudioCategory>();
+            audio.categorySounds = ScriptableObject.CreateInstance<AudioCategory>();
+            audio.categoryVoiceovers = ScriptableObject.CreateInstance<AudioCategory>();
+            audio.categoryAnnouncer = ScriptableObject.CreateInstance<AudioCategory>();
+            audio.emitterGUI = Child<AudioEmitter>(audio, "GUI");
+            audio.emitterMusic = Child<AudioEmitter>(audio, "Music");
+            audio.emitterSounds = Child<AudioEmitter>(audio, "Sounds");
+            audio.emitterAnnouncer = Child<AudioEmitter>(audio, "Announcer");
             Add<MapManager>(settings);
+            Add<BotManager>(settings);
+            Add<AvatarManager>(settings);
+            Add<AchievementManager>(settings);
+            Add<TutorialManager>(settings);
+            Add<NotificationManager>(settings);
+            Add<AdManager>(settings);
+            Add<VibrationManager>(settings);
 
             GameStates states = Add<GameStates>(settings);
             List<GameStateItem> items = new List<GameStateItem>();

@@ -199,7 +199,7 @@ namespace ScriptableSkills
         {
             get
             {
-                return hero.Controller.IsControlled;
+                return hero.Controller.IsLocalInput;
             }
         }
 

@@ -42,14 +42,6 @@ public class EntityMasterControllerTests : IDisposable
         managers.AddComponent<EffectManager>().bloodPrefab = PlayerLoop.CreatePrefab("Blood");
         managers.AddComponent<LanguageManager>();
         managers.AddComponent<InitDataManager>().LoadDataFromJson();
-        // The shipped data gives level-up boosts to heroes only, and its armor is in points where the
-        // entity reads a share of the damage (1 and more blocks every hit).
-        foreach (MonsterInitValues values in InitDataManager.instance.Monsters)
-        {
-            values.afterLvlBoost = values.afterLvlBoost ?? new Assets._Controllable._EntityPreferences.PreferenceBoost();
-            values.armor /= 100;
-            values.magicResistance /= 100;
-        }
 
         var map = new GameObject("Minimap");
         map.SetActive(false);

@@ -1,17 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Assets._Client;
 using Assets._Controllable.BasicEntity;
 using Assets._Debug;
 using Assets._Manager;
+using Assets._Skins;
 using Assets.maps;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// A unit made the way a match makes it: EntityManager.SpawnMasterEntity with the jungle as the
-/// monster initializer and the monster values of the shipped init data. Its master controller then
-/// decides its hits, its attacks and its walk.
+/// Units made the way a match makes them: a monster by EntityManager.SpawnMasterEntity with the
+/// jungle as its initializer, a bot hero by the BotManager, with the shipped init data. Their master
+/// controllers then decide their hits, attacks, walks, kills and the bot's behaviour tree.
 /// </summary>
 public class EntityMasterControllerTests : IDisposable
 {
@@ -39,7 +42,9 @@ public class EntityMasterControllerTests : IDisposable
         managers.AddComponent<EntityManager>().prefabs = new Entity[0];
         // The match clock only; its Start would enter the game's state machine.
         managers.AddComponent<Assets.game.GameManager>().enabled = false;
-        managers.AddComponent<EffectManager>().bloodPrefab = PlayerLoop.CreatePrefab("Blood");
+        var effects = managers.AddComponent<EffectManager>();
+        effects.bloodPrefab = PlayerLoop.CreatePrefab("Blood");
+        effects.goldPrefab = PlayerLoop.CreatePrefab("Gold");
         managers.AddComponent<LanguageManager>();
         managers.AddComponent<InitDataManager>().LoadDataFromJson();
 
@@ -84,6 +89,30 @@ public class EntityMasterControllerTests : IDisposable
         // The bite comes with the data package, which the content server would send.
         wolf.SimpleAttackBullet = PlayerLoop.CreatePrefab("Bite").AddComponent<BulletEffect>();
         return wolf;
+    }
+
+    private static Hero SpawnBot(Vector3 spawnPoint)
+    {
+        var managers = GameObject.Find("Managers");
+        InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
+        managers.AddComponent<SkillManager>().skillPrefab = PlayerLoop.CreatePrefab("Skill").AddComponent<Skill>();
+        managers.AddComponent<ShopManager>();
+        var botManager = managers.AddComponent<BotManager>();
+        var prefab = PlayerLoop.CreatePrefab("Hero");
+        prefab.AddComponent<Seeker>();
+        prefab.AddComponent<lolAvoidance>();
+        prefab.AddComponent<EntityPath>();
+        prefab.AddComponent<Hero>().EntityType = EType.Hero;
+        prefab.AddComponent<HeroMasterController>();
+        PlayerManager.instance.prefab = prefab.GetComponent<Hero>();
+        var spawn = new DictionaryTeam<DictionaryEType<List<Vector3>>>();
+        spawn[Team.West] = new DictionaryEType<List<Vector3>>();
+        spawn[Team.West][EType.Hero] = new List<Vector3> { spawnPoint };
+        Singleton<EntityManager>.instance.spawn = spawn;
+        PlayerLoop.RunFrame();
+
+        botManager.SpawnBotHero(new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.West, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        return (Hero)Singleton<EntityManager>.instance.GetEntity(80);
     }
 
     private static void RunFrames(int count)
@@ -145,5 +174,40 @@ public class EntityMasterControllerTests : IDisposable
         Assert.Same(prey, wolf.AttackTarget);
         Assert.Equal(EntityState.Attack, wolf.State);
         Assert.True(prey.Life < prey.MaxLife);
+    }
+
+    [Fact]
+    public void BotHeroWhoKillsAMonsterIsPaidAndScores()
+    {
+        Hero bot = SpawnBot(new Vector3(-10, 0, 0));
+        Monster wolf = SpawnWolf(new Vector3(20, 0, 0), Team.East);
+        float cash = bot.Wallet.Cash;
+        int exp = bot.Exp;
+
+        wolf.Controller.HandleHit(10000, bot, null);
+
+        Assert.Equal(1, bot.Score.MinionKills);
+        Assert.True(bot.Wallet.Cash > cash);
+        Assert.True(bot.Exp > exp);
+    }
+
+    [Fact]
+    public void BotHeroRunsItsBehaviourTreeBackToItsFountain()
+    {
+        var fountain = new Vector3(-10, 0, 0);
+        Hero bot = SpawnBot(fountain);
+        var controller = (HeroMasterController)bot.Controller;
+        var tree = ScriptableObject.CreateInstance<Reactable>();
+        tree.json = "{\"__type\":\"React.Root\",\"children\":[{\"__type\":\"React.ActionNode\",\"method\":\"RetreatToFountain\"}]}";
+        tree.behaviourTypes = new[] { "HeroActions" };
+        controller.heroAI.AIReactor.reactable = tree;
+        bot.FixedPosition = fountain + new Vector3(0, 0, 8);
+
+        controller.RunAI();
+        RunFrames(100);
+
+        Assert.True(controller.heroAI.IsHeroControlledByAI);
+        Assert.InRange((bot.Position - fountain).magnitude, 0, 3f);
+        Assert.Equal(EntityState.Stay, bot.State);
     }
 }

@@ -29,6 +29,8 @@ public class EntityMasterControllerTests : IDisposable
         InitDataManager.InitDataJsonFileName = dataFile;
         foreach (DebugOption option in new[] { DebugOption.attack, DebugOption.path, DebugOption.search, DebugOption.qtree })
             DebugManager.options[option] = true;
+        // No minimap pawns: the scene's pawn particle systems are art (DebugManager.Start may have turned them on).
+        DebugManager.options[DebugOption.minimap] = false;
 
         var managers = new GameObject("Managers");
         managers.AddComponent<BuildInfo>();

@@ -11,6 +11,7 @@ using Assets.game;
 using Assets.maps;
 using ExitGames.Client.Photon;
 using Matchmaking;
+using MFramework;
 using MatchmakingClient;
 using QuickgameData;
 using UnityEngine;
@@ -32,11 +33,36 @@ public class NetworkJobTests : IDisposable
         build = new GameObject("BuildInfo").AddComponent<BuildInfo>();
         build.version = "1.0";
         build.branch = "default8";
+        // The state machine as the main scene holds it, each state on its own child object; the
+        // menus (the play menu among them) are up.
         new GameObject("GameStateManager").AddComponent<GameStateManager>();
-        new GameObject("GameManager").AddComponent<GameManager>();
+        var states = new GameObject("GameStates").AddComponent<GameStates>();
+        states.stateItems = new[] { State<MainMenuState>(states, GameStateType.MainMenu), State<PlayingGameState>(states, GameStateType.PlayingGame) };
+        GameStateManager.Current = states.stateItems[0];
+        // The match clock; its Start would enter the Initializing state, whose menus this scene lacks.
+        new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
+        new GameObject("GUIManager").AddComponent<GUIManager>();
+        // The audio the playing state starts: its GUI channel, and the emitter pool sized by quality.
+        new GameObject("QualityManager").AddComponent<QualityManager>();
+        var audio = new GameObject("AudioManager");
+        audio.SetActive(false);
+        var sound = audio.AddComponent<AudioManager>();
+        sound.emitterGUI = audio.AddComponent<AudioEmitter>();
+        sound.categoryGUI = ScriptableObject.CreateInstance<AudioCategory>();
+        audio.SetActive(true);
+        var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+        camera.AddComponent<Camera>();
+        camera.AddComponent<AudioListener>();
         var maps = new GameObject("MapManager").AddComponent<MapManager>();
         maps.maps = new[] { new Map { mapName = "3x3_arena", mapType = MapType.Map3x3 } };
         network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
+    }
+
+    private static GameStateItem State<T>(GameStates states, GameStateType type) where T : GameState
+    {
+        var state = new GameObject(typeof(T).Name);
+        state.transform.parent = states.transform;
+        return new GameStateItem { Type = type, State = state.AddComponent<T>() };
     }
 
     public void Dispose()
@@ -66,10 +92,11 @@ public class NetworkJobTests : IDisposable
             Assert.Equal(server.Address, QuickGameClient.serverAddress);
 
             RoomData found = null;
-            QuickGameClient.Instance.OnRoomFound += (code, room) => found = room;
+            QuickgameStatus status = QuickgameStatus.Error;
+            QuickGameClient.Instance.OnRoomFound += (code, room) => { status = code; found = room; };
             QuickGameClient.Instance.RequestRoom(new PlayerData { Name = "player", UserID = 7 }, "3x3_arena", RoomTag.COOP_EASY, null);
             RunUntil(() => found != null);
-            Assert.NotNull(found);
+            Assert.Equal(QuickgameStatus.Successful, status);
 
             // The game server's headless master opens the room the matchmaking server named.
             var host = new PhotonGame { MasterServerAddress = found.Server, AutoJoinLobby = false };
@@ -86,6 +113,7 @@ public class NetworkJobTests : IDisposable
             network.JoinHeadlessRoom(found, false);
             RunUntil(() => network.lobby.IsInRoom);
             Assert.Equal(found.Name, network.CurrentRoom.idName);
+            host.Disconnect();
         }
     }
 
@@ -94,6 +122,8 @@ public class NetworkJobTests : IDisposable
     {
         PlayerLoop.RunFrame();
         build.stage = Stage.PRODUCTION;
+        // The match's settings (from the init data), whose start lock GameManager waits out.
+        InGameSettings.currentInstance = new InGameSettings();
         IPlayer[] players = { new PlayerInfo("player", build.FullVersion) { Team = Team.West } };
         var serializer = new ReplaySerializer(MapType.Map3x3, "3x3_arena", players);
         GameManager.instance.StartGame();
@@ -103,7 +133,9 @@ public class NetworkJobTests : IDisposable
             packet.AddData(new ExitGames.Client.Photon.Hashtable { { EntityProperty.ID, id }, { EntityProperty.LostLife, 5f * id } });
             serializer.Serialize(packet);
         }
+        float uploadedFrom = network.ServerTimeInSeconds;
         serializer.UploadFile();
+        float uploadedBy = network.ServerTimeInSeconds;
 
         string file = Path.Combine(Application.temporaryCachePath, "replays/replay" + network.CurrentRoom.matchID);
         var listener = new HttpListener();
@@ -128,6 +160,7 @@ public class NetworkJobTests : IDisposable
         Assert.Equal(MapType.Map3x3, replay.MapType);
         Assert.Equal("3x3_arena", replay.MapAsset);
         Assert.Equal(Team.None, replay.WinnerTeam);
+        Assert.InRange(replay.GameLength, uploadedFrom, uploadedBy);
         Assert.Equal("player", replay.Players.Single().Name);
         for (int id = 1; id <= 2; id++)
         {

@@ -116,7 +116,6 @@ namespace Host
             Add<BotManager>(settings);
             Add<AvatarManager>(settings);
             Add<AchievementManager>(settings);
-            Add<TutorialManager>(settings);
             Add<NotificationManager>(settings);
             Add<AdManager>(settings);
             Add<VibrationManager>(settings);

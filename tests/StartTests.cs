@@ -1,30 +1,30 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Reflection;
+using Galmetec.ServerEngine.Client.Communication;
 using Host;
 using UnityEngine;
 using Xunit;
 
-// The start program's scenes and stand-in servers, run in-process as a fresh player would start them.
+// The start program's scenes and stand-in servers, run in-process.
 public class StartTests : IDisposable
 {
-    readonly string data = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
-
     public StartTests()
     {
-        Environment.SetEnvironmentVariable("PLAYER_DATA_DIR", data);
         PlayerLoop.Reset();
-        // A fresh process has no init data loaded yet.
+        // What a fresh process has: no init data loaded yet, no room found by the matchmaking.
         typeof(InitDataManager).GetField("dataLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        RoomLobbyLogic.RoomData = null;
     }
 
     public void Dispose()
     {
         PlayerLoop.Reset();
         HeadlessMasterClient.IsRunning = false;
-        Environment.SetEnvironmentVariable("PLAYER_DATA_DIR", null);
-        Directory.Delete(data, true);
+        // The addresses the messages file injected name servers that are gone now.
+        ServiceSettings.InjectedUrl = null;
+        NetworkManager.InjectedMatchmakingAdress = string.Empty;
+        XmppClient.InjectedServerAdress = string.Empty;
     }
 
     static void RunUntil(Func<bool> done)

@@ -86,10 +86,11 @@ namespace UnityEngine {
 		// The application was paused or resumed (sent as OnApplicationPause).
 		public static void Pause(bool paused) => Engine.Broadcast("OnApplicationPause", paused);
 
-		// Destroys every object and forgets the scenes, the time and the scheduled work (between tests).
+		// Destroys every object and forgets the scenes, the hosts, the time and the scheduled work (between tests).
 		public static void Reset() {
 			Engine.DestroyAll();
 			Engine.Clear();
+			hosts.Clear();
 			quitRequested = hasQuit = false;
 			clock = lastFrame = 0;
 			watch.Restart();

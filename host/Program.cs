@@ -1,8 +1,9 @@
 // The start program: does the engine's part for the game's scripts (no engine runs here). It starts the
 // stand-in servers and the start scenes (Startup.cs, Scenes.cs, settings.json), then runs the player loop
 // until Application.Quit, passing each line typed on standard input to the game's console (once the main
-// scene holds it) and printing what it answers; the end of the input ends it. With --headless, the unattended match host is started
-// instead, reading its own arguments (server, guid, region, testbots, warmup) from the command line.
+// scene holds it) and printing what it answers; the end of the input ends it. With --headless, the
+// unattended match host is started instead, reading its own arguments (server, guid, region, testbots,
+// warmup) from the command line.
 using System;
 using System.Collections.Concurrent;
 using System.IO;

@@ -1,6 +1,6 @@
 // What the start program sets up around the game before the first frame: the stand-in servers on
-// loopback (content, backend, matchmaking), the outside host names the code downloads from pointed at the content
-// server, the start scenes registered and the first one loading.
+// loopback (content, backend, matchmaking), the outside host names the code downloads from pointed at
+// the content server, the start scenes registered and the first one loading.
 using System;
 using System.IO;
 using Backend;

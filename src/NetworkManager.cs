@@ -417,6 +417,8 @@ public partial class NetworkManager : Singleton<NetworkManager>
                 var hash = packetReliable.GetAllData(this.ServerTimeInMilliSeconds);
 
                 photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.EntityPropertiesChanged, hash, true, Channel.Reliable, EventCaching.DoNotCache, ReceiverGroup.Others);
+                if (this.replaySerializer != null)
+                    this.replaySerializer.Serialize(packetReliable);
                 packetReliable.Clear();
                 packetReliable.lastSendTime = this.ServerTimeInMilliSeconds;
             }
@@ -425,6 +427,8 @@ public partial class NetworkManager : Singleton<NetworkManager>
             {
                 var hash = packet.GetAllData(this.ServerTimeInMilliSeconds);
                 photonInstance.loadBalancingPeer.OpRaiseEvent((byte)Assets._Network.Codes.GameEvent.EntityPropertiesChanged, hash, false, Channel.Unreliable, EventCaching.DoNotCache, ReceiverGroup.Others);
+                if (this.replaySerializer != null)
+                    this.replaySerializer.Serialize(packet);
                 packet.Clear();
                 packet.lastSendTime = this.ServerTimeInMilliSeconds;
             }
@@ -1082,6 +1086,8 @@ public partial class NetworkManager : Singleton<NetworkManager>
             bundle[Assets._Network.Codes.BundleProperty.Data] = data;
 
             this.RaiseEvent(Assets._Network.Codes.GameEvent.BundleChanged, bundle, reliable, channel, group);
+            if (this.replaySerializer != null)
+                this.replaySerializer.Serialize(new PropertiesPacket { bundleData = data });
         }
     }
 
@@ -1150,6 +1156,7 @@ public partial class NetworkManager : Singleton<NetworkManager>
 
     public void InitReplaySerializer(Assets._Client.IPlayer[] players)
     {
+        this.replaySerializer = new ReplaySerializer(this.CurrentRoom.maptype, this.CurrentRoom.mapName, players);
     }
 
     public void UploadReplay()

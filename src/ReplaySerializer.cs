@@ -90,7 +90,8 @@ public class ReplaySerializer : IDisposable
             OnGameEnd(winner, gameStartedTimeInSeconds);
         }
 
-        // The replay file holds the header first, then the recording, as ReplayDeSerializer reads it.
+        // The replay file holds the header first, then the recording, as ReplayDeSerializer reads it;
+        // it is posted to the data server's replays/ folder.
         filename = Path.Combine(UnityEngine.Application.temporaryCachePath, "replays/replay" + matchID);
         Directory.CreateDirectory(Path.GetDirectoryName(filename));
         using (FileStream file = File.Create(filename))
@@ -98,6 +99,7 @@ public class ReplaySerializer : IDisposable
             CopyStream(header, file);
             CopyStream(mainStream, file);
         }
+        Singleton<FileUploader>.instance.UploadFileFromDir(filename, "replays/");
 
         Dispose();
     }

@@ -829,6 +829,10 @@ public class RoomLobbyLogic
 		full.AddRange(BotManager.instance.GetBotsInRoom().Cast<IPlayer>());
 		full.AddRange(players);
 		PlayerManager.instance.PlayersInRoomOnStart = full;
+		// The others take the roster from ReceiveBotPlayerData; the match host records the replay.
+		Singleton<NetworkManager>.instance.SendPlayerAndBotData(new Hashtable { { (byte)0, full.ToArray() } });
+		if (NetworkManager.IsMultiplayerGameMaster)
+			Singleton<NetworkManager>.instance.InitReplaySerializer(full.ToArray());
 	}
 
 	private void VerifySkinsAndWeapons(IEnumerable<PlayerInfo> players)

@@ -69,6 +69,7 @@ public class NetworkJobTests : IDisposable
     {
         PlayerLoop.Reset();
         NetworkManager.InjectedMatchmakingAdress = string.Empty;
+        HeadlessMasterClient.IsRunning = false;
     }
 
     private static void RunUntil(Func<bool> done)
@@ -117,25 +118,60 @@ public class NetworkJobTests : IDisposable
         }
     }
 
-    [Fact]
-    public void ReplayWrittenByTheSerializerReadsBackWithItsHeaderAndPackets()
+    /// <summary>
+    /// A player in the room that keeps the roster the match host hands on (event BotPlayerData) and
+    /// leaves the game's other events alone.
+    /// </summary>
+    private sealed class RosterCatcher : PhotonGame
     {
+        public IPlayer[] Roster;
+
+        public override void OnEvent(EventData photonEvent)
+        {
+            if (photonEvent.Code == (byte)GameEvent.BotPlayerData)
+                Roster = (IPlayer[])((Hashtable)photonEvent.Parameters[Assets._Network.Photon.LoadbalancingApi.ParameterCode.Data]).Values.Single();
+            else if (photonEvent.Code > (byte)GameEvent.ShowWinner)
+                base.OnEvent(photonEvent);
+        }
+    }
+
+    [Fact]
+    public void MatchHostHandsOnTheRosterAndUploadsTheReplayItRecorded()
+    {
+        HeadlessMasterClient.IsRunning = true;
+        new GameObject("FileUploader").AddComponent<FileUploader>();
+        new GameObject("BotManager").AddComponent<BotManager>();
+        new GameObject("PlayerManager").AddComponent<Assets._Manager.PlayerManager>();
+        network.MasterServerAdress = "localhost:5056";
         PlayerLoop.RunFrame();
         build.stage = Stage.PRODUCTION;
-        // The match's settings (from the init data), whose start lock GameManager waits out.
+        network.CreateRoom("replayRoom", MapManager.instance.maps[0], RoomTag.Faceted, false, DraftType.AllPick);
+        RunUntil(() => network.lobby.IsInRoom);
+
+        var player = new RosterCatcher { MasterServerAddress = "localhost:5056", AutoJoinLobby = false };
+        player.LocalPlayer.Name = "player";
+        player.Connect();
+        RunUntil(() => { player.loadBalancingPeer.Service(); return player.State == Assets._Network.Photon.LoadbalancingApi.ClientState.Authenticated; });
+        player.OpJoinRoom("replayRoom");
+        RunUntil(() => { player.loadBalancingPeer.Service(); return network.GetPlayersInRoom().Count == 1; });
+
+        // The host starts the match: the roster goes to the room, and the host records the replay.
+        RoomLobbyLogic.Initialize();
+        RoomLobbyLogic.instance.SendPlayerAndBotData();
+        RunUntil(() => { player.loadBalancingPeer.Service(); return player.Roster != null; });
+        Assert.Equal("player", player.Roster.Single().Name);
+
         InGameSettings.currentInstance = new InGameSettings();
-        IPlayer[] players = { new PlayerInfo("player", build.FullVersion) { Team = Team.West } };
-        var serializer = new ReplaySerializer(MapType.Map3x3, "3x3_arena", players);
         GameManager.instance.StartGame();
         for (int id = 1; id <= 2; id++)
         {
-            var packet = new PropertiesPacket();
-            packet.AddData(new ExitGames.Client.Photon.Hashtable { { EntityProperty.ID, id }, { EntityProperty.LostLife, 5f * id } });
-            serializer.Serialize(packet);
+            network.AddPropertiesToPacket(id, new ExitGames.Client.Photon.Hashtable { { EntityProperty.LostLife, 5f * id } });
+            PlayerLoop.RunFrame();
         }
         float uploadedFrom = network.ServerTimeInSeconds;
-        serializer.UploadFile();
+        network.UploadReplay();
         float uploadedBy = network.ServerTimeInSeconds;
+        player.Disconnect();
 
         string file = Path.Combine(Application.temporaryCachePath, "replays/replay" + network.CurrentRoom.matchID);
         var listener = new HttpListener();

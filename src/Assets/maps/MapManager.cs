@@ -232,7 +232,10 @@ public class MapManager : Singleton<MapManager>{
 		// Second '_' segment, e.g. "3x3_arena_test" gives "arena"; a name without '_' throws.
 		var mapBaseFolder = levelName.Split('_')[1];
 
-		List<string> numericBundles;
+		// A map's bundles are the updater's files in its base folder, e.g. "hi/arena/1.unity3d".
+		List<string> numericBundles = UpdateManager.instance.AllCachedBundles.Select(s => s.Trim()).Where(s => s.Split('/').Contains(mapBaseFolder)).ToList();
+		if (numericBundles.Count > 0)
+			dependencyMapInfo[mapBaseFolder] = numericBundles;
 		if (!dependencyMapInfo.TryGetValue(mapBaseFolder, out numericBundles))
 		{
 			Debug.LogError("No dependencies for " + mapBaseFolder);

@@ -201,8 +201,26 @@ namespace _GUI._Daikon.Screen
 						this.Show(TicketType.Screenshot);
 				}
 
+				/// <summary>
+				/// Takes input from the layouts until Hide gives it back; the screenshot and the
+				/// drawing canvas are the screen divided by their divisors.
+				/// </summary>
 				public void Show(TicketType type)
 				{
+						this.ticketType = type;
+						base.Show();
+
+						this.canvasCollider.gameObject.SetActive(true);
+						screenTextureSize = new Vector2(UnityEngine.Screen.width / SCREEN_RES_DIV, UnityEngine.Screen.height / SCREEN_RES_DIV);
+						canvasTextureSize = new Vector2(UnityEngine.Screen.width / CANVAS_RES_DIV, UnityEngine.Screen.height / CANVAS_RES_DIV);
+
+						if(PersistentSingleton<GUIManager>.instance.MenuLayout != null)
+								PersistentSingleton<GUIManager>.instance.MenuLayout.DisableInput();
+						if(PersistentSingleton<GUIManager>.instance.GameLayout != null)
+								PersistentSingleton<GUIManager>.instance.GameLayout.DisableInput();
+						PersistentSingleton<GUIManager>.instance.CommonLayout.DisableInput();
+
+						StartCoroutine(Show_Coroutine());
 				}
 
 				/// <summary>

@@ -1,0 +1,93 @@
+using System;
+using _GUI._Daikon.Layout;
+using _GUI._Daikon.Screen;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The bug report as the HUD's button opens it: the screen takes the layouts' input, captures the
+/// screen under its strokes, and sending the form posts the report (the bug tracker is not on this
+/// machine) and closes the screen, which gives the input back.
+/// </summary>
+public class ReportBugTests : IDisposable
+{
+    private readonly UIReportBugScreen report;
+    private readonly UICommonLayout common;
+
+    public ReportBugTests()
+    {
+        PlayerLoop.Reset();
+        new GameObject("BuildInfo").AddComponent<BuildInfo>().version = "1.0";
+        new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+        camera.AddComponent<Camera>();
+        // The common layout, which the layout manager takes from the GUI object the main scene holds.
+        var gui = new GameObject("GUI");
+        gui.AddComponent<dfInputManager>().RenderCamera = camera.camera;
+        gui.AddComponent<DontDestroyGUI>();
+        common = gui.AddComponent<UICommonLayout>();
+        new GameObject("LayoutManager").AddComponent<LayoutManager>();
+        new GameObject("GUIManager").AddComponent<GUIManager>();
+
+        var screen = new GameObject("ReportBug");
+        screen.AddComponent<dfPanel>();
+        report = screen.AddComponent<UIReportBugScreen>();
+        report.buttonSend = Child<dfButton>(screen);
+        report.buttonAddText = Child<dfButton>(screen);
+        report.buttonReset = Child<dfButton>(screen);
+        report.buttonClose = Child<dfButton>(screen);
+        report.canvas = Child<dfTextureSprite>(screen);
+        report.screenshot = Child<dfTextureSprite>(screen);
+        report.canvasCollider = Child<BoxCollider>(screen);
+        report.textFieldBG = Child<dfSprite>(screen);
+        report.labelTitle = Child<dfLabel>(screen);
+        report.labelDescription = Child<dfLabel>(screen);
+        report.labelMessage = Child<dfLabel>(screen);
+        report.textFieldTitle = Child<dfTextbox>(screen);
+        report.textFieldDescription = Child<dfTextbox>(screen);
+        PlayerLoop.RunFrame();
+    }
+
+    private static T Child<T>(GameObject parent) where T : Component
+    {
+        var child = new GameObject(typeof(T).Name);
+        child.transform.parent = parent.transform;
+        return child.AddComponent<T>();
+    }
+
+    public void Dispose()
+    {
+        Time.timeScale = 1;
+        PlayerLoop.Reset();
+    }
+
+    private static void RunUntil(Func<bool> done)
+    {
+        DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+        while (!done() && DateTime.UtcNow < deadline)
+        {
+            PlayerLoop.RunFrame();
+            System.Threading.Thread.Sleep(5);
+        }
+    }
+
+    [Fact]
+    public void ReportScreenCapturesTheScreenAndClosesOnceTheReportIsSent()
+    {
+        report.Show();
+        RunUntil(() => report.screenshot.Texture != null && report.buttonAddText.IsVisible);
+        Assert.Equal((int)(Screen.width / UIReportBugScreen.SCREEN_RES_DIV), report.screenshot.Texture.width);
+        Assert.NotNull(report.canvas.Texture);
+        Assert.False(common.dfInputManager.UseMouse);
+        Assert.Equal(1f, Time.timeScale);
+
+        report.OnAddTextClick(null, null);
+        Assert.Equal("Bug #", report.textFieldTitle.Text);
+        report.textFieldTitle.Text = "Bug #1";
+        report.OnSendClick(null, null);
+        RunUntil(() => !report.IsVisible);
+        Assert.False(report.IsVisible);
+        Assert.True(common.dfInputManager.UseMouse);
+        Assert.Contains("Before: Bug #1", LogCatcher.fullLog.ToString());
+    }
+}

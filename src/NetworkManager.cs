@@ -1163,7 +1163,9 @@ public partial class NetworkManager : Singleton<NetworkManager>
     {
         if (this.replaySerializer != null)
         {
+            // Uploading disposes the recording; the next match's roster starts a new one.
             this.replaySerializer.UploadFile();
+            this.replaySerializer = null;
         }
     }
     #endregion

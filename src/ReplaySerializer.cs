@@ -91,15 +91,15 @@ public class ReplaySerializer : IDisposable
         }
 
         // The replay file holds the header first, then the recording, as ReplayDeSerializer reads it;
-        // it is posted to the data server's replays/ folder.
-        filename = Path.Combine(UnityEngine.Application.temporaryCachePath, "replays/replay" + matchID);
+        // it is posted to the data server's gameData/_replays/ folder, where ReplayDeSerializer looks.
+        filename = Path.Combine(UnityEngine.Application.temporaryCachePath, "gameData/_replays/replay" + matchID);
         Directory.CreateDirectory(Path.GetDirectoryName(filename));
         using (FileStream file = File.Create(filename))
         {
             CopyStream(header, file);
             CopyStream(mainStream, file);
         }
-        Singleton<FileUploader>.instance.UploadFileFromDir(filename, "replays/");
+        Singleton<FileUploader>.instance.UploadFileFromDir(filename, "gameData/_replays/");
 
         Dispose();
     }

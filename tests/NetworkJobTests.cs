@@ -173,7 +173,7 @@ public class NetworkJobTests : IDisposable
         float uploadedBy = network.ServerTimeInSeconds;
         player.Disconnect();
 
-        string file = Path.Combine(Application.temporaryCachePath, "replays/replay" + network.CurrentRoom.matchID);
+        string file = Path.Combine(Application.temporaryCachePath, "gameData/_replays/replay" + network.CurrentRoom.matchID);
         var listener = new HttpListener();
         var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
         probe.Start();

@@ -90,14 +90,16 @@ public class ReplaySerializer : IDisposable
             OnGameEnd(winner, gameStartedTimeInSeconds);
         }
 
-        // The replay file holds the header first, then the recording, as ReplayDeSerializer reads it.
-        filename = Path.Combine(UnityEngine.Application.temporaryCachePath, "replays/replay" + matchID);
+        // The replay file holds the header first, then the recording, as ReplayDeSerializer reads it;
+        // it is posted to the data server's gameData/_replays/ folder, where ReplayDeSerializer looks.
+        filename = Path.Combine(UnityEngine.Application.temporaryCachePath, "gameData/_replays/replay" + matchID);
         Directory.CreateDirectory(Path.GetDirectoryName(filename));
         using (FileStream file = File.Create(filename))
         {
             CopyStream(header, file);
             CopyStream(mainStream, file);
         }
+        Singleton<FileUploader>.instance.UploadFileFromDir(filename, "gameData/_replays/");
 
         Dispose();
     }

@@ -113,6 +113,7 @@ namespace Host
             audio.emitterSounds = Child<AudioEmitter>(audio, "Sounds");
             audio.emitterAnnouncer = Child<AudioEmitter>(audio, "Announcer");
             Add<MapManager>(settings);
+            Add<FileUploader>(settings);
             Add<BotManager>(settings);
             Add<AvatarManager>(settings);
             Add<AchievementManager>(settings);

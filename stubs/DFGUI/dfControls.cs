@@ -96,7 +96,6 @@ public class dfLabel : dfControl
 /// <summary>The base of the controls drawn with a background sprite that changes with their state.</summary>
 public class dfInteractiveBase : dfControl
 {
-	[SerializeField] protected dfAtlas atlas;
 	[SerializeField] protected string backgroundSprite;
 	[SerializeField] protected string hoverSprite;
 	[SerializeField] protected string focusSprite;
@@ -104,12 +103,6 @@ public class dfInteractiveBase : dfControl
 	public dfInteractiveBase()
 	{
 		autoFocus = true;
-	}
-
-	public dfAtlas Atlas
-	{
-		get { return atlas; }
-		set { atlas = value; Invalidate(); }
 	}
 
 	public string BackgroundSprite
@@ -230,15 +223,8 @@ public class dfButton : dfInteractiveBase
 
 public class dfSprite : dfControl
 {
-	[SerializeField] protected dfAtlas atlas;
 	[SerializeField] protected string spriteName;
 	[SerializeField] protected dfSpriteFlip flip;
-
-	public dfAtlas Atlas
-	{
-		get { return atlas; }
-		set { atlas = value; Invalidate(); }
-	}
 
 	public string SpriteName
 	{
@@ -305,14 +291,7 @@ public class dfTextureSprite : dfControl
 
 public class dfPanel : dfControl
 {
-	[SerializeField] protected dfAtlas atlas;
 	[SerializeField] protected string backgroundSprite;
-
-	public dfAtlas Atlas
-	{
-		get { return atlas; }
-		set { atlas = value; Invalidate(); }
-	}
 
 	public string BackgroundSprite
 	{

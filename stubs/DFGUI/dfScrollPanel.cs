@@ -10,8 +10,7 @@ public class dfScrollPanel : dfControl
 {
 	public enum FlowDirectionType
 	{
-		Horizontal,
-		Vertical
+		Horizontal
 	}
 
 	[SerializeField] protected FlowDirectionType flowDirection;

@@ -53,14 +53,6 @@ public class dfList<T> : List<T>
 /// <summary>One tracked touch.</summary>
 public class dfTouchInfo
 {
-	public dfTouchInfo(int tapCount, Vector2 position, Vector2 deltaPosition, float deltaTime)
-	{
-		this.tapCount = tapCount;
-		this.position = position;
-		this.deltaPosition = deltaPosition;
-		this.deltaTime = deltaTime;
-	}
-
 	public int tapCount { get; private set; }
 	public Vector2 position { get; private set; }
 	public Vector2 deltaPosition { get; private set; }

@@ -25,21 +25,7 @@ public abstract class dfAnimatedValue<T>
 		startTime = UnityEngine.Time.realtimeSinceStartup;
 	}
 
-	public T Value
-	{
-		get
-		{
-			float elapsed = UnityEngine.Time.realtimeSinceStartup - startTime;
-			return Lerp(startValue, endValue, animLength > 0 ? elapsed / animLength : 1f);
-		}
-	}
-
 	protected abstract T Lerp(T startValue, T endValue, float time);
-
-	public static implicit operator T(dfAnimatedValue<T> value)
-	{
-		return value.Value;
-	}
 }
 
 public abstract class dfTweenPlayableBase : MonoBehaviour

@@ -15,7 +15,6 @@ namespace Pathfinding {
 	}
 
 	public interface INavmesh {
-		void GetNodes(NodeDelegate del);
 	}
 
 	public interface IRaycastableGraph {

@@ -39,13 +39,6 @@ namespace Pathfinding {
 
 	/// <summary>How far a scan has come.</summary>
 	public struct Progress {
-		public float progress;
-		public string description;
-
-		public Progress(float progress, string description) {
-			this.progress = progress;
-			this.description = description;
-		}
 	}
 
 	public abstract class GraphNode {

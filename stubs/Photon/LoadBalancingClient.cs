@@ -147,20 +147,6 @@ namespace Assets._Network.Photon.LoadbalancingApi
         }
 
         /// <summary>
-        /// Joins an open room that has the expected properties (and size, unless 0).
-        /// </summary>
-        public bool OpJoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
-        {
-            var expected = new Hashtable();
-            expected.MergeStringKeys(expectedCustomRoomProperties);
-            if (expectedMaxPlayers > 0)
-            {
-                expected[GamePropertyKey.MaxPlayers] = expectedMaxPlayers;
-            }
-            return Join(OperationCode.JoinRandomGame, null, expected);
-        }
-
-        /// <summary>
         /// Joins a room on the given game server: at once when connected to it, else after
         /// (re)connecting there. False when the client is busy (connecting, joining or in a room).
         /// </summary>

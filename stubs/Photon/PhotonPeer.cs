@@ -22,11 +22,8 @@ namespace ExitGames.Client.Photon
 
     public enum DebugLevel : byte
     {
-        OFF = 0,
         ERROR = 1,
-        WARNING = 2,
-        INFO = 3,
-        ALL = 5
+        INFO = 3
     }
 
     public enum PeerStateValue : byte

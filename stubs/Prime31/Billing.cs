@@ -97,8 +97,7 @@ namespace Prime31
         public enum GooglePurchaseState
         {
             Purchased,
-            Canceled,
-            Refunded,
+            Refunded = 2,
         }
 
         public string packageName { get; set; }

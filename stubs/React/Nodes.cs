@@ -14,8 +14,7 @@ namespace React {
 	}
 
 	public enum MutationPolicy {
-		Prepend,
-		Append
+		Prepend
 	}
 
 	public abstract class BaseNode {

@@ -11,12 +11,11 @@ using System.Text.Json;
 
 namespace UnityEngine {
 	public enum RuntimePlatform {
-		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3, OSXDashboardPlayer = 4, WindowsWebPlayer = 5,
-		WindowsEditor = 7, IPhonePlayer = 8, PS3 = 9, XBOX360 = 10, Android = 11, NaCl = 12, LinuxPlayer = 13,
-		FlashPlayer = 15, MetroPlayerX86 = 18, MetroPlayerX64 = 19, MetroPlayerARM = 20, WP8Player = 21, BB10Player = 22,
-		TizenPlayer = 23, PSP2 = 24, PS4 = 25, PSMPlayer = 26, XboxOne = 27
+		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3, WindowsWebPlayer = 5,
+		WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13,
+		WP8Player = 21
 	}
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum NetworkReachability { ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork }
 	public enum SystemLanguage {
 		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
 		Faroese, Finnish, French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean,
@@ -24,12 +23,11 @@ namespace UnityEngine {
 		Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, Unknown, Hungarian = Hugarian
 	}
 	public enum LogType { Error, Assert, Warning, Log, Exception }
-	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+	public enum ThreadPriority { Normal = 2, High = 4 }
 
 	public class UnityException : Exception {
 		public UnityException() { }
 		public UnityException(string message) : base(message) { }
-		public UnityException(string message, Exception inner) : base(message, inner) { }
 	}
 
 	public static class Application {
@@ -50,17 +48,14 @@ namespace UnityEngine {
 			RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 		public static bool isEditor { get; set; }
 		public static bool isPlaying => true;
-		public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer || platform == RuntimePlatform.WP8Player;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static SystemLanguage systemLanguage { get; set; } =
 			Enum.TryParse(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "iv" ? "English" : CultureInfo.CurrentUICulture.Parent.EnglishName, out SystemLanguage l) ? l : SystemLanguage.English;
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool runInBackground { get; set; }
-		public static string unityVersion => "4.6.9f1";
 
 		public static void Quit() => PlayerLoop.quitRequested = true;
 		public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
-		public static void CaptureScreenshot(string filename) => CaptureScreenshot(filename, 0);
 		public static void CaptureScreenshot(string filename, int superSize) {
 			// Nothing is drawn here: the screenshot is a blank image of the screen's size.
 			string path = Path.IsPathRooted(filename) ? filename : Path.Combine(persistentDataPath, filename);
@@ -70,19 +65,14 @@ namespace UnityEngine {
 		// --- Scenes (registered with PlayerLoop.RegisterScene); a load happens at the start of the next frame ---
 		public static int loadedLevel { get; internal set; }
 		public static string loadedLevelName { get; internal set; } = "";
-		public static int levelCount => Engine.scenes.Count;
 		public static void LoadLevel(int index) => Engine.QueueLoad(index, false);
 		public static void LoadLevel(string name) => Engine.QueueLoad(name, false);
-		public static void LoadLevelAdditive(int index) => Engine.QueueLoad(index, true);
 		public static void LoadLevelAdditive(string name) => Engine.QueueLoad(name, true);
-		public static AsyncOperation LoadLevelAsync(int index) => Engine.QueueLoad(index, false);
 		public static AsyncOperation LoadLevelAsync(string name) => Engine.QueueLoad(name, false);
-		public static AsyncOperation LoadLevelAdditiveAsync(int index) => Engine.QueueLoad(index, true);
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) => Engine.QueueLoad(name, true);
 
 		// --- Log callback: one handler at a time, as in the engine ---
 		public static void RegisterLogCallback(LogCallback handler) => logCallback = handler;
-		public static void RegisterLogCallbackThreaded(LogCallback handler) => logCallback = handler;
 		internal static void CallLogCallback(string condition, string stackTrace, LogType type) {
 			LogCallback handler = logCallback;
 			if (handler == null || inLogCallback) return;
@@ -98,11 +88,8 @@ namespace UnityEngine {
 		public static float deltaTime { get; internal set; }
 		public static float unscaledTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; }
-		public static float smoothDeltaTime => deltaTime;
 		public static int frameCount { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedTime => time;
 		public static float maximumDeltaTime { get; set; } = 1f / 3f;
 		public static float realtimeSinceStartup => PlayerLoop.Clock();
 		internal static float levelLoadTime;
@@ -110,9 +97,6 @@ namespace UnityEngine {
 	}
 
 	public static class Debug {
-		public static bool isDebugBuild { get; set; }
-		public static bool developerConsoleVisible { get; set; }
-
 		static void Write(LogType type, object message, string stackTrace) {
 			string text = message == null ? "Null" : message.ToString();
 			if (type == LogType.Log) Console.Out.WriteLine(text);
@@ -126,20 +110,15 @@ namespace UnityEngine {
 		public static void LogError(object message) => Write(LogType.Error, message, null);
 		public static void LogError(object message, Object context) => Write(LogType.Error, message, null);
 		public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
-		public static void LogException(Exception exception, Object context) => LogException(exception);
 
 		// Nothing is drawn, and there is no editor to pause.
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
 		public static void DrawRay(Vector3 start, Vector3 dir) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
 		public static void Break() { }
 		public static void DebugBreak() { }
-		public static void ClearDeveloperConsole() { }
 	}
 
 	// Kept in PlayerPrefs.json under Application.persistentDataPath, written by Save and on quitting.

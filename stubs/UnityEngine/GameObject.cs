@@ -21,9 +21,6 @@ namespace UnityEngine {
 			m_Components.Add(t);
 			Engine.Register(this);
 		}
-		public GameObject(string name, params Type[] components) : this(name) {
-			foreach (Type type in components) AddComponent(type);
-		}
 		internal override string GetName() => m_Name;
 		internal override void SetName(string value) { m_Name = value ?? ""; }
 
@@ -40,8 +37,6 @@ namespace UnityEngine {
 				return p == null || p.m_GameObject.activeInHierarchy;
 			}
 		}
-		[Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
-		public bool CompareTag(string tag) => this.tag == tag;
 
 		public void SetActive(bool value) {
 			if (value == m_ActiveSelf || m_Destroyed) return;
@@ -77,9 +72,7 @@ namespace UnityEngine {
 		}
 		public T GetComponent<T>() { foreach (Component c in m_Components) if (!c.m_Destroyed && c is T t) return t; return default(T); }
 		public Component GetComponent(Type type) => Live(type).FirstOrDefault();
-		public Component GetComponent(string type) { foreach (Component c in m_Components) if (!c.m_Destroyed && c.GetType().Name == type) return c; return null; }
 		public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed).OfType<T>().ToArray();
-		public Component[] GetComponents(Type type) => Engine.TypedArray<Component>(type, Live(type));
 
 		internal IEnumerable<GameObject> Tree(bool includeInactive) {
 			if (!includeInactive && !activeInHierarchy) yield break;
@@ -93,58 +86,23 @@ namespace UnityEngine {
 			foreach (GameObject go in Tree(includeInactive)) { T c = go.GetComponent<T>(); if (c != null) return c; }
 			return default(T);
 		}
-		public Component GetComponentInChildren(Type type) => Tree(false).SelectMany(go => go.Live(type)).FirstOrDefault();
 		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(go => go.GetComponents<T>()).ToArray();
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { result.Clear(); result.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Engine.TypedArray<Component>(type, Tree(includeInactive).SelectMany(go => go.Live(type)));
 		public T GetComponentInParent<T>() {
 			for (Transform t = transform; t != null; t = t.m_Parent)
 				if (t.m_GameObject.activeInHierarchy) { T c = t.m_GameObject.GetComponent<T>(); if (c != null) return c; }
 			return default(T);
 		}
-		public Component GetComponentInParent(Type type) {
-			for (Transform t = transform; t != null; t = t.m_Parent)
-				if (t.m_GameObject.activeInHierarchy) { Component c = t.m_GameObject.GetComponent(type); if (c != null) return c; }
-			return null;
-		}
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) {
-			var list = new List<T>();
-			for (Transform t = transform; t != null; t = t.m_Parent)
-				if (includeInactive || t.m_GameObject.activeInHierarchy) list.AddRange(t.m_GameObject.GetComponents<T>());
-			return list.ToArray();
-		}
 
 		// The Unity 4 shortcut properties.
 		public Renderer renderer => GetComponent<Renderer>();
 		public Camera camera => GetComponent<Camera>();
-		public Collider collider => GetComponent<Collider>();
-		public Rigidbody rigidbody => GetComponent<Rigidbody>();
-		public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
-		public AudioSource audio => GetComponent<AudioSource>();
-		public Animation animation => GetComponent<Animation>();
-		public Light light => GetComponent<Light>();
 
 		// --- Messages ---
-		public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
 		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
 		public void SendMessage(string methodName, object value, SendMessageOptions options) {
 			if (!Engine.SendToObject(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-			bool any = false;
-			for (Transform t = transform; t != null; t = t.m_Parent) any |= Engine.SendToObject(t.m_GameObject, methodName, value);
-			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-		public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) {
-			bool any = false;
-			foreach (GameObject go in Tree(false).ToArray()) any |= Engine.SendToObject(go, methodName, parameter);
-			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 		}
 
 		// --- Finding ---
@@ -188,24 +146,15 @@ namespace UnityEngine {
 		public Transform transform => m_GameObject?.transform;
 		internal override string GetName() => m_GameObject != null ? m_GameObject.name : base.GetName();
 		internal override void SetName(string value) { if (m_GameObject != null) m_GameObject.name = value; else base.SetName(value); }
-		public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
 		public bool CompareTag(string tag) => m_GameObject.tag == tag;
 
 		public T GetComponent<T>() => m_GameObject.GetComponent<T>();
 		public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-		public Component GetComponent(string type) => m_GameObject.GetComponent(type);
 		public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-		public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
 		public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
-		public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-		public Component GetComponentInChildren(Type type) => m_GameObject.GetComponentInChildren(type);
 		public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => m_GameObject.GetComponentsInChildren(includeInactive, result);
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
 		public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-		public Component GetComponentInParent(Type type) => m_GameObject.GetComponentInParent(type);
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
 
 		public Renderer renderer => GetComponent<Renderer>();
 		public Camera camera => GetComponent<Camera>();
@@ -213,18 +162,9 @@ namespace UnityEngine {
 		public Rigidbody rigidbody => GetComponent<Rigidbody>();
 		public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
 		public AudioSource audio => GetComponent<AudioSource>();
-		public Animation animation => GetComponent<Animation>();
-		public Light light => GetComponent<Light>();
 
-		public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
-		public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
 		public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, options);
 		public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessage(methodName, value, options);
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessageUpwards(methodName, value, options);
-		public void BroadcastMessage(string methodName) => m_GameObject.BroadcastMessage(methodName);
-		public void BroadcastMessage(string methodName, object parameter) => m_GameObject.BroadcastMessage(methodName, parameter);
-		public void BroadcastMessage(string methodName, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, options);
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => m_GameObject.BroadcastMessage(methodName, parameter, options);
 	}
 
 	public class Behaviour : Component {
@@ -237,6 +177,5 @@ namespace UnityEngine {
 				if (this is MonoBehaviour mb) Engine.EnabledChanged(mb);
 			}
 		}
-		public bool isActiveAndEnabled => m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy;
 	}
 }

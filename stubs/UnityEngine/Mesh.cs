@@ -10,10 +10,6 @@ namespace UnityEngine {
 		public int boneIndex1 { get; set; }
 		public int boneIndex2 { get; set; }
 		public int boneIndex3 { get; set; }
-		public float weight0 { get; set; }
-		public float weight1 { get; set; }
-		public float weight2 { get; set; }
-		public float weight3 { get; set; }
 	}
 
 	public struct CombineInstance {
@@ -35,12 +31,7 @@ namespace UnityEngine {
 		// As in the engine, the arrays are copied in and out.
 		public Vector3[] vertices { get => Copy(m_Vertices); set => m_Vertices = Copy(value); }
 		public Vector3[] normals { get => Copy(m_Normals); set => m_Normals = Copy(value); }
-		public Vector4[] tangents { get => Copy(m_Tangents); set => m_Tangents = Copy(value); }
 		public Vector2[] uv { get => Copy(m_Uv); set => m_Uv = Copy(value); }
-		public Vector2[] uv1 { get => uv2; set => uv2 = value; }
-		public Vector2[] uv2 { get => Copy(m_Uv2); set => m_Uv2 = Copy(value); }
-		public Color[] colors { get => Copy(m_Colors); set => m_Colors = Copy(value); }
-		public Color32[] colors32 { get => Array.ConvertAll(m_Colors, c => (Color32)c); set => m_Colors = Array.ConvertAll(value ?? new Color32[0], c => (Color)c); }
 		public BoneWeight[] boneWeights { get => Copy(m_BoneWeights); set => m_BoneWeights = Copy(value); }
 		public Matrix4x4[] bindposes { get => Copy(m_Bindposes); set => m_Bindposes = Copy(value); }
 		public int[] triangles { get => m_SubMeshes.SelectMany(t => t).ToArray(); set { m_SubMeshes = new List<int[]> { Copy(value) }; RecalculateBounds(); } }
@@ -49,19 +40,8 @@ namespace UnityEngine {
 			get => m_SubMeshes.Count;
 			set { while (m_SubMeshes.Count < value) m_SubMeshes.Add(new int[0]); if (value > 0 && value < m_SubMeshes.Count) m_SubMeshes.RemoveRange(value, m_SubMeshes.Count - value); }
 		}
-		public int blendShapeCount => 0;
-		public bool isReadable => true;
 		public Bounds bounds { get; set; }
 
-		public int[] GetTriangles(int submesh) => Copy(m_SubMeshes[submesh]);
-		public int[] GetIndices(int submesh) => GetTriangles(submesh);
-		public void SetTriangles(int[] triangles, int submesh) { if (submesh >= subMeshCount) subMeshCount = submesh + 1; m_SubMeshes[submesh] = Copy(triangles); }
-		public void Clear() => Clear(true);
-		public void Clear(bool keepVertexLayout) {
-			m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_Tangents = new Vector4[0]; m_Uv = new Vector2[0]; m_Uv2 = new Vector2[0];
-			m_Colors = new Color[0]; m_BoneWeights = new BoneWeight[0]; m_SubMeshes = new List<int[]> { new int[0] };
-			bounds = new Bounds();
-		}
 		public void RecalculateBounds() {
 			if (m_Vertices.Length == 0) { bounds = new Bounds(); return; }
 			var b = new Bounds(m_Vertices[0], Vector3.zero);
@@ -80,9 +60,6 @@ namespace UnityEngine {
 			m_Normals = n;
 		}
 		public void Optimize() { }
-		public void MarkDynamic() { }
-		public void CombineMeshes(CombineInstance[] combine) => CombineMeshes(combine, true, true);
-		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) => CombineMeshes(combine, mergeSubMeshes, true);
 		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices) {
 			var verts = new List<Vector3>(); var norms = new List<Vector3>(); var uvs = new List<Vector2>(); var subs = new List<int[]>();
 			foreach (CombineInstance ci in combine) {

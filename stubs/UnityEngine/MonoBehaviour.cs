@@ -9,11 +9,7 @@ namespace UnityEngine {
 	public class MonoBehaviour : Behaviour {
 		internal bool m_Awoken, m_OnEnabled, m_Started;
 
-		public bool useGUILayout { get; set; } = true;
-		public static void print(object message) => Debug.Log(message);
-
 		public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
 		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
 		public Coroutine StartCoroutine(string methodName, object value) {
 			var routine = Engine.CallByName(this, methodName, value) as IEnumerator;
@@ -25,18 +21,10 @@ namespace UnityEngine {
 		}
 		public void StopCoroutine(string methodName) => Engine.StopCoroutines(this, c => c.m_MethodName == methodName);
 		public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, c => c.m_Routine == routine);
-		public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(this, c => c == routine);
 		public void StopAllCoroutines() => Engine.StopCoroutines(this, c => true);
 
 		public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, 0f);
-		public void InvokeRepeating(string methodName, float time, float repeatRate) {
-			if (repeatRate <= 0f) throw new UnityException("Invoke repeat rate has to be larger than 0.00001F)");
-			Engine.AddInvoke(this, methodName, time, repeatRate);
-		}
-		public void CancelInvoke() => Engine.CancelInvoke(this, null);
 		public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-		public bool IsInvoking() => Engine.IsInvoking(this, null);
-		public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
 	}
 
 	public class YieldInstruction { }
@@ -65,8 +53,5 @@ namespace UnityEngine {
 	public class AsyncOperation : YieldInstruction {
 		internal bool m_Done;
 		public bool isDone => m_Done;
-		public float progress => m_Done ? 1f : 0f;
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 }

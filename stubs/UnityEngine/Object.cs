@@ -11,7 +11,6 @@ namespace UnityEngine {
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 	public enum Space { World, Self }
 	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-	[Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
 	public class Object {
 		static int nextInstanceId;
@@ -22,8 +21,6 @@ namespace UnityEngine {
 		public string name { get => GetName(); set => SetName(value); }
 		internal virtual string GetName() => m_Name;
 		internal virtual void SetName(string value) { m_Name = value ?? ""; }
-		public HideFlags hideFlags { get; set; }
-		public int GetInstanceID() => m_InstanceID;
 
 		static bool IsDead(Object o) => (object)o == null || o.m_Destroyed;
 		public static bool operator ==(Object x, Object y) {
@@ -48,7 +45,6 @@ namespace UnityEngine {
 			if (!IsDead(obj)) Engine.ScheduleDestroy(obj, t);
 		}
 		public static void DestroyObject(Object obj) => Destroy(obj, 0f);
-		public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
 		public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) {
 			if (!IsDead(obj)) Engine.DestroyNow(obj);

@@ -5,20 +5,17 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum ParticleSystemSimulationSpace { Local, World }
+	public enum ParticleSystemSimulationSpace { World = 1 }
 
 	public sealed class ParticleSystem : Component {
 		public struct Particle {
 			public Vector3 position { get; set; }
 			public Vector3 velocity { get; set; }
-			public Vector3 axisOfRotation { get; set; }
 			public float lifetime { get; set; }
 			public float startLifetime { get; set; }
 			public float size { get; set; }
 			public float rotation { get; set; }
-			public float angularVelocity { get; set; }
 			public Color32 color { get; set; }
-			public uint randomSeed { get; set; }
 			public float randomValue { get; set; }
 		}
 
@@ -30,14 +27,9 @@ namespace UnityEngine {
 		public float startRotation;
 		public float startSize = 1f;
 		public float startSpeed = 5f;
-		public float gravityModifier;
 		public int maxParticles = 1000;
-		public bool loop = true;
 		public bool playOnAwake = true;
-		public float duration = 5f;
-		public float playbackSpeed = 1f;
 		public ParticleSystemSimulationSpace simulationSpace;
-		public uint randomSeed;
 		bool m_Playing, m_Paused, m_Started;
 		float m_PlayTime;
 		readonly List<Particle> particles = new List<Particle>();
@@ -52,10 +44,6 @@ namespace UnityEngine {
 		}
 		ParticleSystem[] WithChildren(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
-		public bool isPlaying { get { Started(); return m_Playing && !m_Paused; } }
-		public bool isPaused { get { Started(); return m_Paused; } }
-		public bool isStopped { get { Started(); return !m_Playing; } }
-		public float time { get => m_Playing ? Time.time - m_PlayTime : 0f; set => m_PlayTime = Time.time - value; }
 		public int particleCount { get { Age(); return particles.Count; } }
 
 		public void Play() => Play(true);
@@ -69,14 +57,8 @@ namespace UnityEngine {
 		}
 		public void Stop() => Stop(true);
 		public void Stop(bool withChildren) { foreach (ParticleSystem p in WithChildren(withChildren)) { p.m_Started = true; p.m_Playing = p.m_Paused = false; } }
-		public void Pause() => Pause(true);
-		public void Pause(bool withChildren) { foreach (ParticleSystem p in WithChildren(withChildren)) { p.m_Started = true; p.m_Paused = true; } }
 		public void Clear() => Clear(true);
 		public void Clear(bool withChildren) { foreach (ParticleSystem p in WithChildren(withChildren)) { p.particles.Clear(); p.births.Clear(); } }
-		public void Simulate(float t) => Simulate(t, true, true);
-		public void Simulate(float t, bool withChildren, bool restart) { Play(withChildren); }
-		public bool IsAlive() => IsAlive(true);
-		public bool IsAlive(bool withChildren) => WithChildren(withChildren).Any(p => p.isPlaying || p.particleCount > 0);
 
 		public void Emit(int count) {
 			Age();
@@ -88,8 +70,6 @@ namespace UnityEngine {
 				});
 		}
 		public void Emit(Particle particle) { Age(); if (particles.Count < maxParticles) Add(particle); }
-		public void Emit(Vector3 position, Vector3 velocity, float size, float lifetime, Color32 color) =>
-			Emit(new Particle { position = position, velocity = velocity, size = size, lifetime = lifetime, startLifetime = lifetime, color = color });
 		void Add(Particle p) { particles.Add(p); births.Add(Time.time); }
 
 		// Copies the living particles, their remaining lifetime counted down, into the array; returns how many.

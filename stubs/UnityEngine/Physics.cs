@@ -1,35 +1,29 @@
 // Stand-in of the engine's API (no engine runs here, and there is no physics engine): colliders as
-// boxes around their shapes, which Physics' ray and sphere casts test for real; Rigidbody and
-// CharacterController move their transform directly.
+// boxes around their shapes, which Physics' ray and sphere casts test for real; CharacterController
+// moves its transform directly, and Rigidbody holds its flags.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-	[Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
-	[Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
+	[Flags] public enum CollisionFlags { Below = 4 }
 
 	public struct RaycastHit {
 		public Vector3 point { get; set; }
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Vector2 textureCoord { get; set; }
-		public int triangleIndex { get; set; }
 		public Collider collider { get; internal set; }
 		public Transform transform => collider != null ? collider.transform : null;
-		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
 	}
 
 	public class Collider : Component {
 		public bool enabled = true;
 		public bool isTrigger;
 
-		public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 		// The box, in the collider's own space, around its shape.
 		internal virtual Bounds LocalBox => new Bounds(Vector3.zero, Vector3.one);
 		public Bounds bounds => LocalBox.Transformed(transform.localToWorldMatrix);
-		public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
 			hitInfo = new RaycastHit();
 			Bounds b = bounds;
@@ -72,7 +66,6 @@ namespace UnityEngine {
 	}
 	public class MeshCollider : Collider {
 		public Mesh sharedMesh;
-		public bool convex;
 		internal override Bounds LocalBox => sharedMesh != null ? sharedMesh.bounds : base.LocalBox;
 	}
 
@@ -80,8 +73,6 @@ namespace UnityEngine {
 		public float radius = 0.5f;
 		public float height = 2f;
 		public Vector3 center;
-		public float slopeLimit = 45f;
-		public float stepOffset = 0.3f;
 		public bool isGrounded { get; private set; } = true;
 		public Vector3 velocity { get; private set; }
 		internal override Bounds LocalBox => new Bounds(center, new Vector3(radius * 2f, Math.Max(height, radius * 2f), radius * 2f));
@@ -102,31 +93,10 @@ namespace UnityEngine {
 	public class Rigidbody : Component {
 		public bool isKinematic;
 		public bool useGravity = true;
-		public Vector3 velocity;
-		public Vector3 angularVelocity;
-		public float mass = 1f;
-		public float drag;
-		public float angularDrag = 0.05f;
-		public bool detectCollisions = true;
-		public RigidbodyConstraints constraints;
-		public Vector3 position { get => transform.position; set => transform.position = value; }
-		public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-		public void MovePosition(Vector3 position) => transform.position = position;
-		public void MoveRotation(Quaternion rot) => transform.rotation = rot;
-		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) {
-			if (isKinematic) return;
-			velocity += mode == ForceMode.Impulse ? force / mass : mode == ForceMode.VelocityChange ? force : mode == ForceMode.Acceleration ? force * Time.deltaTime : force / mass * Time.deltaTime;
-		}
-		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
-		public void Sleep() { velocity = angularVelocity = Vector3.zero; }
-		public void WakeUp() { }
 	}
 
 	public static class Physics {
-		public const int IgnoreRaycastLayer = 4;
 		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
-		public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 
 		static IEnumerable<Collider> Colliders(int layerMask) =>
 			Object.FindObjectsOfType<Collider>().Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0);
@@ -145,25 +115,13 @@ namespace UnityEngine {
 			return hits.OrderBy(h => h.distance).ToArray();
 		}
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Raycast(new Ray(origin, direction), out RaycastHit _, maxDistance, layerMask);
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Raycast(ray, out RaycastHit _, maxDistance, layerMask);
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) {
 			RaycastHit[] hits = Hits(ray, maxDistance, layerMask, 0f);
 			hitInfo = hits.FirstOrDefault();
 			return hits.Length > 0;
 		}
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Hits(ray, maxDistance, layerMask, 0f);
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layermask = DefaultRaycastLayers) => Hits(new Ray(origin, direction), maxDistance, layermask, 0f);
 		public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Hits(ray, maxDistance, layerMask, radius);
-		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) {
-			RaycastHit[] hits = Hits(ray, maxDistance, layerMask, radius);
-			hitInfo = hits.FirstOrDefault();
-			return hits.Length > 0;
-		}
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>
-			Colliders(layerMask).Where(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();
-		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) { }
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
 	}
 }

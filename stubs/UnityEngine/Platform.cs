@@ -6,14 +6,9 @@ using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine {
 	public class AndroidJavaObject : IDisposable {
-		public AndroidJavaObject(string className, params object[] args) {
-			throw new UnityException("AndroidJavaObject " + className + ": Java objects are only available on Android.");
-		}
 		protected AndroidJavaObject() { }
-		public void Call(string methodName, params object[] args) { }
 		public ReturnType Call<ReturnType>(string methodName, params object[] args) => default(ReturnType);
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => default(ReturnType);
-		public FieldType Get<FieldType>(string fieldName) => default(FieldType);
 		public FieldType GetStatic<FieldType>(string fieldName) => default(FieldType);
 		public void Dispose() { }
 	}
@@ -35,7 +30,6 @@ namespace UnityEngine {
 
 namespace UnityEngine.SocialPlatforms {
 	public interface IUserProfile {
-		string userName { get; }
 		string id { get; }
 	}
 
@@ -63,7 +57,6 @@ namespace UnityEngine.SocialPlatforms {
 
 namespace UnityEngine.SocialPlatforms.Impl {
 	public class LocalUser : ILocalUser {
-		public string userName => "";
 		public string id => "0";
 		public bool authenticated => false;
 		public void Authenticate(Action<bool> callback) => callback?.Invoke(false);

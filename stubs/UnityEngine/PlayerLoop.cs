@@ -21,7 +21,6 @@ namespace UnityEngine {
 
 		// Seconds each frame advances by when above 0 (deterministic runs for tests); 0 runs in real time.
 		public static float fixedStep { get; set; }
-		public static bool isQuitting => quitRequested || hasQuit;
 		internal static float Clock() => fixedStep > 0 ? (float)clock : (float)watch.Elapsed.TotalSeconds;
 
 		// Outside host names this machine answers for, as a hosts file does: host -> base URL of a server on
@@ -428,8 +427,6 @@ namespace UnityEngine {
 			foreach (Invocation i in invokes)
 				if (i.owner == (object)mb && (method == null || i.method == method)) i.done = true;
 		}
-		internal static bool IsInvoking(MonoBehaviour mb, string method) =>
-			invokes.Any(i => !i.done && i.owner == (object)mb && (method == null || i.method == method));
 		internal static void RunInvokes() {
 			foreach (Invocation i in invokes.ToArray()) {
 				if (i.done) continue;

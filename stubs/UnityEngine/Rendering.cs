@@ -7,11 +7,7 @@ using System.Linq;
 
 namespace UnityEngine {
 	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-	[Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
-	public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredLighting = 2 }
-	public enum LightType { Spot, Directional, Point, Area }
-	public enum LightShadows { None, Hard, Soft }
-	public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
+	[Flags] public enum DepthTextureMode { Depth = 1 }
 
 	public class Camera : Behaviour {
 		public float fieldOfView = 60f;
@@ -26,9 +22,6 @@ namespace UnityEngine {
 		public int cullingMask = -1;
 		public RenderTexture targetTexture;
 		public DepthTextureMode depthTextureMode;
-		public RenderingPath renderingPath = RenderingPath.UsePlayerSettings;
-		public bool useOcclusionCulling = true;
-		public bool hdr;
 		float m_Aspect = -1f;
 		Matrix4x4? m_Projection;
 		internal Shader m_ReplacementShader;
@@ -37,12 +30,9 @@ namespace UnityEngine {
 		public static Camera main => allCameras.FirstOrDefault(c => c.CompareTag("MainCamera"));
 		public static Camera current { get; internal set; }
 		public static Camera[] allCameras => Object.FindObjectsOfType<Camera>().Where(c => c.enabled).OrderBy(c => c.depth).ToArray();
-		public static int allCamerasCount => allCameras.Length;
 
 		[Obsolete] public bool isOrthoGraphic { get => orthographic; set => orthographic = value; }
 		[Obsolete] public float fov { get => fieldOfView; set => fieldOfView = value; }
-		[Obsolete] public float near { get => nearClipPlane; set => nearClipPlane = value; }
-		[Obsolete] public float far { get => farClipPlane; set => farClipPlane = value; }
 
 		int TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
 		int TargetHeight => targetTexture != null ? targetTexture.height : Screen.height;
@@ -56,7 +46,6 @@ namespace UnityEngine {
 			get => m_Aspect > 0 ? m_Aspect : pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
 			set => m_Aspect = value;
 		}
-		public void ResetAspect() => m_Aspect = -1f;
 
 		public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
 		public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
@@ -66,7 +55,6 @@ namespace UnityEngine {
 				: Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane));
 			set => m_Projection = value;
 		}
-		public void ResetProjectionMatrix() => m_Projection = null;
 
 		public Vector3 WorldToViewportPoint(Vector3 position) {
 			Vector3 cam = worldToCameraMatrix.MultiplyPoint3x4(position);
@@ -102,9 +90,7 @@ namespace UnityEngine {
 		public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
 
 		public void Render() { }
-		public void RenderWithShader(Shader shader, string replacementTag) { }
 		public void SetReplacementShader(Shader shader, string replacementTag) { m_ReplacementShader = shader; m_ReplacementTag = replacementTag; }
-		public void ResetReplacementShader() { m_ReplacementShader = null; m_ReplacementTag = null; }
 		public void CopyFrom(Camera other) {
 			CopyFields(other, this, null);
 			transform.position = other.transform.position;
@@ -117,12 +103,6 @@ namespace UnityEngine {
 		bool m_Instanced;
 		public bool enabled = true;
 		public bool castShadows = true;
-		public bool receiveShadows = true;
-		public bool useLightProbes;
-		public int lightmapIndex = -1;
-		public Vector4 lightmapTilingOffset = new Vector4(1, 1, 0, 0);
-		public int sortingOrder;
-		public string sortingLayerName = "Default";
 
 		public Material sharedMaterial {
 			get => m_Materials.Length > 0 ? m_Materials[0] : null;
@@ -163,27 +143,13 @@ namespace UnityEngine {
 	public class ParticleSystemRenderer : Renderer { }
 	public class TrailRenderer : Renderer {
 		public float time = 5f;
-		public float startWidth = 1f;
-		public float endWidth = 1f;
-		public bool autodestruct;
-	}
-	public class LineRenderer : Renderer {
-		Vector3[] positions = new Vector3[2];
-		public bool useWorldSpace = true;
-		public void SetVertexCount(int count) => Array.Resize(ref positions, Math.Max(0, count));
-		public void SetPosition(int index, Vector3 position) => positions[index] = position;
-		public void SetWidth(float start, float end) { }
-		public void SetColors(Color start, Color end) { }
 	}
 	public class SkinnedMeshRenderer : Renderer {
 		public Mesh sharedMesh;
 		public Transform[] bones = new Transform[0];
-		public Transform rootBone;
-		public bool updateWhenOffscreen;
 		readonly Dictionary<int, float> blendShapeWeights = new Dictionary<int, float>();
 		internal override Mesh RenderedMesh => sharedMesh;
 		public void SetBlendShapeWeight(int index, float value) => blendShapeWeights[index] = value;
-		public float GetBlendShapeWeight(int index) => blendShapeWeights.TryGetValue(index, out float w) ? w : 0f;
 		public void BakeMesh(Mesh mesh) { if (sharedMesh != null) mesh.CopyFrom(sharedMesh); }
 	}
 
@@ -206,7 +172,6 @@ namespace UnityEngine {
 
 		public Shader shader { get => m_Shader; set => m_Shader = value; }
 		public int renderQueue { get; set; } = 2000;
-		public int passCount => 1;
 		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 		public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
@@ -214,24 +179,14 @@ namespace UnityEngine {
 		public string[] shaderKeywords { get => keywords.ToArray(); set { keywords.Clear(); keywords.UnionWith(value); } }
 
 		public bool HasProperty(string propertyName) => properties.ContainsKey(propertyName);
-		public bool HasProperty(int nameID) => HasProperty(Shader.NameOf(nameID));
 		T Get<T>(string propertyName) => properties.TryGetValue(propertyName, out object v) && v is T t ? t : default(T);
 		public void SetFloat(string propertyName, float value) => properties[propertyName] = value;
-		public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOf(nameID), value);
 		public float GetFloat(string propertyName) => Get<float>(propertyName);
-		public float GetFloat(int nameID) => GetFloat(Shader.NameOf(nameID));
-		public void SetInt(string propertyName, int value) => SetFloat(propertyName, value);
-		public int GetInt(string propertyName) => (int)GetFloat(propertyName);
 		public void SetColor(string propertyName, Color color) => properties[propertyName] = color;
-		public void SetColor(int nameID, Color color) => SetColor(Shader.NameOf(nameID), color);
 		public Color GetColor(string propertyName) => properties.TryGetValue(propertyName, out object v) && v is Vector4 x ? (Color)x : Get<Color>(propertyName);
-		public Color GetColor(int nameID) => GetColor(Shader.NameOf(nameID));
 		public void SetVector(string propertyName, Vector4 vector) => properties[propertyName] = vector;
-		public void SetVector(int nameID, Vector4 vector) => SetVector(Shader.NameOf(nameID), vector);
 		public Vector4 GetVector(string propertyName) => properties.TryGetValue(propertyName, out object v) && v is Color c ? (Vector4)c : Get<Vector4>(propertyName);
-		public Vector4 GetVector(int nameID) => GetVector(Shader.NameOf(nameID));
 		public void SetMatrix(string propertyName, Matrix4x4 matrix) => properties[propertyName] = matrix;
-		public Matrix4x4 GetMatrix(string propertyName) => Get<Matrix4x4>(propertyName);
 		public void SetTexture(string propertyName, Texture texture) => properties[propertyName] = texture;
 		public void SetTexture(int nameID, Texture texture) => SetTexture(Shader.NameOf(nameID), texture);
 		public Texture GetTexture(string propertyName) => Get<Texture>(propertyName);
@@ -242,7 +197,6 @@ namespace UnityEngine {
 		public Vector2 GetTextureScale(string propertyName) => properties.TryGetValue(propertyName + "_Scale", out object v) ? (Vector2)v : Vector2.one;
 		public void EnableKeyword(string keyword) => keywords.Add(keyword);
 		public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-		public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 		public void CopyPropertiesFromMaterial(Material mat) {
 			m_Shader = mat.m_Shader;
 			renderQueue = mat.renderQueue;
@@ -264,67 +218,36 @@ namespace UnityEngine {
 			if (!shaders.TryGetValue(name, out Shader s)) shaders[name] = s = new Shader { name = name };
 			return s;
 		}
-		public bool isSupported => true;
-		public int maximumLOD { get; set; } = -1;
-		public int renderQueue => 2000;
 		public static int globalMaximumLOD { get; set; } = -1;
 
-		public static int PropertyToID(string name) {
-			int i = ids.IndexOf(name);
-			if (i < 0) { ids.Add(name); i = ids.Count - 1; }
-			return i;
-		}
 		internal static string NameOf(int id) => id >= 0 && id < ids.Count ? ids[id] : "";
 		public static void SetGlobalFloat(string propertyName, float value) => globals[propertyName] = value;
-		public static void SetGlobalInt(string propertyName, int value) => globals[propertyName] = (float)value;
-		public static void SetGlobalColor(string propertyName, Color color) => globals[propertyName] = color;
 		public static void SetGlobalVector(string propertyName, Vector4 vec) => globals[propertyName] = vec;
 		public static void SetGlobalTexture(string propertyName, Texture tex) => globals[propertyName] = tex;
 		public static void SetGlobalMatrix(string propertyName, Matrix4x4 mat) => globals[propertyName] = mat;
-		public static float GetGlobalFloat(string propertyName) => globals.TryGetValue(propertyName, out object v) && v is float f ? f : 0f;
-		public static Vector4 GetGlobalVector(string propertyName) => globals.TryGetValue(propertyName, out object v) && v is Vector4 f ? f : Vector4.zero;
-		public static Texture GetGlobalTexture(string propertyName) => globals.TryGetValue(propertyName, out object v) ? v as Texture : null;
 		public static void EnableKeyword(string keyword) => globalKeywords.Add(keyword);
 		public static void DisableKeyword(string keyword) => globalKeywords.Remove(keyword);
-		public static bool IsKeywordEnabled(string keyword) => globalKeywords.Contains(keyword);
-		public static void WarmupAllShaders() { }
 	}
 
 	public class Light : Behaviour {
-		public LightType type = LightType.Point;
 		public Color color = Color.white;
 		public float intensity = 1f;
-		public float range = 10f;
-		public float spotAngle = 30f;
-		public LightShadows shadows;
-		public float shadowStrength = 1f;
-		public int cullingMask = -1;
 	}
 
 	public sealed class LightProbes : Object {
 		[Obsolete] public float[] coefficients { get; set; } = new float[0];
-		public int count => coefficients.Length / 27;
 	}
 	public sealed class LightmapData {
 		public Texture2D lightmapFar { get; set; }
 		public Texture2D lightmapNear { get; set; }
 	}
-	public enum LightmapsMode { Single, Dual, Directional }
 	public static class LightmapSettings {
 		public static LightmapData[] lightmaps { get; set; } = new LightmapData[0];
 		public static LightProbes lightProbes { get; set; }
-		public static LightmapsMode lightmapsMode { get; set; }
 	}
 
 	public static class RenderSettings {
 		public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
-		public static bool fog { get; set; }
-		public static Color fogColor { get; set; } = Color.gray;
-		public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-		public static float fogDensity { get; set; } = 0.01f;
-		public static float fogStartDistance { get; set; }
-		public static float fogEndDistance { get; set; } = 300f;
-		public static Material skybox { get; set; }
 	}
 
 	// Nothing is drawn: Blit copies the pixels the textures hold.
@@ -339,24 +262,17 @@ namespace UnityEngine {
 				for (int x = 0; x < target.width; x++)
 					target.m_Pixels[y * target.width + x] = from[(y * source.height / target.height) * source.width + x * source.width / target.width];
 		}
-		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
-		public static void DrawTexture(Rect screenRect, Texture texture) { }
 	}
 
 	public static class Gizmos {
 		public static Color color { get; set; } = Color.white;
-		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 		public static void DrawLine(Vector3 from, Vector3 to) { }
-		public static void DrawRay(Vector3 from, Vector3 direction) { }
 		public static void DrawSphere(Vector3 center, float radius) { }
 		public static void DrawWireSphere(Vector3 center, float radius) { }
 		public static void DrawCube(Vector3 center, Vector3 size) { }
 		public static void DrawWireCube(Vector3 center, Vector3 size) { }
-		public static void DrawIcon(Vector3 center, string name) { }
 	}
 
 	public sealed class Terrain : Behaviour {
-		public static Terrain activeTerrain => Object.FindObjectOfType<Terrain>();
-		public float SampleHeight(Vector3 worldPosition) => transform.position.y;
 	}
 }

@@ -7,10 +7,10 @@ using System.IO;
 using System.IO.Compression;
 
 namespace UnityEngine {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, PVRTC_RGB2 = 30, PVRTC_RGBA2 = 31, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34 }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, DefaultHDR = 9, RFloat = 14, RHalf = 15 }
-	public enum TextureWrapMode { Repeat, Clamp }
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum RenderTextureFormat { ARGB32 = 0, RGB565 = 4, Default = 7 }
+	public enum TextureWrapMode { Clamp = 1 }
+	public enum FilterMode { Bilinear = 1 }
 
 	public class Texture : Object {
 		internal int m_Width, m_Height;
@@ -19,8 +19,6 @@ namespace UnityEngine {
 		public virtual int height { get => m_Height; set => m_Height = value; }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode { get; set; }
-		public int anisoLevel { get; set; } = 1;
-		public float mipMapBias { get; set; }
 		internal void Allocate(int w, int h) { m_Width = w; m_Height = h; m_Pixels = new Color[Math.Max(0, w * h)]; }
 		internal override Object CloneAsset() {
 			var copy = (Texture)MemberwiseClone();
@@ -39,11 +37,6 @@ namespace UnityEngine {
 		public TextureFormat format { get; private set; }
 		public int mipmapCount { get; private set; }
 
-		static Texture2D white, black;
-		public static Texture2D whiteTexture => white ?? (white = Filled(Color.white));
-		public static Texture2D blackTexture => black ?? (black = Filled(new Color(0, 0, 0, 0)));
-		static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); for (int i = 0; i < t.m_Pixels.Length; i++) t.m_Pixels[i] = c; return t; }
-
 		int Wrap(int v, int size) => wrapMode == TextureWrapMode.Clamp ? Mathf.Clamp(v, 0, size - 1) : ((v % size) + size) % size;
 		public Color GetPixel(int x, int y) => m_Width == 0 || m_Height == 0 ? Color.clear : m_Pixels[Wrap(y, m_Height) * m_Width + Wrap(x, m_Width)];
 		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color; }
@@ -54,8 +47,6 @@ namespace UnityEngine {
 			return Color.Lerp(Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx), Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx), fy);
 		}
 		public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-		public Color[] GetPixels(int miplevel) => GetPixels();
-		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) => GetPixels(x, y, blockWidth, blockHeight, 0);
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight, int miplevel) {
 			var block = new Color[blockWidth * blockHeight];
 			for (int j = 0; j < blockHeight; j++)
@@ -64,19 +55,14 @@ namespace UnityEngine {
 		}
 		public void SetPixels(Color[] colors) => SetPixels(colors, 0);
 		public void SetPixels(Color[] colors, int miplevel) => SetPixels(0, 0, m_Width, m_Height, colors, miplevel);
-		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) => SetPixels(x, y, blockWidth, blockHeight, colors, 0);
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int miplevel) {
 			if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
 			for (int j = 0; j < blockHeight; j++)
 				for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
 		}
-		public Color32[] GetPixels32() => Array.ConvertAll(m_Pixels, c => (Color32)c);
-		public void SetPixels32(Color32[] colors) => SetPixels(Array.ConvertAll(colors, c => (Color)c));
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		public bool Resize(int width, int height) { Allocate(width, height); return true; }
-		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Resize(width, height); }
 
 		// Copies from RenderTexture.active, or from the screen, which is never drawn and reads black.
 		public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
@@ -105,7 +91,6 @@ namespace UnityEngine {
 			}
 			return rects;
 		}
-		public Rect[] PackTextures(Texture2D[] textures, int padding) => PackTextures(textures, padding, 2048);
 		static bool Place(Texture2D[] textures, int padding, int size, out Vector2[] places) {
 			places = new Vector2[textures.Length];
 			int x = 0, y = 0, row = 0;
@@ -145,17 +130,9 @@ namespace UnityEngine {
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
 		public bool generateMips { get; set; } = true;
-		public bool useMipMap { get; set; }
 		public bool isPowerOfTwo { get; set; }
-		public int antiAliasing { get; set; } = 1;
 		public override int width { get => m_Width; set => Allocate(value, m_Height); }
 		public override int height { get => m_Height; set => Allocate(m_Width, value); }
-		public bool Create() => true;
-		public void Release() { }
-		public bool IsCreated() => true;
-		public void DiscardContents() { }
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default) => new RenderTexture(width, height, depthBuffer, format);
-		public static void ReleaseTemporary(RenderTexture temp) { }
 	}
 
 	// PNG (8-bit RGBA written; 8-bit grey, RGB, palette and alpha read) and baseline JPG writing.

@@ -25,7 +25,6 @@ namespace UnityEngine {
 
 		public WWW(string url) : this(url, null, null) { }
 		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers) {
 			this.url = url;
 			Task.Run(() => Fetch(postData, headers, null));
@@ -38,10 +37,8 @@ namespace UnityEngine {
 		public string url { get; }
 		public bool isDone => m_Done;
 		public float progress => m_Done ? 1f : 0f;
-		public float uploadProgress => m_Done ? 1f : 0f;
 		public string error => m_Done ? m_Error : null;
 		public byte[] bytes => m_Done ? m_Bytes : new byte[0];
-		public int size => bytes.Length;
 		public string text {
 			get {
 				byte[] b = bytes;
@@ -51,7 +48,6 @@ namespace UnityEngine {
 		}
 		public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
 		public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
-		public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
 		public AssetBundle assetBundle => m_AssetBundle ?? (m_Done && m_Error == null ? m_AssetBundle = AssetBundle.CreateFromMemoryImmediate(m_Bytes) : null);
 		public void Dispose() => cancel.Cancel();
 
@@ -60,7 +56,6 @@ namespace UnityEngine {
 			return File.Exists(file) ? new WWW(new Uri(Path.GetFullPath(file)).AbsoluteUri, (string)null) : new WWW(url, file);
 		}
 		public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
-		public static string UnEscapeURL(string s) => WebUtility.UrlDecode(s);
 
 		// Hosts this machine answers for: loopback, its own name and the addresses of its interfaces.
 		internal static bool IsThisMachine(string host) {
@@ -116,7 +111,6 @@ namespace UnityEngine {
 		readonly string boundary = "----UnityBoundary" + Guid.NewGuid().ToString("N");
 
 		public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
-		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
 		public void AddBinaryData(string fieldName, byte[] contents) => AddBinaryData(fieldName, contents, null, null);
 		public void AddBinaryData(string fieldName, byte[] contents, string fileName) => AddBinaryData(fieldName, contents, fileName, null);
 		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType) =>
@@ -170,7 +164,6 @@ namespace UnityEngine {
 				return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
 			}
 		}
-		public byte[] bytes => m_Bytes;
 		public override string ToString() => text;
 	}
 
@@ -206,13 +199,11 @@ namespace UnityEngine {
 			}
 			return bundle;
 		}
-		public static AssetBundle CreateFromFile(string path) => File.Exists(path) ? CreateFromMemoryImmediate(File.ReadAllBytes(path)) : null;
 
 		string Find(string name) =>
 			entries.Keys.FirstOrDefault(k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase)
 				|| string.Equals(Path.GetFileNameWithoutExtension(k), name, StringComparison.OrdinalIgnoreCase)
 				|| string.Equals(Path.ChangeExtension(k, null), name, StringComparison.OrdinalIgnoreCase));
-		public bool Contains(string name) => Find(name) != null;
 		public Object mainAsset => entries.Count > 0 ? Load(entries.Keys.First()) : null;
 		public Object Load(string name) => Load(name, typeof(Object));
 		public Object Load(string name, Type type) {
@@ -223,8 +214,6 @@ namespace UnityEngine {
 		}
 		public AssetBundleRequest LoadAsync(string name) => LoadAsync(name, typeof(Object));
 		public AssetBundleRequest LoadAsync(string name, Type type) => new AssetBundleRequest { asset = Load(name, type), m_Done = true };
-		public Object[] LoadAll() => LoadAll(typeof(Object));
-		public Object[] LoadAll(Type type) => Engine.TypedArray<Object>(type, entries.Keys.ToList().Select(k => Load(k, type)).Where(a => a != null));
 		public void Unload(bool unloadAllLoadedObjects) {
 			if (unloadAllLoadedObjects) foreach (Object o in loaded) DestroyImmediate(o);
 			loaded.Clear();
@@ -264,18 +253,8 @@ namespace UnityEngine {
 			}
 			return null;
 		}
-		public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-		public static Object[] LoadAll(string path, Type systemTypeInstance) {
-			string dir = Path.Combine(folder, path);
-			var found = Directory.Exists(dir)
-				? Directory.GetFiles(dir).OrderBy(f => f).Select(f => Load(Path.Combine(path, Path.GetFileNameWithoutExtension(f)), systemTypeInstance)).Where(a => a != null)
-				: Enumerable.Empty<Object>();
-			return Engine.TypedArray<Object>(systemTypeInstance, found.Distinct());
-		}
-		public static T[] LoadAll<T>(string path) where T : Object => (T[])LoadAll(path, typeof(T));
 		public static void UnloadAsset(Object assetToUnload) { }
 		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { m_Done = true };
 		public static Object[] FindObjectsOfTypeAll(Type type) => Engine.FindObjects(type, true);
-		public static T[] FindObjectsOfTypeAll<T>() where T : Object => (T[])Engine.FindObjects(typeof(T), true);
 	}
 }

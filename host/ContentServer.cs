@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -28,14 +27,7 @@ namespace Host
         public ContentServer(string folder, int port)
         {
             this.folder = folder;
-            if (port == 0)
-            {
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            Url = "http://127.0.0.1:" + port + "/";
+            Url = "http://127.0.0.1:" + (port == 0 ? Backend.BackendServer.FreePort() : port) + "/";
             listener.Prefixes.Add(Url);
         }
 

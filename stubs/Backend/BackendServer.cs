@@ -63,7 +63,8 @@ namespace Backend
             listener.Close();
         }
 
-        private static int FreePort()
+        // A port no listener on this machine holds now.
+        public static int FreePort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

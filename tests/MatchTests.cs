@@ -1,0 +1,269 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Assets._Client;
+using Assets._Controllable.BasicEntity;
+using Assets._Debug;
+using Assets._Manager;
+using Assets._Skins;
+using Assets.game;
+using Assets.maps;
+using Assets.terrain;
+using _GUI._Daikon.HUD;
+using _GUI._Daikon.Layout;
+using _GUI._Daikon.Screen;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// An offline match as the loading state leaves it: the main scene's managers, the map's scene
+/// loaded from its bundle, the local hero spawned by the PlayerManager with its input dispatcher,
+/// the input the game reads. The player's taps, skill and shop buttons reach the hero's master
+/// controller through the game's own input path.
+/// </summary>
+public class MatchTests : IDisposable
+{
+    private const string MapScene = "hi/arena/3x3_arena_pvp.unity3d";
+    private readonly string shippedDataFile = InitDataManager.InitDataJsonFileName;
+    private readonly GameObject managers;
+
+    /// <summary>
+    /// What the map scene holds besides its ground, camera and minimap.
+    /// </summary>
+    private Action mapObjects = () => { };
+
+    public MatchTests()
+    {
+        PlayerLoop.Reset();
+        PlayerLoop.fixedStep = 0.05f;
+        Application.RegisterLogCallback((m, st, t) => { if (t == LogType.Exception) Console.Error.WriteLine("DBG " + m + "\n" + st); });
+        InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
+        // The options DebugManager.Start sets on; no minimap pawns, which are art.
+        foreach (DebugOption option in new[] { DebugOption.attack, DebugOption.path, DebugOption.search, DebugOption.qtree })
+            DebugManager.options[option] = true;
+        DebugManager.options[DebugOption.minimap] = false;
+        Resources.Register("DrawingArrow", PlayerLoop.CreatePrefab("DrawingArrow"));
+        Resources.Register("ExplosionRange", Blank(PlayerLoop.CreatePrefab("ExplosionRange")));
+
+        managers = new GameObject("Managers");
+        managers.AddComponent<BuildInfo>();
+        managers.AddComponent<QualityManager>();
+        managers.AddComponent<PlayerManager>();
+        managers.AddComponent<NetworkManager>().IsSoloMode = true;
+        managers.AddComponent<GameStateManager>();
+        GameStateManager.Current = new GameStateItem { Type = GameStateType.PlayingGame };
+        managers.AddComponent<MapManager>().maps = new[] { new Map { mapName = "3x3_arena_pvp", mapSceneName = "3x3_arena_pvp", mapType = MapType.Map3x3, gameMode = GameMode.ConquestPoint } };
+        managers.AddComponent<DataLoader>();
+        managers.AddComponent<DataPackageManager>();
+        managers.AddComponent<EntityManager>().prefabs = new Entity[0];
+        managers.AddComponent<GameManager>().enabled = false;
+        var effects = managers.AddComponent<EffectManager>();
+        effects.bloodPrefab = PlayerLoop.CreatePrefab("Blood");
+        effects.goldPrefab = PlayerLoop.CreatePrefab("Gold");
+        effects.inGameEffects = new[] { new Material((Shader)null) };
+        effects.distortionCameraPrefab = PlayerLoop.CreatePrefab("Distortion").AddComponent<Camera>();
+        managers.AddComponent<LanguageManager>();
+        managers.AddComponent<InitDataManager>().LoadDataFromJson();
+        managers.AddComponent<SkillManager>().skillPrefab = PlayerLoop.CreatePrefab("Skill").AddComponent<Skill>();
+        managers.AddComponent<ShopManager>();
+        // No behaviour trees: the bots' come with the game's data.
+        managers.AddComponent<BotManager>().modesAI = new CustomReactsInMode[0];
+        var selection = managers.AddComponent<SelectionManager>();
+        selection.selectionAllyPrefab = Blank(PlayerLoop.CreatePrefab("Ally")).transform;
+        selection.selectionEnemyPrefab = Blank(PlayerLoop.CreatePrefab("Enemy")).transform;
+        selection.selectionInactivePrefab = Blank(PlayerLoop.CreatePrefab("Inactive")).transform;
+        managers.AddComponent<SilhouetteController>();
+        managers.AddComponent<DrawSkillCatcher>();
+        managers.AddComponent<PingTargetManager>().arrowPrefab = PlayerLoop.CreatePrefab("PingArrow").transform;
+        var guiCamera = new GameObject("GUI Camera");
+        guiCamera.transform.parent = managers.transform;
+        managers.AddComponent<GUIManager>().guiCamera = guiCamera.AddComponent<Camera>();
+        managers.AddComponent<LayoutManager>();
+        managers.AddComponent<DontDestroyGUI>();
+        new GameObject("ReportBug").AddComponent<dfPanel>().gameObject.AddComponent<UIReportBugScreen>();
+        Control<UILoadingScreen>(managers.transform);
+        // The updater as the main scene finds it: its lists done, its own start long over.
+        var updater = new GameObject("UpdateManager");
+        updater.SetActive(false);
+        UpdateManager update = updater.AddComponent<UpdateManager>();
+        update.guiContainers = new List<GameObject>();
+        update.enabled = false;
+        updater.SetActive(true);
+        update.AllCachedBundles.Add(MapScene);
+
+        PlayerLoop.RegisterScene(MapScene, () =>
+        {
+            var map = new GameObject("Minimap");
+            map.SetActive(false);
+            var pawns = map.AddComponent<PawnDrawer>();
+            pawns.localHeroIconPrefab = Blank(PlayerLoop.CreatePrefab("HeroIcon")).renderer;
+            pawns.conquestIconPrefab = Blank(PlayerLoop.CreatePrefab("ConquestIcon")).renderer;
+            var minimap = map.AddComponent<MinimapScreener>();
+            minimap.mapLeftBot = new Vector2(-50, -50);
+            minimap.mapSize = new Vector2(100, 100);
+            minimap.fullViewMapPlane = new GameObject("MapPlane").transform;
+            map.SetActive(true);
+            // The minimap's drawing has no camera to draw with here.
+            minimap.enabled = false;
+            pawns.enabled = false;
+            map.AddComponent<QuadTreeSystem>();
+            map.AddComponent<AstarPath>();
+            var ground = new GameObject("Ground");
+            var box = ground.AddComponent<BoxCollider>();
+            box.size = new Vector3(100, 1, 100);
+            box.center = new Vector3(0, -0.5f, 0);
+            ground.AddComponent<TerrainMap>();
+            var pointer = Blank(new GameObject("MovePointer")).AddComponent<MovePointer>();
+            pointer.circle = Blank(new GameObject("Circle")).transform;
+            pointer.circle.gameObject.AddComponent<ParticleSystem>();
+            pointer.cross = Blank(new GameObject("Cross")).transform;
+            var camera = new GameObject("CameraContainer");
+            var main = new GameObject("Main Camera") { tag = "MainCamera" };
+            main.transform.parent = camera.transform;
+            main.transform.localPosition = new Vector3(0, 20, -12);
+            main.transform.localRotation = Quaternion.Euler(60, 0, 0);
+            main.AddComponent<Camera>();
+            main.AddComponent<AudioListener>();
+            main.AddComponent<CameraController>();
+            var touch = new GameObject("Touch").AddComponent<TouchController>();
+            var joystick = new GameObject("Joystick");
+            joystick.transform.parent = touch.transform;
+            touch.joystick = joystick.AddComponent<PointerJoystick>();
+            new GameObject("Input").AddComponent<InputManager>().touchController = touch;
+            mapObjects();
+        });
+        PlayerLoop.RunFrame();
+    }
+
+    public void Dispose()
+    {
+        InitDataManager.InitDataJsonFileName = shippedDataFile;
+        PlayerLoop.Reset();
+    }
+
+    /// <summary>
+    /// The map loads from its bundle; then the heroes of the room spawn as the loading state has
+    /// the PlayerManager spawn them, the local player's with the local input dispatcher its prefab
+    /// holds, and the match starts.
+    /// </summary>
+    private Hero StartMatch(params PlayerInfo[] players)
+    {
+        MapManager.instance.LoadMap("3x3_arena_pvp");
+        RunFrames(3);
+        Assert.True(MapManager.instance.IsMapLoaded);
+        var layout = new GameObject("iPad3_LayoutGame");
+        layout.AddComponent<AudioEvents>();
+        var game = layout.AddComponent<UIGameLayout>();
+        game.HudTarget = Control<HUDTarget>(game);
+        LayoutManager.instance.currentGameLayout = game;
+
+        var prefab = PlayerLoop.CreatePrefab("Hero");
+        prefab.AddComponent<Seeker>();
+        prefab.AddComponent<lolAvoidance>();
+        prefab.AddComponent<EntityPath>();
+        var hero = prefab.AddComponent<Hero>();
+        hero.EntityType = EType.Hero;
+        prefab.AddComponent<HeroMasterController>();
+        var click = new GameObject("Click");
+        click.transform.parent = prefab.transform;
+        click.AddComponent<BoxCollider>();
+        hero.clickableObject = click.AddComponent<ClickableObject>();
+        var dispatcher = new GameObject("Input");
+        dispatcher.transform.parent = prefab.transform;
+        dispatcher.AddComponent<HeroInputLocalDispatcher>();
+        PlayerManager.instance.prefab = hero;
+        var spawn = new DictionaryTeam<DictionaryEType<List<Vector3>>>();
+        spawn[Team.West] = new DictionaryEType<List<Vector3>>();
+        spawn[Team.West][EType.Hero] = new List<Vector3> { new Vector3(-10, 0, 0) };
+        spawn[Team.East] = new DictionaryEType<List<Vector3>>();
+        spawn[Team.East][EType.Hero] = new List<Vector3> { new Vector3(10, 0, 0) };
+        EntityManager.instance.spawn = spawn;
+        NetworkManager.instance.LocalPlayer.CharacterName = "Warrior";
+        NetworkManager.instance.LocalPlayer.Team = Team.West;
+        NetworkManager.instance.LocalPlayer.HeroID = 10;
+        NetworkManager.instance.LocalPlayer.SlotNumber = 0;
+        PlayerManager.instance.PlayersInRoomOnStart = new List<IPlayer> { NetworkManager.instance.LocalPlayer }.Concat(players).ToList();
+        PlayerManager.instance.Initialize();
+        GameManager.instance.StartGame();
+        RunFrames(120);
+        // The hero's strike comes with its data package, which the content server would send.
+        foreach (Hero each in EntityManager.instance.GetEntitiesOfType(EType.Hero))
+            each.SimpleAttackBullet = PlayerLoop.CreatePrefab("Strike").AddComponent<BulletEffect>();
+        return (Hero)PlayerManager.instance.LocalHero;
+    }
+
+    /// <summary>
+    /// A GUI element of the layout, holding the df controls its fields name.
+    /// </summary>
+    private static T Control<T>(Component parent) where T : Component
+    {
+        var element = new GameObject(typeof(T).Name);
+        element.transform.parent = parent.transform;
+        element.AddComponent<dfPanel>();
+        T component = element.AddComponent<T>();
+        foreach (var field in typeof(T).GetFields())
+            if (typeof(dfControl).IsAssignableFrom(field.FieldType) && field.GetValue(component) == null)
+            {
+                var control = new GameObject(field.Name);
+                control.transform.parent = element.transform;
+                field.SetValue(component, control.AddComponent(field.FieldType));
+            }
+        return component;
+    }
+
+    /// <summary>
+    /// A blank mark (its art is not here).
+    /// </summary>
+    private static GameObject Blank(GameObject mark)
+    {
+        mark.AddComponent<MeshRenderer>().material = new Material((Shader)null);
+        return mark;
+    }
+
+    /// <summary>
+    /// A finger touches the screen where the camera shows the point and lifts.
+    /// </summary>
+    private static void Tap(Vector3 point)
+    {
+        Vector2 screen = Camera.main.WorldToScreenPoint(point);
+        Input.touches = new[] { new Touch { fingerId = 0, position = screen, phase = TouchPhase.Began } };
+        PlayerLoop.RunFrame();
+        Input.touches = new[] { new Touch { fingerId = 0, position = screen, phase = TouchPhase.Ended } };
+        PlayerLoop.RunFrame();
+        Input.touches = new Touch[0];
+    }
+
+    private static void RunFrames(int count)
+    {
+        for (int i = 0; i < count; i++)
+            PlayerLoop.RunFrame();
+    }
+
+    [Fact]
+    public void TapOnTheGroundWalksTheLocalHeroThere()
+    {
+        Hero hero = StartMatch();
+        var target = new Vector3(-10, 0, 6);
+
+        Tap(target);
+        RunFrames(60);
+
+        Assert.InRange((hero.Position - target).magnitude, 0, 0.5f);
+    }
+
+    [Fact]
+    public void TapOnAnEnemySelectsAndAttacksIt()
+    {
+        Hero hero = StartMatch(new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        var enemy = (Hero)EntityManager.instance.GetEntity(80);
+        enemy.FixedPosition = new Vector3(-10, 0, 6);
+
+        Tap(enemy.Position);
+        RunFrames(40);
+
+        Assert.Same(enemy, SelectionManager.instance.SelectedEntity);
+        Assert.Same(enemy, hero.AttackTarget);
+        Assert.True(enemy.Life < enemy.MaxLife);
+    }
+}

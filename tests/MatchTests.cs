@@ -7,13 +7,19 @@ using Assets._Controllable.BasicEntity;
 using Assets._Debug;
 using Assets._Manager;
 using Assets._Skins;
+using Assets._Controllable._Initializer;
+using Assets._GUI.HUD.Shop;
+using Assets._Inventory.New;
+using Assets._Shop;
 using Assets.game;
 using Assets.maps;
 using Assets.terrain;
 using _GUI._Daikon.HUD;
+using _GUI._Daikon.HUD.Item;
 using _GUI._Daikon.Layout;
 using _GUI._Daikon.Screen;
 using UnityEngine;
+using MFramework;
 using Xunit;
 
 /// <summary>
@@ -64,9 +70,16 @@ public class MatchTests : IDisposable
         effects.inGameEffects = new[] { new Material((Shader)null) };
         effects.distortionCameraPrefab = PlayerLoop.CreatePrefab("Distortion").AddComponent<Camera>();
         managers.AddComponent<LanguageManager>();
+        var audio = new GameObject("AudioManager");
+        audio.SetActive(false);
+        var sound = audio.AddComponent<AudioManager>();
+        sound.emitterGUI = audio.AddComponent<AudioEmitter>();
+        sound.categoryGUI = ScriptableObject.CreateInstance<AudioCategory>();
+        audio.SetActive(true);
         managers.AddComponent<InitDataManager>().LoadDataFromJson();
         managers.AddComponent<SkillManager>().skillPrefab = PlayerLoop.CreatePrefab("Skill").AddComponent<Skill>();
         managers.AddComponent<ShopManager>();
+        managers.AddComponent<TextureManager>();
         // No behaviour trees: the bots' come with the game's data.
         managers.AddComponent<BotManager>().modesAI = new CustomReactsInMode[0];
         var selection = managers.AddComponent<SelectionManager>();
@@ -131,6 +144,13 @@ public class MatchTests : IDisposable
             joystick.transform.parent = touch.transform;
             touch.joystick = joystick.AddComponent<PointerJoystick>();
             new GameObject("Input").AddComponent<InputManager>().touchController = touch;
+            // The West team's shop beside its fountain; the map's entities get their ids and
+            // controllers from the pre-initializer.
+            var vendor = new GameObject("Vendor");
+            vendor.transform.position = new Vector3(-10, 0, -2);
+            vendor.AddComponent<VendorEntity>().awakeTeam = Team.West;
+            vendor.AddComponent<VendorMasterController>();
+            new GameObject("PreInitializer").AddComponent<PreInitializer>();
             mapObjects();
         });
         PlayerLoop.RunFrame();
@@ -153,10 +173,27 @@ public class MatchTests : IDisposable
         RunFrames(3);
         Assert.True(MapManager.instance.IsMapLoaded);
         var layout = new GameObject("iPad3_LayoutGame");
-        layout.AddComponent<AudioEvents>();
+        var sounds = layout.AddComponent<AudioEvents>();
+        sounds.eventsGUI = new AudioEvents.GUIEvent[0];
+        sounds.eventsAnnouncer = new AudioEvents.AnnouncerEvent[0];
         var game = layout.AddComponent<UIGameLayout>();
         game.HudTarget = Control<HUDTarget>(game);
+        game.HUDShop = Control<HUDShop>(game);
+        var tabs = new GameObject("Tabs").AddComponent<dfTabContainer>();
+        tabs.transform.parent = game.HUDShop.transform;
+        var weapons = new GameObject("Weapons").AddComponent<HUDShopTab>();
+        weapons.transform.parent = tabs.transform;
+        weapons.ShopCategory = ShopCategory.Weapon;
+        var sword = Control<HUDShopSlot>(weapons);
+        sword.ShopCategory = ShopCategory.Weapon;
+        sword.ItemTier = ItemTier.Basic;
+        game.HUDQuickMessage = Control<HUDQuickMessage>(game);
+        game.HUDSkills = Control<HUDSkills>(game);
+        game.HUDSkills.skillItems = Enumerable.Range(0, 4).Select(i => SkillButton(game.HUDSkills)).ToArray();
+        game.HUDSkills.teleportButton = SkillButton(game.HUDSkills);
+        game.HUDSkills.pingButton = SkillButton(game.HUDSkills);
         LayoutManager.instance.currentGameLayout = game;
+        PlayerLoop.RunFrame();
 
         var prefab = PlayerLoop.CreatePrefab("Hero");
         prefab.AddComponent<Seeker>();
@@ -199,6 +236,7 @@ public class MatchTests : IDisposable
     private static T Control<T>(Component parent) where T : Component
     {
         var element = new GameObject(typeof(T).Name);
+        element.SetActive(false);
         element.transform.parent = parent.transform;
         element.AddComponent<dfPanel>();
         T component = element.AddComponent<T>();
@@ -209,7 +247,21 @@ public class MatchTests : IDisposable
                 control.transform.parent = element.transform;
                 field.SetValue(component, control.AddComponent(field.FieldType));
             }
+        element.SetActive(true);
         return component;
+    }
+
+    /// <summary>
+    /// A skill's button on the HUD, its plus wired as the layout wires it.
+    /// </summary>
+    private static SkillHUDItem SkillButton(HUDSkills skills)
+    {
+        var item = Control<SkillHUDItem>(skills);
+        item.icon.Material = new Material((Shader)null);
+        item.plusParticles = new GameObject("PlusParticles");
+        item.plusParticles.transform.parent = item.transform;
+        item.plus.Click += skills.OnPlusButtonClick;
+        return item;
     }
 
     /// <summary>
@@ -265,5 +317,52 @@ public class MatchTests : IDisposable
         Assert.Same(enemy, SelectionManager.instance.SelectedEntity);
         Assert.Same(enemy, hero.AttackTarget);
         Assert.True(enemy.Life < enemy.MaxLife);
+    }
+
+    [Fact]
+    public void SkillButtonsLevelUpAndCastTheSkillOnTheSelectedEnemy()
+    {
+        Hero hero = StartMatch(new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        var enemy = (Hero)EntityManager.instance.GetEntity(80);
+        enemy.FixedPosition = new Vector3(-10, 0, 5);
+        // The HUD shows the local hero's skills, as its player panel has it do.
+        HUDSkills.instance.SelectEntity(hero);
+        Tap(enemy.Position);
+        Skill strike = hero.GetSkill(0);
+        float mana = hero.Mana;
+
+        Assert.True(dfInputManager.ClickControl(HUDSkills.instance.skillItems[0].plus));
+        RunFrames(3);
+        InputManager.Controller.ActivateSkill(0);
+        RunFrames(40);
+
+        Assert.Equal(1, strike.Level);
+        Assert.False(HUDSkills.instance.skillItems[0].plus.IsVisible);
+        Assert.Same(strike, hero.LastCastedSkill);
+        Assert.False(strike.IsActivable);
+        Assert.InRange(hero.Mana, mana - 40, mana - 35);
+    }
+
+    [Fact]
+    public void ShopSellsTheSelectedItemOnlyWhenTheHeroCanPayForIt()
+    {
+        Hero hero = StartMatch();
+        HUDShop shop = LayoutManager.instance.currentGameLayout.HUDShop;
+        HUDShopSlot sword = shop.GetComponentInChildren<HUDShopSlot>();
+        shop.Show();
+
+        sword.Select();
+        shop.BuySelectedItem();
+        RunFrames(5);
+        Assert.Null(hero.Inventory.GetSlotByItemId(sword.Item.Id));
+
+        hero.Wallet.Cash += 200;
+        sword.Select();
+        shop.BuySelectedItem();
+        RunFrames(5);
+
+        Assert.NotNull(hero.Inventory.GetSlotByItemId(sword.Item.Id));
+        Assert.Equal(120, hero.Wallet.Cash, 0);
+        Assert.True(sword.ItemBought);
     }
 }

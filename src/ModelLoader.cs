@@ -4,8 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Loads models and skins from the downloaded asset bundles, and keeps what it loaded until
 /// ClearMemory. A skin bundle is named after the skin; it holds the models of its variants
-/// (alterName) and their weapons. Art that is missing is replaced by an empty object of the same
-/// name, so whoever waits for the skin still gets it.
+/// (alterName) and their weapons. Art that is missing is replaced by a blank model of the same
+/// name (its main renderer draws nothing), so whoever waits for the skin still gets it.
 /// </summary>
 public class ModelLoader
 {
@@ -35,6 +35,9 @@ public class ModelLoader
 		if (model == null)
 		{
 			model = new GameObject(skinName);
+			MeshRenderer blank = model.AddComponent<MeshRenderer>();
+			blank.material = new Material(Shader.Find("Diffuse"));
+			model.AddComponent<MainRenderer>().mainRenderer = blank;
 		}
 		else if (instantiate)
 		{

@@ -86,15 +86,21 @@ public class MatchTests : IDisposable
         selection.selectionAllyPrefab = Blank(PlayerLoop.CreatePrefab("Ally")).transform;
         selection.selectionEnemyPrefab = Blank(PlayerLoop.CreatePrefab("Enemy")).transform;
         selection.selectionInactivePrefab = Blank(PlayerLoop.CreatePrefab("Inactive")).transform;
-        managers.AddComponent<SilhouetteController>();
+        managers.AddComponent<SilhouetteController>().outlineMaterial = new Material((Shader)null);
         managers.AddComponent<DrawSkillCatcher>();
-        managers.AddComponent<PingTargetManager>().arrowPrefab = PlayerLoop.CreatePrefab("PingArrow").transform;
+        var ping = managers.AddComponent<PingTargetManager>();
+        ping.arrowPrefab = PlayerLoop.CreatePrefab("PingArrow").transform;
+        ping.pingMinimapPrefab = Blank(PlayerLoop.CreatePrefab("PingMark")).transform;
         var guiCamera = new GameObject("GUI Camera");
         guiCamera.transform.parent = managers.transform;
+        // The GUI's camera looks at the GUI, far from the map.
+        guiCamera.transform.position = new Vector3(0, -1000, 0);
         managers.AddComponent<GUIManager>().guiCamera = guiCamera.AddComponent<Camera>();
         managers.AddComponent<LayoutManager>();
         managers.AddComponent<DontDestroyGUI>();
-        new GameObject("ReportBug").AddComponent<dfPanel>().gameObject.AddComponent<UIReportBugScreen>();
+        var report = new GameObject("ReportBug");
+        report.AddComponent<dfPanel>().IsVisible = false;
+        report.AddComponent<UIReportBugScreen>();
         Control<UILoadingScreen>(managers.transform);
         // The updater as the main scene finds it: its lists done, its own start long over.
         var updater = new GameObject("UpdateManager");
@@ -113,6 +119,7 @@ public class MatchTests : IDisposable
             pawns.localHeroIconPrefab = Blank(PlayerLoop.CreatePrefab("HeroIcon")).renderer;
             pawns.conquestIconPrefab = Blank(PlayerLoop.CreatePrefab("ConquestIcon")).renderer;
             var minimap = map.AddComponent<MinimapScreener>();
+            minimap.effectDrawer = map.AddComponent<MinimapEffectDrawer>();
             minimap.mapLeftBot = new Vector2(-50, -50);
             minimap.mapSize = new Vector2(100, 100);
             minimap.fullViewMapPlane = new GameObject("MapPlane").transform;
@@ -188,6 +195,7 @@ public class MatchTests : IDisposable
         sword.ShopCategory = ShopCategory.Weapon;
         sword.ItemTier = ItemTier.Basic;
         game.HUDQuickMessage = Control<HUDQuickMessage>(game);
+        game.ChannelingHUDItem = Control<ChannelingHUDItem>(game);
         game.HUDSkills = Control<HUDSkills>(game);
         game.HUDSkills.skillItems = Enumerable.Range(0, 4).Select(i => SkillButton(game.HUDSkills)).ToArray();
         game.HUDSkills.teleportButton = SkillButton(game.HUDSkills);
@@ -364,5 +372,45 @@ public class MatchTests : IDisposable
         Assert.NotNull(hero.Inventory.GetSlotByItemId(sword.Item.Id));
         Assert.Equal(120, hero.Wallet.Cash, 0);
         Assert.True(sword.ItemBought);
+    }
+
+    [Fact]
+    public void TeleportButtonBringsTheHeroBackToItsFountainUnlessAMoveCancelsIt()
+    {
+        Hero hero = StartMatch();
+        Tap(new Vector3(-10, 0, 8));
+        RunFrames(40);
+
+        InputManager.Controller.CastTeleport();
+        RunFrames(20);
+        Assert.Equal(EntityState.Teleport, hero.State);
+        Tap(new Vector3(-12, 0, 8));
+        RunFrames(70);
+        Assert.InRange(hero.Position.z, 7, 9);
+
+        InputManager.Controller.CastTeleport();
+        RunFrames(70);
+        Assert.InRange((hero.Position - hero.SpawnPoint).magnitude, 0, 0.1f);
+        Assert.Equal(EntityState.Stay, hero.State);
+    }
+
+    [Fact]
+    public void PingButtonMarksTheTappedEnemyOnceAndCoolsDown()
+    {
+        Hero hero = StartMatch(new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        var enemy = (Hero)EntityManager.instance.GetEntity(80);
+        enemy.FixedPosition = new Vector3(-10, 0, 9);
+        Entity pinged = null;
+        PingTargetManager.instance.onEntityPing += e => pinged = e;
+
+        InputManager.Controller.ActivatePing();
+        Assert.True(PingTargetManager.instance.IsCatchingTarget);
+        Tap(enemy.Position);
+        PlayerLoop.RunFrame();
+
+        Assert.Same(enemy, pinged);
+        Assert.False(PingTargetManager.instance.IsCatchingTarget);
+        InputManager.Controller.ActivatePing();
+        Assert.False(PingTargetManager.instance.IsCatchingTarget);
     }
 }

@@ -16,7 +16,9 @@ using Assets.maps;
 using Assets.terrain;
 using _GUI._Daikon.HUD;
 using _GUI._Daikon.HUD.Item;
+using _GUI._Daikon.Item;
 using _GUI._Daikon.Layout;
+using _GUI._Daikon.Popup;
 using _GUI._Daikon.Screen;
 using UnityEngine;
 using MFramework;
@@ -58,7 +60,12 @@ public class MatchTests : IDisposable
         managers.AddComponent<PlayerManager>();
         managers.AddComponent<NetworkManager>().IsSoloMode = true;
         managers.AddComponent<GameStateManager>();
-        GameStateManager.Current = new GameStateItem { Type = GameStateType.PlayingGame };
+        var states = managers.AddComponent<GameStates>();
+        states.stateItems = new[] { State<LoadingGameState>(states, GameStateType.LoadingGame), State<PlayingGameState>(states, GameStateType.PlayingGame), State<AfterGameState>(states, GameStateType.AfterGame), State<LoadingMenuState>(states, GameStateType.LoadingMenu) };
+        // The loading state, as it leaves the match to start.
+        GameStateManager.Current = states.stateItems[0];
+        managers.AddComponent<QuestManager>();
+        managers.AddComponent<BundleManager>();
         managers.AddComponent<MapManager>().maps = new[] { new Map { mapName = "3x3_arena_pvp", mapSceneName = "3x3_arena_pvp", mapType = MapType.Map3x3, gameMode = GameMode.ConquestPoint } };
         managers.AddComponent<DataLoader>();
         managers.AddComponent<DataPackageManager>();
@@ -67,6 +74,7 @@ public class MatchTests : IDisposable
         var effects = managers.AddComponent<EffectManager>();
         effects.bloodPrefab = PlayerLoop.CreatePrefab("Blood");
         effects.goldPrefab = PlayerLoop.CreatePrefab("Gold");
+        effects.levelUpPrefab = PlayerLoop.CreatePrefab("LevelUp").AddComponent<SimpleEffect>();
         effects.inGameEffects = new[] { new Material((Shader)null) };
         effects.distortionCameraPrefab = PlayerLoop.CreatePrefab("Distortion").AddComponent<Camera>();
         managers.AddComponent<LanguageManager>();
@@ -98,10 +106,17 @@ public class MatchTests : IDisposable
         managers.AddComponent<GUIManager>().guiCamera = guiCamera.AddComponent<Camera>();
         managers.AddComponent<LayoutManager>();
         managers.AddComponent<DontDestroyGUI>();
+        managers.AddComponent<dfGUIManager>().RenderCamera = guiCamera.camera;
+        managers.AddComponent<dfInputManager>();
+        managers.AddComponent<UICommonLayout>();
+        managers.AddComponent<ServiceManager>();
         var report = new GameObject("ReportBug");
         report.AddComponent<dfPanel>().IsVisible = false;
         report.AddComponent<UIReportBugScreen>();
-        Control<UILoadingScreen>(managers.transform);
+        var loading = Control<UILoadingScreen>(managers.transform);
+        loading.gameLoadingScreen43 = Control<UIGameLoadingScreen>(loading);
+        loading.gameLoadingScreen169 = Control<UIGameLoadingScreen>(loading);
+        Control<UIPopup>(managers.transform);
         // The updater as the main scene finds it: its lists done, its own start long over.
         var updater = new GameObject("UpdateManager");
         updater.SetActive(false);
@@ -163,6 +178,13 @@ public class MatchTests : IDisposable
         PlayerLoop.RunFrame();
     }
 
+    private static GameStateItem State<T>(GameStates states, GameStateType type) where T : GameState
+    {
+        var state = new GameObject(typeof(T).Name);
+        state.transform.parent = states.transform;
+        return new GameStateItem { Type = type, State = state.AddComponent<T>() };
+    }
+
     public void Dispose()
     {
         InitDataManager.InitDataJsonFileName = shippedDataFile;
@@ -174,8 +196,9 @@ public class MatchTests : IDisposable
     /// the PlayerManager spawn them, the local player's with the local input dispatcher its prefab
     /// holds, and the match starts.
     /// </summary>
-    private Hero StartMatch(params PlayerInfo[] players)
+    private Hero StartMatch(GameMode mode, params PlayerInfo[] players)
     {
+        MapManager.instance.maps[0].gameMode = mode;
         MapManager.instance.LoadMap("3x3_arena_pvp");
         RunFrames(3);
         Assert.True(MapManager.instance.IsMapLoaded);
@@ -183,6 +206,8 @@ public class MatchTests : IDisposable
         var sounds = layout.AddComponent<AudioEvents>();
         sounds.eventsGUI = new AudioEvents.GUIEvent[0];
         sounds.eventsAnnouncer = new AudioEvents.AnnouncerEvent[0];
+        layout.AddComponent<dfGUIManager>();
+        layout.AddComponent<dfInputManager>();
         var game = layout.AddComponent<UIGameLayout>();
         game.HudTarget = Control<HUDTarget>(game);
         game.HUDShop = Control<HUDShop>(game);
@@ -195,6 +220,14 @@ public class MatchTests : IDisposable
         sword.ShopCategory = ShopCategory.Weapon;
         sword.ItemTier = ItemTier.Basic;
         game.HUDQuickMessage = Control<HUDQuickMessage>(game);
+        game.HudScore = Control<HUDScore>(game);
+        game.HUDGameMessage = Control<HUDGameMessage>(game);
+        game.HUDGameMessage.gameObject.AddComponent<dfPanelFlowLayout>();
+        game.HUDGameMessage.messagePrefab = PlayerLoop.CreatePrefab("Message");
+        game.HUDGameMessage.messagePrefab.AddComponent<dfPanel>();
+        var text = new GameObject("Text");
+        text.transform.parent = game.HUDGameMessage.messagePrefab.transform;
+        game.HUDGameMessage.messagePrefab.AddComponent<HUDGameMessageItem>().messageLabel = text.AddComponent<dfLabel>();
         game.ChannelingHUDItem = Control<ChannelingHUDItem>(game);
         game.HUDSkills = Control<HUDSkills>(game);
         game.HUDSkills.skillItems = Enumerable.Range(0, 4).Select(i => SkillButton(game.HUDSkills)).ToArray();
@@ -303,7 +336,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void TapOnTheGroundWalksTheLocalHeroThere()
     {
-        Hero hero = StartMatch();
+        Hero hero = StartMatch(GameMode.ConquestPoint);
         var target = new Vector3(-10, 0, 6);
 
         Tap(target);
@@ -315,7 +348,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void TapOnAnEnemySelectsAndAttacksIt()
     {
-        Hero hero = StartMatch(new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        Hero hero = StartMatch(GameMode.ConquestPoint, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
         var enemy = (Hero)EntityManager.instance.GetEntity(80);
         enemy.FixedPosition = new Vector3(-10, 0, 6);
 
@@ -330,7 +363,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void SkillButtonsLevelUpAndCastTheSkillOnTheSelectedEnemy()
     {
-        Hero hero = StartMatch(new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        Hero hero = StartMatch(GameMode.ConquestPoint, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
         var enemy = (Hero)EntityManager.instance.GetEntity(80);
         enemy.FixedPosition = new Vector3(-10, 0, 5);
         // The HUD shows the local hero's skills, as its player panel has it do.
@@ -354,7 +387,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void ShopSellsTheSelectedItemOnlyWhenTheHeroCanPayForIt()
     {
-        Hero hero = StartMatch();
+        Hero hero = StartMatch(GameMode.ConquestPoint);
         HUDShop shop = LayoutManager.instance.currentGameLayout.HUDShop;
         HUDShopSlot sword = shop.GetComponentInChildren<HUDShopSlot>();
         shop.Show();
@@ -377,7 +410,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void TeleportButtonBringsTheHeroBackToItsFountainUnlessAMoveCancelsIt()
     {
-        Hero hero = StartMatch();
+        Hero hero = StartMatch(GameMode.ConquestPoint);
         Tap(new Vector3(-10, 0, 8));
         RunFrames(40);
 
@@ -397,7 +430,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void PingButtonMarksTheTappedEnemyOnceAndCoolsDown()
     {
-        Hero hero = StartMatch(new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        Hero hero = StartMatch(GameMode.ConquestPoint, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
         var enemy = (Hero)EntityManager.instance.GetEntity(80);
         enemy.FixedPosition = new Vector3(-10, 0, 9);
         Entity pinged = null;
@@ -412,5 +445,81 @@ public class MatchTests : IDisposable
         Assert.False(PingTargetManager.instance.IsCatchingTarget);
         InputManager.Controller.ActivatePing();
         Assert.False(PingTargetManager.instance.IsCatchingTarget);
+    }
+
+    [Fact]
+    public void HeroHoldingAConquestPointDrainsTheEnemyTicketsAndWins()
+    {
+        ConquestPoint point = null;
+        mapObjects = () =>
+        {
+            var place = new GameObject("ConquestPoint");
+            place.transform.position = new Vector3(-10, 0, 20);
+            point = place.AddComponent<ConquestPoint>();
+            point.maxCaptureTime = 2;
+            point.captureLockTime = 1;
+            point.startCaptureTime = 0;
+            place.AddComponent<ConquestPointMasterController>();
+            // Its model and effects, blank.
+            var model = Blank(new GameObject("Model"));
+            model.transform.parent = place.transform;
+            model.AddComponent<MainRenderer>().mainRenderer = model.renderer;
+            model.AddComponent<ConquestVFX>();
+            var tickets = new GameObject("Tickets").AddComponent<TicketCaptureQuest>();
+            tickets.startTicketsCount = 6;
+            tickets.conquestTicketsInterval = 1;
+            tickets.ticketCosts = new TicketCaptureQuest.TicketTeamCosts();
+            tickets.conquestPoints = new[] { point };
+        };
+        Hero hero = StartMatch(GameMode.ConquestPoint);
+        var tickets = QuestManager.instance.GetQuest<TicketCaptureQuest>();
+        Assert.Equal(6, tickets.EastTicketsCount);
+
+        Tap(new Vector3(-10, 0, 14));
+        RunFrames(140);
+
+        Assert.Equal(Team.West, point.LastCaptureTeam);
+        Assert.Equal(Team.West, GameManager.instance.Winner);
+        Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
+    }
+
+    [Fact]
+    public void DeathMatchKillsScoreForTheKillersTeamUpToTheFragLimit()
+    {
+        mapObjects = () => new GameObject("Frags").AddComponent<DeathMatchQuest>().fragLimit = 4;
+        Hero hero = StartMatch(GameMode.DeathMatch, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        var enemy = (Hero)EntityManager.instance.GetEntity(80);
+        var frags = QuestManager.instance.GetQuest<DeathMatchQuest>();
+
+        enemy.Controller.HandleHit(10000, hero, null);
+        RunFrames(2);
+        // No towers stand on the map, so a kill is worth two.
+        Assert.Equal(2, frags.WestTeamKillPointsCount);
+        Assert.Equal(GameStateType.PlayingGame, GameStateManager.Current.Type);
+
+        // The bot respawns, and falls again.
+        RunFrames(120);
+        enemy.Controller.HandleHit(10000, hero, null);
+        RunFrames(2);
+        Assert.Equal(Team.West, GameManager.instance.Winner);
+        Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
+        Assert.Equal(4, PlayerManager.CachedWestTeamPoints);
+    }
+
+    [Fact]
+    public void WonMatchFinishesAndLeavesForTheMainScene()
+    {
+        Hero hero = StartMatch(GameMode.Classic);
+
+        GameManager.instance.ShowWinner(Team.West);
+        Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
+        Assert.True(LayoutManager.instance.currentGameLayout.HudScore.IsVisible);
+        // The result stays on screen for four seconds.
+        RunFrames(70);
+        Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
+        RunFrames(30);
+
+        Assert.Equal(GameStateType.LoadingMenu, GameStateManager.Current.Type);
+        Assert.Equal("goToMain", Application.loadedLevelName);
     }
 }

@@ -95,9 +95,11 @@ public class ConquestPointMasterController : AttackerMasterController
 
     private void Capture(Team team)
     {
-        ConquestPoint.LastCaptureTeam = team;
+        // The colour and the lock come first: the point's visual reads them when its last team
+        // changes, as the slaves apply them.
         ConquestPoint.CurrentTeamColor = team;
         ConquestPoint.LastCaptureTime = Singleton<GameManager>.instance.GameCurrentTime;
+        ConquestPoint.LastCaptureTeam = team;
         SetCapturing(Team.None, 0);
         wasLocked = true;
 

@@ -117,6 +117,22 @@ public class MatchTests : IDisposable
         loading.gameLoadingScreen43 = Control<UIGameLoadingScreen>(loading);
         loading.gameLoadingScreen169 = Control<UIGameLoadingScreen>(loading);
         Control<UIPopup>(managers.transform);
+        // The heroes' prefab, the local input dispatcher on a child as the player's hero takes it.
+        var prefab = PlayerLoop.CreatePrefab("Hero");
+        prefab.AddComponent<Seeker>();
+        prefab.AddComponent<lolAvoidance>();
+        prefab.AddComponent<EntityPath>();
+        var hero = prefab.AddComponent<Hero>();
+        hero.EntityType = EType.Hero;
+        prefab.AddComponent<HeroMasterController>();
+        var click = new GameObject("Click");
+        click.transform.parent = prefab.transform;
+        click.AddComponent<BoxCollider>();
+        hero.clickableObject = click.AddComponent<ClickableObject>();
+        var dispatcher = new GameObject("Input");
+        dispatcher.transform.parent = prefab.transform;
+        dispatcher.AddComponent<HeroInputLocalDispatcher>();
+        managers.GetComponent<PlayerManager>().prefab = hero;
         // The updater as the main scene finds it: its lists done, its own start long over.
         var updater = new GameObject("UpdateManager");
         updater.SetActive(false);
@@ -173,6 +189,15 @@ public class MatchTests : IDisposable
             vendor.AddComponent<VendorEntity>().awakeTeam = Team.West;
             vendor.AddComponent<VendorMasterController>();
             new GameObject("PreInitializer").AddComponent<PreInitializer>();
+            foreach (Team team in new[] { Team.West, Team.East })
+            {
+                var spawn = new GameObject(team + "Spawn").AddComponent<SpawnPoint>();
+                spawn.team = team;
+                spawn.type = EType.Hero;
+                spawn.useWorldSpace = true;
+                float x = team == Team.West ? -10 : 10;
+                spawn.points = new[] { new Vector3(x, 0, 0), new Vector3(x, 0, -3), new Vector3(x, 0, 3), new Vector3(x, 0, 6) };
+            }
             mapObjects();
         });
         PlayerLoop.RunFrame();
@@ -202,61 +227,9 @@ public class MatchTests : IDisposable
         MapManager.instance.LoadMap("3x3_arena_pvp");
         RunFrames(3);
         Assert.True(MapManager.instance.IsMapLoaded);
-        var layout = new GameObject("iPad3_LayoutGame");
-        var sounds = layout.AddComponent<AudioEvents>();
-        sounds.eventsGUI = new AudioEvents.GUIEvent[0];
-        sounds.eventsAnnouncer = new AudioEvents.AnnouncerEvent[0];
-        layout.AddComponent<dfGUIManager>();
-        layout.AddComponent<dfInputManager>();
-        var game = layout.AddComponent<UIGameLayout>();
-        game.HudTarget = Control<HUDTarget>(game);
-        game.HUDShop = Control<HUDShop>(game);
-        var tabs = new GameObject("Tabs").AddComponent<dfTabContainer>();
-        tabs.transform.parent = game.HUDShop.transform;
-        var weapons = new GameObject("Weapons").AddComponent<HUDShopTab>();
-        weapons.transform.parent = tabs.transform;
-        weapons.ShopCategory = ShopCategory.Weapon;
-        var sword = Control<HUDShopSlot>(weapons);
-        sword.ShopCategory = ShopCategory.Weapon;
-        sword.ItemTier = ItemTier.Basic;
-        game.HUDQuickMessage = Control<HUDQuickMessage>(game);
-        game.HudScore = Control<HUDScore>(game);
-        game.HUDGameMessage = Control<HUDGameMessage>(game);
-        game.HUDGameMessage.gameObject.AddComponent<dfPanelFlowLayout>();
-        game.HUDGameMessage.messagePrefab = PlayerLoop.CreatePrefab("Message");
-        game.HUDGameMessage.messagePrefab.AddComponent<dfPanel>();
-        var text = new GameObject("Text");
-        text.transform.parent = game.HUDGameMessage.messagePrefab.transform;
-        game.HUDGameMessage.messagePrefab.AddComponent<HUDGameMessageItem>().messageLabel = text.AddComponent<dfLabel>();
-        game.ChannelingHUDItem = Control<ChannelingHUDItem>(game);
-        game.HUDSkills = Control<HUDSkills>(game);
-        game.HUDSkills.skillItems = Enumerable.Range(0, 4).Select(i => SkillButton(game.HUDSkills)).ToArray();
-        game.HUDSkills.teleportButton = SkillButton(game.HUDSkills);
-        game.HUDSkills.pingButton = SkillButton(game.HUDSkills);
-        LayoutManager.instance.currentGameLayout = game;
+        LayoutManager.instance.currentGameLayout = GameLayout();
         PlayerLoop.RunFrame();
 
-        var prefab = PlayerLoop.CreatePrefab("Hero");
-        prefab.AddComponent<Seeker>();
-        prefab.AddComponent<lolAvoidance>();
-        prefab.AddComponent<EntityPath>();
-        var hero = prefab.AddComponent<Hero>();
-        hero.EntityType = EType.Hero;
-        prefab.AddComponent<HeroMasterController>();
-        var click = new GameObject("Click");
-        click.transform.parent = prefab.transform;
-        click.AddComponent<BoxCollider>();
-        hero.clickableObject = click.AddComponent<ClickableObject>();
-        var dispatcher = new GameObject("Input");
-        dispatcher.transform.parent = prefab.transform;
-        dispatcher.AddComponent<HeroInputLocalDispatcher>();
-        PlayerManager.instance.prefab = hero;
-        var spawn = new DictionaryTeam<DictionaryEType<List<Vector3>>>();
-        spawn[Team.West] = new DictionaryEType<List<Vector3>>();
-        spawn[Team.West][EType.Hero] = new List<Vector3> { new Vector3(-10, 0, 0) };
-        spawn[Team.East] = new DictionaryEType<List<Vector3>>();
-        spawn[Team.East][EType.Hero] = new List<Vector3> { new Vector3(10, 0, 0) };
-        EntityManager.instance.spawn = spawn;
         NetworkManager.instance.LocalPlayer.CharacterName = "Warrior";
         NetworkManager.instance.LocalPlayer.Team = Team.West;
         NetworkManager.instance.LocalPlayer.HeroID = 10;
@@ -290,6 +263,45 @@ public class MatchTests : IDisposable
             }
         element.SetActive(true);
         return component;
+    }
+
+    /// <summary>
+    /// The game layout's root as its scene holds it, with the HUD the jobs reach.
+    /// </summary>
+    private static UIGameLayout GameLayout()
+    {
+        var layout = new GameObject("iPad3_LayoutGame");
+        var sounds = layout.AddComponent<AudioEvents>();
+        sounds.eventsGUI = new AudioEvents.GUIEvent[0];
+        sounds.eventsAnnouncer = new AudioEvents.AnnouncerEvent[0];
+        layout.AddComponent<dfGUIManager>();
+        layout.AddComponent<dfInputManager>();
+        var game = layout.AddComponent<UIGameLayout>();
+        game.HudTarget = Control<HUDTarget>(game);
+        game.HUDShop = Control<HUDShop>(game);
+        var tabs = new GameObject("Tabs").AddComponent<dfTabContainer>();
+        tabs.transform.parent = game.HUDShop.transform;
+        var weapons = new GameObject("Weapons").AddComponent<HUDShopTab>();
+        weapons.transform.parent = tabs.transform;
+        weapons.ShopCategory = ShopCategory.Weapon;
+        var sword = Control<HUDShopSlot>(weapons);
+        sword.ShopCategory = ShopCategory.Weapon;
+        sword.ItemTier = ItemTier.Basic;
+        game.HUDQuickMessage = Control<HUDQuickMessage>(game);
+        game.HudScore = Control<HUDScore>(game);
+        game.HUDGameMessage = Control<HUDGameMessage>(game);
+        game.HUDGameMessage.gameObject.AddComponent<dfPanelFlowLayout>();
+        game.HUDGameMessage.messagePrefab = PlayerLoop.CreatePrefab("Message");
+        game.HUDGameMessage.messagePrefab.AddComponent<dfPanel>();
+        var text = new GameObject("Text");
+        text.transform.parent = game.HUDGameMessage.messagePrefab.transform;
+        game.HUDGameMessage.messagePrefab.AddComponent<HUDGameMessageItem>().messageLabel = text.AddComponent<dfLabel>();
+        game.ChannelingHUDItem = Control<ChannelingHUDItem>(game);
+        game.HUDSkills = Control<HUDSkills>(game);
+        game.HUDSkills.skillItems = Enumerable.Range(0, 4).Select(i => SkillButton(game.HUDSkills)).ToArray();
+        game.HUDSkills.teleportButton = SkillButton(game.HUDSkills);
+        game.HUDSkills.pingButton = SkillButton(game.HUDSkills);
+        return game;
     }
 
     /// <summary>

@@ -19,6 +19,12 @@ using _GUI._Daikon.HUD.Item;
 using _GUI._Daikon.Item;
 using _GUI._Daikon.Layout;
 using _GUI._Daikon.Popup;
+using _GUI._Daikon.Common;
+using _GUI._Daikon.Core;
+using _GUI._Daikon.Menu;
+using Assets.DFGUI.Scripts.Controls.Galmetec;
+using _GUI._Daikon.Menu.Play;
+using _GUI._Daikon.Menu.RoomLobby;
 using _GUI._Daikon.Screen;
 using UnityEngine;
 using MFramework;
@@ -47,6 +53,8 @@ public class MatchTests : IDisposable
         PlayerLoop.fixedStep = 0.05f;
         Application.RegisterLogCallback((m, st, t) => { if (t == LogType.Exception) Console.Error.WriteLine("DBG " + m + "\n" + st); });
         InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
+        // The player's resources, as the build ships them.
+        Resources.folder = Path.Combine(AppContext.BaseDirectory, "Resources");
         // The options DebugManager.Start sets on; no minimap pawns, which are art.
         foreach (DebugOption option in new[] { DebugOption.attack, DebugOption.path, DebugOption.search, DebugOption.qtree })
             DebugManager.options[option] = true;
@@ -61,9 +69,9 @@ public class MatchTests : IDisposable
         managers.AddComponent<NetworkManager>().IsSoloMode = true;
         managers.AddComponent<GameStateManager>();
         var states = managers.AddComponent<GameStates>();
-        states.stateItems = new[] { State<LoadingGameState>(states, GameStateType.LoadingGame), State<PlayingGameState>(states, GameStateType.PlayingGame), State<AfterGameState>(states, GameStateType.AfterGame), State<LoadingMenuState>(states, GameStateType.LoadingMenu) };
+        states.stateItems = new[] { State<MainMenuState>(states, GameStateType.MainMenu), State<RoomLobbyState>(states, GameStateType.RoomLobby), State<LoadingGameState>(states, GameStateType.LoadingGame), State<PlayingGameState>(states, GameStateType.PlayingGame), State<AfterGameState>(states, GameStateType.AfterGame), State<LoadingMenuState>(states, GameStateType.LoadingMenu) };
         // The loading state, as it leaves the match to start.
-        GameStateManager.Current = states.stateItems[0];
+        GameStateManager.Current = states.GetGameStateItem(GameStateType.LoadingGame);
         managers.AddComponent<QuestManager>();
         managers.AddComponent<BundleManager>();
         managers.AddComponent<MapManager>().maps = new[] { new Map { mapName = "3x3_arena_pvp", mapSceneName = "3x3_arena_pvp", mapType = MapType.Map3x3, gameMode = GameMode.ConquestPoint } };
@@ -104,7 +112,10 @@ public class MatchTests : IDisposable
         // The GUI's camera looks at the GUI, far from the map.
         guiCamera.transform.position = new Vector3(0, -1000, 0);
         managers.AddComponent<GUIManager>().guiCamera = guiCamera.AddComponent<Camera>();
-        managers.AddComponent<LayoutManager>();
+        managers.AddComponent<LayoutManager>().layoutParameters = new[] { new LayoutManager.LayoutParameters { type = LayoutType.iPad3, resolutionX = 2048, resolutionY = 1536 } };
+        managers.AddComponent<UIMenuManager>();
+        managers.AddComponent<AvatarManager>();
+        managers.AddComponent<dfLanguageManager>();
         managers.AddComponent<DontDestroyGUI>();
         managers.AddComponent<dfGUIManager>().RenderCamera = guiCamera.camera;
         managers.AddComponent<dfInputManager>();
@@ -116,6 +127,11 @@ public class MatchTests : IDisposable
         var loading = Control<UILoadingScreen>(managers.transform);
         loading.gameLoadingScreen43 = Control<UIGameLoadingScreen>(loading);
         loading.gameLoadingScreen169 = Control<UIGameLoadingScreen>(loading);
+        foreach (var screen in new[] { loading.gameLoadingScreen43, loading.gameLoadingScreen169 })
+        {
+            screen.westTeamSlots = Enumerable.Range(0, 3).Select(i => Control<UILoadingScreenPlayerSlot>(screen)).ToList();
+            screen.eastTeamSlots = Enumerable.Range(0, 3).Select(i => Control<UILoadingScreenPlayerSlot>(screen)).ToList();
+        }
         Control<UIPopup>(managers.transform);
         // The heroes' prefab, the local input dispatcher on a child as the player's hero takes it.
         var prefab = PlayerLoop.CreatePrefab("Hero");
@@ -213,6 +229,7 @@ public class MatchTests : IDisposable
     public void Dispose()
     {
         InitDataManager.InitDataJsonFileName = shippedDataFile;
+        Resources.folder = null;
         PlayerLoop.Reset();
     }
 
@@ -245,24 +262,40 @@ public class MatchTests : IDisposable
     }
 
     /// <summary>
-    /// A GUI element of the layout, holding the df controls its fields name.
+    /// The menu layout as the play menu leaves it: its offline page, on the play menu with the
+    /// map chosen, and the room lobby with what its lists are built from.
     /// </summary>
-    private static T Control<T>(Component parent) where T : Component
+    private static UIOfflinePlay PlayMenu()
     {
-        var element = new GameObject(typeof(T).Name);
-        element.SetActive(false);
-        element.transform.parent = parent.transform;
-        element.AddComponent<dfPanel>();
-        T component = element.AddComponent<T>();
-        foreach (var field in typeof(T).GetFields())
-            if (typeof(dfControl).IsAssignableFrom(field.FieldType) && field.GetValue(component) == null)
-            {
-                var control = new GameObject(field.Name);
-                control.transform.parent = element.transform;
-                field.SetValue(component, control.AddComponent(field.FieldType));
-            }
-        element.SetActive(true);
-        return component;
+        var menus = new GameObject("iPad3_LayoutMenu");
+        menus.AddComponent<dfGUIManager>();
+        menus.AddComponent<dfInputManager>();
+        var layout = menus.AddComponent<UIMenuLayout>();
+        // The play menu and its pages stay as the layout left them (their own start long over).
+        var play = new GameObject("PlayMenu");
+        play.SetActive(false);
+        play.AddComponent<dfPanel>();
+        play.AddComponent<UIPlayMenu>().selectedMap = MapManager.instance.maps[0];
+        var page = new GameObject("OfflinePlay");
+        page.transform.parent = play.transform;
+        page.AddComponent<dfPanel>();
+        var offline = page.AddComponent<UIOfflinePlay>();
+        offline.MapsContainer = new GameObject("Maps").AddComponent<UIMapManager>();
+        offline.MapsContainer.transform.parent = page.transform;
+        offline.MapsContainer.mapRoller = offline.MapsContainer.gameObject.AddComponent<dfMapsMenuRoller>();
+
+        var lobby = Control<UIRoomLobby>(menus);
+        var atlas = new GameObject("Atlas").AddComponent<dfAtlas>();
+        lobby.playerListItemWestPrefab = lobby.playerListItemEastPrefab = PlayerLoop.CreatePrefab("Player");
+        lobby.playerListItemWestPrefab.AddComponent<dfButton>();
+        Control<PlayerLobbyListItemDaikon>(lobby.playerListItemWestPrefab).labelPlayerName.Atlas = atlas;
+        lobby.championItemListPrefab = PlayerLoop.CreatePrefab("Champion");
+        lobby.championItemListPrefab.AddComponent<dfButton>();
+        Fill(lobby.championItemListPrefab.AddComponent<UIRoomLobbyChampionCard>());
+        lobby.startButton.Click += lobby.OnStartButton;
+        layout.menuItems = new[] { new UIMenuItem { Type = UIMenuType.RoomLobby, Menu = lobby } };
+        LayoutManager.instance.currentMenuLayout = layout;
+        return offline;
     }
 
     /// <summary>
@@ -302,6 +335,37 @@ public class MatchTests : IDisposable
         game.HUDSkills.teleportButton = SkillButton(game.HUDSkills);
         game.HUDSkills.pingButton = SkillButton(game.HUDSkills);
         return game;
+    }
+
+    /// <summary>
+    /// A GUI element of the layout, holding the df controls its fields name.
+    /// </summary>
+    private static T Control<T>(Component parent) where T : Component
+    {
+        return Control<T>(parent.gameObject);
+    }
+
+    private static T Control<T>(GameObject parent) where T : Component
+    {
+        var element = new GameObject(typeof(T).Name);
+        element.SetActive(false);
+        element.transform.parent = parent.transform;
+        element.AddComponent<dfPanel>();
+        T component = Fill(element.AddComponent<T>());
+        element.SetActive(true);
+        return component;
+    }
+
+    private static T Fill<T>(T component) where T : Component
+    {
+        foreach (var field in typeof(T).GetFields())
+            if (typeof(dfControl).IsAssignableFrom(field.FieldType) && field.GetValue(component) == null)
+            {
+                var control = new GameObject(field.Name);
+                control.transform.parent = component.transform;
+                field.SetValue(component, control.AddComponent(field.FieldType));
+            }
+        return component;
     }
 
     /// <summary>
@@ -533,5 +597,51 @@ public class MatchTests : IDisposable
 
         Assert.Equal(GameStateType.LoadingMenu, GameStateManager.Current.Type);
         Assert.Equal("goToMain", Application.loadedLevelName);
+    }
+
+    [Fact]
+    public void OfflinePlayGoesFromThePlayMenuThroughTheLobbyIntoLoading()
+    {
+        DebugManager.options[DebugOption.bots] = true;
+        GameStateManager.Current = GameStates.instance.GetGameStateItem(GameStateType.MainMenu);
+        UIOfflinePlay offline = PlayMenu();
+        PlayerLoop.RunFrame();
+
+        offline.OnCreate(null, null);
+        Assert.Equal(GameStateType.RoomLobby, GameStateManager.Current.Type);
+        Assert.True(NetworkManager.instance.IsSoloMode);
+        Assert.True(UIRoomLobby.instance.startButton.IsVisible);
+        PlayerLoop.RunFrame();
+
+        Assert.True(dfInputManager.ClickControl(UIRoomLobby.instance.startButton));
+        RunFrames(3);
+
+        Assert.Equal(GameStateType.LoadingGame, GameStateManager.Current.Type);
+        Assert.Equal(6, PlayerManager.instance.PlayersInRoomOnStart.Count);
+        Assert.Equal(5, PlayerManager.instance.PlayersInRoomOnStart.Count(p => p.IsBot));
+    }
+
+    [Fact]
+    public void LoadingLoadsTheMapAndSpawnsTheRoomShownOnTheLoadingScreen()
+    {
+        // What the lobby hands on: the map chosen and the room's roster.
+        GameStateManager.Current = null;
+        GUIManager.instance.SelectedMap = "3x3_arena_pvp";
+        NetworkManager.instance.LocalPlayer.CharacterName = "Warrior";
+        NetworkManager.instance.LocalPlayer.Team = Team.West;
+        NetworkManager.instance.LocalPlayer.HeroID = 10;
+        NetworkManager.instance.LocalPlayer.SlotNumber = 0;
+        PlayerManager.instance.PlayersInRoomOnStart = new List<IPlayer> { NetworkManager.instance.LocalPlayer, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true } };
+
+        GameStateManager.GoToState(GameStateType.LoadingGame);
+        RunFrames(10);
+
+        Assert.True(MapManager.instance.IsMapLoaded);
+        Assert.Equal("Bot", UILoadingScreen.instance.gameLoadingScreen169.eastTeamSlots[0].playerName.Text);
+        Assert.Equal(Team.West, PlayerManager.instance.LocalHero.EntityTeam);
+        Assert.Equal(new Vector3(10, 0, 0), EntityManager.instance.GetEntity(80).Position);
+        // The game layout and the data packages of the map's entities and skills are held in the
+        // engine's asset bundles only, so the loading waits for them.
+        Assert.Equal(GameStateType.LoadingGame, GameStateManager.Current.Type);
     }
 }

@@ -91,6 +91,8 @@ namespace Pathfinding.Serialization.JsonFx {
 				Formatting = prettyPrint ? NJ.Formatting.Indented : NJ.Formatting.None,
 				ReferenceLoopHandling = NJ.ReferenceLoopHandling.Ignore,
 				DateParseHandling = NJ.DateParseHandling.None,
+				// As JsonFx's reader does, a value read replaces the one the constructor built.
+				ObjectCreationHandling = NJ.ObjectCreationHandling.Replace,
 			};
 			settings.Converters.Add(new StringEnumConverter());
 			foreach (JsonConverter converter in converters) settings.Converters.Add(new ConverterAdapter(converter));

@@ -51,7 +51,6 @@ public class MatchTests : IDisposable
     {
         PlayerLoop.Reset();
         PlayerLoop.fixedStep = 0.05f;
-        Application.RegisterLogCallback((m, st, t) => { if (t == LogType.Exception) Console.Error.WriteLine("DBG " + m + "\n" + st); });
         InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
         // The player's resources, as the build ships them.
         Resources.folder = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -204,6 +203,11 @@ public class MatchTests : IDisposable
             vendor.transform.position = new Vector3(-10, 0, -2);
             vendor.AddComponent<VendorEntity>().awakeTeam = Team.West;
             vendor.AddComponent<VendorMasterController>();
+            // The chest that hands out consumables.
+            var chest = new GameObject("Chest");
+            chest.transform.position = new Vector3(-40, 0, -40);
+            chest.AddComponent<ChestVendor>();
+            chest.AddComponent<ChestVendorMasterController>();
             new GameObject("PreInitializer").AddComponent<PreInitializer>();
             foreach (Team team in new[] { Team.West, Team.East })
             {
@@ -330,6 +334,7 @@ public class MatchTests : IDisposable
         text.transform.parent = game.HUDGameMessage.messagePrefab.transform;
         game.HUDGameMessage.messagePrefab.AddComponent<HUDGameMessageItem>().messageLabel = text.AddComponent<dfLabel>();
         game.ChannelingHUDItem = Control<ChannelingHUDItem>(game);
+        game.HudConsumables = Control<HUDConsumables>(game, bar => bar.consumablesList = new[] { Control<HUDPlayerEquipmentItem>(bar), Control<HUDPlayerEquipmentItem>(bar) });
         game.HUDSkills = Control<HUDSkills>(game);
         game.HUDSkills.skillItems = Enumerable.Range(0, 4).Select(i => SkillButton(game.HUDSkills)).ToArray();
         game.HUDSkills.teleportButton = SkillButton(game.HUDSkills);
@@ -340,18 +345,20 @@ public class MatchTests : IDisposable
     /// <summary>
     /// A GUI element of the layout, holding the df controls its fields name.
     /// </summary>
-    private static T Control<T>(Component parent) where T : Component
+    private static T Control<T>(Component parent, Action<T> setup = null) where T : Component
     {
-        return Control<T>(parent.gameObject);
+        return Control<T>(parent.gameObject, setup);
     }
 
-    private static T Control<T>(GameObject parent) where T : Component
+    private static T Control<T>(GameObject parent, Action<T> setup = null) where T : Component
     {
         var element = new GameObject(typeof(T).Name);
         element.SetActive(false);
         element.transform.parent = parent.transform;
         element.AddComponent<dfPanel>();
         T component = Fill(element.AddComponent<T>());
+        if (setup != null)
+            setup(component);
         element.SetActive(true);
         return component;
     }
@@ -643,5 +650,23 @@ public class MatchTests : IDisposable
         // The game layout and the data packages of the map's entities and skills are held in the
         // engine's asset bundles only, so the loading waits for them.
         Assert.Equal(GameStateType.LoadingGame, GameStateManager.Current.Type);
+    }
+
+    [Fact]
+    public void PotionFromTheChestIsUsedOnceAndCoolsDown()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint);
+        var potion = (Assets._Inventory.New.Item)hero.ConsumableInventory.GetSlotByItemId(new Assets._Common.Id("GreenHealingPotionNormal")).Item;
+        int used = 0;
+        hero.onItemUsed += (user, item) => used++;
+
+        InputManager.Controller.UseConsumable(0);
+        RunFrames(5);
+        InputManager.Controller.UseConsumable(0);
+        RunFrames(5);
+
+        Assert.Equal(1, used);
+        Assert.Same(potion.ActiveSkill, hero.LastCastedSkill);
+        Assert.False(potion.CanBeUsed(hero.ConsumableInventory));
     }
 }

@@ -470,13 +470,13 @@ public class CaptureTheFlagQuest : Quest
         {
             return;
         }
-        // Carrying the flag back into the own team's drop point frees the flag; no capture count
-        // is changed here.
+        // Carrying the flag back into the own team's drop point frees the flag and counts a
+        // capture for the carrier's team.
         if (capturedFlag.currentOwner.EntityTeam == Team.East)
         {
             if ((this.eastTeamDropPoint.position - capturedFlag.currentOwner.Position).sqrMagnitude < this.flagCaptureRadius * this.flagCaptureRadius)
             {
-                if (capturedFlag == this.eastFlag)
+                if (capturedFlag == this.westFlag)
                 {
                     this.WestFlagOwnerId = -1;
                 }
@@ -484,6 +484,7 @@ public class CaptureTheFlagQuest : Quest
                 {
                     this.NeutralFlagOwnerId = -1;
                 }
+                this.EastFlagsCount += 1;
             }
         }
         else if (capturedFlag.currentOwner.EntityTeam == Team.West)
@@ -498,6 +499,7 @@ public class CaptureTheFlagQuest : Quest
                 {
                     this.NeutralFlagOwnerId = -1;
                 }
+                this.WestFlagsCount += 1;
             }
         }
     }

@@ -82,6 +82,8 @@ public class MatchTests : IDisposable
         effects.bloodPrefab = PlayerLoop.CreatePrefab("Blood");
         effects.goldPrefab = PlayerLoop.CreatePrefab("Gold");
         effects.levelUpPrefab = PlayerLoop.CreatePrefab("LevelUp").AddComponent<SimpleEffect>();
+        effects.armorCrushPrefab = BoostMark("ArmorCrush");
+        effects.mResistCrushPrefab = BoostMark("MResistCrush");
         effects.inGameEffects = new[] { new Material((Shader)null) };
         effects.distortionCameraPrefab = PlayerLoop.CreatePrefab("Distortion").AddComponent<Camera>();
         managers.AddComponent<LanguageManager>();
@@ -187,11 +189,12 @@ public class MatchTests : IDisposable
             var camera = new GameObject("CameraContainer");
             var main = new GameObject("Main Camera") { tag = "MainCamera" };
             main.transform.parent = camera.transform;
-            main.transform.localPosition = new Vector3(0, 20, -12);
-            main.transform.localRotation = Quaternion.Euler(60, 0, 0);
+            main.transform.localPosition = new Vector3(0, 5, 0);
+            main.transform.localRotation = Quaternion.Euler(50, 0, 0);
             main.AddComponent<Camera>();
             main.AddComponent<AudioListener>();
-            main.AddComponent<CameraController>();
+            // South of the point it looks at.
+            main.AddComponent<CameraController>().lookAtOffset = new Vector2(0, -8);
             var touch = new GameObject("Touch").AddComponent<TouchController>();
             var joystick = new GameObject("Joystick");
             joystick.transform.parent = touch.transform;
@@ -386,6 +389,17 @@ public class MatchTests : IDisposable
         item.plusParticles.transform.parent = item.transform;
         item.plus.Click += skills.OnPlusButtonClick;
         return item;
+    }
+
+    /// <summary>
+    /// A blank mark a boost shows on its target.
+    /// </summary>
+    private static BoostVisual BoostMark(string name)
+    {
+        var mark = PlayerLoop.CreatePrefab(name).AddComponent<BoostVisual>();
+        mark.partToVisualDeactivate = new GameObject("Part");
+        mark.partToVisualDeactivate.transform.parent = mark.transform;
+        return mark;
     }
 
     /// <summary>
@@ -668,5 +682,40 @@ public class MatchTests : IDisposable
         Assert.Equal(1, used);
         Assert.Same(potion.ActiveSkill, hero.LastCastedSkill);
         Assert.False(potion.CanBeUsed(hero.ConsumableInventory));
+    }
+
+    [Fact]
+    public void FlagCarriedHomeScoresACaptureUpToThePointsLimit()
+    {
+        CaptureTheFlagQuest flags = null;
+        mapObjects = () =>
+        {
+            Func<float, float, Transform> at = (x, z) => { var point = new GameObject("Point").transform; point.position = new Vector3(x, 0, z); return point; };
+            flags = new GameObject("Flags").AddComponent<CaptureTheFlagQuest>();
+            flags.pointsLimit = 1;
+            flags.refreshInterval = 0.5f;
+            flags.flagPickupTime = 1;
+            flags.flagCaptureRadius = 3;
+            flags.westTeamDropPoint = at(-10, 0);
+            flags.eastTeamDropPoint = at(10, 0);
+            flags.eastFlag = new CaptureTheFlagQuest.FlagData { flagPoint = at(-10, 12), flagToHold = at(-10, 12) };
+            flags.westFlag = new CaptureTheFlagQuest.FlagData { flagPoint = at(10, 12), flagToHold = at(10, 12) };
+            flags.neutralFlag = new CaptureTheFlagQuest.FlagData { flagPoint = at(0, 40), flagToHold = at(0, 40) };
+        };
+        Hero hero = StartMatch(GameMode.CaptureTheFlag);
+
+        Tap(new Vector3(-10, 0, 12));
+        RunFrames(80);
+        Assert.Equal(hero.Id, flags.EastFlagOwnerId);
+        Assert.Equal(GameStateType.PlayingGame, GameStateManager.Current.Type);
+        Tap(new Vector3(-10, 0, 6));
+        RunFrames(50);
+        Tap(new Vector3(-10, 0, 1));
+        RunFrames(50);
+
+        Assert.Equal(1, flags.WestFlagsCount);
+        Assert.Equal(-1, flags.EastFlagOwnerId);
+        Assert.Equal(Team.West, GameManager.instance.Winner);
+        Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
     }
 }

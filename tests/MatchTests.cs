@@ -9,6 +9,7 @@ using Assets._Manager;
 using Assets._Skins;
 using Assets._Controllable._Initializer;
 using Assets._GUI.HUD.Shop;
+using Assets._GUI._Daikon.HUD;
 using Assets._Inventory.New;
 using Assets._Shop;
 using Assets.game;
@@ -31,15 +32,19 @@ using MFramework;
 using Xunit;
 
 /// <summary>
-/// An offline match as the loading state leaves it: the main scene's managers, the map's scene
-/// loaded from its bundle, the local hero spawned by the PlayerManager with its input dispatcher,
-/// the input the game reads. The player's taps, skill and shop buttons reach the hero's master
-/// controller through the game's own input path.
+/// Offline matches against bots. The main scene's managers, and the map's scene as its bundle
+/// would load it (ground, camera, input, shop, chest, spawn points and what a test adds). Offline
+/// play goes from the play menu through the lobby into loading, which loads the map and spawns the
+/// room; in a started match the player's taps, skill, shop, consumable, teleport and ping buttons
+/// reach the local hero's master controller through the game's own input path, the modes' quests
+/// decide the winner, and the match ends and leaves for the main scene.
 /// </summary>
 public class MatchTests : IDisposable
 {
     private const string MapScene = "hi/arena/3x3_arena_pvp.unity3d";
     private readonly string shippedDataFile = InitDataManager.InitDataJsonFileName;
+    private readonly bool[] options = (bool[])DebugManager.DebugOptions.options.Clone();
+    private readonly Stage stage = Galmetec.ServerEngine.Client.Communication.ServiceSettings.Stage;
     private readonly GameObject managers;
 
     /// <summary>
@@ -55,7 +60,7 @@ public class MatchTests : IDisposable
         // The player's resources, as the build ships them.
         Resources.folder = Path.Combine(AppContext.BaseDirectory, "Resources");
         // The options DebugManager.Start sets on; no minimap pawns, which are art.
-        foreach (DebugOption option in new[] { DebugOption.attack, DebugOption.path, DebugOption.search, DebugOption.qtree })
+        foreach (DebugOption option in new[] { DebugOption.attack, DebugOption.path, DebugOption.search, DebugOption.qtree, DebugOption.bots })
             DebugManager.options[option] = true;
         DebugManager.options[DebugOption.minimap] = false;
         Resources.Register("DrawingArrow", PlayerLoop.CreatePrefab("DrawingArrow"));
@@ -237,6 +242,8 @@ public class MatchTests : IDisposable
     {
         InitDataManager.InitDataJsonFileName = shippedDataFile;
         Resources.folder = null;
+        options.CopyTo(DebugManager.DebugOptions.options, 0);
+        Galmetec.ServerEngine.Client.Communication.ServiceSettings.Stage = stage;
         PlayerLoop.Reset();
     }
 
@@ -329,6 +336,7 @@ public class MatchTests : IDisposable
         sword.ItemTier = ItemTier.Basic;
         game.HUDQuickMessage = Control<HUDQuickMessage>(game);
         game.HudScore = Control<HUDScore>(game);
+        game.HudQuit = Control<HUDQuitGame>(game);
         game.HUDGameMessage = Control<HUDGameMessage>(game);
         game.HUDGameMessage.gameObject.AddComponent<dfPanelFlowLayout>();
         game.HUDGameMessage.messagePrefab = PlayerLoop.CreatePrefab("Message");
@@ -623,7 +631,6 @@ public class MatchTests : IDisposable
     [Fact]
     public void OfflinePlayGoesFromThePlayMenuThroughTheLobbyIntoLoading()
     {
-        DebugManager.options[DebugOption.bots] = true;
         GameStateManager.Current = GameStates.instance.GetGameStateItem(GameStateType.MainMenu);
         UIOfflinePlay offline = PlayMenu();
         PlayerLoop.RunFrame();
@@ -717,5 +724,19 @@ public class MatchTests : IDisposable
         Assert.Equal(-1, flags.EastFlagOwnerId);
         Assert.Equal(Team.West, GameManager.instance.Winner);
         Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
+    }
+
+    [Fact]
+    public void QuittingARunningMatchLeavesForTheMainSceneWithNoWinner()
+    {
+        StartMatch(GameMode.Classic);
+
+        // The quit dialog's yes.
+        LayoutManager.instance.currentGameLayout.HudQuit.OnYesClick();
+        RunFrames(2);
+
+        Assert.Equal(GameStateType.LoadingMenu, GameStateManager.Current.Type);
+        Assert.Equal(Team.None, GameManager.instance.Winner);
+        Assert.Equal("goToMain", Application.loadedLevelName);
     }
 }

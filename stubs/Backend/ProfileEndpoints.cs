@@ -24,7 +24,7 @@ namespace Backend
             server.Register(P + "BindItem", BindItem);
             server.Register(P + "UnbindItem", UnbindItem);
             server.Register(P + "GetAllCharacterProficiencies", c => CharacterList(c, "Proficiencies"));
-            server.Register(P + "ReturnUsedProficiencyPoints", c => EachProficiency(c, p => p["Points"] = 0));
+            server.Register(P + "ReturnUsedProficiencyPoints", ReturnUsedProficiencyPoints);
             server.Register(P + "InsertProficiencyPoint", InsertProficiencyPoint);
             server.Register(P + "GetAllSkillUpgrades", c => CharacterList(c, "SkillUpgrades"));
             server.Register(P + "UpdateAllSkillUpgrades", c =>
@@ -128,7 +128,8 @@ namespace Backend
 
         /// <summary>
         /// Counts the day's login: the day after the last one continues the run of consecutive
-        /// logins, a later day starts it again, and each new day grants the daily reward.
+        /// logins, a later day starts it again, and each new day grants the daily reward of that
+        /// day of the run (the last one from then on), in each reagent kind.
         /// </summary>
         private static object InitialGetUserProfile(Call call)
         {
@@ -145,7 +146,8 @@ namespace Backend
             {
                 profile["ConsecutiveLogins"] = last == today.AddDays(-1) ? BackendStore.Number(profile, "ConsecutiveLogins") + 1 : 1;
                 profile["LastLoginDay"] = BackendStore.Date(today);
-                call.Store.AddEachReagent(userId, call.Store.Setting("DailyRewardReagents", 10) * Math.Min(7, BackendStore.Number(profile, "ConsecutiveLogins")));
+                JsonArray rewards = (JsonArray)call.Store.Data["Settings"]["DailyRewardReagents"];
+                call.Store.AddEachReagent(userId, rewards[Math.Min(rewards.Count, BackendStore.Number(profile, "ConsecutiveLogins")) - 1].GetValue<int>());
             }
             return call.Store.FullProfile(userId);
         }
@@ -191,6 +193,23 @@ namespace Backend
             foreach (JsonObject proficiency in BackendStore.Items(character, "Proficiencies").OfType<JsonObject>())
             {
                 change(proficiency);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The points go back, and the skill upgrades bought with them go back to their start.
+        /// </summary>
+        private static object ReturnUsedProficiencyPoints(Call call)
+        {
+            JsonObject character = call.Store.Character(call.Int("userId"), call.Str("characterDefId"));
+            if (!EachProficiency(call, p => p["Points"] = 0))
+            {
+                return false;
+            }
+            foreach (JsonObject upgrade in BackendStore.Items(character, "SkillUpgrades").OfType<JsonObject>())
+            {
+                upgrade["Values"] = new JsonArray(2, 2, 2);
             }
             return true;
         }

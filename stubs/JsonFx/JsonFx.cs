@@ -91,6 +91,9 @@ namespace Pathfinding.Serialization.JsonFx {
 				Formatting = prettyPrint ? NJ.Formatting.Indented : NJ.Formatting.None,
 				ReferenceLoopHandling = NJ.ReferenceLoopHandling.Ignore,
 				DateParseHandling = NJ.DateParseHandling.None,
+				// A member read from the text gets a new value, as JsonFx sets it, even where the
+				// constructor already filled a list.
+				ObjectCreationHandling = NJ.ObjectCreationHandling.Replace,
 			};
 			settings.Converters.Add(new StringEnumConverter());
 			foreach (JsonConverter converter in converters) settings.Converters.Add(new ConverterAdapter(converter));

@@ -1,0 +1,787 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading;
+using _GUI._Daikon.Core;
+using _GUI._Daikon.Layout;
+using _GUI._Daikon.Menu;
+using _GUI._Daikon.Popup;
+using Assets._Manager;
+using Assets._Others.Tools;
+using Backend;
+using Galmetec.ServerEngine.Client.Communication;
+using Galmetec.ServerEngine.Client.Model;
+using Galmetec.ServerEngine.Client.Threading;
+using MFramework;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// What the main scene gives the account jobs: the updater's stage, the init data, the service,
+/// social and store managers, the state machine and the GUI object the menu layout sits on; the
+/// backend stand-in runs on a free loopback port and the service settings point at it.
+/// </summary>
+public abstract class AccountScene : IDisposable
+{
+    protected readonly BackendServer backend;
+    private readonly string shippedDataFile = InitDataManager.InitDataJsonFileName;
+
+    protected AccountScene(params Type[] states)
+    {
+        PlayerLoop.Reset();
+        GalmetecPrefs.DeleteAll();
+        backend = new BackendServer(BackendStore.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")), 0);
+        backend.Start();
+        ServiceSettings.InjectedUrl = backend.Url;
+
+        new GameObject("BuildInfo").AddComponent<BuildInfo>().version = "1.0";
+        var updater = new GameObject("UpdateManager");
+        updater.SetActive(false);
+        updater.AddComponent<UpdateManager>().guiContainers = new List<GameObject>();
+        updater.GetComponent<UpdateManager>().enabled = false;
+        updater.SetActive(true);
+        new GameObject("LanguageManager").AddComponent<LanguageManager>();
+        InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
+        new GameObject("InitDataManager").AddComponent<InitDataManager>().LoadDataFromJson();
+
+        // The state machine, each state on its own child object, in the first state given (the
+        // main menu when none is).
+        GameStates items = new GameObject("GameStates").AddComponent<GameStates>();
+        items.stateItems = (states.Length == 0 ? new[] { typeof(MainMenuState) } : states).Select(type =>
+        {
+            GameObject state = new GameObject(type.Name);
+            state.transform.parent = items.transform;
+            return new GameStateItem { Type = (GameStateType)Enum.Parse(typeof(GameStateType), type.Name.Replace("State", string.Empty)), State = (GameState)state.AddComponent(type) };
+        }).ToArray();
+        new GameObject("GameStateManager").AddComponent<GameStateManager>();
+        GameStateManager.Current = items.stateItems.FirstOrDefault();
+
+        new GameObject("GUIManager").AddComponent<GUIManager>();
+        new GameObject("QualityManager").AddComponent<QualityManager>();
+        new GameObject("PlayerManager").AddComponent<PlayerManager>();
+        new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        new GameObject("SocialManager").AddComponent<SocialManager>();
+        new GameObject("ServiceManager").AddComponent<ServiceManager>();
+        new GameObject("InAppPurchaseManager").AddComponent<InAppPurchaseManager>();
+    }
+
+    public virtual void Dispose()
+    {
+        PlayerLoop.Reset();
+        backend.Dispose();
+        GalmetecPrefs.DeleteAll();
+        InitDataManager.InitDataJsonFileName = shippedDataFile;
+        ServiceSettings.InjectedUrl = null;
+        CommunicationManager.SessionToken = null;
+        ServiceManager.User = null;
+        ServiceManager.OutGameUserProfile = null;
+        ServiceManager.CurrentRotation = null;
+        ServiceManager.ServiceCrash = false;
+        ServiceManager._serviceChecked = false;
+        ServiceManager.lastFinishedMatchID = 0;
+        NetworkManager.isOfflineMode = false;
+        PlayerAccount.Login();
+        PlayerAccount.Logout();
+        PlayerAccount.IsRecovering = false;
+        Prime31.IAP.androidPurchasedItems.Clear();
+    }
+
+    /// <summary>
+    /// Runs frames (in real time: the service callbacks come on a 0.1 s tick) until done.
+    /// </summary>
+    protected static void RunUntil(Func<bool> done)
+    {
+        DateTime deadline = DateTime.UtcNow.AddSeconds(20);
+        while (!done() && DateTime.UtcNow < deadline)
+        {
+            PlayerLoop.RunFrame();
+            Thread.Sleep(5);
+        }
+        Assert.True(done());
+    }
+
+    /// <summary>
+    /// The device login of ConnectingDBState and its download of the profile, the inventory and
+    /// the hero rotation.
+    /// </summary>
+    protected static void LogIn(string device)
+    {
+        PlayerLoop.RunFrame();
+        ServiceManager.instance.LoginByDeviceUUID(device);
+        RunUntil(() => ServiceManager.OutGameUserProfile != null);
+        PlayerAccount.Login();
+        ServiceManager.OutGameUserProfile.Inventory.RefreshInventory(false);
+        ServiceManager.instance.GetCharacterRotation();
+        RunUntil(() => ServiceManager.OutGameUserProfile.Inventory.IsInited && ServiceManager.CurrentRotation != null);
+    }
+
+    /// <summary>
+    /// A match the match host records for the user (HeadlessMatchService, as the host runs it).
+    /// </summary>
+    protected static long FinishedMatch(int userId, bool win, int kills)
+    {
+        Galmetec.ServerEngine.Client.Service.HeadlessMatchService host = new Galmetec.ServerEngine.Client.Service.HeadlessMatchService();
+        DateTime started = DateTime.UtcNow.AddMinutes(-20);
+        Match match = host.StartMatch(new Match
+        {
+            StartedAt = started, Map = "3x3_arena", GameMode = 1, Region = "eu",
+            UserStats = { new UserMatchStat { UserId = userId, Character = "Knight", Team = "West" } }
+        });
+        match.FinishedAt = started.AddMinutes(15);
+        match.WinnerTeam = win ? "West" : "East";
+        match.UserStats[0].IsWin = win;
+        match.UserStats[0].Kills = kills;
+        Assert.NotNull(host.UpdateMatch(match));
+        return match.MatchId;
+    }
+
+    protected JsonObject Stored(Func<BackendStore, JsonNode> read)
+    {
+        lock (backend.Store)
+        {
+            JsonNode node = read(backend.Store);
+            return node == null ? null : (JsonObject)node.DeepClone();
+        }
+    }
+
+    protected int StoredReagent(int userId, string type)
+    {
+        return BackendStore.Number(Stored(store => store.Profile(userId))["Reagents"].AsArray().OfType<JsonObject>().Single(r => BackendStore.Text(r, "Type") == type), "Quantity");
+    }
+
+    protected static T Child<T>(Component parent, string name) where T : Component
+    {
+        GameObject child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child.AddComponent<T>();
+    }
+
+    /// <summary>
+    /// A GUI script on its own control, its fields set before it wakes as the layout holds them.
+    /// </summary>
+    protected static T Control<T>(Component parent, string name, Action<T> fields) where T : Component
+    {
+        GameObject control = new GameObject(name);
+        control.SetActive(false);
+        if (parent != null)
+        {
+            control.transform.parent = parent.transform;
+        }
+        control.AddComponent<dfPanel>();
+        T script = control.AddComponent<T>();
+        fields(script);
+        control.SetActive(true);
+        return script;
+    }
+
+    /// <summary>
+    /// The audio manager the menu states play their music through, with its GUI channel.
+    /// </summary>
+    protected static void Audio()
+    {
+        GameObject audio = new GameObject("AudioManager");
+        audio.SetActive(false);
+        AudioManager sound = audio.AddComponent<AudioManager>();
+        sound.emitterGUI = audio.AddComponent<AudioEmitter>();
+        sound.categoryGUI = ScriptableObject.CreateInstance<AudioCategory>();
+        audio.SetActive(true);
+    }
+
+    private static dfButton Button(Component parent, string name)
+    {
+        dfButton button = Child<dfButton>(parent, name);
+        button.gameObject.AddComponent<ControlNavigation>();
+        return button;
+    }
+
+    /// <summary>
+    /// The GUI object the menu layout sits on, with its GUI and input managers and the given menus;
+    /// the common layout's popup, on its own; the menu and layout managers.
+    /// </summary>
+    protected static void Gui(params UIMenuItem[] menus)
+    {
+        GameObject gui = new GameObject("GUI");
+        gui.AddComponent<DontDestroyGUI>();
+        gui.AddComponent<dfGUIManager>();
+        gui.AddComponent<dfInputManager>();
+        GameObject common = new GameObject("CommonLayout");
+        common.AddComponent<dfGUIManager>();
+        common.AddComponent<dfInputManager>();
+        UIPopup popup = Child<dfPanel>(common.transform, "Popup").gameObject.AddComponent<UIPopup>();
+        popup.Dialog = Control<UIDialog>(popup, "Dialog", dialog =>
+        {
+            dialog.textMessage = Child<dfLabel>(dialog, "Message");
+            dialog.buttonLeft = Button(dialog, "ButtonLeft");
+            dialog.buttonCenter = Button(dialog, "ButtonCenter");
+            dialog.buttonRight = Button(dialog, "ButtonRight");
+            dialog.FullScreenBackground = Child<dfPanel>(dialog, "FullScreenBackground");
+            dialog.preloader = Child<dfSprite>(dialog, "Preloader").gameObject;
+        });
+        gui.AddComponent<UIMenuLayout>().menuItems = menus;
+        foreach (UIMenuItem menu in menus)
+        {
+            menu.Menu.transform.parent = gui.transform;
+        }
+        new GameObject("UIMenuManager").AddComponent<UIMenuManager>();
+        new GameObject("LayoutManager").AddComponent<LayoutManager>();
+    }
+
+    /// <summary>
+    /// Presses the button the popup's dialog shows (the one of a one-button dialog, else the last).
+    /// </summary>
+    protected static void AnswerPopup()
+    {
+        UIDialog dialog = UIPopup.instance.Dialog;
+        Assert.True(dfInputManager.ClickControl(new[] { dialog.buttonRight, dialog.buttonCenter, dialog.buttonLeft }.First(b => b.IsVisible)));
+    }
+}
+
+[Collection("Backend")]
+public class PlayerNameTests : AccountScene
+{
+    private readonly UILogin login;
+
+    public PlayerNameTests() : base(typeof(LoginState), typeof(ConnectingDBState), typeof(TutorialState))
+    {
+        Audio();
+        login = Control<UILogin>(null, "Login", menu =>
+        {
+            menu.GameStateType = GameStateType.Login;
+            menu.panelMobile = Child<dfPanel>(menu, "PanelMobile");
+            menu.textFieldUsernameMobile = Child<dfTextbox>(menu.panelMobile, "Username");
+            menu.buttonOK = Child<dfButton>(menu.panelMobile, "OK");
+        });
+        Gui(new UIMenuItem { Type = UIMenuType.Login, Menu = login });
+        PlayerAccount.PlayerUUID = "device-new";
+        PlayerLoop.RunFrame();
+
+        // The start: not logged in, so the Login state hands on to ConnectingDB, which creates the
+        // device's account; it has no name, so the Login state asks for one.
+        GameStateManager.GoToState(GameStateType.Login, true);
+        RunUntil(() => GameStateManager.Current.Type == GameStateType.Login && PlayerAccount.IsLoggedIn && login.panelMobile.IsVisible);
+    }
+
+    private void ChooseName(string name)
+    {
+        login.textFieldUsernameMobile.Text = name;
+        login.OnOK(login.buttonOK, null);
+    }
+
+    // Choosing a name (job 4): OK sends the name, which the backend takes, and the new player goes
+    // on with the profile loaded to the tutorial.
+    [Fact]
+    public void NewPlayerChoosesANameAndGoesOnToTheTutorial()
+    {
+        ChooseName("Newcomer");
+        RunUntil(() => GameStateManager.Current.Type == GameStateType.Tutorial);
+
+        int userId = ServiceManager.User.UserId;
+        JsonObject user = Stored(store => store.User(userId));
+        Assert.Equal("Newcomer", BackendStore.Text(user, "Username"));
+        Assert.Equal("device-new", user["DevicesList"].AsArray().Single().ToString());
+        Assert.Equal("Newcomer", PlayerAccount.PlayerName);
+        Assert.Equal(userId, ServiceManager.OutGameUserProfile.UserId);
+        Assert.True(ServiceManager.OutGameUserProfile.Inventory.IsInited);
+        Assert.NotNull(ServiceManager.CurrentRotation);
+    }
+
+    // A name another player has (in any case) and a name the backend refuses each bring a popup
+    // whose OK goes back to the Login state for another name; the account keeps no name.
+    [Fact]
+    public void TakenOrRefusedNameSendsThePlayerBackForAnother()
+    {
+        foreach (var attempt in new[] { Tuple.Create("bob", UIPopup.PopupType.PLAYER_NAME_EXISTS), Tuple.Create("Al", UIPopup.PopupType.USERNAME_TOO_SHORT) })
+        {
+            ChooseName(attempt.Item1);
+            RunUntil(() => UIPopup.instance.IsVisible && UIPopup.instance.CurrentPopupType == attempt.Item2);
+            Assert.Null(PlayerAccount.PlayerName);
+            AnswerPopup();
+            RunUntil(() => GameStateManager.Current.Type == GameStateType.Login && login.panelMobile.IsVisible);
+        }
+        Assert.Null(BackendStore.Text(Stored(store => store.User(ServiceManager.User.UserId)), "Username"));
+    }
+}
+
+[Collection("Backend")]
+public class OfflineProfileTests : AccountScene
+{
+    public OfflineProfileTests() : base(typeof(LoadingMenuState))
+    {
+        Gui();
+        Control<_GUI._Daikon.Screen.UILoadingScreen>(null, "LoadingScreen", screen => screen.preloader = Child<dfSprite>(screen, "Preloader"));
+        // The state is current: the menu layout it made has just been created.
+        GameStateManager.Current.State.gameObject.SetActive(true);
+    }
+
+    // Playing offline (job 5): a session online left the profile, inventory and rotation in the
+    // local files; the next start finds no servers, offers offline mode, and its OK takes the
+    // player's data from those files.
+    [Fact]
+    public void OfflineStartTakesTheProfileTheLastSessionSaved()
+    {
+        LogIn("device-alice");
+        ServiceManager.instance.SaveOutGameDataToLocalFile();
+        GalmetecPrefs.SetString("init_data", File.ReadAllText(InitDataManager.InitDataJsonFileName), ContainerType.FileEncrypted);
+        GalmetecPrefs.Save();
+        List<string> rotation = ServiceManager.CurrentRotation.Characters;
+
+        backend.Dispose();
+        PlayerAccount.Logout();
+        ServiceManager.User = null;
+        ServiceManager.OutGameUserProfile = null;
+        ServiceManager.CurrentRotation = null;
+        NetworkManager.isOfflineMode = true;
+        ((LoadingMenuState)GameStateManager.Current.State).OnMenuLayoutCreated();
+        Assert.Equal(UIPopup.PopupType.OFFLINE_MODE, UIPopup.instance.CurrentPopupType);
+        AnswerPopup();
+
+        Assert.True(PlayerAccount.IsInOfflineMode);
+        Assert.Equal("Alice", ServiceManager.OutGameUserProfile.Username);
+        Assert.Equal(210, ServiceManager.OutGameUserProfile.Reagents.First().Quantity);
+        Assert.Equal("Knight", ServiceManager.OutGameUserProfile.Characters.Single().DefId);
+        Assert.Equal(new[] { "item-2", "item-3" }, ServiceManager.OutGameUserProfile.Inventory.Pages[0].Items.Select(i => i.Id).ToArray());
+        Assert.Equal(rotation, ServiceManager.CurrentRotation.Characters);
+    }
+
+    // Without a session's files there is nothing to play offline with: the popup says so and no
+    // profile is made up.
+    [Fact]
+    public void OfflineStartWithoutSavedDataLoadsNothing()
+    {
+        PlayerLoop.RunFrame();
+        NetworkManager.isOfflineMode = true;
+        ((LoadingMenuState)GameStateManager.Current.State).OnMenuLayoutCreated();
+
+        Assert.Equal(UIPopup.PopupType.NO_PREFS_FOR_ONLINE_PLAY, UIPopup.instance.CurrentPopupType);
+        Assert.False(PlayerAccount.IsInOfflineMode);
+        Assert.Null(ServiceManager.OutGameUserProfile);
+    }
+}
+
+[Collection("Backend")]
+public class DailyRewardTests : AccountScene
+{
+    public DailyRewardTests() : base(typeof(MainMenuState))
+    {
+    }
+
+    // The daily reward (job 7): the second day in a row the backend grants that day's reward, and
+    // the main menu shows the reward row with the second day marked and the reagents before the
+    // reward; it shows once, not again on the next check.
+    [Fact]
+    public void SecondDayInARowShowsItsRewardOnce()
+    {
+        lock (backend.Store)
+        {
+            backend.Store.Profile(1)["LastLoginDay"] = BackendStore.Date(DateTime.UtcNow.Date.AddDays(-1));
+        }
+        LogIn("device-alice");
+        Gui();
+        Audio();
+        new GameObject("NotificationManager").AddComponent<NotificationManager>();
+        new GameObject("DailyRewardParent").AddComponent<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardParent>();
+        Control<UIHeader>(null, "Header", header => header.AccountButton = Child<dfButton>(header, "Account"));
+        GameObject item = PlayerLoop.CreatePrefab("DailyRewardItem");
+        item.AddComponent<dfPanel>();
+        var row = item.AddComponent<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardItem>();
+        row.ReagentsValue = Child<dfLabel>(row, "Reagents");
+        row.GameBonus = Child<dfLabel>(row, "Bonus");
+        row.GameBonusPanel = Child<dfPanel>(row, "BonusPanel");
+        row.DayLabel = Child<dfLabel>(row, "Day");
+        row.Highlight = Child<dfSprite>(row, "Highlight").gameObject;
+        row.RewardAssets = new List<Assets._GUI._Daikon.Menu.DailyReward.RewardItem>();
+        var menu = Control<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardMenu>(null, "DailyReward", daily =>
+        {
+            daily.DailyRewardItem = item;
+            daily.ScrollPanel = Child<dfScrollPanel>(daily, "Days");
+            daily.ProgressBar = Child<dfPanel>(daily, "Progress").gameObject.AddComponent<Assets._GUI._Daikon.Menu.DailyReward.ProgressBarPanel>();
+            daily.ReagentsLabel = Child<dfLabel>(daily, "Reagents");
+            daily.ClaimButton = Child<dfButton>(daily, "Claim");
+            daily.Tween = daily.gameObject.AddComponent<dfTweenFloat>();
+        });
+        PlayerLoop.RunFrame();
+
+        GameStateManager.GoToState(GameStateType.MainMenu, true);
+
+        Assert.Equal(215, StoredReagent(1, "Aether"));
+        Assert.True(menu.IsVisible);
+        var days = menu.ScrollPanel.GetComponentsInChildren<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardItem>();
+        Assert.Equal(7, days.Length);
+        Assert.Equal(new[] { false, true, false, false, false, false, false }, days.Select(d => d.Highlight.activeSelf).ToArray());
+        Assert.Equal("15", days[1].ReagentsValue.Text);
+        Assert.Equal("200", menu.ReagentsLabel.Text);
+
+        menu.Hide();
+        menu.Check();
+        Assert.False(menu.IsVisible);
+    }
+}
+
+[Collection("Backend")]
+public class StorePurchaseTests : AccountScene
+{
+    private object result = "none";
+    private string message;
+
+    private void Bought(object obj, string text)
+    {
+        result = obj;
+        message = text;
+    }
+
+    // Buying with real money (job 8): the backend allows the purchase, the store refuses it (this
+    // machine pays nothing), the shop is told, and the backend gives nothing. A receipt the store
+    // reports for the product (only this test's call makes one) is sent to the backend, which
+    // cannot verify the payment: still nothing is given.
+    [Fact]
+    public void PurchaseForRealMoneyFailsAndGivesNothing()
+    {
+        LogIn("device-bob");
+
+        InAppPurchaseManager.instance.Buy(Bought, "hero_archer_android", "Archer", ProductType.Hero);
+        RunUntil(() => !"none".Equals(result));
+        Assert.Null(result);
+        Assert.Equal("Item unavailable: hero_archer_android", message);
+
+        result = "none";
+        Prime31.IAP.androidPurchasedItems.Add(new Prime31.GooglePurchase { productId = "hero_archer_android", orderId = "order-1", purchaseState = Prime31.GooglePurchase.GooglePurchaseState.Purchased, purchaseToken = "token", signature = "signature" });
+        InAppPurchaseManager.instance.Buy(Bought, "hero_archer_android", "Archer", ProductType.Hero);
+        RunUntil(() => !"none".Equals(result));
+        Assert.Null(result);
+        Assert.Equal(LanguageManager.GetLocalizedString(LocalizationKey.PAYMENT_VERIFICATION_FAILED), message);
+
+        Assert.Empty(Stored(store => store.Profile(2))["Characters"].AsArray());
+        Assert.Equal(30, StoredReagent(2, "Aether"));
+    }
+}
+
+[Collection("Backend")]
+public class ShopTests : AccountScene
+{
+    // Redeeming a code (job 9): the code typed on the redeem page goes to the backend, which gives
+    // its reagents, hero and item; the page then refreshes reagents, heroes and items and says so.
+    // The same code a second time is refused as used.
+    [Fact]
+    public void RedeemedCodeGivesItsRewardsOnce()
+    {
+        LogIn("device-bob");
+        Gui();
+        var page = Control<Assets._GUI._Daikon.Menu.Shop.Page.PageReedemCode>(null, "RedeemCode", redeem =>
+        {
+            redeem.Reedem = Child<dfButton>(redeem, "Redeem");
+            redeem.Textbox = Child<dfTextbox>(redeem, "Code");
+        });
+        PlayerLoop.RunFrame();
+
+        page.Textbox.Text = "welcomegift20150";
+        page.OnTextChanged(page.Textbox, page.Textbox.Text);
+        Assert.Equal("WELC-OMEG-IFT2-0150", page.Textbox.Text);
+        Assert.True(page.Reedem.IsEnabled);
+        page.FirstButton_Click(page.Reedem, null);
+        RunUntil(() => UIDialog.instance.textMessage.Text == LanguageManager.GetLocalizedString(LocalizationKey.REEDEM_CODE_SUCCESS));
+
+        Assert.Equal(80, ServiceManager.OutGameUserProfile.Reagents.First().Quantity);
+        Assert.True(ServiceManager.OutGameUserProfile.OwnsHero("Archer"));
+        Assert.Contains(ServiceManager.OutGameUserProfile.Inventory.Items, i => i.DefId == "ring_ruby");
+
+        page.FirstButton_Click(page.Reedem, null);
+        RunUntil(() => UIDialog.instance.textMessage.Text.EndsWith(LanguageManager.GetLocalizedString(LocalizationKey.REEDEM_CODE_USED)));
+        Assert.Equal(80, StoredReagent(2, "Aether"));
+    }
+
+    // Buying for reagents (job 9): the shop's purchase takes the price from each reagent and gives
+    // the hero, which the next hero refresh shows; a price the player cannot pay gives nothing.
+    [Fact]
+    public void HeroBoughtForReagentsIsPaidAndOwned()
+    {
+        LogIn("device-alice");
+        object bought = null;
+        ServiceManager.instance.GetForReagents("Archer", ProductType.Hero, (obj, task) => bought = obj);
+        RunUntil(() => bought != null);
+        Assert.True((bool)bought);
+        ServiceManager.OutGameUserProfile.RefreshHeroes();
+        RunUntil(() => ServiceManager.OutGameUserProfile.OwnsHero("Archer"));
+        Assert.Equal(110, StoredReagent(1, "Vitriol"));
+
+        bought = null;
+        lock (backend.Store)
+        {
+            backend.Store.AddEachReagent(1, -100);
+        }
+        ServiceManager.instance.GetForReagents("Mage", ProductType.Hero, (obj, task) => bought = obj);
+        RunUntil(() => bought != null);
+        Assert.False((bool)bought);
+        Assert.Equal(10, StoredReagent(1, "Vitriol"));
+        Assert.Equal(2, Stored(store => store.Profile(1))["Characters"].AsArray().Count);
+    }
+
+    // Restoring purchases (job 9): with no purchase in the store nothing is sent and the restore
+    // ends at once; a purchase the store reports (only this test's call makes one) is sent, the
+    // backend cannot verify it, and the restore ends as failed with nothing given.
+    [Fact]
+    public void RestoreSendsStorePurchasesAndGivesNothingUnpaid()
+    {
+        LogIn("device-bob");
+        object restored = "none";
+        string message = null;
+        Action<object, string> done = (obj, text) => { restored = obj; message = text; };
+
+        InAppPurchaseManager.instance.Restore(done, null);
+        Assert.True((bool)restored);
+        Assert.Equal(LanguageManager.GetLocalizedString(LocalizationKey.NO_TRANSACTIONS_TO_RESTORE), message);
+
+        restored = "none";
+        Prime31.IAP.androidPurchasedItems.Add(new Prime31.GooglePurchase { productId = "skin_knight_red_android", orderId = "order-2", purchaseState = Prime31.GooglePurchase.GooglePurchaseState.Purchased, purchaseToken = "token", signature = "signature" });
+        InAppPurchaseManager.instance.Restore(done, null);
+        Assert.True(InAppPurchaseManager.instance.IsRestoringItems);
+        RunUntil(() => !"none".Equals(restored));
+        Assert.Equal(LanguageManager.GetLocalizedString(LocalizationKey.TRANSACTION_RECOVERY_FAILED), message);
+        Assert.False(InAppPurchaseManager.instance.IsRestoringItems);
+        Assert.Empty(Stored(store => store.Inventory(2))["Items"].AsArray());
+    }
+}
+
+[Collection("Backend")]
+public class HeroRotationTests : AccountScene
+{
+    // The free hero rotation (job 10): the login fetches this week's rotation, a few of the
+    // backend's heroes; the heroes in it are free to pick, the others are not.
+    [Fact]
+    public void RotationOfTheWeekMarksItsHeroesFree()
+    {
+        LogIn("device-alice");
+
+        List<string> free = ServiceManager.CurrentRotation.Characters;
+        Assert.Equal(4, free.Count);
+        string[] all = { "Knight", "Archer", "Mage", "Rogue", "Cleric", "Druid" };
+        Assert.All(free, hero => Assert.True(ServiceManager.IsHeroInRotation(new Assets._OutGame.Hero { HeroDefId = hero })));
+        Assert.Equal(2, all.Count(hero => !ServiceManager.IsHeroInRotation(hero)));
+
+        ServiceManager.CurrentRotation = null;
+        ServiceManager.instance.GetCharacterRotation();
+        RunUntil(() => ServiceManager.CurrentRotation != null);
+        Assert.Equal(free, ServiceManager.CurrentRotation.Characters);
+    }
+}
+
+[Collection("Backend")]
+public class EquipmentTests : AccountScene
+{
+    // Equipment (job 11): the hero takes the armour from the inventory into its slot; a move
+    // saved while that bind waits is sent once the bind is answered; taking the armour off puts it
+    // back on its page spot; a salvaged item goes and pays what the client's salvage table says.
+    [Fact]
+    public void BindMoveUnbindAndSalvageReachTheBackend()
+    {
+        LogIn("device-alice");
+        Inventory inventory = ServiceManager.OutGameUserProfile.Inventory;
+        var knight = new Assets._OutGame.Hero { HeroDefId = "Knight" };
+        Item armor = inventory.Items.Single(i => i.Id == "item-2");
+        Item ring = inventory.Items.Single(i => i.Id == "item-3");
+        Assert.Equal(EquipmentItemType.Armor, armor.ItemType);
+
+        Assert.True(knight.AddEquipmentItem(armor));
+        Assert.True(inventory.IsEquipmentBlocked);
+        ring.PageNo = 1;
+        ring.Position = new Vector2(4, 2);
+        inventory.SaveItemsPosition(false);
+        Assert.True(inventory.SaveItemsPositionQueued);
+        RunUntil(() => !inventory.IsEquipmentBlocked);
+        Assert.Contains(knight.EquippedItems, i => i.Id == "item-2");
+        Assert.DoesNotContain(inventory.Items, i => i.Id == "item-2");
+        Assert.Equal("item-2", BackendStore.Text(Stored(store => store.Character(1, "Knight"))["ItemSlots"].AsArray().OfType<JsonObject>().Single(s => BackendStore.Text(s, "Type") == "Armor")["BindedItem"], "Id"));
+        RunUntil(() => BackendStore.Number(Stored(store => store.Inventory(1))["Items"].AsArray().OfType<JsonObject>().Single(i => BackendStore.Text(i, "Id") == "item-3"), "PageNo") == 1);
+
+        knight.RemoveEquipmentItem(armor);
+        RunUntil(() => !inventory.IsEquipmentBlocked);
+        Assert.Contains(armor, inventory.Pages[0].Items);
+        Assert.Equal(Vector2.zero, armor.Position);
+        Assert.Contains(Stored(store => store.Inventory(1))["Items"].AsArray(), i => BackendStore.Text(i, "Id") == "item-2");
+
+        List<Reagent> paid = null;
+        ServiceManager.instance.SalvageItem((obj, task) => paid = (List<Reagent>)obj, "item-3");
+        RunUntil(() => paid != null);
+        Assert.All(paid, r => Assert.Equal(Item.SalvagePrive(ring.Tier, ring.ItemType), r.Quantity));
+        Assert.Equal(210 + Item.SalvagePrive(ring.Tier, ring.ItemType), StoredReagent(1, "Rebis"));
+        Assert.DoesNotContain(Stored(store => store.Inventory(1))["Items"].AsArray(), i => BackendStore.Text(i, "Id") == "item-3");
+    }
+}
+
+[Collection("Backend")]
+public class ProficiencyTests : AccountScene
+{
+    // Proficiency points and skill upgrades (job 12): a point goes to the hero here and on the
+    // backend, up to 10 a proficiency; the skill upgrades are saved; a reset gives back the points
+    // and the upgrades on both sides.
+    [Fact]
+    public void PointsAndUpgradesAreSavedAndReset()
+    {
+        LogIn("device-alice");
+        var knight = new Assets._OutGame.Hero { HeroDefId = "Knight" };
+        Func<string, int> storedPoints = type => BackendStore.Number(Stored(store => store.Character(1, "Knight"))["Proficiencies"].AsArray().OfType<JsonObject>().Single(p => BackendStore.Text(p, "Type") == type), "Points");
+
+        for (int i = 0; i < 9; i++)
+        {
+            knight.InsertProficiencyPoint("Item");
+        }
+        Assert.Equal(10, knight.HeroDataBaseValues.Proficiencies.Single(p => p.Type == "Item").Points);
+        knight.InsertProficiencyPoint("Skill");
+        RunUntil(() => storedPoints("Skill") == 2);
+        Assert.Equal(10, storedPoints("Item"));
+
+        knight.SkillUpgrades[0].Values[1] = 3;
+        object saved = null;
+        knight.SaveSkillUpgrades((obj, task) => saved = obj);
+        RunUntil(() => saved != null);
+        Assert.Equal(3, Stored(store => store.Character(1, "Knight"))["SkillUpgrades"][0]["Values"][1].GetValue<int>());
+
+        knight.ResetProficiencies();
+        Assert.All(knight.HeroDataBaseValues.Proficiencies, p => Assert.Equal(0, p.Points));
+        RunUntil(() => storedPoints("Item") == 0);
+        Assert.Equal(0, storedPoints("Skill"));
+        Assert.Equal(2, Stored(store => store.Character(1, "Knight"))["SkillUpgrades"][0]["Values"][1].GetValue<int>());
+    }
+}
+
+[Collection("Backend")]
+public class ProfileStatsTests : AccountScene
+{
+    // Profile statistics and match history (job 13): after a match the host recorded, the profile
+    // refresh of the main menu brings the new totals but keeps the inventory the client holds,
+    // and the account menu's history download lists the match; a friend's profile is read too.
+    [Fact]
+    public void RefreshedProfileAndHistoryShowTheLastMatch()
+    {
+        LogIn("device-alice");
+        Inventory inventory = ServiceManager.OutGameUserProfile.Inventory;
+        long matchId = FinishedMatch(1, false, 3);
+
+        int profiles = 0;
+        ServiceManager.instance.onUserProfileRecieve += profile => profiles++;
+        ServiceManager.OutGameUserProfile.RefreshProfile(false);
+        RunUntil(() => profiles == 1);
+        Assert.Equal(13, ServiceManager.OutGameUserProfile.MatchCount);
+        Assert.Equal(43, ServiceManager.OutGameUserProfile.OverallMatchStatistics.TotalKills);
+        Assert.Equal(7, ServiceManager.OutGameUserProfile.OverallMatchStatistics.TotalWins);
+        Assert.Same(inventory, ServiceManager.OutGameUserProfile.Inventory);
+
+        List<Match> history = null;
+        object context = null;
+        ServiceManager.instance.Optimal(() => ServiceManager.instance.UserMatchService.ReturnLastUserMatches(1, 0), (obj, task) => { history = (List<Match>)obj; context = task.Context; }, 1);
+        RunUntil(() => history != null);
+        Assert.Equal(1, context);
+        Assert.Equal(matchId, history.Single().MatchId);
+        Assert.Equal(3, history.Single().UserStats.Single().Kills);
+        Assert.False(history.Single().UserStats.Single().IsWin);
+
+        UserProfile friend = null;
+        ServiceManager.instance.Optimal(() => ServiceManager.instance.UserProfileService.GetFriendUserProfileByUserId(2), (obj, task) => friend = (UserProfile)obj);
+        RunUntil(() => friend != null);
+        Assert.Equal("Bob", friend.Username);
+    }
+}
+
+[Collection("Backend")]
+public class MatchRewardTests : AccountScene
+{
+    // Match rewards (job 28): the summary asks for the reward of the match just finished; it holds
+    // the experience and the spoils the backend gave, which the next profile shows. With no
+    // logged-in user there is nothing to ask and the answer is empty at once.
+    [Fact]
+    public void SummaryGetsTheRewardOfTheFinishedMatch()
+    {
+        LogIn("device-alice");
+        ServiceManager.lastFinishedMatchID = FinishedMatch(1, true, 2);
+
+        Reward reward = null;
+        ServiceManager.instance.GetAfterMatchRewards(ServiceManager.lastFinishedMatchID, (obj, task) => reward = (Reward)obj);
+        RunUntil(() => reward != null);
+        Assert.Equal(ServiceManager.lastFinishedMatchID, reward.MatchId);
+        Assert.Equal(160, reward.Experience);
+        Assert.All(reward.SpoilsOfWar, r => Assert.Equal(20, r.Quantity));
+        Assert.Equal(6, reward.SpoilsOfWar.Count);
+        Assert.Equal(2, reward.WinInRow);
+
+        ServiceManager.OutGameUserProfile.RefreshProfile(false);
+        RunUntil(() => ServiceManager.OutGameUserProfile.AccountExperience == 1760);
+        Assert.Equal(230, ServiceManager.OutGameUserProfile.Reagents.First().Quantity);
+
+        ServiceManager.User = null;
+        bool answered = false;
+        ServiceManager.instance.GetAfterMatchRewards(ServiceManager.lastFinishedMatchID, (obj, task) => answered = obj == null);
+        Assert.True(answered);
+    }
+}
+
+[Collection("Backend")]
+public class WatchAdTests : AccountScene
+{
+    // Watching an ad for bonus reagents (job 29): no ad is ever ready here, so the dialog is not
+    // offered; watching anyway fails, the dialog says so and no bonus is asked for, though the
+    // finished match would allow one.
+    [Fact]
+    public void NoAdIsShownAndNoBonusIsGiven()
+    {
+        LogIn("device-alice");
+        ServiceManager.lastFinishedMatchID = FinishedMatch(1, true, 0);
+        int before = StoredReagent(1, "Aether");
+        new GameObject("AdManager").AddComponent<AdManager>();
+        UIWatchAdDialog dialog = Control<UIWatchAdDialog>(null, "WatchAd", ad =>
+        {
+            ad.AdButton = Child<dfButton>(ad, "Ad");
+            ad.RewardControl = Child<dfPanel>(ad, "Reward");
+            ad.FailedControl = Child<dfPanel>(ad, "Failed");
+            ad.BeforeWatchButtons = Child<dfPanel>(ad, "Before");
+            ad.AfterWatchButtons = Child<dfPanel>(ad, "After");
+            ad.WatchButton = Child<dfButton>(ad.BeforeWatchButtons, "Watch");
+            ad.DismissButton = Child<dfButton>(ad.BeforeWatchButtons, "Dismiss");
+            ad.CloseButton = Child<dfButton>(ad.AfterWatchButtons, "Close");
+        });
+        dialog.FailedControl.Hide();
+        PlayerLoop.RunFrame();
+
+        Assert.False(dialog.ShowPopup());
+        dialog.WatchAd();
+        Assert.True(dialog.FailedControl.IsVisible);
+        Assert.False(dialog.AdButton.IsVisible);
+        for (int i = 0; i < 20; i++)
+        {
+            PlayerLoop.RunFrame();
+            Thread.Sleep(5);
+        }
+        Assert.Equal(before, StoredReagent(1, "Aether"));
+        Assert.Null(Stored(store => store.Data)["BonusesTaken"]);
+    }
+}
+
+[Collection("Backend")]
+public class BackendAdminTests : AccountScene
+{
+    // Backend administration (job 42): the init data goes to the backend as its current setup
+    // data; the out-game items it lacks are added to its catalogue (those it has are left); the
+    // player's heroes are set to a level.
+    [Fact]
+    public void InitDataItemsAndHeroLevelsGoToTheBackend()
+    {
+        LogIn("device-alice");
+
+        InitDataManager.instance.ExportInitToDB();
+        RunUntil(() => Stored(store => store.Data)["CurrentInitData"] != null);
+        Assert.Contains("boots_swift", Stored(store => store.Data)["CurrentInitData"].ToString());
+
+        ServiceManager.instance.AddItemDefsToDB();
+        RunUntil(() => Stored(store => store.ItemDef("boots_swift")) != null);
+        JsonObject boots = Stored(store => store.ItemDef("boots_swift"));
+        Assert.Equal("Boots", BackendStore.Text(boots, "Type"));
+        Assert.Equal(2, BackendStore.Number(boots, "Tier"));
+        Assert.Equal(2, BackendStore.Number(boots, "SizeX"));
+        Assert.Equal("Common", BackendStore.Text(Stored(store => store.ItemDef("sword_iron")), "Rarity"));
+
+#pragma warning disable CS0618 // the admin call is marked obsolete for players, not for this job
+        ServiceManager.instance.SetHeroesLevels(null, 5);
+#pragma warning restore CS0618
+        RunUntil(() => BackendStore.Number(Stored(store => store.Character(1, "Knight")), "Level") == 5);
+    }
+}

@@ -91,7 +91,8 @@ namespace Pathfinding.Serialization.JsonFx {
 				Formatting = prettyPrint ? NJ.Formatting.Indented : NJ.Formatting.None,
 				ReferenceLoopHandling = NJ.ReferenceLoopHandling.Ignore,
 				DateParseHandling = NJ.DateParseHandling.None,
-				// As JsonFx's reader does, a value read replaces the one the constructor built.
+				// A member read from the text gets a new value, as JsonFx sets it, even where the
+				// constructor already filled a list.
 				ObjectCreationHandling = NJ.ObjectCreationHandling.Replace,
 			};
 			settings.Converters.Add(new StringEnumConverter());

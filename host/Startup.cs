@@ -1,8 +1,11 @@
 // What the start program sets up around the game before the first frame: the stand-in servers on
 // loopback (content, backend, matchmaking), the outside host names the code downloads from pointed at
-// the content server, the start scenes registered and the first one loading.
+// the content server (through WWW, and as the proxy of the game's other HTTP requests), the start scenes
+// registered and the first one loading.
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using Backend;
 using Matchmaking;
 using UnityEngine;
@@ -37,6 +40,9 @@ namespace Host
             startup.Content.Start();
             foreach (var host in content["hosts"].AsArray())
                 PlayerLoop.hosts[(string)host] = startup.Content.Url;
+            // The game's own HTTP requests (the backend client's, a replay's download) for a host that is
+            // not this machine go to the content server as their proxy, which answers them not found.
+            HttpClient.DefaultProxy = new WebProxy(startup.Content.Url) { BypassProxyOnLocal = true };
 
             Scenes.Register(settings, headless);
             Application.LoadLevel(0);

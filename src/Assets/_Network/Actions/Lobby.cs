@@ -232,7 +232,7 @@ namespace Assets._Network.Actions
 
                 if (headlessRoom != null)
                 {
-                    NetworkManager.instance.JoinRoom("TestRoom");
+                    break;
                 }
 
                 yield return new WaitForSeconds(retryInterval);

@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using _GUI._Daikon.Menu.Play;
+using _GUI._Daikon.Popup;
+using Assets._Client;
+using Assets._Network.Codes;
+using Assets._Network.Photon;
+using Assets.maps;
+using ExitGames.Client.Photon;
+using QuickgameData;
+using UnityEngine;
+using Xunit;
+using ClientState = Assets._Network.Photon.LoadbalancingApi.ClientState;
+
+/// <summary>
+/// The room jobs of a player's NetworkManager on the in-process Photon room server, reached at a
+/// loopback master address of its own for each test. The other players, and the match host, run
+/// in processes of their own: here they are LoadBalancing clients of the game's Player, pumped by
+/// the test, that keep the events they get. The scene holds the state machine from the main menu
+/// to the lobby, the popup the connecting state shows and the maps of the menus.
+/// </summary>
+public class RoomJobTests : IDisposable
+{
+    private static int lastPort = 5100;
+    private readonly string master = "localhost:" + Interlocked.Increment(ref lastPort);
+    private readonly List<Remote> clients = new List<Remote>();
+    private readonly NetworkManager network;
+
+    public RoomJobTests()
+    {
+        PlayerLoop.Reset();
+        PlayerLoop.fixedStep = 0.1f;
+        var build = new GameObject("BuildInfo").AddComponent<BuildInfo>();
+        build.version = "1.0";
+        build.branch = "default8";
+        new GameObject("GameStateManager").AddComponent<GameStateManager>();
+        var states = new GameObject("GameStates").AddComponent<GameStates>();
+        states.stateItems = new[]
+        {
+            State<MainMenuState>(states, GameStateType.MainMenu), State<ConnectingRoomState>(states, GameStateType.ConnectingRoom),
+            State<RoomLobbyState>(states, GameStateType.RoomLobby)
+        };
+        GameStateManager.Current = states.stateItems[0];
+        new GameObject("GUIManager").AddComponent<GUIManager>();
+        new GameObject("PlayerManager").AddComponent<Assets._Manager.PlayerManager>();
+        // The popup of the common layout, set up before it wakes.
+        var popup = new GameObject("Popup");
+        popup.SetActive(false);
+        popup.AddComponent<dfPanel>();
+        var dialog = Child<dfPanel>(popup, "Dialog").gameObject.AddComponent<UIDialog>();
+        dialog.textMessage = Child<dfLabel>(dialog.gameObject, "Message");
+        dialog.buttonLeft = Child<dfButton>(dialog.gameObject, "ButtonLeft");
+        dialog.buttonCenter = Child<dfButton>(dialog.gameObject, "ButtonCenter");
+        dialog.buttonRight = Child<dfButton>(dialog.gameObject, "ButtonRight");
+        dialog.FullScreenBackground = Child<dfPanel>(popup, "FullScreenBackground");
+        dialog.preloader = Child<dfSprite>(dialog.gameObject, "Preloader").gameObject;
+        popup.AddComponent<UIPopup>().Dialog = dialog;
+        popup.SetActive(true);
+        var maps = new GameObject("MapManager").AddComponent<MapManager>();
+        maps.maps = new[] { new Map { mapName = "3x3_arena", mapType = MapType.Map3x3 } };
+        network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        network.MasterServerAdress = master;
+        PlayerLoop.RunFrame();
+    }
+
+    public void Dispose()
+    {
+        foreach (Remote client in clients)
+            client.Disconnect();
+        PlayerLoop.Reset();
+        PlayerLoop.fixedStep = 0;
+        RoomLobbyLogic.RoomData = null;
+        HeadlessMasterClient.IsRunning = false;
+    }
+
+    private static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        var child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child.AddComponent<T>();
+    }
+
+    private static GameStateItem State<T>(GameStates states, GameStateType type) where T : GameState
+    {
+        return new GameStateItem { Type = type, State = Child<T>(states.gameObject, typeof(T).Name) };
+    }
+
+    private sealed class Remote : Assets._Network.Photon.LoadbalancingApi.LoadBalancingClient
+    {
+        public readonly List<EventData> Events = new List<EventData>();
+
+        protected internal override Player CreatePlayer(string actorName, int actorNumber, bool isLocal, Hashtable actorProperties)
+        {
+            return actorProperties == null ? new Player(actorName, actorNumber, isLocal) : new Player(actorName, actorNumber, isLocal, actorProperties);
+        }
+
+        public override void OnEvent(EventData photonEvent)
+        {
+            base.OnEvent(photonEvent);
+            Events.Add(photonEvent);
+        }
+
+        public Hashtable Received(GameEvent code)
+        {
+            return Events.Where(e => e.Code == (byte)code).Select(e => (Hashtable)e[Assets._Network.Photon.LoadbalancingApi.ParameterCode.Data]).LastOrDefault();
+        }
+    }
+
+    /// <summary>
+    /// Frames of the game, each after the test's clients have taken what the server sent them.
+    /// </summary>
+    private void RunUntil(Func<bool> done)
+    {
+        DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+        while (!done() && DateTime.UtcNow < deadline)
+        {
+            foreach (Remote client in clients)
+                client.loadBalancingPeer.Service();
+            PlayerLoop.RunFrame();
+        }
+        Assert.True(done(), "timed out");
+    }
+
+    /// <summary>
+    /// Another player's client (or the match host's), connected to the room server.
+    /// </summary>
+    private Remote Connect(string name)
+    {
+        var client = new Remote { MasterServerAddress = master, AutoJoinLobby = false };
+        client.LocalPlayer.Name = name;
+        clients.Add(client);
+        client.Connect();
+        RunUntil(() => client.State == ClientState.Authenticated);
+        return client;
+    }
+
+    /// <summary>
+    /// The match host of a game server: it opens a room that only it is in, which the lobby lists
+    /// as empty, for a player to take.
+    /// </summary>
+    private Remote Host(string roomName, Hashtable properties = null)
+    {
+        Remote host = Connect("host");
+        host.OpCreateRoom(roomName, true, true, 11, properties, new[] { "Map", "MapType", "Tag", "Draft", "MatchID", "RoomState", "DisplayName", "GameMode" });
+        RunUntil(() => host.State == ClientState.Joined);
+        return host;
+    }
+
+    // Job 16: the create-game menu takes the first map and, pressed, puts the player into the
+    // empty room of a match host with the custom game's name, map and tag, then into its lobby.
+    [Fact]
+    public void CreateGameMenuTakesAnEmptyHostRoomForTheCustomGame()
+    {
+        Remote host = Host("hosted");
+        var errors = new List<Errors>();
+        network.DisconnectCallback += errors.Add;
+        var panel = new GameObject("CreateGame");
+        panel.AddComponent<dfPanel>();
+        var menu = panel.AddComponent<UICreateGame>();
+        menu.mapList = Child<dfScrollPanel>(panel, "MapList");
+        menu.mapListItemPrefab = PlayerLoop.CreatePrefab("MapListItem");
+        menu.mapListItemPrefab.AddComponent<dfButton>();
+        menu.mapListItemPrefab.AddComponent<UIMapScrollListItem>();
+        menu.playGameButton = Child<dfButton>(panel, "PlayGame");
+        PlayerLoop.RunFrame();
+
+        Assert.True(dfInputManager.ClickControl("PlayGame"));
+        RunUntil(() => GameStateManager.Current.Type == GameStateType.RoomLobby);
+
+        Assert.Empty(errors);
+        Assert.Equal("hosted", network.CurrentRoom.idName);
+        RunUntil(() => new Assets._Network.Room(host.currentPhotonRoom).tag == RoomTag.CUSTOMROOM);
+        var room = new Assets._Network.Room(host.currentPhotonRoom);
+        Assert.StartsWith("test_room", room.displayName);
+        Assert.Equal("3x3_arena", room.mapName);
+        Assert.Equal(2, host.currentPhotonRoom.PlayersList.Count);
+    }
+}

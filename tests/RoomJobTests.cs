@@ -177,4 +177,40 @@ public class RoomJobTests : IDisposable
         Assert.Equal("3x3_arena", room.mapName);
         Assert.Equal(2, host.currentPhotonRoom.PlayersList.Count);
     }
+
+    // Job 16: a custom game another player made in a host's room is listed by the join-game menu,
+    // which joins the one it selected and goes to its lobby.
+    [Fact]
+    public void JoinGameMenuListsACustomGameAndJoinsIt()
+    {
+        Remote host = Host("hosted", new Hashtable
+        {
+            { "Map", "3x3_arena" }, { "MapType", MapType.Map3x3 }, { "Tag", RoomTag.CUSTOMROOM }, { "DisplayName", "test_room123" },
+            { "RoomState", RoomState.Open }, { "Draft", DraftType.AllPick }, { "GameMode", GameMode.Classic }
+        });
+        Remote creator = Connect("creator");
+        creator.OpJoinRoom("hosted");
+        RunUntil(() => creator.State == ClientState.Joined);
+        var panel = new GameObject("JoinGame");
+        panel.AddComponent<dfPanel>();
+        var menu = panel.AddComponent<UIJoinGame>();
+        menu.roomsList = Child<dfScrollPanel>(panel, "RoomsList");
+        menu.gameListItemPrefab = PlayerLoop.CreatePrefab("GameListItem");
+        menu.gameListItemPrefab.AddComponent<dfButton>();
+        var item = menu.gameListItemPrefab.AddComponent<UIGameScrollListItem>();
+        item.playerLabel = Child<dfLabel>(menu.gameListItemPrefab, "Players");
+        item.mapLabel = Child<dfLabel>(menu.gameListItemPrefab, "Map");
+        menu.joinButton = Child<dfButton>(panel, "Join");
+        menu.labelNoRooms = Child<dfLabel>(panel, "NoRooms");
+        menu.labelRefreshing = Child<dfLabel>(panel, "Refreshing");
+
+        RunUntil(() => menu.roomsList.Controls.Count == 1);
+        Assert.StartsWith("test_room123", menu.roomsList.Controls[0].GetComponent<UIGameScrollListItem>().playerLabel.Text);
+        Assert.True(menu.joinButton.IsEnabled);
+        menu.OnJoinClick(menu.joinButton, null);
+        RunUntil(() => GameStateManager.Current.Type == GameStateType.RoomLobby);
+
+        Assert.Equal("hosted", network.CurrentRoom.idName);
+        Assert.Equal(3, host.currentPhotonRoom.PlayersList.Count);
+    }
 }

@@ -44,7 +44,7 @@ namespace QuickgameData
         RankedCTF = 18,
         MOBA = 19,
         Faceted = 20,
-        CUSTOMROOM = 21,
+        CUSTOMROOM = QUICKPLAY,
         CreatedWithMapSelector = 22,
         tournament = 23
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using _GUI._Daikon.Menu.Play;
@@ -7,12 +8,15 @@ using _GUI._Daikon.Popup;
 using Assets._Client;
 using Assets._Network.Codes;
 using Assets._Network.Photon;
+using Assets._OutGame;
+using Galmetec.ServerEngine.Client.Model;
 using Assets.maps;
 using ExitGames.Client.Photon;
 using QuickgameData;
 using UnityEngine;
 using Xunit;
 using ClientState = Assets._Network.Photon.LoadbalancingApi.ClientState;
+using LoadBalancingClient = Assets._Network.Photon.LoadbalancingApi.LoadBalancingClient;
 
 /// <summary>
 /// The room jobs of a player's NetworkManager on the in-process Photon room server, reached at a
@@ -25,7 +29,7 @@ public class RoomJobTests : IDisposable
 {
     private static int lastPort = 5100;
     private readonly string master = "localhost:" + Interlocked.Increment(ref lastPort);
-    private readonly List<Remote> clients = new List<Remote>();
+    private readonly List<LoadBalancingClient> clients = new List<LoadBalancingClient>();
     private readonly NetworkManager network;
 
     public RoomJobTests()
@@ -67,7 +71,7 @@ public class RoomJobTests : IDisposable
 
     public void Dispose()
     {
-        foreach (Remote client in clients)
+        foreach (LoadBalancingClient client in clients)
             client.Disconnect();
         PlayerLoop.Reset();
         PlayerLoop.fixedStep = 0;
@@ -87,7 +91,7 @@ public class RoomJobTests : IDisposable
         return new GameStateItem { Type = type, State = Child<T>(states.gameObject, typeof(T).Name) };
     }
 
-    private sealed class Remote : Assets._Network.Photon.LoadbalancingApi.LoadBalancingClient
+    private sealed class Remote : LoadBalancingClient
     {
         public readonly List<EventData> Events = new List<EventData>();
 
@@ -116,7 +120,7 @@ public class RoomJobTests : IDisposable
         DateTime deadline = DateTime.UtcNow.AddSeconds(10);
         while (!done() && DateTime.UtcNow < deadline)
         {
-            foreach (Remote client in clients)
+            foreach (LoadBalancingClient client in clients)
                 client.loadBalancingPeer.Service();
             PlayerLoop.RunFrame();
         }
@@ -126,9 +130,9 @@ public class RoomJobTests : IDisposable
     /// <summary>
     /// Another player's client (or the match host's), connected to the room server.
     /// </summary>
-    private Remote Connect(string name)
+    private T Connect<T>(string name) where T : LoadBalancingClient, new()
     {
-        var client = new Remote { MasterServerAddress = master, AutoJoinLobby = false };
+        var client = new T { MasterServerAddress = master, AutoJoinLobby = false };
         client.LocalPlayer.Name = name;
         clients.Add(client);
         client.Connect();
@@ -142,7 +146,7 @@ public class RoomJobTests : IDisposable
     /// </summary>
     private Remote Host(string roomName, Hashtable properties = null)
     {
-        Remote host = Connect("host");
+        Remote host = Connect<Remote>("host");
         host.OpCreateRoom(roomName, true, true, 11, properties, new[] { "Map", "MapType", "Tag", "Draft", "MatchID", "RoomState", "DisplayName", "GameMode" });
         RunUntil(() => host.State == ClientState.Joined);
         return host;
@@ -188,7 +192,7 @@ public class RoomJobTests : IDisposable
             { "Map", "3x3_arena" }, { "MapType", MapType.Map3x3 }, { "Tag", RoomTag.CUSTOMROOM }, { "DisplayName", "test_room123" },
             { "RoomState", RoomState.Open }, { "Draft", DraftType.AllPick }, { "GameMode", GameMode.Classic }
         });
-        Remote creator = Connect("creator");
+        Remote creator = Connect<Remote>("creator");
         creator.OpJoinRoom("hosted");
         RunUntil(() => creator.State == ClientState.Joined);
         var panel = new GameObject("JoinGame");
@@ -212,5 +216,81 @@ public class RoomJobTests : IDisposable
 
         Assert.Equal("hosted", network.CurrentRoom.idName);
         Assert.Equal(3, host.currentPhotonRoom.PlayersList.Count);
+    }
+
+    /// <summary>
+    /// A call a player's own game makes, run here with the NetworkManager's client made that
+    /// player's for the call.
+    /// </summary>
+    private void AsPlayer(PhotonGame player, Action call)
+    {
+        PhotonGame own = network.photonInstance;
+        network.photonInstance = player;
+        try
+        {
+            call();
+        }
+        finally
+        {
+            network.photonInstance = own;
+        }
+    }
+
+    private static Assets._Network.Photon.Player Seen(LoadBalancingClient viewer, LoadBalancingClient player)
+    {
+        return viewer.currentPhotonRoom == null ? null : viewer.currentPhotonRoom.GetPlayer(player.LocalPlayer.ID);
+    }
+
+    // Job 18: in the lobby of a match host's room, two players take a slot, a champion and its
+    // skin through RoomLobbyLogic; the host applies each choice to the player, and each player
+    // sees the other's. A champion a teammate has taken is refused.
+    [Fact]
+    public void PlayersInTheLobbySeeEachOthersSlotChampionAndSkin()
+    {
+        // The init data, and the player's champion with the armor (its skin) the profile binds.
+        string initData = InitDataManager.InitDataJsonFileName;
+        InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
+        new GameObject("LanguageManager").AddComponent<Assets._Manager.LanguageManager>();
+        var data = new GameObject("InitDataManager").AddComponent<InitDataManager>();
+        data.LoadDataFromJson();
+        InitDataManager.InitDataJsonFileName = initData;
+        data.OutGameInventoryItems.Add(new EquipmentItem { DefId = "WarriorArmor", ItemType = EquipmentItemType.Armor, SkinName = "WarriorSkin2" });
+        var warrior = new HeroUserData { DefId = "Warrior" };
+        warrior.ItemSlots.Add(new ItemSlot { BindedItem = new Item { DefId = "WarriorArmor" } });
+        for (int i = 0; i < 3; i++)
+            warrior.SkillUpgrades.Add(new SkillUpgrade { Values = new[] { 1, 2, 3 } });
+        data.OutGameHeroes.Add(new Assets._OutGame.Hero { HeroDefId = "Warrior", HeroDataBaseValues = warrior });
+
+        // The match host opens the room and runs its lobby; the players join it on the west team.
+        HeadlessMasterClient.IsRunning = true;
+        network.CreateRoom("lobby", MapManager.instance.maps[0], RoomTag.PVP, false, DraftType.AllPick);
+        RunUntil(() => network.lobby.IsInRoom);
+        RoomLobbyLogic.Initialize();
+        PhotonGame a = Connect<PhotonGame>("a"), b = Connect<PhotonGame>("b");
+        a.LocalPlayer.Team = b.LocalPlayer.Team = Team.West;
+        b.LocalPlayer.SlotNumber = 2;
+        a.OpJoinRoom("lobby");
+        b.OpJoinRoom("lobby");
+        RunUntil(() => Seen(a, b) != null && Seen(b, a) != null && Seen(b, a).HeroID > 0 && Seen(a, b).HeroID > 0);
+        // The first player's arrival starts the lobby's countdown.
+        Assert.InRange(RoomLobbyLogic.instance.MilisecondsToStartGame, 20000, 30000);
+
+        AsPlayer(a, () =>
+        {
+            RoomLobbyLogic.ChooseSlotAndTeam(1, Team.West);
+            RoomLobbyLogic.ChooseCharacter("Warrior");
+            RoomLobbyLogic.SetHeroParams("Warrior");
+        });
+        RunUntil(() => Seen(b, a).CharacterName == "Warrior" && Seen(b, a).SlotNumber == 1);
+        Assert.Equal(Team.West, Seen(b, a).Team);
+        Assert.Equal("WarriorSkin2", Seen(b, a).HeroParams.armor);
+        Assert.Equal(3, Seen(b, a).HeroParams.skillCustomizations[0].third);
+
+        // The teammate's pick of the same champion is refused; another one goes through.
+        AsPlayer(b, () => RoomLobbyLogic.ChooseCharacter("Warrior"));
+        AsPlayer(b, () => RoomLobbyLogic.ChooseCharacter("Sorceress"));
+        RunUntil(() => Seen(a, b).CharacterName == "Sorceress");
+        Assert.Equal(2, Seen(a, b).SlotNumber);
+        Assert.Equal("Warrior", Seen(a, a).CharacterName);
     }
 }

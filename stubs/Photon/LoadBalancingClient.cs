@@ -188,7 +188,8 @@ namespace Assets._Network.Photon.LoadbalancingApi
 
         /// <summary>
         /// Sends the properties and applies them here at once; the server passes them to the
-        /// room's other players.
+        /// room's other players. PlayerPropertiesChanged tells of the changes the server passes on,
+        /// not of this client's own.
         /// </summary>
         public bool OpSetPropertiesOfActor(int actorNr, Hashtable actorProperties)
         {
@@ -197,7 +198,6 @@ namespace Assets._Network.Photon.LoadbalancingApi
             if (sent && target != null)
             {
                 target.CacheProperties(actorProperties);
-                currentPhotonRoom.OnPlayerPropertiesChanged();
             }
             return sent;
         }

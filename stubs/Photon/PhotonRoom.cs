@@ -118,7 +118,7 @@ namespace Assets._Network.Photon.LoadbalancingApi
         }
 
         /// <summary>
-        /// Raised when a player's properties change, from this client or from the server.
+        /// Raised when the server passes on a change of a player's properties.
         /// </summary>
         public event Action PlayerPropertiesChanged;
 

@@ -106,10 +106,6 @@ public class RoomJobTests : IDisposable
             Events.Add(photonEvent);
         }
 
-        public Hashtable Received(GameEvent code)
-        {
-            return Events.Where(e => e.Code == (byte)code).Select(e => (Hashtable)e[Assets._Network.Photon.LoadbalancingApi.ParameterCode.Data]).LastOrDefault();
-        }
     }
 
     /// <summary>
@@ -141,12 +137,13 @@ public class RoomJobTests : IDisposable
     }
 
     /// <summary>
-    /// The match host of a game server: it opens a room that only it is in, which the lobby lists
-    /// as empty, for a player to take.
+    /// The match host of a game server, on no team: it opens a room that only it is in, which the
+    /// lobby lists as empty, for a player to take.
     /// </summary>
     private Remote Host(string roomName, Hashtable properties = null)
     {
         Remote host = Connect<Remote>("host");
+        host.LocalPlayer.Team = Team.None;
         host.OpCreateRoom(roomName, true, true, 11, properties, new[] { "Map", "MapType", "Tag", "Draft", "MatchID", "RoomState", "DisplayName", "GameMode" });
         RunUntil(() => host.State == ClientState.Joined);
         return host;
@@ -292,5 +289,41 @@ public class RoomJobTests : IDisposable
         RunUntil(() => Seen(a, b).CharacterName == "Sorceress");
         Assert.Equal(2, Seen(a, b).SlotNumber);
         Assert.Equal("Warrior", Seen(a, a).CharacterName);
+    }
+
+    private Remote Join(string name, string roomName, Team team)
+    {
+        Remote player = Connect<Remote>(name);
+        player.LocalPlayer.Team = team;
+        player.OpJoinRoom(roomName);
+        RunUntil(() => player.State == ClientState.Joined);
+        return player;
+    }
+
+    private static List<Hashtable> Chats(Remote player)
+    {
+        return player.Events.Where(e => e.Code == (byte)GameEvent.ChatMessage).Select(e => (Hashtable)e[Assets._Network.Photon.LoadbalancingApi.ParameterCode.Data]).ToList();
+    }
+
+    // Job 25: a line typed with the console's msg goes to everyone in the match with the sender's
+    // name; a line for the allies reaches only the sender's team.
+    [Fact]
+    public void ChatReachesTheRoomOrOnlyTheTeam()
+    {
+        Remote host = Host("match");
+        Remote ally = Join("ally", "match", Team.West), enemy = Join("enemy", "match", Team.East);
+        network.PlayerName = "me";
+        network.PlayerTeam = Team.West;
+        network.JoinRoom("match");
+        RunUntil(() => network.lobby.IsInRoom && ally.currentPhotonRoom.PlayersList.Count == 4);
+
+        DebugConsole.Execute("msg good luck");
+        network.SendChat("push top", true);
+        RunUntil(() => Chats(ally).Count == 2);
+
+        Assert.Equal(new[] { "good luck", "push top" }, Chats(ally).Select(chat => chat[(byte)EventProperty.ChatMessage]));
+        Assert.All(Chats(ally), chat => Assert.Equal("me", chat[(byte)EventProperty.ChatSender]));
+        Assert.Equal(new[] { "good luck" }, Chats(enemy).Select(chat => chat[(byte)EventProperty.ChatMessage]));
+        Assert.Equal(new[] { "good luck" }, Chats(host).Select(chat => chat[(byte)EventProperty.ChatMessage]));
     }
 }

@@ -12,6 +12,7 @@ using Assets._OutGame;
 using Galmetec.ServerEngine.Client.Model;
 using Assets.maps;
 using ExitGames.Client.Photon;
+using ExitGames.Client.Photon.Lite;
 using QuickgameData;
 using UnityEngine;
 using Xunit;
@@ -44,20 +45,23 @@ public class RoomJobTests : IDisposable
         states.stateItems = new[]
         {
             State<MainMenuState>(states, GameStateType.MainMenu), State<ConnectingRoomState>(states, GameStateType.ConnectingRoom),
-            State<RoomLobbyState>(states, GameStateType.RoomLobby)
+            State<RoomLobbyState>(states, GameStateType.RoomLobby), State<LoadingGameState>(states, GameStateType.LoadingGame)
         };
         GameStateManager.Current = states.stateItems[0];
         new GameObject("GUIManager").AddComponent<GUIManager>();
         new GameObject("PlayerManager").AddComponent<Assets._Manager.PlayerManager>();
+        // The match clock; its Start would enter the Initializing state, whose menus this scene lacks.
+        new GameObject("GameManager").AddComponent<Assets.game.GameManager>().enabled = false;
+        new GameObject("BotManager").AddComponent<BotManager>();
         // The popup of the common layout, set up before it wakes.
         var popup = new GameObject("Popup");
         popup.SetActive(false);
         popup.AddComponent<dfPanel>();
         var dialog = Child<dfPanel>(popup, "Dialog").gameObject.AddComponent<UIDialog>();
         dialog.textMessage = Child<dfLabel>(dialog.gameObject, "Message");
-        dialog.buttonLeft = Child<dfButton>(dialog.gameObject, "ButtonLeft");
-        dialog.buttonCenter = Child<dfButton>(dialog.gameObject, "ButtonCenter");
-        dialog.buttonRight = Child<dfButton>(dialog.gameObject, "ButtonRight");
+        dialog.buttonLeft = Button(dialog.gameObject, "ButtonLeft");
+        dialog.buttonCenter = Button(dialog.gameObject, "ButtonCenter");
+        dialog.buttonRight = Button(dialog.gameObject, "ButtonRight");
         dialog.FullScreenBackground = Child<dfPanel>(popup, "FullScreenBackground");
         dialog.preloader = Child<dfSprite>(dialog.gameObject, "Preloader").gameObject;
         popup.AddComponent<UIPopup>().Dialog = dialog;
@@ -77,6 +81,7 @@ public class RoomJobTests : IDisposable
         PlayerLoop.fixedStep = 0;
         RoomLobbyLogic.RoomData = null;
         HeadlessMasterClient.IsRunning = false;
+        PrefsKeys.RemoveReconnectData();
     }
 
     private static T Child<T>(GameObject parent, string name) where T : Component
@@ -84,6 +89,14 @@ public class RoomJobTests : IDisposable
         var child = new GameObject(name);
         child.transform.parent = parent.transform;
         return child.AddComponent<T>();
+    }
+
+    private static dfButton Button(GameObject parent, string name)
+    {
+        var button = Child<dfButton>(parent, name);
+        button.BackgroundSprite = button.FocusSprite = "button_red";
+        button.gameObject.AddComponent<ControlNavigation>();
+        return button;
     }
 
     private static GameStateItem State<T>(GameStates states, GameStateType type) where T : GameState
@@ -325,5 +338,60 @@ public class RoomJobTests : IDisposable
         Assert.All(Chats(ally), chat => Assert.Equal("me", chat[(byte)EventProperty.ChatSender]));
         Assert.Equal(new[] { "good luck" }, Chats(enemy).Select(chat => chat[(byte)EventProperty.ChatMessage]));
         Assert.Equal(new[] { "good luck" }, Chats(host).Select(chat => chat[(byte)EventProperty.ChatMessage]));
+    }
+
+    /// <summary>
+    /// A match its host runs: the room, listed as playing with its match id, and the roster the
+    /// host sent at the start, which the server keeps for those who join later.
+    /// </summary>
+    private Remote RunningMatch(params IPlayer[] roster)
+    {
+        Remote host = Host("match", new Hashtable { { "Map", "3x3_arena" }, { "RoomState", RoomState.Playing }, { "MatchID", 42L } });
+        host.loadBalancingPeer.OpRaiseEvent((byte)GameEvent.BotPlayerData, new Hashtable { { (byte)0, roster } }, true, 0, EventCaching.ReplaceCache, ReceiverGroup.Others);
+        return host;
+    }
+
+    // Job 27: the main menu's reconnect offer, accepted, takes the player back into the match it
+    // left, on the game server the prefs keep, where it takes back its hero and goes on to load
+    // the match.
+    [Fact]
+    public void ReconnectOfferTakesThePlayerBackToItsHeroInTheMatch()
+    {
+        var me = new PlayerInfo { Name = "me", CharacterName = "Warrior", HeroID = 12, Team = Team.East, HeroParams = new Assets._Skins.HeroParams() };
+        var bot = new PlayerInfo { Name = "bot", CharacterName = "Sorceress", HeroID = 13, Team = Team.West, IsBot = true, HeroParams = new Assets._Skins.HeroParams() };
+        Remote host = RunningMatch(me, bot);
+        PlayerPrefs.SetString(PrefsKeys.RoomName, "match");
+        PlayerPrefs.SetString(PrefsKeys.GameServer, master);
+        PlayerPrefs.SetInt(PrefsKeys.LastMatchHeroID, 12);
+
+        MainMenuState.instance.RequestReconnect();
+        Assert.True(dfInputManager.ClickControl("ButtonRight"));
+        RunUntil(() => GameStateManager.Current.Type == GameStateType.LoadingGame);
+
+        Assert.Equal("match", network.CurrentRoom.idName);
+        Assert.Equal(12, network.LocalPlayer.HeroID);
+        Assert.Equal(Team.East, network.LocalPlayer.Team);
+        IPlayer[] roster = Assets._Manager.PlayerManager.instance.PlayersInRoomOnStart.ToArray();
+        Assert.Equal(new[] { "me", "bot" }, roster.Select(player => player.Name));
+        Assert.Equal(network.LocalPlayer.ID, roster[0].ID);
+        Assert.Equal(2, host.currentPhotonRoom.PlayersList.Count);
+    }
+
+    // Job 35: the console's spectate finds the running match by its id in the lobby and joins it
+    // as a spectator, who watches from the west side and goes on to load the match.
+    [Fact]
+    public void SpectateJoinsTheRunningMatchOfTheIdAsASpectator()
+    {
+        var bot = new PlayerInfo { Name = "bot", CharacterName = "Sorceress", HeroID = 13, Team = Team.East, IsBot = true, HeroParams = new Assets._Skins.HeroParams() };
+        Remote host = RunningMatch(bot);
+
+        DebugConsole.Execute("spectate 42");
+        RunUntil(() => GameStateManager.Current.Type == GameStateType.LoadingGame);
+
+        Assert.Equal("match", network.CurrentRoom.idName);
+        Assert.True(network.Spectator);
+        Assert.Equal(Team.West, network.LocalPlayer.Team);
+        Assert.Equal("bot", Assets._Manager.PlayerManager.instance.PlayersInRoomOnStart.Single().Name);
+        RunUntil(() => host.currentPhotonRoom.PlayersList.Last().IsSpectator);
     }
 }

@@ -2,7 +2,8 @@ namespace QuickgameData
 {
     /// <summary>
     /// A room's stage, kept in its "RoomState" property and read back as a byte. A room is open
-    /// (waiting) until its game starts; Room counts every other state as a running game.
+    /// (waiting) until its game starts; Room counts every other state as a running game. A playing
+    /// match is the one players reconnect to and spectators join (Room.ForReconnect).
     /// </summary>
     public enum RoomState : byte
     {
@@ -10,7 +11,7 @@ namespace QuickgameData
         Open = Waiting,
         Playing = 1,
         InGame = Playing,
-        WaitingForReconnection = 2,
+        WaitingForReconnection = Playing,
         GameHasEnded = 3,
         ENDED = GameHasEnded,
         closed = 4

@@ -394,4 +394,26 @@ public class RoomJobTests : IDisposable
         Assert.Equal("bot", Assets._Manager.PlayerManager.instance.PlayersInRoomOnStart.Single().Name);
         RunUntil(() => host.currentPhotonRoom.PlayersList.Last().IsSpectator);
     }
+
+    // Job 40, the player's side: a cheat typed into the console of a player in a match goes to
+    // the room's master client over Photon, with the typed words and the player's hero (none yet
+    // here: -1).
+    [Fact]
+    public void CheatTypedByAPlayerGoesToTheMasterClient()
+    {
+        new GameObject("DebugManager").AddComponent<Assets._Debug.DebugManager>();
+        Remote host = Host("match");
+        Remote ally = Join("ally", "match", Team.West);
+        network.JoinRoom("match");
+        RunUntil(() => network.lobby.IsInRoom);
+
+        Assert.Equal("sent", DebugConsole.Execute("SetMoney 500"));
+        RunUntil(() => host.Events.Any(e => e.Code == (byte)GameEvent.DebugCommands));
+
+        Hashtable cheat = (Hashtable)host.Events.Single(e => e.Code == (byte)GameEvent.DebugCommands)[Assets._Network.Photon.LoadbalancingApi.ParameterCode.Data];
+        Assert.Equal(-1, cheat[(byte)DebugProperty.ID]);
+        Assert.Equal((byte)DebugAction.Cheat, cheat[(byte)DebugProperty.Action]);
+        Assert.Equal(new[] { "SetMoney", "500" }, cheat[(byte)DebugProperty.Arguments]);
+        Assert.DoesNotContain(ally.Events, e => e.Code == (byte)GameEvent.DebugCommands);
+    }
 }

@@ -6,6 +6,7 @@ using System.Threading;
 using _GUI._Daikon.Menu.Play;
 using _GUI._Daikon.Popup;
 using Assets._Client;
+using Assets._Controllable.BasicEntity;
 using Assets._Network.Codes;
 using Assets._Network.Photon;
 using Assets._OutGame;
@@ -142,6 +143,7 @@ public class RoomJobTests : IDisposable
     private T Connect<T>(string name) where T : LoadBalancingClient, new()
     {
         var client = new T { MasterServerAddress = master, AutoJoinLobby = false };
+        client.loadBalancingPeer.ChannelCount = NetworkManager.Channel.Count();
         client.LocalPlayer.Name = name;
         clients.Add(client);
         client.Connect();
@@ -415,5 +417,76 @@ public class RoomJobTests : IDisposable
         Assert.Equal((byte)DebugAction.Cheat, cheat[(byte)DebugProperty.Action]);
         Assert.Equal(new[] { "SetMoney", "500" }, cheat[(byte)DebugProperty.Arguments]);
         Assert.DoesNotContain(ally.Events, e => e.Code == (byte)GameEvent.DebugCommands);
+    }
+
+    // Job 40, the master's side: the match host runs a player's cheat against that player's
+    // hero, which it spawned, and answers the other clients with the console's reply.
+    [Fact]
+    public void MasterRunsAPlayersCheatOnItsHeroAndAnswers()
+    {
+        new GameObject("DebugManager").AddComponent<Assets._Debug.DebugManager>();
+        HeadlessMasterClient.IsRunning = true;
+        network.CreateRoom("match", MapManager.instance.maps[0], RoomTag.PVP, false, DraftType.AllPick);
+        RunUntil(() => network.lobby.IsInRoom);
+        Remote player = Join("player", "match", Team.West);
+        Hero hero = SpawnHero(new PlayerInfo { ID = player.LocalPlayer.ID, Name = "player", CharacterName = "Warrior", Team = Team.West, HeroID = 80, SlotNumber = 0, HeroParams = new Assets._Skins.HeroParams() });
+
+        // What the player's DebugManager.RemoteCommand sends for "SetMoney 500" (see above).
+        var cheat = new Hashtable { { (byte)DebugProperty.ID, 80 }, { (byte)DebugProperty.Action, DebugAction.Cheat }, { (byte)DebugProperty.Arguments, new[] { "SetMoney", "500" } } };
+        player.loadBalancingPeer.OpRaiseEvent((byte)GameEvent.DebugCommands, cheat, true, 2, EventCaching.DoNotCache, ReceiverGroup.MasterClient);
+        RunUntil(() => player.Events.Any(e => e.Code == (byte)GameEvent.DebugCommands));
+
+        Assert.Equal(500, hero.Wallet.Cash);
+        Hashtable answer = (Hashtable)player.Events.Single(e => e.Code == (byte)GameEvent.DebugCommands)[Assets._Network.Photon.LoadbalancingApi.ParameterCode.Data];
+        Assert.Equal((byte)DebugAction.ConsoleLog, answer[(byte)DebugProperty.Action]);
+        Assert.Equal("moneySet", answer[(byte)DebugProperty.Message]);
+    }
+
+    /// <summary>
+    /// The hero the match host spawns for a player, with the init data and the managers a spawn
+    /// reaches.
+    /// </summary>
+    private static Hero SpawnHero(PlayerInfo player)
+    {
+        Assets._Debug.DebugManager.options[Assets._Debug.DebugOption.minimap] = false;
+        var managers = new GameObject("Managers");
+        string initData = InitDataManager.InitDataJsonFileName;
+        InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
+        managers.AddComponent<Assets._Manager.LanguageManager>();
+        managers.AddComponent<InitDataManager>().LoadDataFromJson();
+        InitDataManager.InitDataJsonFileName = initData;
+        InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
+        managers.AddComponent<DataLoader>();
+        managers.AddComponent<DataPackageManager>();
+        managers.AddComponent<EntityManager>().prefabs = new Entity[0];
+        var effects = managers.AddComponent<EffectManager>();
+        effects.bloodPrefab = PlayerLoop.CreatePrefab("Blood");
+        effects.goldPrefab = PlayerLoop.CreatePrefab("Gold");
+        // The map's extent, which the quadtree of the entities takes from the minimap.
+        var map = new GameObject("Minimap");
+        map.SetActive(false);
+        var minimap = map.AddComponent<MinimapScreener>();
+        minimap.mapLeftBot = new Vector2(-50, -50);
+        minimap.mapSize = new Vector2(100, 100);
+        minimap.fullViewMapPlane = new GameObject("MapPlane").transform;
+        map.SetActive(true);
+        minimap.enabled = false;
+        managers.AddComponent<QuadTreeSystem>();
+        managers.AddComponent<AstarPath>();
+        managers.AddComponent<SkillManager>().skillPrefab = PlayerLoop.CreatePrefab("Skill").AddComponent<Skill>();
+        managers.AddComponent<ShopManager>();
+        var prefab = PlayerLoop.CreatePrefab("Hero");
+        prefab.AddComponent<Seeker>();
+        prefab.AddComponent<lolAvoidance>();
+        prefab.AddComponent<EntityPath>();
+        prefab.AddComponent<Hero>().EntityType = EType.Hero;
+        prefab.AddComponent<HeroMasterController>();
+        Assets._Manager.PlayerManager.instance.prefab = prefab.GetComponent<Hero>();
+        var spawn = new DictionaryTeam<DictionaryEType<List<Vector3>>>();
+        spawn[player.Team] = new DictionaryEType<List<Vector3>>();
+        spawn[player.Team][EType.Hero] = new List<Vector3> { Vector3.zero };
+        PlayerLoop.RunFrame();
+        EntityManager.instance.spawn = spawn;
+        return Assets._Manager.PlayerManager.instance.SpawnHeroForPlayer(player);
     }
 }

@@ -14,6 +14,7 @@ using Galmetec.ServerEngine.Client.Model;
 using Assets.maps;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Lite;
+using MatchmakingClient;
 using QuickgameData;
 using UnityEngine;
 using Xunit;
@@ -83,6 +84,8 @@ public class RoomJobTests : IDisposable
         RoomLobbyLogic.RoomData = null;
         HeadlessMasterClient.IsRunning = false;
         PrefsKeys.RemoveReconnectData();
+        PlayerPrefs.DeleteKey(PrefsKeys.Servers);
+        QuickGameClient.serverAddress = null;
     }
 
     private static T Child<T>(GameObject parent, string name) where T : Component
@@ -488,5 +491,60 @@ public class RoomJobTests : IDisposable
         PlayerLoop.RunFrame();
         EntityManager.instance.spawn = spawn;
         return Assets._Manager.PlayerManager.instance.SpawnHeroForPlayer(player);
+    }
+
+    // Job 43: the console's server commands. The LAN master is a fixed address on another machine:
+    // the room server stand-in never contacts it, so joining the lobby there fails as an
+    // unreachable server does. SetServers keeps only a named set of servers, for the next start.
+    [Fact]
+    public void ServerCommandsSelectTheLanOrANamedSetOfServers()
+    {
+        new GameObject("DebugManager").AddComponent<Assets._Debug.DebugManager>();
+        PlayerLoop.RunFrame();
+        var errors = new List<Errors>();
+        network.DisconnectCallback += errors.Add;
+
+        Assert.Equal("not available in PRODUCTION", DebugConsole.Execute("server").ToString());
+        Assert.Equal("No servers with name nowhere", DebugConsole.Execute("SetServers nowhere"));
+        Assert.False(PlayerPrefs.HasKey(PrefsKeys.Servers));
+        DebugConsole.Execute("SetServers production");
+        Assert.Equal("production", PlayerPrefs.GetString(PrefsKeys.Servers));
+
+        DebugConsole.Execute("lan");
+        Assert.Equal("192.168.1.55:5055", network.photonInstance.MasterServerAddress);
+        network.JoinLobby();
+        RunUntil(() => errors.Count > 0);
+        Assert.Equal(Errors.NetworkError, errors[0]);
+        Assert.False(network.lobby.IsInLobby());
+    }
+
+    // Job 43: mm sets the players a dev room starts with on the selected matchmaking server.
+    [Fact]
+    public void MmSendsTheDevRoomSizeToTheMatchmakingServer()
+    {
+        new GameObject("DebugManager").AddComponent<Assets._Debug.DebugManager>();
+        PlayerLoop.RunFrame();
+        using (var server = new Matchmaking.MatchmakingServer(new Matchmaking.MatchmakingSettings { Port = 0, PhotonAddress = master }))
+        {
+            server.Start();
+            QuickGameClient.serverAddress = server.Address;
+            var returns = new List<QuickgameStatus>();
+            Action<QuickgameOperationCodes, QuickgameStatus, string, string> onReturn = (operation, status, token, address) =>
+            {
+                if (operation == QuickgameOperationCodes.SetDevParams)
+                    returns.Add(status);
+            };
+            QuickGameClient.Instance.OnRequestReturn += onReturn;
+            try
+            {
+                Assert.Equal("sent", DebugConsole.Execute("mm 1"));
+                RunUntil(() => returns.Count > 0);
+            }
+            finally
+            {
+                QuickGameClient.Instance.OnRequestReturn -= onReturn;
+            }
+            Assert.Equal(QuickgameStatus.Ok, returns.Single());
+        }
     }
 }

@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using _GUI._Daikon.Popup;
+using Assets._Manager;
+using Galmetec.ServerEngine.Client.Model;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The jobs that reach outside services the stand-ins refuse: the friends' chat server, whose
+/// library's licence check refuses every key, and the social networks, where no one can sign in.
+/// The tests show how the game takes each refusal.
+/// </summary>
+public class SocialJobTests : IDisposable
+{
+    public SocialJobTests()
+    {
+        PlayerLoop.Reset();
+        PlayerLoop.fixedStep = 0.1f;
+    }
+
+    public void Dispose()
+    {
+        PlayerLoop.Reset();
+        PlayerLoop.fixedStep = 0;
+        PlayerAccount.Logout();
+        PlayerPrefs.DeleteKey(PrefsKeys.PlayerName);
+        ServiceManager.User = null;
+        if (Assets._Network.MatchmakingWithFriends.Instance != null)
+            Assets._Network.MatchmakingWithFriends.Instance.Dispose();
+    }
+
+    private static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        var child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child.AddComponent<T>();
+    }
+
+    private static void RunUntil(Func<bool> done)
+    {
+        DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+        while (!done() && DateTime.UtcNow < deadline)
+        {
+            PlayerLoop.RunFrame();
+            Thread.Sleep(5);
+        }
+        Assert.True(done(), "timed out");
+    }
+
+    // Job 14: the console's chat starts the friends' client of a logged-in player. The chat
+    // library refuses its licence, so the client never connects: it reports the disconnection
+    // (the friends menus mark every friend offline) and tries again, and an invitation is
+    // answered with NotConnected.
+    [Fact]
+    public void FriendsClientRefusedByTheChatLicenceStaysOfflineAndRefusesInvites()
+    {
+        var managers = new GameObject("Managers");
+        managers.AddComponent<BuildInfo>();
+        managers.AddComponent<GameStateManager>();
+        managers.AddComponent<PlayerManager>();
+        managers.AddComponent<NetworkManager>();
+        PlayerLoop.RunFrame();
+        ServiceManager.User = new User { UserId = 7 };
+        PlayerAccount.PlayerName = "me";
+        PlayerAccount.Login();
+
+        Assert.Equal("jabber on", DebugConsole.Execute("chat"));
+        XmppClient friends = PersistentSingleton<XmppClient>.instance;
+        int disconnections = 0;
+        friends.OnDisconnect += () => disconnections++;
+        RunUntil(() => disconnections == 1);
+        // The next attempt is on its way; it waits a second before it opens.
+        Thread.Sleep(200);
+
+        Assert.False(friends.IsConnected);
+        Assert.Equal(XmppClient.ErrorCode.NotConnected, friends.Invite("friend"));
+        Assert.Empty(friends.Contacts);
+    }
+
+    /// <summary>
+    /// The share popup as the menu layout holds it, and the dialog the social manager answers in.
+    /// </summary>
+    private static UIShareDialog ShareScene()
+    {
+        var gui = new GameObject("GUI");
+        gui.SetActive(false);
+        var dialog = Child<dfPanel>(gui, "Dialog").gameObject.AddComponent<UIDialog>();
+        dialog.textMessage = Child<dfLabel>(dialog.gameObject, "Message");
+        foreach (string name in new[] { "ButtonLeft", "ButtonCenter", "ButtonRight" })
+        {
+            var button = Child<dfButton>(dialog.gameObject, name);
+            button.BackgroundSprite = button.FocusSprite = "button_red";
+            button.gameObject.AddComponent<ControlNavigation>();
+        }
+        dialog.buttonLeft = dialog.transform.Find("ButtonLeft").GetComponent<dfButton>();
+        dialog.buttonCenter = dialog.transform.Find("ButtonCenter").GetComponent<dfButton>();
+        dialog.buttonRight = dialog.transform.Find("ButtonRight").GetComponent<dfButton>();
+        dialog.FullScreenBackground = Child<dfPanel>(gui, "FullScreenBackground");
+        dialog.preloader = Child<dfSprite>(dialog.gameObject, "Preloader").gameObject;
+        var share = Child<dfPanel>(gui, "Share").gameObject.AddComponent<UIShareDialog>();
+        share.Textbox = Child<dfTextbox>(share.gameObject, "Comment");
+        share.Buttons = Child<dfPanel>(share.gameObject, "Buttons");
+        share.ShareButton = Child<dfButton>(share.Buttons.gameObject, "ShareButton");
+        share.DismissButton = Child<dfButton>(share.Buttons.gameObject, "DismissButton");
+        share.ScreenshotSprite = Child<dfTextureSprite>(share.gameObject, "Screenshot");
+        gui.SetActive(true);
+        new GameObject("SocialManager").AddComponent<SocialManager>();
+        PlayerLoop.RunFrame();
+        return share;
+    }
+
+    // Job 30: sharing a screenshot on Facebook. The popup shows the screenshot taken for it; the
+    // post needs a sign-in, which the network refuses, so the game shows "try again" and posts
+    // nothing.
+    [Fact]
+    public void ScreenshotSharedOnFacebookEndsInTryAgainWithoutSignIn()
+    {
+        UIShareDialog share = ShareScene();
+
+        PersistentSingleton<SocialManager>.instance.Share(SharingPlatform.Facebook, SharingSubject.Profile);
+        RunUntil(() => share.IsVisible);
+        Assert.NotNull(share.ScreenshotSprite.Texture);
+        share.Textbox.Text = "gg";
+        share.Share();
+        PlayerLoop.RunFrame();
+
+        Assert.False(share.IsVisible);
+        Assert.True(UIDialog.instance.IsVisible);
+        Assert.Equal(LanguageManager.GetLocalizedString(LocalizationKey.ERROR_TRYAGAIN), UIDialog.instance.textMessage.Text);
+        Assert.True(UIDialog.instance.buttonCenter.IsVisible);
+    }
+
+    // Job 30: on Twitter the post waits for a sign-in that never comes; nothing is posted and no
+    // dialog opens.
+    [Fact]
+    public void ScreenshotSharedOnTwitterWaitsForASignInThatNeverComes()
+    {
+        UIShareDialog share = ShareScene();
+        var failures = new List<string>();
+        TwitterManager.requestDidFailEvent += failures.Add;
+        try
+        {
+            PersistentSingleton<SocialManager>.instance.Share(SharingPlatform.Twitter, SharingSubject.Scores);
+            RunUntil(() => share.IsVisible);
+            share.Textbox.Text = "gg";
+            share.Share();
+            for (int i = 0; i < 20; i++)
+                PlayerLoop.RunFrame();
+        }
+        finally
+        {
+            TwitterManager.requestDidFailEvent -= failures.Add;
+        }
+
+        Assert.Empty(failures);
+        Assert.False(UIDialog.instance.IsVisible);
+    }
+}

@@ -39,6 +39,10 @@ public class RoomJobTests : IDisposable
     {
         PlayerLoop.Reset();
         PlayerLoop.fixedStep = 0.1f;
+        // What a fresh process has: no matched room, no match host, online.
+        RoomLobbyLogic.RoomData = null;
+        HeadlessMasterClient.IsRunning = HeadlessMasterClient.TestBots = false;
+        NetworkManager.isOfflineMode = false;
         var build = new GameObject("BuildInfo").AddComponent<BuildInfo>();
         build.version = "1.0";
         build.branch = "default8";
@@ -85,6 +89,7 @@ public class RoomJobTests : IDisposable
         HeadlessMasterClient.IsRunning = false;
         PrefsKeys.RemoveReconnectData();
         PlayerPrefs.DeleteKey(PrefsKeys.Servers);
+        PlayerPrefs.DeleteKey("TestBotsData");
         QuickGameClient.serverAddress = null;
     }
 
@@ -101,6 +106,20 @@ public class RoomJobTests : IDisposable
         button.BackgroundSprite = button.FocusSprite = "button_red";
         button.gameObject.AddComponent<ControlNavigation>();
         return button;
+    }
+
+    /// <summary>
+    /// The shipped init data, as InitDataManager reads it from its local file.
+    /// </summary>
+    private static InitDataManager LoadInitData(GameObject managers)
+    {
+        string file = InitDataManager.InitDataJsonFileName;
+        InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
+        managers.AddComponent<Assets._Manager.LanguageManager>();
+        var data = managers.AddComponent<InitDataManager>();
+        data.LoadDataFromJson();
+        InitDataManager.InitDataJsonFileName = file;
+        return data;
     }
 
     private static GameStateItem State<T>(GameStates states, GameStateType type) where T : GameState
@@ -263,12 +282,7 @@ public class RoomJobTests : IDisposable
     public void PlayersInTheLobbySeeEachOthersSlotChampionAndSkin()
     {
         // The init data, and the player's champion with the armor (its skin) the profile binds.
-        string initData = InitDataManager.InitDataJsonFileName;
-        InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
-        new GameObject("LanguageManager").AddComponent<Assets._Manager.LanguageManager>();
-        var data = new GameObject("InitDataManager").AddComponent<InitDataManager>();
-        data.LoadDataFromJson();
-        InitDataManager.InitDataJsonFileName = initData;
+        InitDataManager data = LoadInitData(new GameObject("InitData"));
         data.OutGameInventoryItems.Add(new EquipmentItem { DefId = "WarriorArmor", ItemType = EquipmentItemType.Armor, SkinName = "WarriorSkin2" });
         var warrior = new HeroUserData { DefId = "Warrior" };
         warrior.ItemSlots.Add(new ItemSlot { BindedItem = new Item { DefId = "WarriorArmor" } });
@@ -453,11 +467,7 @@ public class RoomJobTests : IDisposable
     {
         Assets._Debug.DebugManager.options[Assets._Debug.DebugOption.minimap] = false;
         var managers = new GameObject("Managers");
-        string initData = InitDataManager.InitDataJsonFileName;
-        InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
-        managers.AddComponent<Assets._Manager.LanguageManager>();
-        managers.AddComponent<InitDataManager>().LoadDataFromJson();
-        InitDataManager.InitDataJsonFileName = initData;
+        LoadInitData(managers);
         InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
         managers.AddComponent<DataLoader>();
         managers.AddComponent<DataPackageManager>();
@@ -546,5 +556,29 @@ public class RoomJobTests : IDisposable
             }
             Assert.Equal(QuickgameStatus.Ok, returns.Single());
         }
+    }
+
+    // Job 39: the console's testbots opens the bot-match screen with the match setups kept in
+    // the prefs, and keeps them there again when it closes. Its buttons are drawn with the
+    // engine's immediate GUI, which no input reaches here, so the matches are not started.
+    [Fact]
+    public void TestBotsScreenOpensWithTheSavedSetupsAndKeepsThem()
+    {
+        LoadInitData(new GameObject("InitData"));
+        PlayerLoop.RunFrame();
+        const string setups = "3x3_arena,Warrior,0.50,Sorceress,1.00,Warrior,0.25,Sorceress,0.75,Warrior,0.10,Sorceress,0.90,\r\n"
+            + "3x3_arena,Sorceress,0.00,Warrior,0.00,Sorceress,0.00,Warrior,1.00,Sorceress,1.00,Warrior,1.00,";
+        PlayerPrefs.SetString("TestBotsData", setups);
+        Assets._Debug.DebugManager.options[Assets._Debug.DebugOption.testroom] = true;
+
+        Assert.Equal("OK", DebugConsole.Execute("testbots"));
+        PlayerLoop.RunFrame();
+        Assert.NotNull(TestBotsScreen.instance);
+        Assert.False(Assets._Debug.DebugManager.options[Assets._Debug.DebugOption.testroom]);
+
+        UnityEngine.Object.Destroy(TestBotsScreen.instance.gameObject);
+        PlayerPrefs.DeleteKey("TestBotsData");
+        PlayerLoop.RunFrame();
+        Assert.Equal(setups, PlayerPrefs.GetString("TestBotsData"));
     }
 }

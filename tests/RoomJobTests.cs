@@ -22,11 +22,13 @@ using ClientState = Assets._Network.Photon.LoadbalancingApi.ClientState;
 using LoadBalancingClient = Assets._Network.Photon.LoadbalancingApi.LoadBalancingClient;
 
 /// <summary>
-/// The room jobs of a player's NetworkManager on the in-process Photon room server, reached at a
-/// loopback master address of its own for each test. The other players, and the match host, run
-/// in processes of their own: here they are LoadBalancing clients of the game's Player, pumped by
-/// the test, that keep the events they get. The scene holds the state machine from the main menu
-/// to the lobby, the popup the connecting state shows and the maps of the menus.
+/// The room jobs on the in-process Photon room server, reached at a loopback master address of its
+/// own for each test. The NetworkManager is a player's, or the match host's where the job runs on
+/// the host. The others run in processes of their own: here they are LoadBalancing clients of the
+/// game's Player (Remote), pumped by the test, that keep the events they get; where a job needs a
+/// player's own calls, the player is the game's PhotonGame and the call runs with it (AsPlayer).
+/// The scene holds the state machine from the main menu to the loading of a match, the popup the
+/// connecting state shows and the maps of the menus.
 /// </summary>
 public class RoomJobTests : IDisposable
 {
@@ -88,6 +90,7 @@ public class RoomJobTests : IDisposable
         RoomLobbyLogic.RoomData = null;
         HeadlessMasterClient.IsRunning = false;
         PrefsKeys.RemoveReconnectData();
+        PlayerPrefs.DeleteKey(PrefsKeys.LastMatchHeroID);
         PlayerPrefs.DeleteKey(PrefsKeys.Servers);
         PlayerPrefs.DeleteKey("TestBotsData");
         QuickGameClient.serverAddress = null;
@@ -127,6 +130,9 @@ public class RoomJobTests : IDisposable
         return new GameStateItem { Type = type, State = Child<T>(states.gameObject, typeof(T).Name) };
     }
 
+    /// <summary>
+    /// Another process's client of the room server: a LoadBalancing client of the game's Player.
+    /// </summary>
     private sealed class Remote : LoadBalancingClient
     {
         public readonly List<EventData> Events = new List<EventData>();
@@ -141,7 +147,6 @@ public class RoomJobTests : IDisposable
             base.OnEvent(photonEvent);
             Events.Add(photonEvent);
         }
-
     }
 
     /// <summary>
@@ -194,16 +199,8 @@ public class RoomJobTests : IDisposable
         Remote host = Host("hosted");
         var errors = new List<Errors>();
         network.DisconnectCallback += errors.Add;
-        var panel = new GameObject("CreateGame");
-        panel.AddComponent<dfPanel>();
-        var menu = panel.AddComponent<UICreateGame>();
-        menu.mapList = Child<dfScrollPanel>(panel, "MapList");
-        menu.mapListItemPrefab = PlayerLoop.CreatePrefab("MapListItem");
-        menu.mapListItemPrefab.AddComponent<dfButton>();
-        menu.mapListItemPrefab.AddComponent<UIMapScrollListItem>();
-        menu.playGameButton = Child<dfButton>(panel, "PlayGame");
-        PlayerLoop.RunFrame();
 
+        CreateGameMenu();
         Assert.True(dfInputManager.ClickControl("PlayGame"));
         RunUntil(() => GameStateManager.Current.Type == GameStateType.RoomLobby);
 
@@ -214,6 +211,34 @@ public class RoomJobTests : IDisposable
         Assert.StartsWith("test_room", room.displayName);
         Assert.Equal("3x3_arena", room.mapName);
         Assert.Equal(2, host.currentPhotonRoom.PlayersList.Count);
+    }
+
+    /// <summary>
+    /// The create-game menu as the menu layout holds it, with its map list item.
+    /// </summary>
+    private static void CreateGameMenu()
+    {
+        var panel = new GameObject("CreateGame");
+        panel.AddComponent<dfPanel>();
+        var menu = panel.AddComponent<UICreateGame>();
+        menu.mapList = Child<dfScrollPanel>(panel, "MapList");
+        menu.mapListItemPrefab = PlayerLoop.CreatePrefab("MapListItem");
+        menu.mapListItemPrefab.AddComponent<dfButton>();
+        menu.mapListItemPrefab.AddComponent<UIMapScrollListItem>();
+        menu.playGameButton = Child<dfButton>(panel, "PlayGame");
+        PlayerLoop.RunFrame();
+    }
+
+    // Job 16: with no match host's room free, creating a game ends in "no servers available".
+    [Fact]
+    public void CreateGameWithNoFreeHostRoomSaysNoServersAreAvailable()
+    {
+        CreateGameMenu();
+        Assert.True(dfInputManager.ClickControl("PlayGame"));
+        RunUntil(() => UIPopup.instance.CurrentPopupType == UIPopup.PopupType.NO_AVAILABLE_SERVERS);
+
+        Assert.Equal(GameStateType.ConnectingRoom, GameStateManager.Current.Type);
+        Assert.False(network.lobby.IsInRoom);
     }
 
     // Job 16: a custom game another player made in a host's room is listed by the join-game menu,
@@ -277,7 +302,7 @@ public class RoomJobTests : IDisposable
 
     // Job 18: in the lobby of a match host's room, two players take a slot, a champion and its
     // skin through RoomLobbyLogic; the host applies each choice to the player, and each player
-    // sees the other's. A champion a teammate has taken is refused.
+    // sees the other's. A seat or a champion a teammate has taken is refused.
     [Fact]
     public void PlayersInTheLobbySeeEachOthersSlotChampionAndSkin()
     {
@@ -315,11 +340,13 @@ public class RoomJobTests : IDisposable
         Assert.Equal("WarriorSkin2", Seen(b, a).HeroParams.armor);
         Assert.Equal(3, Seen(b, a).HeroParams.skillCustomizations[0].third);
 
-        // The teammate's pick of the same champion is refused; another one goes through.
+        // A seat and a champion a teammate has taken are refused; another champion goes through.
+        AsPlayer(a, () => RoomLobbyLogic.ChooseSlotAndTeam(2, Team.West));
         AsPlayer(b, () => RoomLobbyLogic.ChooseCharacter("Warrior"));
         AsPlayer(b, () => RoomLobbyLogic.ChooseCharacter("Sorceress"));
         RunUntil(() => Seen(a, b).CharacterName == "Sorceress");
         Assert.Equal(2, Seen(a, b).SlotNumber);
+        Assert.Equal(1, Seen(b, a).SlotNumber);
         Assert.Equal("Warrior", Seen(a, a).CharacterName);
     }
 
@@ -394,6 +421,22 @@ public class RoomJobTests : IDisposable
         Assert.Equal(new[] { "me", "bot" }, roster.Select(player => player.Name));
         Assert.Equal(network.LocalPlayer.ID, roster[0].ID);
         Assert.Equal(2, host.currentPhotonRoom.PlayersList.Count);
+    }
+
+    // Job 27: when the match is over and its room gone, the reconnect ends in "game ended" and
+    // the reconnect data is dropped, so the offer does not come back.
+    [Fact]
+    public void ReconnectToAMatchThatIsOverSaysGameEndedAndForgetsIt()
+    {
+        Host("other");
+        PlayerPrefs.SetString(PrefsKeys.RoomName, "match");
+        PlayerPrefs.SetString(PrefsKeys.GameServer, master);
+
+        MainMenuState.instance.OnReconnectToGame();
+        RunUntil(() => UIPopup.instance.CurrentPopupType == UIPopup.PopupType.GAME_ENDED);
+
+        Assert.False(PrefsKeys.HasReconnectData);
+        Assert.False(network.lobby.IsInRoom);
     }
 
     // Job 35: the console's spectate finds the running match by its id in the lobby and joins it

@@ -322,6 +322,7 @@ public class RoomJobTests : IDisposable
         RoomLobbyLogic.Initialize();
         PhotonGame a = Connect<PhotonGame>("a"), b = Connect<PhotonGame>("b");
         a.LocalPlayer.Team = b.LocalPlayer.Team = Team.West;
+        a.LocalPlayer.SlotNumber = 0;
         b.LocalPlayer.SlotNumber = 2;
         a.OpJoinRoom("lobby");
         b.OpJoinRoom("lobby");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
 using _GUI._Daikon.Popup;
 using Assets._Manager;
@@ -68,11 +69,18 @@ public class SocialJobTests : IDisposable
 
         Assert.Equal("jabber on", DebugConsole.Execute("chat"));
         XmppClient friends = PersistentSingleton<XmppClient>.instance;
+        FieldInfo library = typeof(XmppClient).GetField("xmppClient", BindingFlags.NonPublic | BindingFlags.Instance);
         int disconnections = 0;
-        friends.OnDisconnect += () => disconnections++;
+        object refused = null;
+        friends.OnDisconnect += () =>
+        {
+            disconnections++;
+            refused = library.GetValue(friends);
+        };
         RunUntil(() => disconnections == 1);
-        // The next attempt is on its way; it waits a second before it opens.
-        Thread.Sleep(200);
+        // The next attempt is on its way: its thread makes a new library client, which opens a
+        // second later. Once it is made, closing the friends' client at the end closes it too.
+        Assert.True(SpinWait.SpinUntil(() => library.GetValue(friends) != refused, 5000));
 
         Assert.False(friends.IsConnected);
         Assert.Equal(XmppClient.ErrorCode.NotConnected, friends.Invite("friend"));

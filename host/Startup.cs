@@ -19,6 +19,8 @@ namespace Host
         {
             Startup startup = new Startup();
             string folder = AppContext.BaseDirectory;
+            // The player build's resources (src/Resources), copied beside the program.
+            Resources.folder = Path.Combine(folder, "Data", "Resources");
 
             startup.Backend = new BackendServer(BackendStore.Load(Path.Combine(folder, (string)settings.Server("backend")["data"])), (int)settings.Server("backend")["port"]);
             startup.Backend.Start();

@@ -30,12 +30,21 @@ internal static class GuiScene
         var dialog = Child<dfPanel>(popup, "Dialog");
         popup.Dialog = dialog.gameObject.AddComponent<UIDialog>();
         popup.Dialog.textMessage = Child<dfLabel>(dialog, "Message");
-        popup.Dialog.buttonLeft = Child<dfButton>(dialog, "ButtonLeft");
-        popup.Dialog.buttonCenter = Child<dfButton>(dialog, "ButtonCenter");
-        popup.Dialog.buttonRight = Child<dfButton>(dialog, "ButtonRight");
+        popup.Dialog.buttonLeft = Button(dialog, "ButtonLeft");
+        popup.Dialog.buttonCenter = Button(dialog, "ButtonCenter");
+        popup.Dialog.buttonRight = Button(dialog, "ButtonRight");
         popup.Dialog.preloader = Child<dfSprite>(dialog, "Preloader").gameObject;
         panel.SetActive(true);
         return popup;
+    }
+
+    private static dfButton Button(Component parent, string name)
+    {
+        dfButton button = Child<dfButton>(parent, name);
+        button.BackgroundSprite = "button-red";
+        button.FocusSprite = "button-red-focus";
+        button.gameObject.AddComponent<ControlNavigation>();
+        return button;
     }
 
     internal static GameStates States(params Type[] states)

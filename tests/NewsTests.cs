@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using _GUI._Daikon.Popup;
+using Assets._GUI._Daikon.Menu.News;
+using Assets.DFGUI.Scripts.Controls.Galmetec;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The news roller of the main menu as its layout holds it: it fills its panel with the news tabs
+/// and their buttons, and a tab opens its page in the browser (Application.OpenURL, logged here)
+/// once the player confirms leaving the game.
+/// </summary>
+public class NewsTests : IDisposable
+{
+    private readonly List<string> log = new List<string>();
+
+    public NewsTests()
+    {
+        PlayerLoop.Reset();
+        Application.RegisterLogCallback((text, stack, type) => log.Add(text));
+    }
+
+    public void Dispose()
+    {
+        Application.RegisterLogCallback(null);
+        PlayerLoop.Reset();
+    }
+
+    private static GameObject Prefab<T>(string name) where T : Component
+    {
+        GameObject prefab = PlayerLoop.CreatePrefab(name);
+        prefab.AddComponent<T>();
+        return prefab;
+    }
+
+    [Fact]
+    public void NewsTabOpensItsPageOnlyOnceTheVisitIsConfirmed()
+    {
+        UIPopup popup = GuiScene.Popup();
+        // The menu layout loads with its menus hidden until one is brought in.
+        var menu = new GameObject("NewsMenu").AddComponent<dfPanel>();
+        menu.IsVisible = false;
+        dfScrollPanel panel = GuiScene.Child<dfScrollPanel>(menu, "Roller");
+        dfNewsMenuRoller roller = panel.gameObject.AddComponent<dfNewsMenuRoller>();
+        roller.ScrollPanel = panel;
+        roller.ButtonsScrollPanel = GuiScene.Child<dfScrollPanel>(menu, "Buttons");
+        roller.DotButtonsScrollPanel = GuiScene.Child<dfScrollPanel>(menu, "Dots");
+        roller.GoLeftSprite = GuiScene.Child<dfSprite>(menu, "GoLeft");
+        roller.GoRightSprite = GuiScene.Child<dfSprite>(menu, "GoRight");
+        GameObject tab = Prefab<dfPanel>("NewsTab");
+        roller.NewsPrefab = tab.AddComponent<NewsTab>();
+        roller.NewsPrefab.Sprite = GuiScene.Child<dfTextureSprite>(roller.NewsPrefab);
+        roller.NewsPrefab.NewsTitle = GuiScene.Child<dfLabel>(roller.NewsPrefab, "Title");
+        roller.NewsPrefab.NewsDescription = GuiScene.Child<dfLabel>(roller.NewsPrefab, "Description");
+        GameObject button = Prefab<dfButton>("NewsButton");
+        roller.NewsButtonPrefab = button.AddComponent<NewsButton>();
+        roller.NewsButtonPrefab.NewsButtonName = GuiScene.Child<dfLabel>(roller.NewsButtonPrefab);
+        roller.NewsButtonPrefab.ButtonSprite = GuiScene.Child<dfTextureSprite>(roller.NewsButtonPrefab);
+        roller.NewsDotButtonPrefab = Prefab<dfButton>("NewsDot").GetComponent<dfButton>();
+        PlayerLoop.RunFrame();
+        Assert.Equal(3, roller.Panels.Count);
+
+        NewsTab first = roller.Panels[0].GetComponent<NewsTab>();
+        first.OnNewsClick(roller.Panels[0], null);
+        Assert.Equal(UIPopup.PopupType.GO_TO_WEBPAGE, popup.CurrentPopupType);
+        Assert.True(dfInputManager.ClickControl(popup.Dialog.buttonLeft));
+        Assert.Contains("OpenURL: http://forums.studio.example/forums/120/", log);
+        PlayerLoop.RunFrame();
+
+        NewsTab second = roller.Panels[1].GetComponent<NewsTab>();
+        second.OnNewsClick(roller.Panels[1], null);
+        Assert.True(dfInputManager.ClickControl(popup.Dialog.buttonRight));
+        Assert.False(popup.IsVisible);
+        Assert.DoesNotContain(log, line => line.Contains("boardgame.example"));
+        PlayerLoop.RunFrame();
+    }
+}

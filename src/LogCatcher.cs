@@ -69,10 +69,11 @@ using UnityEngine;
     }
 
     /// <summary>
-    /// Error, Exception and Assert all go to the error event; every log also goes to onAnyLog
-    /// regardless of type.
+    /// Every log is kept in fullLog, the log the reports send. Error, Exception and Assert all go
+    /// to the error event; every log also goes to onAnyLog regardless of type.
     /// </summary>
     public static void StaticHandleLog(string logString, string stackTrace, UnityEngine.LogType type) {
+      fullLog.AppendLine(logString);
       if (onErrorOrExceptionLog != null)
       {
           if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using _GUI._Daikon.Popup;
 using Host;
@@ -87,5 +90,69 @@ internal static class GuiScene
             PlayerLoop.RunFrame();
             Thread.Sleep(5);
         }
+    }
+}
+
+/// <summary>
+/// A web server on loopback standing in for an outside host the code posts forms to (the bug
+/// tracker): it keeps each request's path and body and answers with a fixed reply.
+/// </summary>
+internal sealed class FormServer : IDisposable
+{
+    private readonly HttpListener listener = new HttpListener();
+    private readonly string reply;
+    public readonly List<KeyValuePair<string, string>> Posts = new List<KeyValuePair<string, string>>();
+
+    internal FormServer(string reply)
+    {
+        this.reply = reply;
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        listener.Prefixes.Add(Url);
+        listener.Start();
+        listener.BeginGetContext(Answer, null);
+    }
+
+    internal string Url { get; private set; }
+
+    private void Answer(IAsyncResult result)
+    {
+        HttpListenerContext context;
+        try
+        {
+            context = listener.EndGetContext(result);
+            listener.BeginGetContext(Answer, null);
+        }
+        catch (Exception)
+        {
+            return;
+        }
+        using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+        {
+            string body = reader.ReadToEnd();
+            lock (Posts)
+                Posts.Add(new KeyValuePair<string, string>(context.Request.Url.AbsolutePath, body));
+        }
+        byte[] answer = Encoding.UTF8.GetBytes(reply);
+        context.Response.OutputStream.Write(answer, 0, answer.Length);
+        context.Response.Close();
+    }
+
+    // The text of a field of the multipart form a request posted.
+    internal static string Field(string body, string name)
+    {
+        string start = "name=\"" + name + "\"";
+        int at = body.IndexOf(start, StringComparison.Ordinal);
+        if (at < 0)
+            return null;
+        at = body.IndexOf("\r\n\r\n", at, StringComparison.Ordinal) + 4;
+        return body.Substring(at, body.IndexOf("\r\n--", at, StringComparison.Ordinal) - at);
+    }
+
+    public void Dispose()
+    {
+        listener.Close();
     }
 }

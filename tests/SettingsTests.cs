@@ -20,6 +20,8 @@ using Xunit;
 public class SettingsTests : IDisposable
 {
     private readonly string prefsFolder = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
+    private readonly string shippedDataFile = InitDataManager.InitDataJsonFileName;
+    private readonly int width = Screen.width, height = Screen.height;
     private readonly ContentServer content;
     private readonly UIPopup popup;
     private readonly dfLanguageManager gui;
@@ -79,6 +81,9 @@ public class SettingsTests : IDisposable
         new GameObject("GUI").AddComponent<dfLanguageManager>().LoadLanguage(dfLanguageCode.None, string.Empty);
         PlayerLoop.Reset();
         NetworkManager.isOfflineMode = false;
+        InitDataManager.InitDataJsonFileName = shippedDataFile;
+        Screen.SetResolution(width, height, true);
+        QualityManager.LastDpi = 0;
         Application.persistentDataPath = null;
         Directory.Delete(prefsFolder, true);
     }

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets._Debug;
+using Assets._Manager;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Console jobs the debug manager joins at its start: the benchmarks and device information, and
+/// the local notifications, run with what the main scene holds for them. The bug tracker the
+/// benchmark posts its results to is a server of the test's own on loopback.
+/// </summary>
+public class ConsoleJobTests : IDisposable
+{
+    private readonly FormServer tracker = new FormServer("{\"result\":true}");
+    private readonly List<string> log = new List<string>();
+
+    public ConsoleJobTests()
+    {
+        PlayerLoop.Reset();
+        PlayerLoop.fixedStep = 0.1f;
+        PlayerLoop.hosts["issues.example"] = tracker.Url;
+        var debug = new GameObject("Debug");
+        debug.AddComponent<BuildInfo>().version = "8";
+        debug.AddComponent<DebugConsole>();
+        debug.AddComponent<PlayerManager>();
+        debug.AddComponent<DebugManager>();
+        new GameObject("FileUploader").AddComponent<FileUploader>();
+        new GameObject("NotificationManager").AddComponent<NotificationManager>();
+        PlayerLoop.RunFrame();
+        // The console hands on the engine's log.
+        DebugConsole.logHandleEvent += Logged;
+    }
+
+    private void Logged(string text, string stack, LogType type)
+    {
+        log.Add(text);
+        if (type == LogType.Exception) Console.Error.WriteLine(text + stack);
+    }
+
+    public void Dispose()
+    {
+        DebugConsole.logHandleEvent -= Logged;
+        PlayerLoop.Reset();
+        PlayerLoop.fixedStep = 0;
+        tracker.Dispose();
+    }
+
+    // The object benchmark switches each scene object off in turn while it measures the frame time,
+    // switches it on again, and posts one row per object to the bug tracker; the device commands
+    // answer from this machine.
+    [Fact]
+    public void ObjectBenchmarkMeasuresEachObjectAndPostsTheResults()
+    {
+        var managers = new GameObject("Managers");
+        var audio = new GameObject("Audio");
+        audio.transform.parent = managers.transform;
+        new GameObject("Main Camera").AddComponent<Camera>();
+
+        Assert.Equal("RunBenchmark", DebugConsole.Execute("ObjectBenchmark"));
+        GuiScene.RunUntil(() => log.Any(line => line.StartsWith("Bug sending")), 30);
+
+        string body = tracker.Posts.Single().Value;
+        Assert.Equal("/api/issue/add", tracker.Posts[0].Key);
+        Assert.StartsWith("ObjBenchamrk ", FormServer.Field(body, "title"));
+        string results = FormServer.Field(body, "file_log");
+        Assert.StartsWith("ObjectBenchmark:", results);
+        foreach (string measured in new[] { "Managers", "Audio", "Main Camera", "FileUploader", "NotificationManager" })
+            Assert.Contains("\n" + measured + ";", results);
+        Assert.DoesNotContain("\nDebug;", results);
+        Assert.True(managers.activeSelf && audio.activeSelf);
+        Assert.Contains("Bug sending result: {\"result\":true}", log);
+        Assert.True(long.Parse((string)DebugConsole.Execute("GetUsedRAM")) > 0);
+    }
+
+    // The local notifications the console and the daily reward schedule go to the device plug-in;
+    // no device is here, so none is shown or ever comes back to the game.
+    [Fact]
+    public void NotificationsAreScheduledOnTheDeviceAndNoneComesBack()
+    {
+        Assert.Equal("Scheduled notification in 5 seconds", DebugConsole.Execute("TestLocalNotification 5"));
+        Assert.Equal("Failed to create a notification", DebugConsole.Execute("TestLocalNotification soon"));
+        Assert.Equal("Scheduled notification at 9", DebugConsole.Execute("TestLocalDailyNotification 9"));
+        NotificationManager.instance.CancelLocalNotifications();
+        NotificationManager.instance.ScheduleDailyNotification("10", "10%");
+        NotificationManager.instance.ScheduleWeeklyNotification();
+
+        for (int i = 0; i < 100; i++)
+            PlayerLoop.RunFrame();
+        PlayerLoop.Pause(true);
+        PlayerLoop.Pause(false);
+        Assert.DoesNotContain(log, line => line.StartsWith("Received notification"));
+    }
+}

@@ -36,7 +36,6 @@ public class ConsoleJobTests : IDisposable
     private void Logged(string text, string stack, LogType type)
     {
         log.Add(text);
-        if (type == LogType.Exception) Console.Error.WriteLine(text + stack);
     }
 
     public void Dispose()

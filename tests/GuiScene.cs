@@ -23,6 +23,18 @@ internal static class GuiScene
         return child.AddComponent<T>();
     }
 
+    // The updater as the main scene finds it, its own start long over.
+    internal static UpdateManager Updater()
+    {
+        var holder = new GameObject("UpdateManager");
+        holder.SetActive(false);
+        UpdateManager updater = holder.AddComponent<UpdateManager>();
+        updater.guiContainers = new List<GameObject>();
+        updater.enabled = false;
+        holder.SetActive(true);
+        return updater;
+    }
+
     // The common layout's popup and its dialog, which every menu and state shows its messages in.
     internal static UIPopup Popup()
     {
@@ -66,11 +78,13 @@ internal static class GuiScene
         return machine;
     }
 
-    // A content server serving the files under a new folder (path -> text), the host names the code
-    // downloads from pointed at it.
+    // A content server serving the files (path -> text) written to a folder of the tests' own, the
+    // host names the code downloads from pointed at it.
     internal static ContentServer Content(Dictionary<string, string> files)
     {
-        string folder = Path.Combine(Path.GetTempPath(), "content-" + Guid.NewGuid().ToString("N"));
+        string folder = Path.Combine(AppContext.BaseDirectory, "TestContent");
+        if (Directory.Exists(folder))
+            Directory.Delete(folder, true);
         foreach (var file in files)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file.Key)));

@@ -41,11 +41,7 @@ public class LoginFlowTests : IDisposable
         PlayerPrefs.DeleteKey(PrefsKeys.PlayerName);
 
         new GameObject("BuildInfo").AddComponent<BuildInfo>().version = "8";
-        var updater = new GameObject("UpdateManager");
-        updater.SetActive(false);
-        updater.AddComponent<UpdateManager>().guiContainers = new List<GameObject>();
-        updater.GetComponent<UpdateManager>().enabled = false;
-        updater.SetActive(true);
+        GuiScene.Updater();
         // The init data; the heroes' lobby packages are held in the asset bundles, so no hero is
         // marked used in game and the loading menu has none to wait for.
         InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
@@ -90,7 +86,7 @@ public class LoginFlowTests : IDisposable
         GuiScene.Popup();
         new GameObject("LoadingScreen").AddComponent<dfPanel>().gameObject.AddComponent<UILoadingScreen>().preloader = new GameObject("Preloader").AddComponent<dfSprite>();
         // The loading menu's state, whose menu layout is loading.
-        GameStates states = GuiScene.States(typeof(LoadingMenuState), typeof(LoginState), typeof(ConnectingDBState), typeof(MainMenuState), typeof(TutorialState));
+        GameStates states = GuiScene.States(typeof(LoadingMenuState), typeof(LoginState), typeof(ConnectingDBState), typeof(TutorialState));
         GameStateManager.Current = states.stateItems[0];
         GameStateManager.Current.State.EnterLogic();
         PlayerLoop.RunFrame();

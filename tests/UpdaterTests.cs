@@ -48,11 +48,7 @@ public class UpdaterTests : IDisposable
         content = GuiScene.Content(new Dictionary<string, string> { { "moba/gamedata/messagesAndroid", messages } });
         new GameObject("BuildInfo").AddComponent<BuildInfo>().version = "8";
         new GameObject("FileDownloader").AddComponent<FileDownloader>();
-        var updater = new GameObject("UpdateManager");
-        updater.SetActive(false);
-        updater.AddComponent<UpdateManager>().guiContainers = new List<GameObject>();
-        updater.GetComponent<UpdateManager>().enabled = false;
-        updater.SetActive(true);
+        GuiScene.Updater();
         new GameObject("GUIManager").AddComponent<GUIManager>();
         new GameObject("UIMenuManager").AddComponent<UIMenuManager>();
         popup = GuiScene.Popup();

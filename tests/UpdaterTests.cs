@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using _GUI._Daikon.Menu;
@@ -24,12 +25,15 @@ public class UpdaterTests : IDisposable
     public UpdaterTests()
     {
         PlayerLoop.Reset();
+        // The player's resources: the names the offline user is given.
+        Resources.folder = Path.Combine(AppContext.BaseDirectory, "Resources");
         PlayerPrefs.DeleteKey(PrefsKeys.UpdateMessages);
     }
 
     public void Dispose()
     {
         PlayerLoop.Reset();
+        Resources.folder = null;
         if (content != null)
             content.Dispose();
         PlayerPrefs.DeleteKey(PrefsKeys.UpdateMessages);

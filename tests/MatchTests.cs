@@ -1,0 +1,742 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Assets._Client;
+using Assets._Controllable.BasicEntity;
+using Assets._Debug;
+using Assets._Manager;
+using Assets._Skins;
+using Assets._Controllable._Initializer;
+using Assets._GUI.HUD.Shop;
+using Assets._GUI._Daikon.HUD;
+using Assets._Inventory.New;
+using Assets._Shop;
+using Assets.game;
+using Assets.maps;
+using Assets.terrain;
+using _GUI._Daikon.HUD;
+using _GUI._Daikon.HUD.Item;
+using _GUI._Daikon.Item;
+using _GUI._Daikon.Layout;
+using _GUI._Daikon.Popup;
+using _GUI._Daikon.Common;
+using _GUI._Daikon.Core;
+using _GUI._Daikon.Menu;
+using Assets.DFGUI.Scripts.Controls.Galmetec;
+using _GUI._Daikon.Menu.Play;
+using _GUI._Daikon.Menu.RoomLobby;
+using _GUI._Daikon.Screen;
+using UnityEngine;
+using MFramework;
+using Xunit;
+
+/// <summary>
+/// Offline matches against bots. The main scene's managers, and the map's scene as its bundle
+/// would load it (ground, camera, input, shop, chest, spawn points and what a test adds). Offline
+/// play goes from the play menu through the lobby into loading, which loads the map and spawns the
+/// room; in a started match the player's taps, skill, shop, consumable, teleport and ping buttons
+/// reach the local hero's master controller through the game's own input path, the modes' quests
+/// decide the winner, and the match ends and leaves for the main scene.
+/// </summary>
+public class MatchTests : IDisposable
+{
+    private const string MapScene = "hi/arena/3x3_arena_pvp.unity3d";
+    private readonly string shippedDataFile = InitDataManager.InitDataJsonFileName;
+    private readonly bool[] options = (bool[])DebugManager.DebugOptions.options.Clone();
+    private readonly Stage stage = Galmetec.ServerEngine.Client.Communication.ServiceSettings.Stage;
+    private readonly GameObject managers;
+
+    /// <summary>
+    /// What the map scene holds besides its ground, camera and minimap.
+    /// </summary>
+    private Action mapObjects = () => { };
+
+    public MatchTests()
+    {
+        PlayerLoop.Reset();
+        PlayerLoop.fixedStep = 0.05f;
+        InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
+        // The player's resources, as the build ships them.
+        Resources.folder = Path.Combine(AppContext.BaseDirectory, "Resources");
+        // The options DebugManager.Start sets on; no minimap pawns, which are art.
+        foreach (DebugOption option in new[] { DebugOption.attack, DebugOption.path, DebugOption.search, DebugOption.qtree, DebugOption.bots })
+            DebugManager.options[option] = true;
+        DebugManager.options[DebugOption.minimap] = false;
+        Resources.Register("DrawingArrow", PlayerLoop.CreatePrefab("DrawingArrow"));
+        Resources.Register("ExplosionRange", Blank(PlayerLoop.CreatePrefab("ExplosionRange")));
+
+        managers = new GameObject("Managers");
+        managers.AddComponent<BuildInfo>();
+        managers.AddComponent<QualityManager>();
+        managers.AddComponent<PlayerManager>();
+        managers.AddComponent<NetworkManager>().IsSoloMode = true;
+        managers.AddComponent<GameStateManager>();
+        var states = managers.AddComponent<GameStates>();
+        states.stateItems = new[] { State<MainMenuState>(states, GameStateType.MainMenu), State<RoomLobbyState>(states, GameStateType.RoomLobby), State<LoadingGameState>(states, GameStateType.LoadingGame), State<PlayingGameState>(states, GameStateType.PlayingGame), State<AfterGameState>(states, GameStateType.AfterGame), State<LoadingMenuState>(states, GameStateType.LoadingMenu) };
+        // The loading state, as it leaves the match to start.
+        GameStateManager.Current = states.GetGameStateItem(GameStateType.LoadingGame);
+        managers.AddComponent<QuestManager>();
+        managers.AddComponent<BundleManager>();
+        managers.AddComponent<MapManager>().maps = new[] { new Map { mapName = "3x3_arena_pvp", mapSceneName = "3x3_arena_pvp", mapType = MapType.Map3x3, gameMode = GameMode.ConquestPoint } };
+        managers.AddComponent<DataLoader>();
+        managers.AddComponent<DataPackageManager>();
+        managers.AddComponent<EntityManager>().prefabs = new Entity[0];
+        managers.AddComponent<GameManager>().enabled = false;
+        var effects = managers.AddComponent<EffectManager>();
+        effects.bloodPrefab = PlayerLoop.CreatePrefab("Blood");
+        effects.goldPrefab = PlayerLoop.CreatePrefab("Gold");
+        effects.levelUpPrefab = PlayerLoop.CreatePrefab("LevelUp").AddComponent<SimpleEffect>();
+        effects.armorCrushPrefab = BoostMark("ArmorCrush");
+        effects.mResistCrushPrefab = BoostMark("MResistCrush");
+        effects.inGameEffects = new[] { new Material((Shader)null) };
+        effects.distortionCameraPrefab = PlayerLoop.CreatePrefab("Distortion").AddComponent<Camera>();
+        managers.AddComponent<LanguageManager>();
+        var audio = new GameObject("AudioManager");
+        audio.SetActive(false);
+        var sound = audio.AddComponent<AudioManager>();
+        sound.emitterGUI = audio.AddComponent<AudioEmitter>();
+        sound.categoryGUI = ScriptableObject.CreateInstance<AudioCategory>();
+        audio.SetActive(true);
+        managers.AddComponent<InitDataManager>().LoadDataFromJson();
+        managers.AddComponent<SkillManager>().skillPrefab = PlayerLoop.CreatePrefab("Skill").AddComponent<Skill>();
+        managers.AddComponent<ShopManager>();
+        managers.AddComponent<TextureManager>();
+        // No behaviour trees: the bots' come with the game's data.
+        managers.AddComponent<BotManager>().modesAI = new CustomReactsInMode[0];
+        var selection = managers.AddComponent<SelectionManager>();
+        selection.selectionAllyPrefab = Blank(PlayerLoop.CreatePrefab("Ally")).transform;
+        selection.selectionEnemyPrefab = Blank(PlayerLoop.CreatePrefab("Enemy")).transform;
+        selection.selectionInactivePrefab = Blank(PlayerLoop.CreatePrefab("Inactive")).transform;
+        managers.AddComponent<SilhouetteController>().outlineMaterial = new Material((Shader)null);
+        managers.AddComponent<DrawSkillCatcher>();
+        var ping = managers.AddComponent<PingTargetManager>();
+        ping.arrowPrefab = PlayerLoop.CreatePrefab("PingArrow").transform;
+        ping.pingMinimapPrefab = Blank(PlayerLoop.CreatePrefab("PingMark")).transform;
+        var guiCamera = new GameObject("GUI Camera");
+        guiCamera.transform.parent = managers.transform;
+        // The GUI's camera looks at the GUI, far from the map.
+        guiCamera.transform.position = new Vector3(0, -1000, 0);
+        managers.AddComponent<GUIManager>().guiCamera = guiCamera.AddComponent<Camera>();
+        managers.AddComponent<LayoutManager>().layoutParameters = new[] { new LayoutManager.LayoutParameters { type = LayoutType.iPad3, resolutionX = 2048, resolutionY = 1536 } };
+        managers.AddComponent<UIMenuManager>();
+        managers.AddComponent<AvatarManager>();
+        managers.AddComponent<dfLanguageManager>();
+        managers.AddComponent<DontDestroyGUI>();
+        managers.AddComponent<dfGUIManager>().RenderCamera = guiCamera.camera;
+        managers.AddComponent<dfInputManager>();
+        managers.AddComponent<UICommonLayout>();
+        managers.AddComponent<ServiceManager>();
+        var report = new GameObject("ReportBug");
+        report.AddComponent<dfPanel>().IsVisible = false;
+        report.AddComponent<UIReportBugScreen>();
+        var loading = Control<UILoadingScreen>(managers.transform);
+        loading.gameLoadingScreen43 = Control<UIGameLoadingScreen>(loading);
+        loading.gameLoadingScreen169 = Control<UIGameLoadingScreen>(loading);
+        foreach (var screen in new[] { loading.gameLoadingScreen43, loading.gameLoadingScreen169 })
+        {
+            screen.westTeamSlots = Enumerable.Range(0, 3).Select(i => Control<UILoadingScreenPlayerSlot>(screen)).ToList();
+            screen.eastTeamSlots = Enumerable.Range(0, 3).Select(i => Control<UILoadingScreenPlayerSlot>(screen)).ToList();
+        }
+        Control<UIPopup>(managers.transform);
+        // The heroes' prefab, the local input dispatcher on a child as the player's hero takes it.
+        var prefab = PlayerLoop.CreatePrefab("Hero");
+        prefab.AddComponent<Seeker>();
+        prefab.AddComponent<lolAvoidance>();
+        prefab.AddComponent<EntityPath>();
+        var hero = prefab.AddComponent<Hero>();
+        hero.EntityType = EType.Hero;
+        prefab.AddComponent<HeroMasterController>();
+        var click = new GameObject("Click");
+        click.transform.parent = prefab.transform;
+        click.AddComponent<BoxCollider>();
+        hero.clickableObject = click.AddComponent<ClickableObject>();
+        var dispatcher = new GameObject("Input");
+        dispatcher.transform.parent = prefab.transform;
+        dispatcher.AddComponent<HeroInputLocalDispatcher>();
+        managers.GetComponent<PlayerManager>().prefab = hero;
+        // The updater as the main scene finds it: its lists done, its own start long over.
+        var updater = new GameObject("UpdateManager");
+        updater.SetActive(false);
+        UpdateManager update = updater.AddComponent<UpdateManager>();
+        update.guiContainers = new List<GameObject>();
+        update.enabled = false;
+        updater.SetActive(true);
+        update.AllCachedBundles.Add(MapScene);
+
+        PlayerLoop.RegisterScene(MapScene, () =>
+        {
+            var map = new GameObject("Minimap");
+            map.SetActive(false);
+            var pawns = map.AddComponent<PawnDrawer>();
+            pawns.localHeroIconPrefab = Blank(PlayerLoop.CreatePrefab("HeroIcon")).renderer;
+            pawns.conquestIconPrefab = Blank(PlayerLoop.CreatePrefab("ConquestIcon")).renderer;
+            var minimap = map.AddComponent<MinimapScreener>();
+            minimap.effectDrawer = map.AddComponent<MinimapEffectDrawer>();
+            minimap.mapLeftBot = new Vector2(-50, -50);
+            minimap.mapSize = new Vector2(100, 100);
+            minimap.fullViewMapPlane = new GameObject("MapPlane").transform;
+            map.SetActive(true);
+            // The minimap's drawing has no camera to draw with here.
+            minimap.enabled = false;
+            pawns.enabled = false;
+            map.AddComponent<QuadTreeSystem>();
+            map.AddComponent<AstarPath>();
+            var ground = new GameObject("Ground");
+            var box = ground.AddComponent<BoxCollider>();
+            box.size = new Vector3(100, 1, 100);
+            box.center = new Vector3(0, -0.5f, 0);
+            ground.AddComponent<TerrainMap>();
+            var pointer = Blank(new GameObject("MovePointer")).AddComponent<MovePointer>();
+            pointer.circle = Blank(new GameObject("Circle")).transform;
+            pointer.circle.gameObject.AddComponent<ParticleSystem>();
+            pointer.cross = Blank(new GameObject("Cross")).transform;
+            var camera = new GameObject("CameraContainer");
+            var main = new GameObject("Main Camera") { tag = "MainCamera" };
+            main.transform.parent = camera.transform;
+            main.transform.localPosition = new Vector3(0, 5, 0);
+            main.transform.localRotation = Quaternion.Euler(50, 0, 0);
+            main.AddComponent<Camera>();
+            main.AddComponent<AudioListener>();
+            // South of the point it looks at.
+            main.AddComponent<CameraController>().lookAtOffset = new Vector2(0, -8);
+            var touch = new GameObject("Touch").AddComponent<TouchController>();
+            var joystick = new GameObject("Joystick");
+            joystick.transform.parent = touch.transform;
+            touch.joystick = joystick.AddComponent<PointerJoystick>();
+            new GameObject("Input").AddComponent<InputManager>().touchController = touch;
+            // The West team's shop beside its fountain; the map's entities get their ids and
+            // controllers from the pre-initializer.
+            var vendor = new GameObject("Vendor");
+            vendor.transform.position = new Vector3(-10, 0, -2);
+            vendor.AddComponent<VendorEntity>().awakeTeam = Team.West;
+            vendor.AddComponent<VendorMasterController>();
+            // The chest that hands out consumables.
+            var chest = new GameObject("Chest");
+            chest.transform.position = new Vector3(-40, 0, -40);
+            chest.AddComponent<ChestVendor>();
+            chest.AddComponent<ChestVendorMasterController>();
+            new GameObject("PreInitializer").AddComponent<PreInitializer>();
+            foreach (Team team in new[] { Team.West, Team.East })
+            {
+                var spawn = new GameObject(team + "Spawn").AddComponent<SpawnPoint>();
+                spawn.team = team;
+                spawn.type = EType.Hero;
+                spawn.useWorldSpace = true;
+                float x = team == Team.West ? -10 : 10;
+                spawn.points = new[] { new Vector3(x, 0, 0), new Vector3(x, 0, -3), new Vector3(x, 0, 3), new Vector3(x, 0, 6) };
+            }
+            mapObjects();
+        });
+        PlayerLoop.RunFrame();
+    }
+
+    private static GameStateItem State<T>(GameStates states, GameStateType type) where T : GameState
+    {
+        var state = new GameObject(typeof(T).Name);
+        state.transform.parent = states.transform;
+        return new GameStateItem { Type = type, State = state.AddComponent<T>() };
+    }
+
+    public void Dispose()
+    {
+        InitDataManager.InitDataJsonFileName = shippedDataFile;
+        Resources.folder = null;
+        options.CopyTo(DebugManager.DebugOptions.options, 0);
+        Galmetec.ServerEngine.Client.Communication.ServiceSettings.Stage = stage;
+        PlayerLoop.Reset();
+    }
+
+    /// <summary>
+    /// The map loads from its bundle; then the heroes of the room spawn as the loading state has
+    /// the PlayerManager spawn them, the local player's with the local input dispatcher its prefab
+    /// holds, and the match starts.
+    /// </summary>
+    private Hero StartMatch(GameMode mode, params PlayerInfo[] players)
+    {
+        MapManager.instance.maps[0].gameMode = mode;
+        MapManager.instance.LoadMap("3x3_arena_pvp");
+        RunFrames(3);
+        Assert.True(MapManager.instance.IsMapLoaded);
+        LayoutManager.instance.currentGameLayout = GameLayout();
+        PlayerLoop.RunFrame();
+
+        NetworkManager.instance.LocalPlayer.CharacterName = "Warrior";
+        NetworkManager.instance.LocalPlayer.Team = Team.West;
+        NetworkManager.instance.LocalPlayer.HeroID = 10;
+        NetworkManager.instance.LocalPlayer.SlotNumber = 0;
+        PlayerManager.instance.PlayersInRoomOnStart = new List<IPlayer> { NetworkManager.instance.LocalPlayer }.Concat(players).ToList();
+        PlayerManager.instance.Initialize();
+        GameManager.instance.StartGame();
+        RunFrames(120);
+        // The hero's strike comes with its data package, which the content server would send.
+        foreach (Hero each in EntityManager.instance.GetEntitiesOfType(EType.Hero))
+            each.SimpleAttackBullet = PlayerLoop.CreatePrefab("Strike").AddComponent<BulletEffect>();
+        return (Hero)PlayerManager.instance.LocalHero;
+    }
+
+    /// <summary>
+    /// The menu layout as the play menu leaves it: its offline page, on the play menu with the
+    /// map chosen, and the room lobby with what its lists are built from.
+    /// </summary>
+    private static UIOfflinePlay PlayMenu()
+    {
+        var menus = new GameObject("iPad3_LayoutMenu");
+        menus.AddComponent<dfGUIManager>();
+        menus.AddComponent<dfInputManager>();
+        var layout = menus.AddComponent<UIMenuLayout>();
+        // The play menu and its pages stay as the layout left them (their own start long over).
+        var play = new GameObject("PlayMenu");
+        play.SetActive(false);
+        play.AddComponent<dfPanel>();
+        play.AddComponent<UIPlayMenu>().selectedMap = MapManager.instance.maps[0];
+        var page = new GameObject("OfflinePlay");
+        page.transform.parent = play.transform;
+        page.AddComponent<dfPanel>();
+        var offline = page.AddComponent<UIOfflinePlay>();
+        offline.MapsContainer = new GameObject("Maps").AddComponent<UIMapManager>();
+        offline.MapsContainer.transform.parent = page.transform;
+        offline.MapsContainer.mapRoller = offline.MapsContainer.gameObject.AddComponent<dfMapsMenuRoller>();
+
+        var lobby = Control<UIRoomLobby>(menus);
+        var atlas = new GameObject("Atlas").AddComponent<dfAtlas>();
+        lobby.playerListItemWestPrefab = lobby.playerListItemEastPrefab = PlayerLoop.CreatePrefab("Player");
+        lobby.playerListItemWestPrefab.AddComponent<dfButton>();
+        Control<PlayerLobbyListItemDaikon>(lobby.playerListItemWestPrefab).labelPlayerName.Atlas = atlas;
+        lobby.championItemListPrefab = PlayerLoop.CreatePrefab("Champion");
+        lobby.championItemListPrefab.AddComponent<dfButton>();
+        Fill(lobby.championItemListPrefab.AddComponent<UIRoomLobbyChampionCard>());
+        lobby.startButton.Click += lobby.OnStartButton;
+        layout.menuItems = new[] { new UIMenuItem { Type = UIMenuType.RoomLobby, Menu = lobby } };
+        LayoutManager.instance.currentMenuLayout = layout;
+        return offline;
+    }
+
+    /// <summary>
+    /// The game layout's root as its scene holds it, with the HUD the jobs reach.
+    /// </summary>
+    private static UIGameLayout GameLayout()
+    {
+        var layout = new GameObject("iPad3_LayoutGame");
+        var sounds = layout.AddComponent<AudioEvents>();
+        sounds.eventsGUI = new AudioEvents.GUIEvent[0];
+        sounds.eventsAnnouncer = new AudioEvents.AnnouncerEvent[0];
+        layout.AddComponent<dfGUIManager>();
+        layout.AddComponent<dfInputManager>();
+        var game = layout.AddComponent<UIGameLayout>();
+        game.HudTarget = Control<HUDTarget>(game);
+        game.HUDShop = Control<HUDShop>(game);
+        var tabs = new GameObject("Tabs").AddComponent<dfTabContainer>();
+        tabs.transform.parent = game.HUDShop.transform;
+        var weapons = new GameObject("Weapons").AddComponent<HUDShopTab>();
+        weapons.transform.parent = tabs.transform;
+        weapons.ShopCategory = ShopCategory.Weapon;
+        var sword = Control<HUDShopSlot>(weapons);
+        sword.ShopCategory = ShopCategory.Weapon;
+        sword.ItemTier = ItemTier.Basic;
+        game.HUDQuickMessage = Control<HUDQuickMessage>(game);
+        game.HudScore = Control<HUDScore>(game);
+        game.HudQuit = Control<HUDQuitGame>(game);
+        game.HUDGameMessage = Control<HUDGameMessage>(game);
+        game.HUDGameMessage.gameObject.AddComponent<dfPanelFlowLayout>();
+        game.HUDGameMessage.messagePrefab = PlayerLoop.CreatePrefab("Message");
+        game.HUDGameMessage.messagePrefab.AddComponent<dfPanel>();
+        var text = new GameObject("Text");
+        text.transform.parent = game.HUDGameMessage.messagePrefab.transform;
+        game.HUDGameMessage.messagePrefab.AddComponent<HUDGameMessageItem>().messageLabel = text.AddComponent<dfLabel>();
+        game.ChannelingHUDItem = Control<ChannelingHUDItem>(game);
+        game.HudConsumables = Control<HUDConsumables>(game, bar => bar.consumablesList = new[] { Control<HUDPlayerEquipmentItem>(bar), Control<HUDPlayerEquipmentItem>(bar) });
+        game.HUDSkills = Control<HUDSkills>(game);
+        game.HUDSkills.skillItems = Enumerable.Range(0, 4).Select(i => SkillButton(game.HUDSkills)).ToArray();
+        game.HUDSkills.teleportButton = SkillButton(game.HUDSkills);
+        game.HUDSkills.pingButton = SkillButton(game.HUDSkills);
+        return game;
+    }
+
+    /// <summary>
+    /// A GUI element of the layout, holding the df controls its fields name.
+    /// </summary>
+    private static T Control<T>(Component parent, Action<T> setup = null) where T : Component
+    {
+        return Control<T>(parent.gameObject, setup);
+    }
+
+    private static T Control<T>(GameObject parent, Action<T> setup = null) where T : Component
+    {
+        var element = new GameObject(typeof(T).Name);
+        element.SetActive(false);
+        element.transform.parent = parent.transform;
+        element.AddComponent<dfPanel>();
+        T component = Fill(element.AddComponent<T>());
+        if (setup != null)
+            setup(component);
+        element.SetActive(true);
+        return component;
+    }
+
+    private static T Fill<T>(T component) where T : Component
+    {
+        foreach (var field in typeof(T).GetFields())
+            if (typeof(dfControl).IsAssignableFrom(field.FieldType) && field.GetValue(component) == null)
+            {
+                var control = new GameObject(field.Name);
+                control.transform.parent = component.transform;
+                field.SetValue(component, control.AddComponent(field.FieldType));
+            }
+        return component;
+    }
+
+    /// <summary>
+    /// A skill's button on the HUD, its plus wired as the layout wires it.
+    /// </summary>
+    private static SkillHUDItem SkillButton(HUDSkills skills)
+    {
+        var item = Control<SkillHUDItem>(skills);
+        item.icon.Material = new Material((Shader)null);
+        item.plusParticles = new GameObject("PlusParticles");
+        item.plusParticles.transform.parent = item.transform;
+        item.plus.Click += skills.OnPlusButtonClick;
+        return item;
+    }
+
+    /// <summary>
+    /// A blank mark a boost shows on its target.
+    /// </summary>
+    private static BoostVisual BoostMark(string name)
+    {
+        var mark = PlayerLoop.CreatePrefab(name).AddComponent<BoostVisual>();
+        mark.partToVisualDeactivate = new GameObject("Part");
+        mark.partToVisualDeactivate.transform.parent = mark.transform;
+        return mark;
+    }
+
+    /// <summary>
+    /// A blank mark (its art is not here).
+    /// </summary>
+    private static GameObject Blank(GameObject mark)
+    {
+        mark.AddComponent<MeshRenderer>().material = new Material((Shader)null);
+        return mark;
+    }
+
+    /// <summary>
+    /// A finger touches the screen where the camera shows the point and lifts.
+    /// </summary>
+    private static void Tap(Vector3 point)
+    {
+        Vector2 screen = Camera.main.WorldToScreenPoint(point);
+        Input.touches = new[] { new Touch { fingerId = 0, position = screen, phase = TouchPhase.Began } };
+        PlayerLoop.RunFrame();
+        Input.touches = new[] { new Touch { fingerId = 0, position = screen, phase = TouchPhase.Ended } };
+        PlayerLoop.RunFrame();
+        Input.touches = new Touch[0];
+    }
+
+    private static void RunFrames(int count)
+    {
+        for (int i = 0; i < count; i++)
+            PlayerLoop.RunFrame();
+    }
+
+    [Fact]
+    public void TapOnTheGroundWalksTheLocalHeroThere()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint);
+        var target = new Vector3(-10, 0, 6);
+
+        Tap(target);
+        RunFrames(60);
+
+        Assert.InRange((hero.Position - target).magnitude, 0, 0.5f);
+    }
+
+    [Fact]
+    public void TapOnAnEnemySelectsAndAttacksIt()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        var enemy = (Hero)EntityManager.instance.GetEntity(80);
+        enemy.FixedPosition = new Vector3(-10, 0, 6);
+
+        Tap(enemy.Position);
+        RunFrames(40);
+
+        Assert.Same(enemy, SelectionManager.instance.SelectedEntity);
+        Assert.Same(enemy, hero.AttackTarget);
+        Assert.True(enemy.Life < enemy.MaxLife);
+    }
+
+    [Fact]
+    public void SkillButtonsLevelUpAndCastTheSkillOnTheSelectedEnemy()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        var enemy = (Hero)EntityManager.instance.GetEntity(80);
+        enemy.FixedPosition = new Vector3(-10, 0, 5);
+        // The HUD shows the local hero's skills, as its player panel has it do.
+        HUDSkills.instance.SelectEntity(hero);
+        Tap(enemy.Position);
+        Skill strike = hero.GetSkill(0);
+        float mana = hero.Mana;
+
+        Assert.True(dfInputManager.ClickControl(HUDSkills.instance.skillItems[0].plus));
+        RunFrames(3);
+        InputManager.Controller.ActivateSkill(0);
+        RunFrames(40);
+
+        Assert.Equal(1, strike.Level);
+        Assert.False(HUDSkills.instance.skillItems[0].plus.IsVisible);
+        Assert.Same(strike, hero.LastCastedSkill);
+        Assert.False(strike.IsActivable);
+        Assert.InRange(hero.Mana, mana - 40, mana - 35);
+    }
+
+    [Fact]
+    public void ShopSellsTheSelectedItemOnlyWhenTheHeroCanPayForIt()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint);
+        HUDShop shop = LayoutManager.instance.currentGameLayout.HUDShop;
+        HUDShopSlot sword = shop.GetComponentInChildren<HUDShopSlot>();
+        shop.Show();
+
+        sword.Select();
+        shop.BuySelectedItem();
+        RunFrames(5);
+        Assert.Null(hero.Inventory.GetSlotByItemId(sword.Item.Id));
+
+        hero.Wallet.Cash += 200;
+        sword.Select();
+        shop.BuySelectedItem();
+        RunFrames(5);
+
+        Assert.NotNull(hero.Inventory.GetSlotByItemId(sword.Item.Id));
+        Assert.Equal(120, hero.Wallet.Cash, 0);
+        Assert.True(sword.ItemBought);
+    }
+
+    [Fact]
+    public void TeleportButtonBringsTheHeroBackToItsFountainUnlessAMoveCancelsIt()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint);
+        Tap(new Vector3(-10, 0, 8));
+        RunFrames(40);
+
+        InputManager.Controller.CastTeleport();
+        RunFrames(20);
+        Assert.Equal(EntityState.Teleport, hero.State);
+        Tap(new Vector3(-12, 0, 8));
+        RunFrames(70);
+        Assert.InRange(hero.Position.z, 7, 9);
+
+        InputManager.Controller.CastTeleport();
+        RunFrames(70);
+        Assert.InRange((hero.Position - hero.SpawnPoint).magnitude, 0, 0.1f);
+        Assert.Equal(EntityState.Stay, hero.State);
+    }
+
+    [Fact]
+    public void PingButtonMarksTheTappedEnemyOnceAndCoolsDown()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        var enemy = (Hero)EntityManager.instance.GetEntity(80);
+        enemy.FixedPosition = new Vector3(-10, 0, 9);
+        Entity pinged = null;
+        PingTargetManager.instance.onEntityPing += e => pinged = e;
+
+        InputManager.Controller.ActivatePing();
+        Assert.True(PingTargetManager.instance.IsCatchingTarget);
+        Tap(enemy.Position);
+        PlayerLoop.RunFrame();
+
+        Assert.Same(enemy, pinged);
+        Assert.False(PingTargetManager.instance.IsCatchingTarget);
+        InputManager.Controller.ActivatePing();
+        Assert.False(PingTargetManager.instance.IsCatchingTarget);
+    }
+
+    [Fact]
+    public void HeroHoldingAConquestPointDrainsTheEnemyTicketsAndWins()
+    {
+        ConquestPoint point = null;
+        mapObjects = () =>
+        {
+            var place = new GameObject("ConquestPoint");
+            place.transform.position = new Vector3(-10, 0, 20);
+            point = place.AddComponent<ConquestPoint>();
+            point.maxCaptureTime = 2;
+            point.captureLockTime = 1;
+            point.startCaptureTime = 0;
+            place.AddComponent<ConquestPointMasterController>();
+            // Its model and effects, blank.
+            var model = Blank(new GameObject("Model"));
+            model.transform.parent = place.transform;
+            model.AddComponent<MainRenderer>().mainRenderer = model.renderer;
+            model.AddComponent<ConquestVFX>();
+            var tickets = new GameObject("Tickets").AddComponent<TicketCaptureQuest>();
+            tickets.startTicketsCount = 6;
+            tickets.conquestTicketsInterval = 1;
+            tickets.ticketCosts = new TicketCaptureQuest.TicketTeamCosts();
+            tickets.conquestPoints = new[] { point };
+        };
+        Hero hero = StartMatch(GameMode.ConquestPoint);
+        var tickets = QuestManager.instance.GetQuest<TicketCaptureQuest>();
+        Assert.Equal(6, tickets.EastTicketsCount);
+
+        Tap(new Vector3(-10, 0, 14));
+        RunFrames(140);
+
+        Assert.Equal(Team.West, point.LastCaptureTeam);
+        Assert.Equal(Team.West, GameManager.instance.Winner);
+        Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
+    }
+
+    [Fact]
+    public void DeathMatchKillsScoreForTheKillersTeamUpToTheFragLimit()
+    {
+        mapObjects = () => new GameObject("Frags").AddComponent<DeathMatchQuest>().fragLimit = 4;
+        Hero hero = StartMatch(GameMode.DeathMatch, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        var enemy = (Hero)EntityManager.instance.GetEntity(80);
+        var frags = QuestManager.instance.GetQuest<DeathMatchQuest>();
+
+        enemy.Controller.HandleHit(10000, hero, null);
+        RunFrames(2);
+        // No towers stand on the map, so a kill is worth two.
+        Assert.Equal(2, frags.WestTeamKillPointsCount);
+        Assert.Equal(GameStateType.PlayingGame, GameStateManager.Current.Type);
+
+        // The bot respawns, and falls again.
+        RunFrames(120);
+        enemy.Controller.HandleHit(10000, hero, null);
+        RunFrames(2);
+        Assert.Equal(Team.West, GameManager.instance.Winner);
+        Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
+        Assert.Equal(4, PlayerManager.CachedWestTeamPoints);
+    }
+
+    [Fact]
+    public void WonMatchFinishesAndLeavesForTheMainScene()
+    {
+        Hero hero = StartMatch(GameMode.Classic);
+
+        GameManager.instance.ShowWinner(Team.West);
+        Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
+        Assert.True(LayoutManager.instance.currentGameLayout.HudScore.IsVisible);
+        // The result stays on screen for four seconds.
+        RunFrames(70);
+        Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
+        RunFrames(30);
+
+        Assert.Equal(GameStateType.LoadingMenu, GameStateManager.Current.Type);
+        Assert.Equal("goToMain", Application.loadedLevelName);
+    }
+
+    [Fact]
+    public void OfflinePlayGoesFromThePlayMenuThroughTheLobbyIntoLoading()
+    {
+        GameStateManager.Current = GameStates.instance.GetGameStateItem(GameStateType.MainMenu);
+        UIOfflinePlay offline = PlayMenu();
+        PlayerLoop.RunFrame();
+
+        offline.OnCreate(null, null);
+        Assert.Equal(GameStateType.RoomLobby, GameStateManager.Current.Type);
+        Assert.True(NetworkManager.instance.IsSoloMode);
+        Assert.True(UIRoomLobby.instance.startButton.IsVisible);
+        PlayerLoop.RunFrame();
+
+        Assert.True(dfInputManager.ClickControl(UIRoomLobby.instance.startButton));
+        RunFrames(3);
+
+        Assert.Equal(GameStateType.LoadingGame, GameStateManager.Current.Type);
+        Assert.Equal(6, PlayerManager.instance.PlayersInRoomOnStart.Count);
+        Assert.Equal(5, PlayerManager.instance.PlayersInRoomOnStart.Count(p => p.IsBot));
+    }
+
+    [Fact]
+    public void LoadingLoadsTheMapAndSpawnsTheRoomShownOnTheLoadingScreen()
+    {
+        // What the lobby hands on: the map chosen and the room's roster.
+        GameStateManager.Current = null;
+        GUIManager.instance.SelectedMap = "3x3_arena_pvp";
+        NetworkManager.instance.LocalPlayer.CharacterName = "Warrior";
+        NetworkManager.instance.LocalPlayer.Team = Team.West;
+        NetworkManager.instance.LocalPlayer.HeroID = 10;
+        NetworkManager.instance.LocalPlayer.SlotNumber = 0;
+        PlayerManager.instance.PlayersInRoomOnStart = new List<IPlayer> { NetworkManager.instance.LocalPlayer, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true } };
+
+        GameStateManager.GoToState(GameStateType.LoadingGame);
+        RunFrames(10);
+
+        Assert.True(MapManager.instance.IsMapLoaded);
+        Assert.Equal("Bot", UILoadingScreen.instance.gameLoadingScreen169.eastTeamSlots[0].playerName.Text);
+        Assert.Equal(Team.West, PlayerManager.instance.LocalHero.EntityTeam);
+        Assert.Equal(new Vector3(10, 0, 0), EntityManager.instance.GetEntity(80).Position);
+        // The game layout and the data packages of the map's entities and skills are held in the
+        // engine's asset bundles only, so the loading waits for them.
+        Assert.Equal(GameStateType.LoadingGame, GameStateManager.Current.Type);
+    }
+
+    [Fact]
+    public void PotionFromTheChestIsUsedOnceAndCoolsDown()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint);
+        var potion = (Assets._Inventory.New.Item)hero.ConsumableInventory.GetSlotByItemId(new Assets._Common.Id("GreenHealingPotionNormal")).Item;
+        int used = 0;
+        hero.onItemUsed += (user, item) => used++;
+
+        InputManager.Controller.UseConsumable(0);
+        RunFrames(5);
+        InputManager.Controller.UseConsumable(0);
+        RunFrames(5);
+
+        Assert.Equal(1, used);
+        Assert.Same(potion.ActiveSkill, hero.LastCastedSkill);
+        Assert.False(potion.CanBeUsed(hero.ConsumableInventory));
+    }
+
+    [Fact]
+    public void FlagCarriedHomeScoresACaptureUpToThePointsLimit()
+    {
+        CaptureTheFlagQuest flags = null;
+        mapObjects = () =>
+        {
+            Func<float, float, Transform> at = (x, z) => { var point = new GameObject("Point").transform; point.position = new Vector3(x, 0, z); return point; };
+            flags = new GameObject("Flags").AddComponent<CaptureTheFlagQuest>();
+            flags.pointsLimit = 1;
+            flags.refreshInterval = 0.5f;
+            flags.flagPickupTime = 1;
+            flags.flagCaptureRadius = 3;
+            flags.westTeamDropPoint = at(-10, 0);
+            flags.eastTeamDropPoint = at(10, 0);
+            flags.eastFlag = new CaptureTheFlagQuest.FlagData { flagPoint = at(-10, 12), flagToHold = at(-10, 12) };
+            flags.westFlag = new CaptureTheFlagQuest.FlagData { flagPoint = at(10, 12), flagToHold = at(10, 12) };
+            flags.neutralFlag = new CaptureTheFlagQuest.FlagData { flagPoint = at(0, 40), flagToHold = at(0, 40) };
+        };
+        Hero hero = StartMatch(GameMode.CaptureTheFlag);
+
+        Tap(new Vector3(-10, 0, 12));
+        RunFrames(80);
+        Assert.Equal(hero.Id, flags.EastFlagOwnerId);
+        Assert.Equal(GameStateType.PlayingGame, GameStateManager.Current.Type);
+        Tap(new Vector3(-10, 0, 6));
+        RunFrames(50);
+        Tap(new Vector3(-10, 0, 1));
+        RunFrames(50);
+
+        Assert.Equal(1, flags.WestFlagsCount);
+        Assert.Equal(-1, flags.EastFlagOwnerId);
+        Assert.Equal(Team.West, GameManager.instance.Winner);
+        Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
+    }
+
+    [Fact]
+    public void QuittingARunningMatchLeavesForTheMainSceneWithNoWinner()
+    {
+        StartMatch(GameMode.Classic);
+
+        // The quit dialog's yes.
+        LayoutManager.instance.currentGameLayout.HudQuit.OnYesClick();
+        RunFrames(2);
+
+        Assert.Equal(GameStateType.LoadingMenu, GameStateManager.Current.Type);
+        Assert.Equal(Team.None, GameManager.instance.Winner);
+        Assert.Equal("goToMain", Application.loadedLevelName);
+    }
+}

@@ -1,0 +1,71 @@
+using System.Reflection;
+using _GUI._Daikon.Core;
+using _GUI._Daikon.Layout;
+using _GUI._Daikon.Menu;
+using _GUI._Daikon.Screen;
+using Assets.game;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The login as the state machine runs it once the menu layout is loaded: the loading menu hands on
+/// to the login state, which goes on to ConnectingDB; that logs the device in on the backend
+/// stand-in, downloads the profile, inventory and rotation and goes on to the tutorial for a new
+/// player. The scene adds the loading screen and the menu layout's login and tutorial menus.
+/// </summary>
+[Collection("Backend")]
+public class LoginFlowTests : AccountScene
+{
+    private readonly UITutorial tutorial;
+
+    public LoginFlowTests() : base(typeof(LoadingMenuState), typeof(LoginState), typeof(ConnectingDBState), typeof(TutorialState))
+    {
+        PlayerPrefs.DeleteKey("TutorialShown");
+        Audio();
+        // The heroes' lobby packages are held in the asset bundles, so no hero is marked used in
+        // game and the loading menu has none to wait for.
+        foreach (HeroInitValues hero in InitDataManager.instance.Heroes)
+            hero.isUsedInGame = false;
+        new GameObject("DataPackageManager").AddComponent<DataPackageManager>();
+        new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
+        UILogin login = Control<UILogin>(null, "Login", menu =>
+        {
+            menu.panelMobile = Child<dfPanel>(menu, "PanelMobile");
+            menu.textFieldUsernameMobile = Child<dfTextbox>(menu.panelMobile, "Username");
+            menu.buttonOK = Child<dfButton>(menu.panelMobile, "ButtonOK");
+        });
+        tutorial = Control<UITutorial>(null, "Tutorial", menu => { });
+        Gui(new UIMenuItem { Type = UIMenuType.Login, Menu = login }, new UIMenuItem { Type = UIMenuType.Tutorial, Menu = tutorial });
+        Control<UILoadingScreen>(null, "LoadingScreen", screen => screen.preloader = Child<dfSprite>(screen, "Preloader"));
+        // The loading menu's state, whose menu layout is loading.
+        GameStateManager.Current.State.EnterLogic();
+        PlayerLoop.RunFrame();
+    }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        PlayerPrefs.DeleteKey(PrefsKeys.UUID);
+        PlayerPrefs.DeleteKey("TutorialShown");
+        typeof(InitDataManager).GetField("dataLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+    }
+
+    // A player's first login on a device the backend knows, from the loading menu as the layout
+    // manager reports the menu layout created: the account's profile, inventory and rotation are
+    // downloaded, and a level-1 account that has not seen the tutorial goes on to the tutorial
+    // state, which brings in the tutorial menu.
+    [Fact]
+    public void KnownDeviceLogsInAndALevelOnePlayerIsShownTheTutorialMenu()
+    {
+        PlayerAccount.PlayerUUID = "device-bob";
+        ((LoadingMenuState)GameStateManager.Current.State).OnMenuLayoutCreated();
+        RunUntil(() => GameStateManager.Current.Type == GameStateType.Tutorial);
+
+        Assert.True(tutorial.IsVisible);
+        Assert.True(PlayerAccount.IsLoggedIn);
+        Assert.Equal("Bob", PlayerAccount.PlayerName);
+        Assert.Equal(1, ServiceManager.OutGameUserProfile.AccountLevel);
+        Assert.True(ServiceManager.OutGameUserProfile.Inventory.IsInited);
+        Assert.NotNull(ServiceManager.CurrentRotation);
+    }
+}

@@ -174,7 +174,8 @@ namespace Assets._Network.Photon.LoadbalancingApi
 
         /// <summary>
         /// Sends the properties and applies them here at once; the server passes them to the
-        /// room's other players.
+        /// room's other players. PlayerPropertiesChanged tells of the changes the server passes on,
+        /// not of this client's own.
         /// </summary>
         public bool OpSetPropertiesOfActor(int actorNr, Hashtable actorProperties)
         {
@@ -183,7 +184,6 @@ namespace Assets._Network.Photon.LoadbalancingApi
             if (sent && target != null)
             {
                 target.CacheProperties(actorProperties);
-                currentPhotonRoom.OnPlayerPropertiesChanged();
             }
             return sent;
         }

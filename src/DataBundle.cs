@@ -1,4 +1,3 @@
-using Assets._Network.Codes;
 using System;
 using Assets._Network.Codes;
 using ExitGames.Client.Photon;

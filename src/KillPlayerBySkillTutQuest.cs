@@ -48,7 +48,7 @@ public class KillPlayerBySkillTutQuest : Quest
 		// The explosion deals 10000 damage to the local hero so the scripted skill always kills.
 		skill.onCurrentBulletExplode += (pos) => { localHero.Controller.HandleHit(10000,enemyHero,skill); };
 
-		Assets._Controller.Dispatcher.SkillParams skillParams = new Assets._Controller.Dispatcher.SkillParams();
+		Dispatcher.SkillParams skillParams = new Dispatcher.SkillParams();
 		skillParams.targetEntity = localHero;
 		skillParams.endPosition = localHero.Position;
 		skillParams.startPosition = enemyHero.Position;

@@ -14,7 +14,7 @@ namespace Assets._OutGame
 	/// Character page where the hero's level sets the pool of proficiency points, spent one at a
 	/// time on the item or skill track by click or by dragging its zipper.
 	/// </summary>
-	public class ProficienciesMenu : global::_GUI._Daikon.Menu.Profile.UICharacterMenuPage
+	public class ProficienciesMenu : _GUI._Daikon.Menu.Profile.UICharacterMenuPage
 	{
 		public dfControl Book;
 		public dfControl ProficienciesInBook;
@@ -51,14 +51,14 @@ namespace Assets._OutGame
 
 		private dfControl currentZipper;
 
-		private global::_GUI._Daikon.Menu.Profile.UICharacterMenu characterMenu;
+		private _GUI._Daikon.Menu.Profile.UICharacterMenu characterMenu;
 
-		public global::_GUI._Daikon.Menu.Profile.UICharacterMenu CharacterMenu
+		public _GUI._Daikon.Menu.Profile.UICharacterMenu CharacterMenu
 		{
 			get
 			{
 				if (this.characterMenu == null)
-					this.characterMenu = Control.Parent.gameObject.GetComponent<global::_GUI._Daikon.Menu.Profile.UICharacterMenu>();
+					this.characterMenu = Control.Parent.gameObject.GetComponent<_GUI._Daikon.Menu.Profile.UICharacterMenu>();
 
 				return this.characterMenu;
 			}

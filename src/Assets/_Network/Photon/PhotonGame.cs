@@ -337,8 +337,8 @@ namespace Assets._Network.Photon
           {
             try
             {
-              string msg = (string)chatParameters[(byte)0];
-              string nick = (string)chatParameters[(byte)1];
+              string msg = (string)chatParameters[(byte)1];
+              string nick = (string)chatParameters[(byte)0];
             }
             catch (Exception e)
             {

@@ -5,6 +5,7 @@ using ExitGames.Client.Photon;
 
 using Assets._Skins;
 using Assets._Client;
+
 using Assets._Network.Matchmaking;
 
 

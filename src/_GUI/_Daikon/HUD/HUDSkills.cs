@@ -158,7 +158,7 @@ namespace _GUI._Daikon.HUD
                     skillItems[i].Skill = skill;
                     skillItems[i].Icon = skill.Icon;
                     skillItems[i].Cooldown = 0;
-                    skillItems[i].SetLevel(skill.Level, false);
+                    skillItems[i].SetLevel(skill.Level);
                 }
             }
         }

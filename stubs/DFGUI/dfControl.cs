@@ -32,7 +32,6 @@ public class dfControl : MonoBehaviour, IDFControlHost
 	public AudioEvent TapAudioEvent;
 
 	private bool isClipped;
-	private bool isDirty;
 
 	public event MouseEventHandler Click;
 	public event MouseEventHandler MouseDown;
@@ -41,7 +40,6 @@ public class dfControl : MonoBehaviour, IDFControlHost
 	public event MouseEventHandler MouseLeave;
 	/// <summary>Raised when a language is loaded into the control's GUI.</summary>
 	public event MouseEventHandler Localized;
-	public event FocusEventHandler GotFocus;
 	public event FocusEventHandler LostFocus;
 	public event FocusEventHandler EnterFocus;
 	public event FocusEventHandler LeaveFocus;
@@ -287,9 +285,7 @@ public class dfControl : MonoBehaviour, IDFControlHost
 	{
 		bool value = IsVisible;
 		Invalidate();
-		if (IsVisibleChanged != null)
-			IsVisibleChanged(this, value);
-		Signal("OnIsVisibleChanged", this, value);
+		RaiseChanged(IsVisibleChanged, "OnIsVisibleChanged", value);
 		if (value && ControlShown != null)
 			ControlShown(this, true);
 		if (!value && ControlHidden != null)
@@ -330,9 +326,7 @@ public class dfControl : MonoBehaviour, IDFControlHost
 	protected internal virtual void OnIsEnabledChanged()
 	{
 		Invalidate();
-		if (IsEnabledChanged != null)
-			IsEnabledChanged(this, IsEnabled);
-		Signal("OnIsEnabledChanged", this, IsEnabled);
+		RaiseChanged(IsEnabledChanged, "OnIsEnabledChanged", IsEnabled);
 	}
 
 	/// <summary>Whether the input manager delivers mouse events to this control.</summary>
@@ -370,26 +364,14 @@ public class dfControl : MonoBehaviour, IDFControlHost
 			ControlClippingChanged(this, clipped);
 	}
 
-	/// <summary>Marks the control for redrawing; there is no renderer to redraw it.</summary>
+	/// <summary>Does nothing: there is no renderer to redraw the control.</summary>
 	public void Invalidate()
 	{
-		isDirty = true;
 	}
 
-	/// <summary>Marks the control, and with includeChildren all controls below it, for redrawing.</summary>
+	/// <summary>Does nothing: there is no renderer to redraw the control or the controls below it.</summary>
 	public void Invalidate(bool includeChildren)
 	{
-		Invalidate();
-		if (includeChildren)
-		{
-			foreach (var control in GetComponentsInChildren<dfControl>(true))
-				control.Invalidate();
-		}
-	}
-
-	internal void ClearDirty()
-	{
-		isDirty = false;
 	}
 
 	public virtual void PerformLayout()
@@ -427,9 +409,7 @@ public class dfControl : MonoBehaviour, IDFControlHost
 	protected internal virtual void OnSizeChanged()
 	{
 		Invalidate();
-		if (SizeChanged != null)
-			SizeChanged(this, size);
-		Signal("OnSizeChanged", this, size);
+		RaiseChanged(SizeChanged, "OnSizeChanged", size);
 	}
 
 	public float Width
@@ -563,8 +543,6 @@ public class dfControl : MonoBehaviour, IDFControlHost
 
 	protected internal virtual void OnGotFocus(dfFocusEventArgs args)
 	{
-		if (GotFocus != null)
-			GotFocus(this, args);
 		Signal("OnGotFocus", this, args);
 	}
 
@@ -688,6 +666,14 @@ public class dfControl : MonoBehaviour, IDFControlHost
 				ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 			}
 		}
+	}
+
+	/// <summary>Raises the property's changed event with the new value, then signals eventName with it.</summary>
+	protected void RaiseChanged<T>(PropertyChangedEventHandler<T> handler, string eventName, T value)
+	{
+		if (handler != null)
+			handler(this, value);
+		Signal(eventName, this, value);
 	}
 
 	private static MethodInfo FindHandler(Type type, string name, object[] args, out object[] callArgs)

@@ -320,9 +320,7 @@ public class dfCheckbox : dfControl
 				return;
 			isChecked = value;
 			Invalidate();
-			if (CheckChanged != null)
-				CheckChanged(this, value);
-			Signal("OnCheckChanged", this, value);
+			RaiseChanged(CheckChanged, "OnCheckChanged", value);
 		}
 	}
 
@@ -361,9 +359,7 @@ public class dfProgressBar : dfControl
 				return;
 			this.value = value;
 			Invalidate();
-			if (ValueChanged != null)
-				ValueChanged(this, value);
-			Signal("OnValueChanged", this, value);
+			RaiseChanged(ValueChanged, "OnValueChanged", value);
 		}
 	}
 
@@ -387,14 +383,12 @@ public class dfSlider : dfControl
 	[SerializeField] protected float value;
 	[SerializeField] protected dfControl thumb;
 
-	public event PropertyChangedEventHandler<float> ValueChanged;
-
 	public dfSlider()
 	{
 		autoFocus = true;
 	}
 
-	/// <summary>The value, kept between the slider's minimum and maximum; a change raises ValueChanged.</summary>
+	/// <summary>The value, kept between the slider's minimum and maximum; a change signals OnValueChanged.</summary>
 	public float Value
 	{
 		get { return value; }
@@ -404,13 +398,11 @@ public class dfSlider : dfControl
 			SetValue(value);
 			if (this.value == old)
 				return;
-			if (ValueChanged != null)
-				ValueChanged(this, this.value);
 			Signal("OnValueChanged", this, this.value);
 		}
 	}
 
-	/// <summary>Sets the value (kept in range) without raising ValueChanged.</summary>
+	/// <summary>Sets the value (kept in range) without signalling OnValueChanged.</summary>
 	public void SetValue(float value)
 	{
 		this.value = Mathf.Clamp(value, minValue, maxValue);
@@ -452,9 +444,7 @@ public class dfTextbox : dfInteractiveBase
 			text = value;
 			cursorIndex = Mathf.Min(cursorIndex, text.Length);
 			Invalidate();
-			if (TextChanged != null)
-				TextChanged(this, text);
-			Signal("OnTextChanged", this, text);
+			RaiseChanged(TextChanged, "OnTextChanged", text);
 		}
 	}
 
@@ -496,9 +486,7 @@ public class dfTabstrip : dfControl
 				return;
 			selectedIndex = value;
 			Invalidate();
-			if (SelectedIndexChanged != null)
-				SelectedIndexChanged(this, value);
-			Signal("OnSelectedIndexChanged", this, value);
+			RaiseChanged(SelectedIndexChanged, "OnSelectedIndexChanged", value);
 		}
 	}
 
@@ -534,9 +522,7 @@ public class dfRichTextLabel : dfControl
 		set
 		{
 			text = value ?? "";
-			ScrollPosition = scrollPosition;
-			UpdateScrollingIcons();
-			Invalidate();
+			UpdateScrolling();
 		}
 	}
 
@@ -546,9 +532,7 @@ public class dfRichTextLabel : dfControl
 		set
 		{
 			fontSize = Mathf.Max(1, value);
-			ScrollPosition = scrollPosition;
-			UpdateScrollingIcons();
-			Invalidate();
+			UpdateScrolling();
 		}
 	}
 
@@ -579,20 +563,20 @@ public class dfRichTextLabel : dfControl
 
 	public override void PerformLayout()
 	{
-		ScrollPosition = scrollPosition;
-		UpdateScrollingIcons();
+		UpdateScrolling();
 		base.PerformLayout();
 	}
 
 	protected internal override void OnSizeChanged()
 	{
-		ScrollPosition = scrollPosition;
-		UpdateScrollingIcons();
+		UpdateScrolling();
 		base.OnSizeChanged();
 	}
 
-	private void UpdateScrollingIcons()
+	/// <summary>Keeps the scrolled offset within the content and shows the scroll hints while the text overflows.</summary>
+	private void UpdateScrolling()
 	{
+		ScrollPosition = scrollPosition;
 		bool overflows = ContentSize.y > Height;
 		foreach (var icon in ScrollingIcons.Where(i => i != null))
 			icon.IsVisible = overflows;

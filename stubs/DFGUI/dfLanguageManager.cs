@@ -109,48 +109,48 @@ public class dfLanguageManager : MonoBehaviour
 	/// <summary>The language code of a device language (None when there is none).</summary>
 	public static dfLanguageCode SystemLanguageToLanguageCode(SystemLanguage language)
 	{
-		switch (language.ToString())
+		switch (language)
 		{
-			case "Afrikaans": return dfLanguageCode.AF;
-			case "Arabic": return dfLanguageCode.AR;
-			case "Basque": return dfLanguageCode.EU;
-			case "Belarusian": return dfLanguageCode.BE;
-			case "Bulgarian": return dfLanguageCode.BG;
-			case "Catalan": return dfLanguageCode.CA;
-			case "Chinese": case "ChineseSimplified": case "ChineseTraditional": return dfLanguageCode.ZH;
-			case "Czech": return dfLanguageCode.CS;
-			case "Danish": return dfLanguageCode.DA;
-			case "Dutch": return dfLanguageCode.NL;
-			case "English": return dfLanguageCode.EN;
-			case "Estonian": return dfLanguageCode.ET;
-			case "Faroese": return dfLanguageCode.FO;
-			case "Finnish": return dfLanguageCode.FI;
-			case "French": return dfLanguageCode.FR;
-			case "German": return dfLanguageCode.DE;
-			case "Greek": return dfLanguageCode.EL;
-			case "Hebrew": return dfLanguageCode.HE;
-			case "Hungarian": case "Hugarian": return dfLanguageCode.HU;
-			case "Icelandic": return dfLanguageCode.IS;
-			case "Indonesian": return dfLanguageCode.ID;
-			case "Italian": return dfLanguageCode.IT;
-			case "Japanese": return dfLanguageCode.JA;
-			case "Korean": return dfLanguageCode.KO;
-			case "Latvian": return dfLanguageCode.LV;
-			case "Lithuanian": return dfLanguageCode.LT;
-			case "Norwegian": return dfLanguageCode.NO;
-			case "Polish": return dfLanguageCode.PL;
-			case "Portuguese": return dfLanguageCode.PT;
-			case "Romanian": return dfLanguageCode.RO;
-			case "Russian": return dfLanguageCode.RU;
-			case "SerboCroatian": return dfLanguageCode.SH;
-			case "Slovak": return dfLanguageCode.SK;
-			case "Slovenian": return dfLanguageCode.SL;
-			case "Spanish": return dfLanguageCode.ES;
-			case "Swedish": return dfLanguageCode.SV;
-			case "Thai": return dfLanguageCode.TH;
-			case "Turkish": return dfLanguageCode.TR;
-			case "Ukrainian": return dfLanguageCode.UK;
-			case "Vietnamese": return dfLanguageCode.VI;
+			case SystemLanguage.Afrikaans: return dfLanguageCode.AF;
+			case SystemLanguage.Arabic: return dfLanguageCode.AR;
+			case SystemLanguage.Basque: return dfLanguageCode.EU;
+			case SystemLanguage.Belarusian: return dfLanguageCode.BE;
+			case SystemLanguage.Bulgarian: return dfLanguageCode.BG;
+			case SystemLanguage.Catalan: return dfLanguageCode.CA;
+			case SystemLanguage.Chinese: return dfLanguageCode.ZH;
+			case SystemLanguage.Czech: return dfLanguageCode.CS;
+			case SystemLanguage.Danish: return dfLanguageCode.DA;
+			case SystemLanguage.Dutch: return dfLanguageCode.NL;
+			case SystemLanguage.English: return dfLanguageCode.EN;
+			case SystemLanguage.Estonian: return dfLanguageCode.ET;
+			case SystemLanguage.Faroese: return dfLanguageCode.FO;
+			case SystemLanguage.Finnish: return dfLanguageCode.FI;
+			case SystemLanguage.French: return dfLanguageCode.FR;
+			case SystemLanguage.German: return dfLanguageCode.DE;
+			case SystemLanguage.Greek: return dfLanguageCode.EL;
+			case SystemLanguage.Hebrew: return dfLanguageCode.HE;
+			case SystemLanguage.Hungarian: return dfLanguageCode.HU;
+			case SystemLanguage.Icelandic: return dfLanguageCode.IS;
+			case SystemLanguage.Indonesian: return dfLanguageCode.ID;
+			case SystemLanguage.Italian: return dfLanguageCode.IT;
+			case SystemLanguage.Japanese: return dfLanguageCode.JA;
+			case SystemLanguage.Korean: return dfLanguageCode.KO;
+			case SystemLanguage.Latvian: return dfLanguageCode.LV;
+			case SystemLanguage.Lithuanian: return dfLanguageCode.LT;
+			case SystemLanguage.Norwegian: return dfLanguageCode.NO;
+			case SystemLanguage.Polish: return dfLanguageCode.PL;
+			case SystemLanguage.Portuguese: return dfLanguageCode.PT;
+			case SystemLanguage.Romanian: return dfLanguageCode.RO;
+			case SystemLanguage.Russian: return dfLanguageCode.RU;
+			case SystemLanguage.SerboCroatian: return dfLanguageCode.SH;
+			case SystemLanguage.Slovak: return dfLanguageCode.SK;
+			case SystemLanguage.Slovenian: return dfLanguageCode.SL;
+			case SystemLanguage.Spanish: return dfLanguageCode.ES;
+			case SystemLanguage.Swedish: return dfLanguageCode.SV;
+			case SystemLanguage.Thai: return dfLanguageCode.TH;
+			case SystemLanguage.Turkish: return dfLanguageCode.TR;
+			case SystemLanguage.Ukrainian: return dfLanguageCode.UK;
+			case SystemLanguage.Vietnamese: return dfLanguageCode.VI;
 			default: return dfLanguageCode.None;
 		}
 	}

@@ -15,7 +15,6 @@ public class dfGUIManager : MonoBehaviour
 	[SerializeField] protected int fixedWidth = 1024;
 	[SerializeField] protected int fixedHeight = 768;
 	[SerializeField] protected Camera renderCamera;
-	private int suspendCount;
 
 	/// <summary>The managers that are enabled.</summary>
 	public static IEnumerable<dfGUIManager> ActiveManagers
@@ -95,24 +94,17 @@ public class dfGUIManager : MonoBehaviour
 		return ScreenToGui(camera.WorldToScreenPoint(worldPoint));
 	}
 
+	/// <summary>Rendering, and suspending it, does nothing: there is no renderer.</summary>
 	public void SuspendRendering()
 	{
-		suspendCount++;
 	}
 
 	public void ResumeRendering()
 	{
-		if (suspendCount > 0)
-			suspendCount--;
 	}
 
-	/// <summary>Lays out the controls that changed since the last frame; there is nothing to draw.</summary>
 	public void Render()
 	{
-		if (suspendCount > 0)
-			return;
-		foreach (var control in GetComponentsInChildren<dfControl>())
-			control.ClearDirty();
 	}
 
 	public static dfControl GetFocusedControl()

@@ -1,7 +1,7 @@
 // Stand-in for the Daikon Forge GUI library's scrolling containers (dfScrollPanel, the game's cyclic
 // variant dfCyclicScrollPanel) and the flow layout component (dfPanelFlowLayout); the library is not
 // served by any registry. Scrolling moves the child controls; with AutoLayout the children are laid
-// out one after another along the flow direction.
+// out one after another in a row.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -80,9 +80,7 @@ public class dfScrollPanel : dfControl
 			foreach (var child in Controls)
 				child.RelativePosition -= new Vector3(delta.x, delta.y, 0f);
 			Invalidate();
-			if (ScrollPositionChanged != null)
-				ScrollPositionChanged(this, value);
-			Signal("OnScrollPositionChanged", this, value);
+			RaiseChanged(ScrollPositionChanged, "OnScrollPositionChanged", value);
 		}
 	}
 
@@ -142,7 +140,7 @@ public class dfScrollPanel : dfControl
 			return;
 		var start = (Vector2)controls[index].RelativePosition + scrollPosition - new Vector2(scrollPadding.left, scrollPadding.top);
 		SelectedIndex = index;
-		ScrollPosition = flowDirection == FlowDirectionType.Horizontal ? new Vector2(start.x, scrollPosition.y) : new Vector2(scrollPosition.x, start.y);
+		ScrollPosition = new Vector2(start.x, scrollPosition.y);
 	}
 
 	/// <summary>Scrolls as little as needed for the child to be wholly in view.</summary>
@@ -188,10 +186,7 @@ public class dfScrollPanel : dfControl
 			foreach (var child in LayoutOrder().Where(c => c.IsVisible))
 			{
 				child.RelativePosition = new Vector3(cursor.x - scrollPosition.x, cursor.y - scrollPosition.y, child.RelativePosition.z);
-				if (flowDirection == FlowDirectionType.Horizontal)
-					cursor.x += child.Width + flowPadding.horizontal;
-				else
-					cursor.y += child.Height + flowPadding.vertical;
+				cursor.x += child.Width + flowPadding.horizontal;
 			}
 			ScrollPosition = scrollPosition;
 		}

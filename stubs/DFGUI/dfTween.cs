@@ -9,20 +9,11 @@ using System.Collections.Generic;
 using Assets.Daikon_Forge.Tweening.Scripts;
 using UnityEngine;
 
-/// <summary>A value that moves from a start to an end value over a time in seconds from its creation.</summary>
+/// <summary>The base of an animated value (dfAnimatedFloat); nothing reads the value, so none is kept.</summary>
 public abstract class dfAnimatedValue<T>
 {
-	private readonly T startValue;
-	private readonly T endValue;
-	private readonly float animLength;
-	private readonly float startTime;
-
 	protected dfAnimatedValue(T StartValue, T EndValue, float Time)
 	{
-		startValue = StartValue;
-		endValue = EndValue;
-		animLength = Time;
-		startTime = UnityEngine.Time.realtimeSinceStartup;
 	}
 
 	protected abstract T Lerp(T startValue, T endValue, float time);

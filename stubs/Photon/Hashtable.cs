@@ -30,11 +30,6 @@ namespace ExitGames.Client.Photon
             set { base[key] = value; }
         }
 
-        public bool Contains(object key)
-        {
-            return ContainsKey(key);
-        }
-
         public new IEnumerator<DictionaryEntry> GetEnumerator()
         {
             foreach (KeyValuePair<object, object> pair in (Dictionary<object, object>)this)

@@ -98,7 +98,7 @@ namespace Assets._Network.Photon.LoadbalancingApi
                 LocalPlayer.name = value;
                 if (State == ClientState.Joined)
                 {
-                    OpSetPropertiesOfActor(LocalPlayer.actorID, new Hashtable { { PhotonPlayer.PlayerNameKey, value } });
+                    OpSetPropertiesOfActor(LocalPlayer.actorID, new Hashtable { { ActorProperties.PlayerName, value } });
                 }
             }
         }
@@ -272,7 +272,6 @@ namespace Assets._Network.Photon.LoadbalancingApi
                     break;
                 case OperationCode.CreateGame:
                 case OperationCode.JoinGame:
-                case OperationCode.JoinRandomGame:
                     if (ok)
                     {
                         EnterRoom(operationResponse);
@@ -280,10 +279,7 @@ namespace Assets._Network.Photon.LoadbalancingApi
                     else
                     {
                         State = stateBeforeJoining;
-                        if (operationResponse.OperationCode != OperationCode.JoinRandomGame)
-                        {
-                            JoinFailed();
-                        }
+                        JoinFailed();
                     }
                     break;
             }
@@ -408,7 +404,7 @@ namespace Assets._Network.Photon.LoadbalancingApi
 
         private void AddRemotePlayer(int actorNr, Hashtable properties)
         {
-            string actorName = properties != null ? properties[PhotonPlayer.PlayerNameKey] as string : null;
+            string actorName = properties != null ? properties[ActorProperties.PlayerName] as string : null;
             currentPhotonRoom.AddPlayer(CreatePlayer(actorName ?? string.Empty, actorNr, false, properties));
         }
 

@@ -17,7 +17,6 @@ namespace Assets._Network.Photon.LoadbalancingApi
         GameIdAlreadyExists = 32766,
         GameFull = 32765,
         GameClosed = 32764,
-        NoRandomMatchFound = 32760,
         GameDoesNotExist = 32758
     }
 
@@ -123,9 +122,8 @@ namespace Assets._Network.Photon.LoadbalancingApi
         }
 
         /// <summary>
-        /// Create, join and join-random share one form: room name (none for join-random or a
-        /// server-made name), the room properties (the wanted ones for join-random) and the
-        /// joining player's properties.
+        /// Create and join share one form: room name (none for a server-made name), the room
+        /// properties and the joining player's properties.
         /// </summary>
         internal bool OpJoin(byte operationCode, string roomName, Hashtable gameProperties, Hashtable actorProperties)
         {

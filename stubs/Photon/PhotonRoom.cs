@@ -207,11 +207,6 @@ namespace Assets._Network.Photon.LoadbalancingApi
     /// </summary>
     public class PhotonPlayer
     {
-        /// <summary>
-        /// The player property that holds the player's name (ActorProperties.PlayerName).
-        /// </summary>
-        internal const byte PlayerNameKey = 255;
-
         internal int actorID;
         internal string name;
         private readonly bool isLocal;
@@ -250,7 +245,7 @@ namespace Assets._Network.Photon.LoadbalancingApi
             {
                 var allProperties = new Hashtable();
                 allProperties.Merge(customProperties);
-                allProperties[PlayerNameKey] = name;
+                allProperties[ActorProperties.PlayerName] = name;
                 return allProperties;
             }
         }

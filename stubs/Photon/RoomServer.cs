@@ -1,8 +1,8 @@
 // Stand-in for the Photon server the game connects to (a LoadBalancing master and game server in
 // one, not rebuilt): a plain room server inside the game's process, reached by a PhotonPeer that
 // connects to a loopback address (one server per port, 5055 when none is given). It keeps the rooms
-// with their properties and players, answers authenticate, lobby, create, join, join-random and
-// property operations, and passes raised events to their receivers. It never calls the game's
+// with their properties and players, answers authenticate, lobby, create, join and property
+// operations, and passes raised events to their receivers. It never calls the game's
 // custom-type serialisers: those values travel on as the sender wrote them. See README.md.
 using System;
 using System.Collections.Generic;
@@ -155,7 +155,6 @@ namespace ExitGames.Client.Photon
                         break;
                     case OperationCode.CreateGame:
                     case OperationCode.JoinGame:
-                    case OperationCode.JoinRandomGame:
                         JoinRoom(responder, parameters);
                         break;
                     case OperationCode.SetProperties:
@@ -194,7 +193,7 @@ namespace ExitGames.Client.Photon
                 SetRoomProperties(room, gameProperties);
                 rooms[roomName] = room;
             }
-            else if (responder.OperationCode == OperationCode.JoinGame)
+            else
             {
                 if (roomName == null || !rooms.TryGetValue(roomName, out room))
                 {
@@ -204,15 +203,6 @@ namespace ExitGames.Client.Photon
                 if (!room.IsOpen || IsFull(room))
                 {
                     responder.Send(room.IsOpen ? ErrorCode.GameFull : ErrorCode.GameClosed, "Room " + roomName + " is full or closed.");
-                    return;
-                }
-            }
-            else
-            {
-                room = rooms.Values.FirstOrDefault(candidate => candidate.IsOpen && candidate.IsVisible && !IsFull(candidate) && Matches(candidate, gameProperties));
-                if (room == null)
-                {
-                    responder.Send(ErrorCode.NoRandomMatchFound, "No room matches.");
                     return;
                 }
             }
@@ -240,8 +230,7 @@ namespace ExitGames.Client.Photon
             SendEvent(room.Actors.Values, EventCode.Join, new Dictionary<byte, object>
             {
                 { ParameterCode.ActorNr, actor.Nr },
-                { ParameterCode.PlayerProperties, actor.Properties },
-                { ParameterCode.ActorList, room.Actors.Keys.ToArray() }
+                { ParameterCode.PlayerProperties, actor.Properties }
             });
             foreach (CachedEvent cached in room.Cache)
             {
@@ -271,7 +260,8 @@ namespace ExitGames.Client.Photon
             }
             else
             {
-                Merge(actor.Properties, properties);
+                actor.Properties.Merge(properties);
+                actor.Properties.StripKeysWithNullValues();
             }
             responder.Send(ErrorCode.Ok);
             SendEvent(room.Actors.Values.Where(other => other.Nr != responder.Connection.ActorNr), EventCode.PropertiesChanged, new Dictionary<byte, object>
@@ -355,8 +345,7 @@ namespace ExitGames.Client.Photon
             {
                 SendEvent(room.Actors.Values, EventCode.Leave, new Dictionary<byte, object>
                 {
-                    { ParameterCode.ActorNr, connection.ActorNr },
-                    { ParameterCode.ActorList, room.Actors.Keys.ToArray() }
+                    { ParameterCode.ActorNr, connection.ActorNr }
                 });
             }
             UpdateLobbies(room);
@@ -396,8 +385,9 @@ namespace ExitGames.Client.Photon
                             continue;
                     }
                 }
-                Merge(room.Properties, new Hashtable { { property.Key, property.Value } });
+                room.Properties[property.Key] = property.Value;
             }
+            room.Properties.StripKeysWithNullValues();
         }
 
         private static Hashtable RoomProperties(Room room)
@@ -429,40 +419,6 @@ namespace ExitGames.Client.Photon
         private static bool IsFull(Room room)
         {
             return room.MaxPlayers > 0 && room.Actors.Count >= room.MaxPlayers;
-        }
-
-        private static bool Matches(Room room, Hashtable expected)
-        {
-            if (expected == null)
-            {
-                return true;
-            }
-            foreach (KeyValuePair<object, object> property in (Dictionary<object, object>)expected)
-            {
-                bool matches = property.Key is byte && (byte)property.Key == GamePropertyKey.MaxPlayers
-                    ? room.MaxPlayers == Convert.ToByte(property.Value)
-                    : Equals(room.Properties[property.Key], property.Value);
-                if (!matches)
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-
-        private static void Merge(Hashtable target, Hashtable changes)
-        {
-            foreach (KeyValuePair<object, object> change in (Dictionary<object, object>)changes)
-            {
-                if (change.Value == null)
-                {
-                    target.Remove(change.Key);
-                }
-                else
-                {
-                    target[change.Key] = change.Value;
-                }
-            }
         }
 
         private static object Get(Dictionary<byte, object> parameters, byte code)

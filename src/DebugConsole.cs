@@ -36,28 +36,6 @@ public class DebugConsole : Singleton<DebugConsole>
 		}
 	}
 
-	/// <summary>
-	/// Frames per second, measured over half-second windows.
-	/// </summary>
-	public class FPSCounter
-	{
-		public float current;
-		private float elapsed;
-		private int frames;
-
-		public void Update(float deltaTime)
-		{
-			elapsed += deltaTime;
-			++frames;
-			if (elapsed >= 0.5f)
-			{
-				current = frames / elapsed;
-				elapsed = 0f;
-				frames = 0;
-			}
-		}
-	}
-
 	private class Command
 	{
 		public DebugCommand local;
@@ -86,6 +64,7 @@ public class DebugConsole : Singleton<DebugConsole>
 	protected override void Awake()
 	{
 		base.Awake();
+		StartCoroutine(Fps.Update());
 		Application.RegisterLogCallback(HandleLog);
 		RegisterCommand("help", Help, "Lists the commands");
 		RegisterCommand("size", CMDSize, "Console height: small, normal or big");
@@ -102,7 +81,6 @@ public class DebugConsole : Singleton<DebugConsole>
 
 	private void Update()
 	{
-		Fps.Update(Time.deltaTime);
 		if (Input.GetKeyDown(KeyCode.BackQuote))
 		{
 			IsOpen = !IsOpen;

@@ -15,7 +15,7 @@ public static class GlobalExtensions
 
     public static bool Contains(this string text, string value, bool ignoreCase)
     {
-        return text.IndexOf(value, ignoreCase ? System.StringComparison.OrdinalIgnoreCase : System.StringComparison.Ordinal) >= 0;
+        return Utilities.Contains(text, value, ignoreCase ? System.StringComparison.OrdinalIgnoreCase : System.StringComparison.Ordinal);
     }
 
     /// <summary>

@@ -5,7 +5,7 @@ namespace Galmetec.ServerEngine.Client.Communication
 {
     /// <summary>
     /// Hands out the communication every service call uses, and keeps what all requests share: the
-    /// session the backend gave at login and, when set, the platform sent with each request.
+    /// session the backend gave at login.
     /// </summary>
     public static class CommunicationManager
     {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Text;
-using Galmetec.ServerEngine.Client.Logging;
 using Galmetec.ServerEngine.Client.Threading;
 
 namespace Galmetec.ServerEngine.Client.Communication
@@ -15,7 +14,6 @@ namespace Galmetec.ServerEngine.Client.Communication
     public class HttpClientCommunication : IClientCommunication
     {
         public const string SessionHeader = "Session";
-        public const string PlatformHeader = "Platform";
 
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
@@ -41,19 +39,6 @@ namespace Galmetec.ServerEngine.Client.Communication
             {
                 request.Headers.Add(SessionHeader, session);
             }
-            if (CommunicationManager.GetPlatformFunc != null)
-            {
-                request.Headers.Add(PlatformHeader, CommunicationManager.GetPlatformFunc().ToString());
-            }
-            if (headers != null)
-            {
-                foreach (KeyValuePair<string, string> header in headers)
-                {
-                    request.Headers.Add(header.Key, header.Value);
-                }
-            }
-
-            LoggingConfiguration.Log(LogLevel.Debug, "POST " + url + " " + data);
 
             HttpResponseMessage response;
             string text;
@@ -82,7 +67,6 @@ namespace Galmetec.ServerEngine.Client.Communication
 
             if (response.IsSuccessStatusCode)
             {
-                LoggingConfiguration.Log(LogLevel.Debug, "Reply from " + url + " " + text);
                 return text;
             }
 

@@ -115,22 +115,6 @@ namespace Galmetec.ServerEngine.Client.JsonFx
                 }
                 return DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
             }
-            if (type == typeof(DateTimeOffset))
-            {
-                return DateTimeOffset.Parse(text, CultureInfo.InvariantCulture);
-            }
-            if (type == typeof(Guid))
-            {
-                return new Guid(text);
-            }
-            if (type == typeof(TimeSpan))
-            {
-                return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
-            }
-            if (type == typeof(char))
-            {
-                return text.Length > 0 ? text[0] : '\0';
-            }
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
 
@@ -178,18 +162,7 @@ namespace Galmetec.ServerEngine.Client.JsonFx
                 items.CopyTo(array, 0);
                 return array;
             }
-            if (type.IsAssignableFrom(items.GetType()))
-            {
-                return items;
-            }
-
-            object collection = Activator.CreateInstance(type, true);
-            MethodInfo add = type.GetMethod("Add", new Type[] { elementType });
-            foreach (object item in items)
-            {
-                add.Invoke(collection, new object[] { item });
-            }
-            return collection;
+            return items;
         }
 
         private static object ReadObject(Type type, JsonElement element)
@@ -198,9 +171,7 @@ namespace Galmetec.ServerEngine.Client.JsonFx
             if (dictionaryType != null)
             {
                 Type[] arguments = dictionaryType.GetGenericArguments();
-                IDictionary dictionary = type.IsInterface
-                    ? (IDictionary)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(arguments))
-                    : (IDictionary)Activator.CreateInstance(type, true);
+                IDictionary dictionary = (IDictionary)Activator.CreateInstance(type, true);
                 foreach (JsonProperty property in element.EnumerateObject())
                 {
                     dictionary[ReadString(arguments[0], property.Name)] = Read(arguments[1], property.Value);

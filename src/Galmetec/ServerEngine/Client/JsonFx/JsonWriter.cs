@@ -15,7 +15,6 @@ namespace Galmetec.ServerEngine.Client.JsonFx
     {
         private readonly StringBuilder output;
         private readonly JsonWriterSettings settings;
-        private int depth;
 
         public JsonWriter(StringBuilder output)
             : this(output, new JsonWriterSettings())
@@ -112,17 +111,13 @@ namespace Galmetec.ServerEngine.Client.JsonFx
             {
                 output.Append((bool)value ? "true" : "false");
             }
-            else if (value is char || value is Enum || value is Guid || value is TimeSpan || value is Uri)
+            else if (value is Enum)
             {
                 Write(value.ToString());
             }
             else if (value is DateTime)
             {
                 WriteDate((DateTime)value);
-            }
-            else if (value is DateTimeOffset)
-            {
-                Write(((DateTimeOffset)value).ToString("o", CultureInfo.InvariantCulture));
             }
             else if (value is float || value is double)
             {
@@ -164,21 +159,18 @@ namespace Galmetec.ServerEngine.Client.JsonFx
         private void WriteDictionary(IDictionary dictionary)
         {
             output.Append('{');
-            depth++;
             bool first = true;
             foreach (DictionaryEntry entry in dictionary)
             {
                 WriteName(Convert.ToString(entry.Key, CultureInfo.InvariantCulture), ref first);
                 Write(entry.Value);
             }
-            depth--;
-            WriteClosing('}', first);
+            output.Append('}');
         }
 
         private void WriteArray(IEnumerable items)
         {
             output.Append('[');
-            depth++;
             bool first = true;
             foreach (object item in items)
             {
@@ -187,25 +179,21 @@ namespace Galmetec.ServerEngine.Client.JsonFx
                     output.Append(',');
                 }
                 first = false;
-                WriteLineBreak();
                 Write(item);
             }
-            depth--;
-            WriteClosing(']', first);
+            output.Append(']');
         }
 
         private void WriteObject(object value)
         {
             output.Append('{');
-            depth++;
             bool first = true;
             foreach (MemberInfo member in JsonMembers.Of(value.GetType()))
             {
                 WriteName(member.Name, ref first);
                 Write(JsonMembers.GetValue(member, value));
             }
-            depth--;
-            WriteClosing('}', first);
+            output.Append('}');
         }
 
         private void WriteName(string name, ref bool first)
@@ -215,26 +203,8 @@ namespace Galmetec.ServerEngine.Client.JsonFx
                 output.Append(',');
             }
             first = false;
-            WriteLineBreak();
             Write(name);
-            output.Append(settings.PrettyPrint ? ": " : ":");
-        }
-
-        private void WriteClosing(char closing, bool empty)
-        {
-            if (!empty)
-            {
-                WriteLineBreak();
-            }
-            output.Append(closing);
-        }
-
-        private void WriteLineBreak()
-        {
-            if (settings.PrettyPrint)
-            {
-                output.Append(Environment.NewLine).Append('\t', depth);
-            }
+            output.Append(':');
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Galmetec.ServerEngine.Client.JsonFx
         public WriteDelegate<DateTime> DateTimeSerializer { get; set; }
 
         /// <summary>
-        /// One member or element a line, indented by a tab a level.
+        /// Callers set it false; the writer always writes compact JSON.
         /// </summary>
         public bool PrettyPrint { get; set; }
     }

@@ -8,11 +8,6 @@ namespace Galmetec.ServerEngine.Client.Logging
     /// </summary>
     public class CustomLogger : ILogger
     {
-        public void LogDebug(string message)
-        {
-            Console.WriteLine(Format("Debug", message));
-        }
-
         public void LogInfo(string message)
         {
             Console.WriteLine(Format("Info", message));

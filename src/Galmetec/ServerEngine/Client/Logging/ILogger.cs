@@ -5,8 +5,6 @@ namespace Galmetec.ServerEngine.Client.Logging
     /// </summary>
     public interface ILogger
     {
-        void LogDebug(string message);
-
         void LogInfo(string message);
 
         void LogWarning(string message);

@@ -5,7 +5,6 @@ namespace Galmetec.ServerEngine.Client.Logging
     /// </summary>
     public enum LogLevel
     {
-        Debug,
         Information,
         Warning,
         Error,

@@ -24,9 +24,6 @@ namespace Galmetec.ServerEngine.Client.Logging
 
             switch (level)
             {
-                case LogLevel.Debug:
-                    logger.LogDebug(message);
-                    break;
                 case LogLevel.Information:
                     logger.LogInfo(message);
                     break;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Assets._OutGame;
 
 namespace Galmetec.ServerEngine.Client.Model
 {
@@ -10,8 +11,8 @@ namespace Galmetec.ServerEngine.Client.Model
         /// <summary>
         /// The grid of a page, as EquipmentMenu lays it out.
         /// </summary>
-        public const int Columns = 8;
-        public const int Rows = 7;
+        public static int Columns { get { return (int)EquipmentMenu.InventorySlotsHorizontal; } }
+        public static int Rows { get { return (int)EquipmentMenu.InventorySlotsVertical; } }
 
         public EquipmentPage(int pageNo)
         {

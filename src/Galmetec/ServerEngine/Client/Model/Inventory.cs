@@ -130,10 +130,7 @@ namespace Galmetec.ServerEngine.Client.Model
 
             foreach (Item item in items)
             {
-                if (item.PageNo >= 0 && item.PageNo < Pages.Count)
-                {
-                    Pages[item.PageNo].AddItem(item);
-                }
+                Pages[item.PageNo].AddItem(item);
             }
         }
 

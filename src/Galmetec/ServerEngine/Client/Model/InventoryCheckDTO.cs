@@ -1,16 +1,10 @@
-using System.Collections.Generic;
-
 namespace Galmetec.ServerEngine.Client.Model
 {
     /// <summary>
-    /// Asks, and answers, which items a user has bound to a character.
+    /// The request and reply of HeadlessService.GetBindedItems; nothing calls it, so no member is
+    /// read or written.
     /// </summary>
     public class InventoryCheckDTO
     {
-        public int UserId { get; set; }
-
-        public string CharacterDefId { get; set; }
-
-        public List<string> BindedItemDefIds { get; set; }
     }
 }

@@ -1,18 +1,10 @@
-using System;
-
 namespace Galmetec.ServerEngine.Client.Model
 {
     /// <summary>
-    /// One stored version of the game's setup data.
+    /// One stored version of the game's setup data, as JsonArchiveService's getters return it;
+    /// nothing calls them, so no member is read.
     /// </summary>
     public class JsonArchive
     {
-        public int Id { get; set; }
-
-        public string VersionSignature { get; set; }
-
-        public string Json { get; set; }
-
-        public DateTime CreatedAt { get; set; }
     }
 }

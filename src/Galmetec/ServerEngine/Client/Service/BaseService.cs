@@ -15,8 +15,6 @@ namespace Galmetec.ServerEngine.Client.Service
     /// </summary>
     public abstract class BaseService
     {
-        public readonly string Version = string.Empty;
-
         protected JsonWriterSettings jsonWriterSettings;
 
         protected BaseService()
@@ -66,7 +64,7 @@ namespace Galmetec.ServerEngine.Client.Service
 
             JsonReader reader = new JsonReader(response);
             T[] items = (T[])reader.Deserialize(typeof(List<T>));
-            return items == null ? null : new List<T>(items);
+            return new List<T>(items);
         }
 
         protected bool ReceiveBool(string path, object request)

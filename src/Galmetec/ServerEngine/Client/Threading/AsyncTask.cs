@@ -28,7 +28,5 @@ namespace Galmetec.ServerEngine.Client.Threading
         public object Result { get; set; }
 
         public TaskErrorCodeEnum TaskErrorCode { get; set; }
-
-        public Exception Error { get; set; }
     }
 }

@@ -24,7 +24,6 @@ namespace Galmetec.ServerEngine.Client.Threading
             catch (Exception e)
             {
                 task.Result = null;
-                task.Error = e;
                 ServiceException serviceException = e as ServiceException;
                 if (serviceException != null)
                 {

@@ -1,18 +1,15 @@
 // Stand-in for the Google Play Games plug-in, beside its files in src/GooglePlayGames/, as
-// src/SocialManager.cs uses it. Sign-in is not available: the local user is never signed in, so
-// Authenticate answers false, as do score reports, and no achievements or leaderboards are shown.
-using System;
+// src/SocialManager.cs uses it. Sign-in is not available: like the engine's Local platform it derives
+// from, the local user is never signed in, so Authenticate answers false, as do score reports, and no
+// achievements or leaderboards are shown.
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
-using UnityEngine.SocialPlatforms.Impl;
 
 namespace GooglePlayGames
 {
-    public class PlayGamesPlatform : ISocialPlatform
+    public class PlayGamesPlatform : Local
     {
         private static PlayGamesPlatform instance;
-
-        private readonly LocalUser user = new LocalUser();
 
         public static bool DebugLogEnabled { get; set; }
 
@@ -35,29 +32,6 @@ namespace GooglePlayGames
         {
             Social.Active = Instance;
             return Instance;
-        }
-
-        public ILocalUser localUser
-        {
-            get { return user; }
-        }
-
-        public void ReportScore(long score, string board, Action<bool> callback)
-        {
-            if (callback != null)
-            {
-                callback(false);
-            }
-        }
-
-        public void ShowAchievementsUI()
-        {
-            Debug.Log("Google Play Games: not signed in, no achievements to show.");
-        }
-
-        public void ShowLeaderboardUI()
-        {
-            Debug.Log("Google Play Games: not signed in, no leaderboards to show.");
         }
 
         /// <summary>

@@ -37,15 +37,19 @@ namespace Pathfinding.Serialization {
 			return new Dictionary<string, object> { { "Name", obj.name }, { "Type", obj.GetType().FullName } };
 		}
 
-		/// <summary>The resource of that name and type, else a loaded object of them; null when there is none.</summary>
 		public override object ReadJson(Type type, Dictionary<string, object> value) {
 			string name = value.TryGetValue("Name", out object n) ? (string)n : null;
 			Type stored = value.TryGetValue("Type", out object t) && t != null ? typeof(UnityObjectConverter).Assembly.GetType((string)t) ?? typeof(UnityEngine.Object).Assembly.GetType((string)t) : null;
 			if (stored == null || !type.IsAssignableFrom(stored)) stored = type;
 			if (name == null) return null;
-			UnityEngine.Object found = Resources.Load(name, stored);
+			return Find(name, stored);
+		}
+
+		/// <summary>The resource of that name and type, else a loaded object of them; null when there is none.</summary>
+		internal static UnityEngine.Object Find(string name, Type type) {
+			UnityEngine.Object found = Resources.Load(name, type);
 			if (found != null) return found;
-			foreach (UnityEngine.Object candidate in UnityEngine.Object.FindObjectsOfType(stored))
+			foreach (UnityEngine.Object candidate in Resources.FindObjectsOfTypeAll(type))
 				if (candidate.name == name) return candidate;
 			return null;
 		}

@@ -74,14 +74,8 @@ public static class JsonSerializer {
 			items.CopyTo(result, 0);
 			return result;
 		}
-		if (typeof(UnityEngine.Object).IsAssignableFrom(type) && token.Type == JTokenType.String) {
-			string name = (string)token;
-			UnityEngine.Object found = UnityEngine.Resources.Load(name, type);
-			if (found != null) return found;
-			foreach (UnityEngine.Object candidate in UnityEngine.Resources.FindObjectsOfTypeAll(type))
-				if (candidate.name == name) return candidate;
-			return null;
-		}
+		if (typeof(UnityEngine.Object).IsAssignableFrom(type) && token.Type == JTokenType.String)
+			return Pathfinding.Serialization.UnityObjectConverter.Find((string)token, type);
 		if (type == typeof(object) || type == typeof(Hashtable)) return Plain(token);
 		return token.ToObject(type);
 	}

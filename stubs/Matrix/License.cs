@@ -6,19 +6,16 @@ namespace Matrix.License
 {
     public static class LicenseManager
     {
-        private static bool keyGiven;
-
         /// <summary>
         /// Takes a key and accepts none: the stand-in holds no licence a key could match.
         /// </summary>
         public static void SetLicense(string license)
         {
-            keyGiven = !string.IsNullOrEmpty(license);
         }
 
         internal static LicenseException Refusal()
         {
-            return new LicenseException(keyGiven ? "The licence key is not valid." : "No licence key is set.");
+            return new LicenseException("The licence key is not valid.");
         }
     }
 

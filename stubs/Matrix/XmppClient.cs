@@ -21,10 +21,6 @@ namespace Matrix.Xmpp.Client
 
         public string Username { get; private set; }
 
-        public string Resource { get; private set; }
-
-        public string XmppDomain { get; private set; }
-
         public string Password { get; set; }
 
         public string Status { get; set; }
@@ -63,14 +59,15 @@ namespace Matrix.Xmpp.Client
             Username = username;
         }
 
+        /// <summary>
+        /// Nothing to keep: the resource and domain only name a connection that never opens.
+        /// </summary>
         public void SetResource(string resource)
         {
-            Resource = resource;
         }
 
         public void SetXmppDomain(string domain)
         {
-            XmppDomain = domain;
         }
 
         /// <summary>

@@ -22,10 +22,7 @@ public class AstarPath : MonoBehaviour {
 
 	/// <summary>Builds every graph's nodes again, dropping earlier graph updates.</summary>
 	public void Scan() {
-		foreach (NavGraph graph in graphs) {
-			graph.active = this;
-			graph.Scan();
-		}
+		foreach (NavGraph graph in graphs) graph.Scan();
 	}
 
 	public NNInfo GetNearest(Vector3 position) => GetNearest(position, NNConstraint.Default);
@@ -61,9 +58,8 @@ public class AstarPath : MonoBehaviour {
 
 	/// <summary>Calculates the path now and hands it to its callback.</summary>
 	public static void StartPath(Path p) {
-		if (active == null) p.Error("No AstarPath object in the scene");
+		if (active == null) p.Error();
 		else p.Calculate(active);
-		p.State = PathState.Returned;
 		if (p.callback != null) p.callback(p);
 	}
 }

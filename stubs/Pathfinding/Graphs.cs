@@ -7,8 +7,6 @@ using UnityEngine;
 
 namespace Pathfinding {
 	public abstract class NavGraph {
-		public AstarPath active;
-
 		public abstract void Scan();
 		public abstract void GetNodes(NodeDelegate del);
 		public abstract NNInfo GetNearest(Vector3 position, NNConstraint constraint);

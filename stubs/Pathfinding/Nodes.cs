@@ -19,8 +19,6 @@ namespace Pathfinding {
 
 		public static explicit operator Vector3(Int3 i) => new Vector3(i.x / (float)Precision, i.y / (float)Precision, i.z / (float)Precision);
 		public static explicit operator Int3(Vector3 v) => new Int3((int)Math.Round(v.x * Precision), (int)Math.Round(v.y * Precision), (int)Math.Round(v.z * Precision));
-
-		public override string ToString() => "(" + x + ", " + y + ", " + z + ")";
 	}
 
 	public static class AstarMath {

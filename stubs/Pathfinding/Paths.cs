@@ -8,20 +8,15 @@ namespace Pathfinding {
 	public abstract class Path {
 		/// <summary>The waypoints, from the start point to the end point.</summary>
 		public List<Vector3> vectorPath;
-		/// <summary>The nodes the path crosses.</summary>
-		public List<GraphNode> path;
 		public OnPathDelegate callback;
 		public PathCompleteState CompleteState;
-		public PathState State;
-		public string errorLog = "";
 		/// <summary>The extra cost of entering a node, by the node's tag (in thousandths of a unit).</summary>
 		public int[] tagPenalties = new int[0];
 
 		public bool error => CompleteState == PathCompleteState.Error;
 
-		public void Error(string message) {
+		public void Error() {
 			CompleteState = PathCompleteState.Error;
-			errorLog += message;
 		}
 
 		internal abstract void Calculate(AstarPath astar);
@@ -44,16 +39,15 @@ namespace Pathfinding {
 		}
 
 		internal override void Calculate(AstarPath astar) {
-			State = PathState.Processing;
 			NNInfo start = astar.GetNearest(startPoint, NNConstraint.Walkable), end = astar.GetNearest(endPoint, NNConstraint.Walkable);
 			startNode = start.node;
 			endNode = end.node;
 			if (startNode == null || endNode == null) {
-				Error("No walkable node near the " + (startNode == null ? "start" : "end") + " point");
+				Error();
 				return;
 			}
 			if (startNode.Graph != endNode.Graph) {
-				Error("Start and end lie in different graphs");
+				Error();
 				return;
 			}
 			startPoint = start.clampedPosition;
@@ -61,10 +55,11 @@ namespace Pathfinding {
 
 			PathNode found = Search();
 			if (found == null) {
-				Error("No path from " + startPoint + " to " + endPoint);
+				Error();
 				return;
 			}
-			path = new List<GraphNode>();
+			// The nodes the path crosses.
+			List<GraphNode> path = new List<GraphNode>();
 			for (PathNode n = found; n != null; n = n.parent) path.Insert(0, n.node);
 
 			List<Vector3> points = new List<Vector3> { startPoint };

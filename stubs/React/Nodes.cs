@@ -1,6 +1,6 @@
 // Stand-in for the React behaviour-tree library: the results a node gives, the node kinds the
-// game's nodes derive from, the root of a tree, and the leaves that call the game's action methods
-// (IEnumerator<NodeResult>) and condition methods (bool) on the reactor's behaviours.
+// game's nodes derive from, the root of a tree, and the leaf that calls the game's action methods
+// (IEnumerator<NodeResult>) on the reactor's behaviours.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -109,27 +109,5 @@ namespace React {
 			IEnumerator<NodeResult> task = action();
 			while (task.MoveNext()) yield return task.Current;
 		}
-
-		public override string ToString() => "Action - " + method;
-	}
-
-	/// <summary>Success when the condition method returns true, otherwise Failure.</summary>
-	[ReactNode]
-	public class ConditionNode : LeafNode {
-		[ReactVar]
-		public string method;
-
-		Func<bool> condition;
-
-		public override void Init(Reactor reactor) {
-			base.Init(reactor);
-			condition = (Func<bool>)FindMethod(method, typeof(Func<bool>), typeof(bool));
-		}
-
-		public override IEnumerator<NodeResult> NodeTask() {
-			yield return condition != null && condition() ? NodeResult.Success : NodeResult.Failure;
-		}
-
-		public override string ToString() => "Condition - " + method;
 	}
 }

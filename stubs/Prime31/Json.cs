@@ -1,6 +1,6 @@
 // Stand-in for the JSON helper of the Prime31 plug-ins, as src/InAppPurchaseManager.cs uses it. It
 // hands the text to the backend client's JSON reader, which gives back plain objects for a plain
-// target: Dictionary<string, object>, List<object>, string, int, long, double, bool or null.
+// target: Dictionary<string, object>, object[], string, int, long, double, bool or null.
 using Galmetec.ServerEngine.Client.JsonFx;
 
 namespace Prime31

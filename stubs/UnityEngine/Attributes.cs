@@ -1,6 +1,6 @@
 // Stand-in of the engine's API (no engine runs here): the attributes scripts put on their classes and
 // fields. SerializeField marks what Instantiate copies; RequireComponent is honoured by AddComponent;
-// the editor's attributes carry their values and do nothing else.
+// the editor's attributes do nothing.
 using System;
 
 namespace UnityEngine {
@@ -11,7 +11,7 @@ namespace UnityEngine {
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute {
-		internal readonly Type m_Type0, m_Type1, m_Type2;
+		internal readonly Type m_Type0;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
 	}
 
@@ -23,14 +23,12 @@ namespace UnityEngine {
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class AddComponentMenu : Attribute {
-		public AddComponentMenu(string menuName) { componentMenu = menuName; }
-		public string componentMenu { get; }
+		public AddComponentMenu(string menuName) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public sealed class ContextMenuItemAttribute : PropertyAttribute {
-		public readonly string name, function;
-		public ContextMenuItemAttribute(string name, string function) { this.name = name; this.function = function; }
+		public ContextMenuItemAttribute(string name, string function) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
@@ -38,23 +36,17 @@ namespace UnityEngine {
 	}
 
 	public sealed class HeaderAttribute : PropertyAttribute {
-		public readonly string header;
-		public HeaderAttribute(string header) { this.header = header; }
+		public HeaderAttribute(string header) { }
 	}
 
 	public sealed class RangeAttribute : PropertyAttribute {
-		public readonly float min, max;
-		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+		public RangeAttribute(float min, float max) { }
 	}
 
 	public sealed class TooltipAttribute : PropertyAttribute {
-		public readonly string tooltip;
-		public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+		public TooltipAttribute(string tooltip) { }
 	}
 
 	public sealed class MultilineAttribute : PropertyAttribute {
-		public readonly int lines;
-		public MultilineAttribute() : this(3) { }
-		public MultilineAttribute(int lines) { this.lines = lines; }
 	}
 }

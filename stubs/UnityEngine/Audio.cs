@@ -11,16 +11,15 @@ namespace UnityEngine {
 	public sealed class AudioSource : Behaviour {
 		public AudioClip clip;
 		public float volume = 1f;
-		public float pitch = 1f;
 		public bool loop;
 		bool m_Playing;
 		float m_Start;
 
-		float Elapsed => (Time.time - m_Start) * pitch;
+		float Elapsed => Time.time - m_Start;
 		public bool isPlaying => m_Playing && (loop || clip == null || Elapsed < clip.length);
 		public float time {
 			get => !m_Playing ? 0f : loop && clip != null && clip.length > 0 ? Mathf.Repeat(Elapsed, clip.length) : Elapsed;
-			set => m_Start = Time.time - (pitch != 0 ? value / pitch : 0f);
+			set => m_Start = Time.time - value;
 		}
 		public void Play() { m_Playing = true; m_Start = Time.time; }
 		public void PlayOneShot(AudioClip clip) { }

@@ -27,7 +27,6 @@ namespace UnityEngine {
 		public delegate void WindowFunction(int id);
 		public static bool enabled { get; set; } = true;
 		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-		static string focused = "";
 
 		public static void Label(Rect position, string text) { }
 		public static void Label(Rect position, string text, GUIStyle style) { }
@@ -36,7 +35,7 @@ namespace UnityEngine {
 		public static string TextField(Rect position, string text) => text;
 		public static void DragWindow() { }
 		public static void SetNextControlName(string name) { }
-		public static void FocusControl(string name) => focused = name ?? "";
+		public static void FocusControl(string name) { }
 	}
 
 	public static class GUILayout {

@@ -50,8 +50,7 @@ namespace UnityEngine {
 		public Component AddComponent(Type componentType) {
 			if (componentType == typeof(Transform)) return null;
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type need in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (need != null && GetComponent(need) == null) AddComponent(need);
+				if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
 			Component c = AttachNew(componentType);
 			Engine.Added(this);
 			return c;
@@ -131,8 +130,6 @@ namespace UnityEngine {
 			go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
 			switch (type) {
 			case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
-			case PrimitiveType.Capsule: case PrimitiveType.Cylinder: go.AddComponent<CapsuleCollider>(); break;
-			case PrimitiveType.Plane: case PrimitiveType.Quad: go.AddComponent<MeshCollider>(); break;
 			default: go.AddComponent<BoxCollider>(); break;
 			}
 			return go;

@@ -2,8 +2,6 @@
 // There is no device: the start program or a test sets the touches, mouse and screen size and the scripts
 // read them; nothing presses a key or button or moves an axis.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine {
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -26,20 +24,10 @@ namespace UnityEngine {
 		KeypadDivide = 267, KeypadMultiply = 268, KeypadMinus = 269, KeypadPlus = 270, KeypadEnter = 271,
 		UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Home = 278,
 		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9,
-		LeftShift = 304,
-		Mouse0 = 323
+		LeftShift = 304
 	}
 
 	public static class Input {
-		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), lastKeys = new HashSet<KeyCode>();
-		static readonly HashSet<string> buttons = new HashSet<string>(), lastButtons = new HashSet<string>();
-		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-
-		internal static void EndFrame() {
-			lastKeys.Clear(); lastKeys.UnionWith(keys);
-			lastButtons.Clear(); lastButtons.UnionWith(buttons);
-		}
-
 		public static Vector3 mousePosition { get; set; }
 		public static Touch[] touches { get; set; } = new Touch[0];
 		public static int touchCount => touches.Length;
@@ -47,15 +35,15 @@ namespace UnityEngine {
 		public static string[] joystickNames { get; set; } = new string[0];
 		public static string[] GetJoystickNames() => (string[])joystickNames.Clone();
 
-		public static bool GetKey(KeyCode key) => keys.Contains(key);
-		public static bool GetKeyDown(KeyCode key) => keys.Contains(key) && !lastKeys.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => !keys.Contains(key) && lastKeys.Contains(key);
-		public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-		public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-		public static bool GetButton(string buttonName) => buttons.Contains(buttonName);
-		public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
-		public static void ResetInputAxes() { keys.Clear(); buttons.Clear(); axes.Clear(); }
+		// No key, button or axis is ever pressed or moved here.
+		public static bool GetKey(KeyCode key) => false;
+		public static bool GetKeyDown(KeyCode key) => false;
+		public static bool GetKeyUp(KeyCode key) => false;
+		public static bool GetMouseButton(int button) => false;
+		public static bool GetMouseButtonDown(int button) => false;
+		public static bool GetMouseButtonUp(int button) => false;
+		public static bool GetButton(string buttonName) => false;
+		public static float GetAxis(string axisName) => 0f;
 	}
 
 	public static class Screen {

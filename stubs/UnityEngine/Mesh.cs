@@ -20,9 +20,7 @@ namespace UnityEngine {
 
 	public sealed class Mesh : Object {
 		Vector3[] m_Vertices = new Vector3[0], m_Normals = new Vector3[0];
-		Vector2[] m_Uv = new Vector2[0], m_Uv2 = new Vector2[0];
-		Vector4[] m_Tangents = new Vector4[0];
-		Color[] m_Colors = new Color[0];
+		Vector2[] m_Uv = new Vector2[0];
 		BoneWeight[] m_BoneWeights = new BoneWeight[0];
 		Matrix4x4[] m_Bindposes = new Matrix4x4[0];
 		List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
@@ -78,8 +76,8 @@ namespace UnityEngine {
 			RecalculateBounds();
 		}
 		internal void CopyFrom(Mesh other) {
-			m_Vertices = Copy(other.m_Vertices); m_Normals = Copy(other.m_Normals); m_Tangents = Copy(other.m_Tangents);
-			m_Uv = Copy(other.m_Uv); m_Uv2 = Copy(other.m_Uv2); m_Colors = Copy(other.m_Colors);
+			m_Vertices = Copy(other.m_Vertices); m_Normals = Copy(other.m_Normals);
+			m_Uv = Copy(other.m_Uv);
 			m_BoneWeights = Copy(other.m_BoneWeights); m_Bindposes = Copy(other.m_Bindposes);
 			m_SubMeshes = other.m_SubMeshes.Select(Copy).ToList();
 			bounds = other.bounds;

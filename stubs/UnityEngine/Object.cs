@@ -10,7 +10,7 @@ using System.Runtime.CompilerServices;
 namespace UnityEngine {
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 	public enum Space { World, Self }
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+	public enum PrimitiveType { Sphere, Cube = 3 }
 
 	public class Object {
 		static int nextInstanceId;

@@ -5,18 +5,14 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public enum ParticleSystemSimulationSpace { World = 1 }
-
 	public sealed class ParticleSystem : Component {
 		public struct Particle {
 			public Vector3 position { get; set; }
-			public Vector3 velocity { get; set; }
 			public float lifetime { get; set; }
 			public float startLifetime { get; set; }
 			public float size { get; set; }
 			public float rotation { get; set; }
 			public Color32 color { get; set; }
-			public float randomValue { get; set; }
 		}
 
 		public float emissionRate = 10f;
@@ -29,7 +25,6 @@ namespace UnityEngine {
 		public float startSpeed = 5f;
 		public int maxParticles = 1000;
 		public bool playOnAwake = true;
-		public ParticleSystemSimulationSpace simulationSpace;
 		bool m_Playing, m_Paused, m_Started;
 		float m_PlayTime;
 		readonly List<Particle> particles = new List<Particle>();
@@ -62,11 +57,10 @@ namespace UnityEngine {
 
 		public void Emit(int count) {
 			Age();
-			Vector3 origin = simulationSpace == ParticleSystemSimulationSpace.World ? transform.position : Vector3.zero;
 			for (int i = 0; i < count && particles.Count < maxParticles; i++)
 				Add(new Particle {
-					position = origin, velocity = Random.onUnitSphere * startSpeed, size = startSize, rotation = startRotation,
-					lifetime = startLifetime, startLifetime = startLifetime, color = startColor, randomValue = Random.value
+					position = Vector3.zero, size = startSize, rotation = startRotation,
+					lifetime = startLifetime, startLifetime = startLifetime, color = startColor
 				});
 		}
 		public void Emit(Particle particle) { Age(); if (particles.Count < maxParticles) Add(particle); }

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	[Flags] public enum CollisionFlags { Below = 4 }
-
 	public struct RaycastHit {
 		public Vector3 point { get; set; }
 		public Vector3 normal { get; set; }
@@ -57,35 +55,16 @@ namespace UnityEngine {
 		public float radius = 0.5f;
 		internal override Bounds LocalBox => new Bounds(center, Vector3.one * radius * 2f);
 	}
-	public class CapsuleCollider : Collider {
-		public Vector3 center;
-		public float radius = 0.5f;
-		public float height = 2f;
-		public int direction = 1;
-		internal override Bounds LocalBox { get { Vector3 s = Vector3.one * radius * 2f; s[direction] = Math.Max(height, radius * 2f); return new Bounds(center, s); } }
-	}
-	public class MeshCollider : Collider {
-		public Mesh sharedMesh;
-		internal override Bounds LocalBox => sharedMesh != null ? sharedMesh.bounds : base.LocalBox;
-	}
 
 	public class CharacterController : Collider {
 		public float radius = 0.5f;
 		public float height = 2f;
 		public Vector3 center;
-		public bool isGrounded { get; private set; } = true;
-		public Vector3 velocity { get; private set; }
 		internal override Bounds LocalBox => new Bounds(center, new Vector3(radius * 2f, Math.Max(height, radius * 2f), radius * 2f));
 
-		public CollisionFlags Move(Vector3 motion) {
-			transform.position += motion;
-			velocity = Time.deltaTime > 0 ? motion / Time.deltaTime : Vector3.zero;
-			isGrounded = true;
-			return CollisionFlags.Below;
-		}
 		// Moves at speed (per second) along the ground; there is no gravity to fall with.
 		public bool SimpleMove(Vector3 speed) {
-			Move(new Vector3(speed.x, 0, speed.z) * Time.deltaTime);
+			transform.position += new Vector3(speed.x, 0, speed.z) * Time.deltaTime;
 			return true;
 		}
 	}

@@ -50,7 +50,6 @@ namespace UnityEngine {
 			double now = fixedStep > 0 ? clock + fixedStep : watch.Elapsed.TotalSeconds;
 			float real = (float)(Time.frameCount == 0 && fixedStep <= 0 ? 0.02 : now - lastFrame);
 			clock = lastFrame = now;
-			Time.unscaledDeltaTime = real;
 			Time.unscaledTime += real;
 			Time.deltaTime = Math.Min(real, Time.maximumDeltaTime) * Time.timeScale;
 			Time.time += Time.deltaTime;
@@ -66,7 +65,6 @@ namespace UnityEngine {
 			Engine.RunMessage("LateUpdate");
 			Engine.RunCoroutines(Engine.Phase.EndOfFrame);
 			Engine.ProcessDestroys();
-			Input.EndFrame();
 			if (quitRequested) Quit();
 		}
 
@@ -93,12 +91,10 @@ namespace UnityEngine {
 			quitRequested = hasQuit = false;
 			clock = lastFrame = 0;
 			watch.Restart();
-			Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0;
+			Time.time = Time.unscaledTime = Time.deltaTime = 0;
 			Time.frameCount = 0;
 			Time.timeScale = 1f;
 			Time.levelLoadTime = 0;
-			Input.ResetInputAxes();
-			Input.EndFrame();
 			Application.loadedLevel = 0;
 			Application.loadedLevelName = "";
 		}

@@ -24,8 +24,6 @@ namespace UnityEngine {
 		public DepthTextureMode depthTextureMode;
 		float m_Aspect = -1f;
 		Matrix4x4? m_Projection;
-		internal Shader m_ReplacementShader;
-		internal string m_ReplacementTag;
 
 		public static Camera main => allCameras.FirstOrDefault(c => c.CompareTag("MainCamera"));
 		public static Camera current { get; internal set; }
@@ -90,7 +88,7 @@ namespace UnityEngine {
 		public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
 
 		public void Render() { }
-		public void SetReplacementShader(Shader shader, string replacementTag) { m_ReplacementShader = shader; m_ReplacementTag = replacementTag; }
+		public void SetReplacementShader(Shader shader, string replacementTag) { }
 		public void CopyFrom(Camera other) {
 			CopyFields(other, this, null);
 			transform.position = other.transform.position;
@@ -171,7 +169,6 @@ namespace UnityEngine {
 		internal override Object CloneAsset() => new Material(this);
 
 		public Shader shader { get => m_Shader; set => m_Shader = value; }
-		public int renderQueue { get; set; } = 2000;
 		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 		public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
@@ -188,9 +185,9 @@ namespace UnityEngine {
 		public Vector4 GetVector(string propertyName) => properties.TryGetValue(propertyName, out object v) && v is Color c ? (Vector4)c : Get<Vector4>(propertyName);
 		public void SetMatrix(string propertyName, Matrix4x4 matrix) => properties[propertyName] = matrix;
 		public void SetTexture(string propertyName, Texture texture) => properties[propertyName] = texture;
-		public void SetTexture(int nameID, Texture texture) => SetTexture(Shader.NameOf(nameID), texture);
+		public void SetTexture(int nameID, Texture texture) => SetTexture(nameID.ToString(), texture);
 		public Texture GetTexture(string propertyName) => Get<Texture>(propertyName);
-		public Texture GetTexture(int nameID) => GetTexture(Shader.NameOf(nameID));
+		public Texture GetTexture(int nameID) => GetTexture(nameID.ToString());
 		public void SetTextureOffset(string propertyName, Vector2 offset) => properties[propertyName + "_Offset"] = offset;
 		public Vector2 GetTextureOffset(string propertyName) => Get<Vector2>(propertyName + "_Offset");
 		public void SetTextureScale(string propertyName, Vector2 scale) => properties[propertyName + "_Scale"] = scale;
@@ -199,7 +196,6 @@ namespace UnityEngine {
 		public void DisableKeyword(string keyword) => keywords.Remove(keyword);
 		public void CopyPropertiesFromMaterial(Material mat) {
 			m_Shader = mat.m_Shader;
-			renderQueue = mat.renderQueue;
 			properties.Clear();
 			foreach (var p in mat.properties) properties[p.Key] = p.Value;
 			shaderKeywords = mat.shaderKeywords;
@@ -210,7 +206,6 @@ namespace UnityEngine {
 		static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
 		static readonly Dictionary<string, object> globals = new Dictionary<string, object>();
 		static readonly HashSet<string> globalKeywords = new HashSet<string>();
-		static readonly List<string> ids = new List<string>();
 
 		Shader() { }
 		// Every shader is found (there is no build to leave one out); the same name gives the same Shader.
@@ -220,7 +215,6 @@ namespace UnityEngine {
 		}
 		public static int globalMaximumLOD { get; set; } = -1;
 
-		internal static string NameOf(int id) => id >= 0 && id < ids.Count ? ids[id] : "";
 		public static void SetGlobalFloat(string propertyName, float value) => globals[propertyName] = value;
 		public static void SetGlobalVector(string propertyName, Vector4 vec) => globals[propertyName] = vec;
 		public static void SetGlobalTexture(string propertyName, Texture tex) => globals[propertyName] = tex;

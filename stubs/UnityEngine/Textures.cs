@@ -1,6 +1,5 @@
 // Stand-in of the engine's API (no engine runs here, and nothing is drawn): Texture, Texture2D holding
-// its pixels (set, read, packed, encoded to PNG and JPG, PNG decoded), RenderTexture holding what is
-// blitted into it.
+// its pixels (set, read, packed, encoded to PNG and JPG), RenderTexture holding what is blitted into it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,13 +28,7 @@ namespace UnityEngine {
 
 	public class Texture2D : Texture {
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true) { }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) {
-			Allocate(width, height);
-			this.format = format;
-			mipmapCount = mipmap ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
-		}
-		public TextureFormat format { get; private set; }
-		public int mipmapCount { get; private set; }
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) { Allocate(width, height); }
 
 		int Wrap(int v, int size) => wrapMode == TextureWrapMode.Clamp ? Mathf.Clamp(v, 0, size - 1) : ((v % size) + size) % size;
 		public Color GetPixel(int x, int y) => m_Width == 0 || m_Height == 0 ? Color.clear : m_Pixels[Wrap(y, m_Height) * m_Width + Wrap(x, m_Width)];
@@ -107,35 +100,19 @@ namespace UnityEngine {
 		public byte[] EncodeToPNG() => ImageCodec.EncodePng(m_Width, m_Height, m_Pixels);
 		public byte[] EncodeToJPG() => EncodeToJPG(75);
 		public byte[] EncodeToJPG(int quality) => ImageCodec.EncodeJpg(m_Width, m_Height, m_Pixels, quality);
-		// Reads a PNG's pixels, or a JPG's size (its pixels stay blank); false for other data.
-		public bool LoadImage(byte[] data) {
-			if (ImageCodec.DecodePng(data, out int w, out int h, out Color[] pixels) || ImageCodec.JpgSize(data, out w, out h)) {
-				Allocate(w, h);
-				if (pixels != null) m_Pixels = pixels;
-				return true;
-			}
-			Allocate(8, 8);
-			return false;
-		}
 	}
 
 	public class RenderTexture : Texture {
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) {
-			Allocate(width, height);
-			this.depth = depth;
-			this.format = format;
-		}
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { Allocate(width, height); }
 		public static RenderTexture active { get; set; }
-		public int depth { get; set; }
-		public RenderTextureFormat format { get; set; }
 		public bool generateMips { get; set; } = true;
 		public bool isPowerOfTwo { get; set; }
 		public override int width { get => m_Width; set => Allocate(value, m_Height); }
 		public override int height { get => m_Height; set => Allocate(m_Width, value); }
 	}
 
-	// PNG (8-bit RGBA written; 8-bit grey, RGB, palette and alpha read) and baseline JPG writing.
+	// PNG (8-bit RGBA) and baseline JPG writing.
 	internal static class ImageCodec {
 		static readonly uint[] crcTable = MakeCrcTable();
 		static uint[] MakeCrcTable() {
@@ -149,7 +126,6 @@ namespace UnityEngine {
 			return c ^ 0xFFFFFFFF;
 		}
 		static void BigEndian(Stream s, uint v) { s.WriteByte((byte)(v >> 24)); s.WriteByte((byte)(v >> 16)); s.WriteByte((byte)(v >> 8)); s.WriteByte((byte)v); }
-		static uint ReadBigEndian(byte[] d, int i) => (uint)(d[i] << 24 | d[i + 1] << 16 | d[i + 2] << 8 | d[i + 3]);
 		static void Chunk(Stream s, string type, byte[] data) {
 			BigEndian(s, (uint)data.Length);
 			var all = new byte[4 + data.Length];
@@ -175,72 +151,6 @@ namespace UnityEngine {
 			Chunk(png, "IDAT", raw.ToArray());
 			Chunk(png, "IEND", new byte[0]);
 			return png.ToArray();
-		}
-
-		internal static bool DecodePng(byte[] d, out int width, out int height, out Color[] pixels) {
-			width = height = 0; pixels = null;
-			if (d == null || d.Length < 33 || d[0] != 137 || d[1] != 80 || d[2] != 78 || d[3] != 71) return false;
-			int depth = 0, colorType = 0, interlace = 0;
-			byte[] palette = null, alpha = null;
-			var idat = new MemoryStream();
-			for (int i = 8; i + 8 <= d.Length;) {
-				int len = (int)ReadBigEndian(d, i);
-				string type = System.Text.Encoding.ASCII.GetString(d, i + 4, 4);
-				int at = i + 8;
-				if (at + len > d.Length) break;
-				if (type == "IHDR") { width = (int)ReadBigEndian(d, at); height = (int)ReadBigEndian(d, at + 4); depth = d[at + 8]; colorType = d[at + 9]; interlace = d[at + 12]; }
-				else if (type == "PLTE") palette = Slice(d, at, len);
-				else if (type == "tRNS") alpha = Slice(d, at, len);
-				else if (type == "IDAT") idat.Write(d, at, len);
-				i = at + len + 4;
-			}
-			int channels = colorType == 0 ? 1 : colorType == 2 ? 3 : colorType == 3 ? 1 : colorType == 4 ? 2 : 4;
-			if (depth != 8 || interlace != 0 || width <= 0 || height <= 0) { pixels = null; return width > 0 && height > 0; }
-			var data = new MemoryStream();
-			idat.Position = 0;
-			using (var z = new ZLibStream(idat, CompressionMode.Decompress)) z.CopyTo(data);
-			byte[] raw = data.ToArray();
-			int stride = width * channels;
-			var prev = new byte[stride];
-			var cur = new byte[stride];
-			pixels = new Color[width * height];
-			for (int y = 0; y < height && (y + 1) * (stride + 1) <= raw.Length; y++) {
-				int filter = raw[y * (stride + 1)];
-				Array.Copy(raw, y * (stride + 1) + 1, cur, 0, stride);
-				for (int x = 0; x < stride; x++) {
-					int a = x >= channels ? cur[x - channels] : 0, b = prev[x], c = x >= channels ? prev[x - channels] : 0;
-					int p = a + b - c, pa = Math.Abs(p - a), pb = Math.Abs(p - b), pc = Math.Abs(p - c);
-					int add = filter == 1 ? a : filter == 2 ? b : filter == 3 ? (a + b) / 2 : filter == 4 ? (pa <= pb && pa <= pc ? a : pb <= pc ? b : c) : 0;
-					cur[x] = (byte)(cur[x] + add);
-				}
-				for (int x = 0; x < width; x++) {
-					int o = x * channels;
-					Color32 px;
-					switch (colorType) {
-					case 0: px = new Color32(cur[o], cur[o], cur[o], 255); break;
-					case 2: px = new Color32(cur[o], cur[o + 1], cur[o + 2], 255); break;
-					case 3: int k = cur[o]; px = palette != null && k * 3 + 2 < palette.Length ? new Color32(palette[k * 3], palette[k * 3 + 1], palette[k * 3 + 2], alpha != null && k < alpha.Length ? alpha[k] : (byte)255) : new Color32(0, 0, 0, 255); break;
-					case 4: px = new Color32(cur[o], cur[o], cur[o], cur[o + 1]); break;
-					default: px = new Color32(cur[o], cur[o + 1], cur[o + 2], cur[o + 3]); break;
-					}
-					pixels[(height - 1 - y) * width + x] = px;
-				}
-				byte[] t = prev; prev = cur; cur = t;
-			}
-			return true;
-		}
-		static byte[] Slice(byte[] d, int at, int len) { var r = new byte[len]; Array.Copy(d, at, r, 0, len); return r; }
-
-		internal static bool JpgSize(byte[] d, out int width, out int height) {
-			width = height = 0;
-			if (d == null || d.Length < 4 || d[0] != 0xFF || d[1] != 0xD8) return false;
-			for (int i = 2; i + 9 < d.Length;) {
-				if (d[i] != 0xFF) return false;
-				int marker = d[i + 1], len = d[i + 2] << 8 | d[i + 3];
-				if (marker >= 0xC0 && marker <= 0xC3) { height = d[i + 5] << 8 | d[i + 6]; width = d[i + 7] << 8 | d[i + 8]; return true; }
-				i += 2 + len;
-			}
-			return false;
 		}
 
 		// --- Baseline JPG (4:4:4, the standard tables) ---

@@ -1,7 +1,7 @@
 // Stand-in of the engine's API (no engine runs here): WWW and WWWForm doing real HTTP through the
 // framework's HttpClient (and file:// reads); a host that is not this machine, nor named in
 // PlayerLoop.hosts, fails with an error, as when offline. AssetBundle reads its assets from bytes holding a zip of plain files, Resources from a
-// folder of plain files (text as TextAsset, images as Texture2D); what they cannot hold comes back null.
+// folder of plain files; each file is a TextAsset, and any other type asked for comes back null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -39,14 +39,7 @@ namespace UnityEngine {
 		public float progress => m_Done ? 1f : 0f;
 		public string error => m_Done ? m_Error : null;
 		public byte[] bytes => m_Done ? m_Bytes : new byte[0];
-		public string text {
-			get {
-				byte[] b = bytes;
-				int skip = b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF ? 3 : 0;
-				return Encoding.UTF8.GetString(b, skip, b.Length - skip);
-			}
-		}
-		public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
+		public string text => TextAsset.Decode(bytes);
 		public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
 		public AssetBundle assetBundle => m_AssetBundle ?? (m_Done && m_Error == null ? m_AssetBundle = AssetBundle.CreateFromMemoryImmediate(m_Bytes) : null);
 		public void Dispose() => cancel.Cancel();
@@ -86,9 +79,6 @@ namespace UnityEngine {
 						}
 				using (HttpResponseMessage response = await client.SendAsync(request, cancel.Token)) {
 					m_Bytes = await response.Content.ReadAsByteArrayAsync(cancel.Token);
-					responseHeaders["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
-					foreach (var h in response.Headers.Concat(response.Content.Headers))
-						responseHeaders[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
 					if (!response.IsSuccessStatusCode) m_Error = (int)response.StatusCode + " " + response.ReasonPhrase;
 					else if (cacheFile != null) {
 						Directory.CreateDirectory(Path.GetDirectoryName(cacheFile));
@@ -158,28 +148,19 @@ namespace UnityEngine {
 		internal byte[] m_Bytes = new byte[0];
 		public TextAsset() { }
 		internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
-		public string text {
-			get {
-				int skip = m_Bytes.Length >= 3 && m_Bytes[0] == 0xEF && m_Bytes[1] == 0xBB && m_Bytes[2] == 0xBF ? 3 : 0;
-				return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
-			}
+		public string text => Decode(m_Bytes);
+		// UTF-8, a leading byte order mark skipped.
+		internal static string Decode(byte[] b) {
+			int skip = b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF ? 3 : 0;
+			return Encoding.UTF8.GetString(b, skip, b.Length - skip);
 		}
 		public override string ToString() => text;
 	}
 
-	// Assets read from plain files: images become Texture2D, any other file a TextAsset.
+	// Assets read from plain files: each file is a TextAsset.
 	internal static class Assets {
-		internal static Object FromBytes(string name, byte[] bytes, Type type) {
-			string ext = Path.GetExtension(name).ToLowerInvariant();
-			name = Path.GetFileNameWithoutExtension(name);
-			if (ext == ".png" || ext == ".jpg" || ext == ".jpeg") {
-				if (!type.IsAssignableFrom(typeof(Texture2D))) return null;
-				var t = new Texture2D(2, 2) { name = name };
-				t.LoadImage(bytes);
-				return t;
-			}
-			return type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(bytes) { name = name } : null;
-		}
+		internal static Object FromBytes(string name, byte[] bytes, Type type) =>
+			type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(bytes) { name = Path.GetFileNameWithoutExtension(name) } : null;
 	}
 
 	public sealed class AssetBundle : Object {

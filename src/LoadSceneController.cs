@@ -1,15 +1,8 @@
-using UnityEngine;
-
 /// <summary>
-/// Sits in the logo scene, the first one, and goes on to the updater scene.
+/// The names of the first scenes: the logo scene, the first one, and the updater scene it goes on to.
 /// </summary>
-public class LoadSceneController : MonoBehaviour
+public static class LoadSceneController
 {
     public const string logoScene = "logo";
     public const string updaterScene = "updater";
-
-    void Start()
-    {
-        Application.LoadLevel(updaterScene);
-    }
 }

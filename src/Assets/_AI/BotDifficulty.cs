@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// How good a bot is: a level from 0 (easiest) to 1 (hardest), seen as three steps; harder bots
-/// think more often.
+/// How good a bot is: a level from 0 (easiest) to 1 (hardest), seen as three steps.
 /// </summary>
 public class BotDifficulty
 {
@@ -29,17 +28,5 @@ public class BotDifficulty
     {
         get { return level < 1f / 3f ? DiffLvl.Easy : (level < 2f / 3f ? DiffLvl.Medium : DiffLvl.Hard); }
         set { Level = value == DiffLvl.Easy ? 0f : (value == DiffLvl.Medium ? 0.5f : 1f); }
-    }
-
-    /// <summary>
-    /// Seconds between two decisions, between the bot manager's easiest and hardest settings.
-    /// </summary>
-    public float TickDuration
-    {
-        get
-        {
-            var botManager = Singleton<BotManager>.instance;
-            return botManager == null ? 0 : Mathf.Lerp(botManager.easiestBotTickDuration, botManager.hardestBotTickDuratoin, level);
-        }
     }
 }

@@ -1,32 +1,17 @@
 using System.Collections.Generic;
 using Assets._Controllable.BasicEntity;
-using Assets._Pathfinding;
 using UnityEngine;
 
 namespace Assets._AI
 {
     /// <summary>
-    /// What the bots look for on the map, by kind: the entities come from the EntityManager's lists,
-    /// the lanes' waypoints are found in the scene once.
+    /// What the bots look for on the map, by kind: the entities come from the EntityManager's lists.
     /// </summary>
     public class BotsCache : MonoBehaviour
     {
-        private Waypoints[] laneWayPoints;
-
         public BotsCache Initialize()
         {
-            laneWayPoints = null;
             return this;
-        }
-
-        public Waypoints[] LaneWayPoints
-        {
-            get
-            {
-                if (laneWayPoints == null)
-                    laneWayPoints = FindObjectsOfType<Waypoints>();
-                return laneWayPoints;
-            }
         }
 
         /// <summary>

@@ -55,11 +55,11 @@ namespace Assets._Network
         public bool Reliable { get; private set; }
 
         /// <summary>
-        /// NetworkManager.Channel.Reliable (0) for a reliable packet, else Channel.Unreliable (1).
+        /// The reliable channel for a reliable packet, else the unreliable one.
         /// </summary>
         public byte Channel
         {
-            get { return Reliable ? (byte)0 : (byte)1; }
+            get { return Reliable ? NetworkManager.Channel.Reliable : NetworkManager.Channel.Unreliable; }
         }
 
         public bool SomethingToSend

@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using Assets._Controllable.BasicEntity;
-using React;
 using UnityEngine;
 
 /// <summary>
@@ -22,20 +20,6 @@ public class EntityActions : MonoBehaviour
         var entity = GetEntityComponent<Entity>();
         if (entity != null && entity.Inited && entity.Controller != null)
             Initialize(entity.Controller.Entity);
-    }
-
-    public bool IsAlive()
-    {
-        return Entity.IsAlive;
-    }
-
-    /// <summary>
-    /// Lets one frame pass.
-    /// </summary>
-    public IEnumerator<NodeResult> Wait()
-    {
-        yield return NodeResult.Continue;
-        yield return NodeResult.Success;
     }
 
     /// <summary>

@@ -1,10 +1,7 @@
-using System.Collections.Generic;
 using Assets._Controllable.BasicEntity;
-using React;
 
 /// <summary>
-/// Behaviour-tree actions of a spawn that does not attack: it lives for its lifetime and beside
-/// its owner.
+/// Base of the behaviour-tree actions of a spawn that does not attack: the spawn and its owner.
 /// </summary>
 public class SimpleSpawnActions : EntityActions
 {
@@ -19,21 +16,5 @@ public class SimpleSpawnActions : EntityActions
     {
         Spawn = (ISpawnControllable)entity;
         base.Initialize(entity);
-    }
-
-    public bool IsExpired()
-    {
-        return Spawn.LifeTimeLeft <= 0;
-    }
-
-    public bool IsOwnerDead()
-    {
-        return Owner == null || !Owner.IsAlive;
-    }
-
-    public IEnumerator<NodeResult> KillThyself()
-    {
-        Spawn.StateSync = EntityState.Dead;
-        yield return NodeResult.Success;
     }
 }

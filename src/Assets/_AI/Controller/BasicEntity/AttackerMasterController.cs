@@ -85,14 +85,11 @@ public abstract class AttackerMasterController : EntityMasterController
         return target.IsAlive && Attacker.CanTargetEnemy(target) && Attacker.HasInRange(target, TargetSearchRange);
     }
 
-    public IEntityControllable FindNearestEnemy(float range, EType type = EType.Any)
+    public IEntityControllable FindNearestEnemy(float range)
     {
         IEntityControllable nearest = null;
         float nearestSqrDistance = float.MaxValue;
-        IEnumerable<Entity> enemies = type == EType.Any
-            ? Singleton<EntityManager>.instance.GetEnemyEntities(Attacker)
-            : Singleton<EntityManager>.instance.GetEnemyEntitiesOfType(Attacker, type);
-        foreach (Entity enemy in enemies)
+        foreach (Entity enemy in Singleton<EntityManager>.instance.GetEnemyEntities(Attacker))
         {
             if (!enemy.IsAlive || !Attacker.CanTargetEnemy(enemy) || !Attacker.HasInRange(enemy, range))
                 continue;

@@ -163,7 +163,7 @@ public abstract class EntityMasterController : IEntityController
                 for (byte i = 0; i < Entity.DamageRedirectList.Count; i++)
                 {
                     DamageRedirectInfo redirectInfo = Entity.DamageRedirectList[i];
-                    if (redirectInfo == null || redirectInfo.target == null || redirectInfo.target.State == EntityState.Dead)
+                    if (redirectInfo.target == null || redirectInfo.target.State == EntityState.Dead)
                         continue;
 
                     bool wasTargetable = redirectInfo.target.LocalEntity.isTargetable;
@@ -190,7 +190,7 @@ public abstract class EntityMasterController : IEntityController
             realDmg = Entity.ReceiveHit(Mathf.Max(realDmg, 0), attacker, skill);
             Entity.LostLife = Mathf.Min(Entity.LostLife + realDmg, Entity.MaxLife);
 
-            if (!forceDmg && !Entity.IsBuilding && skill == null && attacker != null && attacker.Vampirism > 0.0f && attacker.Controller != null)
+            if (!forceDmg && !Entity.IsBuilding && skill == null && attacker.Vampirism > 0.0f)
                 attacker.Controller.HandleSupport(realDmg * attacker.Vampirism, attacker, null);
         }
 
@@ -330,7 +330,7 @@ public abstract class EntityMasterController : IEntityController
         for (byte i = 0; i < Entity.DamageRedirectList.Count; i++)
         {
             var info = Entity.DamageRedirectList[i];
-            if (info != null && info.target != null && info.target.Id == target.Id)
+            if (info.target.Id == target.Id)
             {
                 Entity.DamageRedirectList.RemoveAt(i);
                 return;

@@ -35,9 +35,9 @@ public class HealingTowerMasterController : AttackerMasterController
         EastHealsCounter = 0;
         WestHealsCounter = 0;
 
-        // Catch point positions are flattened to x/z; without them a square area is used.
+        // Catch point positions are flattened to x/z; with no transforms a square area is used.
         Transform[] transforms = tower.targetsCatchPoints;
-        if (transforms != null && transforms.Length > 0)
+        if (transforms.Length > 0)
         {
             catchPoints = new Vector2[transforms.Length];
             for (int i = 0; i < transforms.Length; i++)
@@ -58,20 +58,25 @@ public class HealingTowerMasterController : AttackerMasterController
 
         foreach (Entity e in entitiesInArea)
         {
-            if (!e.IsTargetable || e == h)
+            if (!e.IsTargetable)
                 continue;
 
             // A neutral tower hurts nobody; others take 30% of their max life plus their regen.
             if (e.EntityTeam != h.EntityTeam && h.EntityTeam != Team.Jungle)
             {
                 e.Controller.HandleHit(e.MaxLife * 0.3f + e.LifeRegen, HealingTower, null);
-                if (h.enemyBoosts != null)
+                if (h.enemyBoosts == null)
+                    Debug.LogError("Null enemy boosts for healing tower");
+                else
                     e.Controller.HandleEntityBoosts(h.enemyBoosts);
             }
             else if ((h.EntityTeam == Team.Jungle && e.State != EntityState.Attack) || e.EntityTeam == h.EntityTeam)
             {
                 if (h.boosts == null)
+                {
+                    Debug.LogError("Null ally boosts for healing tower");
                     continue;
+                }
 
                 e.Controller.HandleEntityBoosts(h.boosts);
                 if (!e.IsHero)

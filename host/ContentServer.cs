@@ -1,7 +1,7 @@
 // Stand-in for the game's content server (the web server the updater, the language files and the init
 // data are downloaded from; not the real one): serves the files of a folder over HTTP on loopback. In a
 // text file, {name} stands for the address of the stand-in server of that name (the messages file's
-// first line hands the game the backend, matchmaking and chat addresses). Published files are served
+// first line hands the game the backend and matchmaking addresses). Published files are served
 // packed as the content server keeps the init data: gzipped, then Base64.
 using System;
 using System.Collections.Generic;
@@ -9,13 +9,11 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Text;
-using System.Threading.Tasks;
 
 namespace Host
 {
-    public sealed class ContentServer : IDisposable
+    public sealed class ContentServer : Backend.LoopbackHttpServer
     {
-        readonly HttpListener listener = new HttpListener();
         readonly string folder;
         readonly Dictionary<string, string> published = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
@@ -24,14 +22,10 @@ namespace Host
         // The paths asked for, in order, with the status they got.
         public readonly List<string> Served = new List<string>();
 
-        public ContentServer(string folder, int port)
+        public ContentServer(string folder, int port) : base(port)
         {
             this.folder = folder;
-            Url = "http://127.0.0.1:" + (port == 0 ? Backend.BackendServer.FreePort() : port) + "/";
-            listener.Prefixes.Add(Url);
         }
-
-        public string Url { get; private set; }
 
         // Serves the file under the path, packed.
         public void Publish(string path, string file)
@@ -39,42 +33,17 @@ namespace Host
             published[path] = file;
         }
 
-        public void Start()
+        protected override void Answer(HttpListenerContext context)
         {
-            listener.Start();
-            Task.Run(Loop);
-        }
-
-        public void Dispose()
-        {
-            if (listener.IsListening)
-                listener.Stop();
-            listener.Close();
-        }
-
-        async Task Loop()
-        {
-            while (listener.IsListening)
+            using (HttpListenerResponse response = context.Response)
             {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                using (HttpListenerResponse response = context.Response)
-                {
-                    string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/');
-                    byte[] body = Read(path);
-                    response.StatusCode = body == null ? 404 : 200;
-                    lock (Served)
-                        Served.Add(path + " " + response.StatusCode);
-                    if (body != null)
-                        response.OutputStream.Write(body, 0, body.Length);
-                }
+                string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/');
+                byte[] body = Read(path);
+                response.StatusCode = body == null ? 404 : 200;
+                lock (Served)
+                    Served.Add(path + " " + response.StatusCode);
+                if (body != null)
+                    response.OutputStream.Write(body, 0, body.Length);
             }
         }
 

@@ -15,26 +15,25 @@ namespace Host
     public sealed class Startup : IDisposable
     {
         public ContentServer Content { get; private set; }
-        public BackendServer Backend { get; private set; }
-        public MatchmakingServer Matchmaking { get; private set; }
+        BackendServer backend;
+        MatchmakingServer matchmaking;
 
         public static Startup Begin(Settings settings, bool headless)
         {
             Startup startup = new Startup();
             string folder = AppContext.BaseDirectory;
 
-            startup.Backend = new BackendServer(BackendStore.Load(Path.Combine(folder, (string)settings.Server("backend")["data"])), (int)settings.Server("backend")["port"]);
-            startup.Backend.Start();
+            startup.backend = new BackendServer(BackendStore.Load(Path.Combine(folder, (string)settings.Server("backend")["data"])), (int)settings.Server("backend")["port"]);
+            startup.backend.Start();
 
             string photon = (string)settings.Server("photon")["master"];
-            startup.Matchmaking = new MatchmakingServer(new MatchmakingSettings { Port = (int)settings.Server("matchmaking")["port"], PhotonAddress = photon });
-            startup.Matchmaking.Start();
+            startup.matchmaking = new MatchmakingServer(new MatchmakingSettings { Port = (int)settings.Server("matchmaking")["port"], PhotonAddress = photon });
+            startup.matchmaking.Start();
 
             var content = settings.Server("content");
             startup.Content = new ContentServer(Path.Combine(folder, (string)content["folder"]), (int)content["port"]);
-            startup.Content.Addresses["backend"] = startup.Backend.Url;
-            startup.Content.Addresses["matchmaking"] = startup.Matchmaking.Address;
-            startup.Content.Addresses["chat"] = (string)settings.Server("chat")["address"];
+            startup.Content.Addresses["backend"] = startup.backend.Url;
+            startup.Content.Addresses["matchmaking"] = startup.matchmaking.Address;
             foreach (var published in content["publish"].AsObject())
                 startup.Content.Publish(published.Key, Path.Combine(folder, (string)published.Value));
             startup.Content.Start();
@@ -52,8 +51,8 @@ namespace Host
         public void Dispose()
         {
             Content.Dispose();
-            Matchmaking.Dispose();
-            Backend.Dispose();
+            matchmaking.Dispose();
+            backend.Dispose();
         }
     }
 }

@@ -1,6 +1,5 @@
-// Stand-in for the game's backend server (not the real one): jsonArchive/JsonArchive/* (stored
-// versions of the game's setup data, one of which is the current one).
-using System.Linq;
+// Stand-in for the game's backend server (not the real one): jsonArchive/JsonArchive/UpdateDbFromJson
+// (makes the game's setup data current).
 using System.Text.Json.Nodes;
 
 namespace Backend
@@ -9,48 +8,7 @@ namespace Backend
     {
         public static void Register(BackendServer server)
         {
-            const string A = "jsonArchive/JsonArchive/";
-            server.Register(A + "InsertJson", c =>
-            {
-                if (Find(c, c.Str("versionSignature")) != null) return false;
-                c.Store.List("Archives").Add(new JsonObject
-                {
-                    ["Id"] = (int)c.Store.NextId("LastArchiveId"), ["VersionSignature"] = c.Str("versionSignature"),
-                    ["Json"] = c.Str("json"), ["CreatedAt"] = BackendStore.Now()
-                });
-                return true;
-            });
-            server.Register(A + "ReplaceJson", c =>
-            {
-                JsonObject archive = Find(c, c.Str("versionSignature"));
-                if (archive == null) return false;
-                archive["Json"] = c.Str("json");
-                return true;
-            });
-            server.Register(A + "GetJsonByVersion", c => Copy(Find(c, c.Str("versionSignature"))));
-            server.Register(A + "GetLatestJson", c => Copy(c.Store.Objects("Archives").LastOrDefault()));
-            server.Register(A + "GetAllJsonArchives", c => c.Store.List("Archives").DeepClone());
-            server.Register(A + "UpdateDbFromJson", c => Use(c, c.Str("json")));
-            server.Register(A + "UpdateDbFromLatestJson", c =>
-            {
-                JsonObject latest = c.Store.Objects("Archives").LastOrDefault();
-                return latest != null && Use(c, BackendStore.Text(latest, "Json"));
-            });
-            server.Register(A + "UpdateDbFromJsonByVersion", c =>
-            {
-                JsonObject archive = Find(c, c.Str("versionSignature"));
-                return archive != null && Use(c, BackendStore.Text(archive, "Json"));
-            });
-        }
-
-        private static JsonObject Find(Call call, string version)
-        {
-            return call.Store.Objects("Archives").FirstOrDefault(a => BackendStore.Text(a, "VersionSignature") == version);
-        }
-
-        private static JsonNode Copy(JsonObject archive)
-        {
-            return archive == null ? null : archive.DeepClone();
+            server.Register("jsonArchive/JsonArchive/UpdateDbFromJson", c => Use(c, c.Str("json")));
         }
 
         /// <summary>

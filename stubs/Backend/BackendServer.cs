@@ -7,25 +7,20 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
-using System.Threading.Tasks;
 
 namespace Backend
 {
     public delegate object Handler(Call call);
 
-    public sealed class BackendServer : IDisposable
+    public sealed class BackendServer : LoopbackHttpServer
     {
-        private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, Handler> routes = new Dictionary<string, Handler>(StringComparer.OrdinalIgnoreCase);
 
-        public BackendServer(BackendStore store, int port)
+        public BackendServer(BackendStore store, int port) : base(port)
         {
             Store = store;
-            Port = port == 0 ? FreePort() : port;
-            listener.Prefixes.Add(Url);
             UserEndpoints.Register(this);
             ProfileEndpoints.Register(this);
             InventoryEndpoints.Register(this);
@@ -36,61 +31,12 @@ namespace Backend
 
         public BackendStore Store { get; private set; }
 
-        public int Port { get; private set; }
-
-        public string Url
-        {
-            get { return "http://127.0.0.1:" + Port + "/"; }
-        }
-
         public void Register(string path, Handler handler)
         {
             routes[path] = handler;
         }
 
-        public void Start()
-        {
-            listener.Start();
-            Task.Run(AcceptLoop);
-        }
-
-        public void Dispose()
-        {
-            if (listener.IsListening)
-            {
-                listener.Stop();
-            }
-            listener.Close();
-        }
-
-        // A port no listener on this machine holds now.
-        public static int FreePort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        private async Task AcceptLoop()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                _ = Task.Run(() => Answer(context));
-            }
-        }
-
-        private void Answer(HttpListenerContext context)
+        protected override void Answer(HttpListenerContext context)
         {
             int status = 200;
             string text = string.Empty;
@@ -199,15 +145,12 @@ namespace Backend
         {
             Store = store;
             Body = body;
-            Session = session;
             SessionUserId = string.IsNullOrEmpty(session) ? null : store.SessionOwner(session);
         }
 
         public BackendStore Store { get; private set; }
 
         public JsonObject Body { get; private set; }
-
-        public string Session { get; private set; }
 
         public int? SessionUserId { get; private set; }
 

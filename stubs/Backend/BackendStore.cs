@@ -6,15 +6,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Galmetec.ServerEngine.Client.JsonFx;
+using Galmetec.ServerEngine.Client.Model;
 
 namespace Backend
 {
     public sealed class BackendStore
     {
-        public static readonly string[] ReagentTypes = { "Aether", "Vermilion", "Quebrith", "Hydragenum", "Rebis", "Vitriol" };
-
-        public const int PageColumns = 8;
-        public const int PageRows = 7;
+        // The client's reagent kinds, without None.
+        public static readonly string[] ReagentTypes = Enum.GetNames(typeof(ReagentType)).Where(name => name != ReagentType.None.ToString()).ToArray();
 
         private readonly Dictionary<string, int> sessions = new Dictionary<string, int>();
         private readonly Random random = new Random(7);
@@ -22,7 +22,7 @@ namespace Backend
         private BackendStore(JsonObject data)
         {
             Data = data;
-            foreach (string list in new[] { "Users", "Profiles", "Inventories", "ItemDefs", "RandomItemDefs", "Prices", "Codes", "Matches", "Rewards", "LevelStats", "Transactions", "Archives" })
+            foreach (string list in new[] { "Users", "Profiles", "Inventories", "ItemDefs", "RandomItemDefs", "Prices", "Codes", "Matches", "Rewards", "Transactions" })
             {
                 if (!(Data[list] is JsonArray))
                 {
@@ -71,19 +71,12 @@ namespace Backend
             return "/Date(" + (long)(time.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds + ")/";
         }
 
+        /// <summary>
+        /// Read as the client's JsonReader reads a date; a missing one is DateTime.MinValue.
+        /// </summary>
         public static DateTime ParseDate(JsonNode node)
         {
-            string text = node == null ? null : node.GetValue<string>();
-            if (string.IsNullOrEmpty(text))
-            {
-                return DateTime.MinValue;
-            }
-            text = text.Trim('\\', '/');
-            if (text.StartsWith("Date("))
-            {
-                return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(long.Parse(text.Substring(5).TrimEnd(')')));
-            }
-            return DateTime.Parse(text, null, System.Globalization.DateTimeStyles.RoundtripKind);
+            return (DateTime)new JsonReader(node == null ? "null" : node.ToJsonString()).Deserialize(typeof(DateTime));
         }
 
         public static string Text(JsonNode node, string name)
@@ -159,7 +152,7 @@ namespace Backend
             JsonObject inventory = Objects("Inventories").FirstOrDefault(i => Number(i, "UserId") == userId);
             if (inventory == null && User(userId) != null)
             {
-                inventory = new JsonObject { ["UserId"] = userId, ["PagesCount"] = 1, ["Items"] = new JsonArray(), ["OverflowItems"] = new JsonArray(), ["DestroyedItems"] = new JsonArray() };
+                inventory = new JsonObject { ["UserId"] = userId, ["PagesCount"] = 1, ["Items"] = new JsonArray(), ["OverflowItems"] = new JsonArray() };
                 List("Inventories").Add(inventory);
             }
             return inventory;
@@ -185,9 +178,7 @@ namespace Backend
                 return null;
             }
             JsonObject copy = (JsonObject)profile.DeepClone();
-            JsonObject inventory = (JsonObject)Inventory(userId).DeepClone();
-            inventory.Remove("DestroyedItems");
-            copy["Inventory"] = inventory;
+            copy["Inventory"] = Inventory(userId).DeepClone();
             return copy;
         }
 
@@ -273,20 +264,20 @@ namespace Backend
             int width = Number(item, "SizeX"), height = Number(item, "SizeY");
             for (int page = 0; page < Number(inventory, "PagesCount"); page++)
             {
-                bool[,] taken = new bool[PageColumns, PageRows];
+                bool[,] taken = new bool[EquipmentPage.Columns, EquipmentPage.Rows];
                 foreach (JsonObject other in items.OfType<JsonObject>().Where(i => Number(i, "PageNo") == page))
                 {
-                    for (int x = Number(other, "PosX"); x < Math.Min(PageColumns, Number(other, "PosX") + Math.Max(1, Number(other, "SizeX"))); x++)
+                    for (int x = Number(other, "PosX"); x < Math.Min(EquipmentPage.Columns, Number(other, "PosX") + Math.Max(1, Number(other, "SizeX"))); x++)
                     {
-                        for (int y = Number(other, "PosY"); y < Math.Min(PageRows, Number(other, "PosY") + Math.Max(1, Number(other, "SizeY"))); y++)
+                        for (int y = Number(other, "PosY"); y < Math.Min(EquipmentPage.Rows, Number(other, "PosY") + Math.Max(1, Number(other, "SizeY"))); y++)
                         {
                             taken[x, y] = true;
                         }
                     }
                 }
-                for (int y = 0; y + height <= PageRows; y++)
+                for (int y = 0; y + height <= EquipmentPage.Rows; y++)
                 {
-                    for (int x = 0; x + width <= PageColumns; x++)
+                    for (int x = 0; x + width <= EquipmentPage.Columns; x++)
                     {
                         bool free = true;
                         for (int i = x; i < x + width && free; i++)
@@ -373,12 +364,14 @@ namespace Backend
             return random.Next(below);
         }
 
-        // Experience, as the client's UserProfile.GetAccountLevelExpRequired counts it.
-
-        public static int LevelFor(int experience, int step)
+        /// <summary>
+        /// The highest level whose required experience (UserProfile.GetAccountLevelExpRequired or
+        /// GetCharacterLevelExpRequired) the experience reaches.
+        /// </summary>
+        public static int LevelFor(int experience, Func<int, int> required)
         {
             int level = 1;
-            while (step * level * (level + 1) / 2 <= experience)
+            while (required(level + 1) <= experience)
             {
                 level++;
             }

@@ -5,6 +5,7 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Galmetec.ServerEngine.Client.Model;
 
 namespace Backend
 {
@@ -21,13 +22,6 @@ namespace Backend
             {
                 JsonObject reward = c.Store.Objects("Rewards").FirstOrDefault(r => BackendStore.Text(r, "MatchId") == c.Long("matchId").ToString() && BackendStore.Number(r, "UserId") == c.Int("userId"));
                 return reward == null ? null : reward.DeepClone();
-            });
-            server.Register("headlessMatch/Match/AddStats", c =>
-            {
-                JsonObject stats = c.Object("newUserLevelStats");
-                if (stats == null || c.Store.User(BackendStore.Number(stats, "UserId")) == null) return false;
-                c.Store.List("LevelStats").Add(stats.DeepClone());
-                return true;
             });
 
             const string U = "userMatches/UserMatches/";
@@ -152,22 +146,22 @@ namespace Backend
                 BackendStore.Add(character, "TotalDeaths", BackendStore.Number(stat, "Deaths"));
                 BackendStore.Add(character, "TotalWins", win ? 1 : 0);
                 BackendStore.Add(character, "Exp", experience);
-                character["Level"] = BackendStore.LevelFor(BackendStore.Number(character, "Exp"), 300);
+                character["Level"] = BackendStore.LevelFor(BackendStore.Number(character, "Exp"), UserProfile.GetCharacterLevelExpRequired);
             }
             BackendStore.Add(profile, "AccountExperience", experience);
-            profile["AccountLevel"] = BackendStore.LevelFor(BackendStore.Number(profile, "AccountExperience"), 500);
+            profile["AccountLevel"] = BackendStore.LevelFor(BackendStore.Number(profile, "AccountExperience"), UserProfile.GetAccountLevelExpRequired);
 
-            // Ranks count down from MinRank (25) to 1; the rank's Requirement wins in a row move
+            // Ranks count down from MinRank to MaxRank; the rank's Requirement wins in a row move
             // up one, a loss starts the run again. Unranked (-1) players enter at MinRank.
             string rankField = isTeam ? "TeamRank" : "Rank";
             string runField = isTeam ? "TeamWinInRow" : "WinInRow";
             int rank = BackendStore.Number(profile, rankField);
             if (rank < 1)
             {
-                rank = 25;
+                rank = UserProfile.MinRank;
             }
             int run = win ? BackendStore.Number(profile, runField) + 1 : 0;
-            if (run >= call.Store.Setting("WinsToRankUp", 3) && rank > 1)
+            if (run >= call.Store.Setting("WinsToRankUp", 3) && rank > UserProfile.MaxRank)
             {
                 rank--;
                 run = 0;

@@ -1,6 +1,5 @@
 // Stand-in for the game's backend server (not the real one): userProfile/UserProfile/* (profiles,
-// characters, bound items, proficiencies, skill upgrades, reagents) and HeadlessService/Headless/*
-// (skill ratings and bound items as the match host reads them).
+// characters, bound items, proficiencies, skill upgrades, reagents).
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -9,8 +8,6 @@ namespace Backend
 {
     public static class ProfileEndpoints
     {
-        private static readonly string[] Queues = { "NonRankedSolo", "NonRankedTeam", "RankedSolo", "RankedTeam" };
-
         public static void Register(BackendServer server)
         {
             const string P = "userProfile/UserProfile/";
@@ -50,31 +47,6 @@ namespace Backend
                 foreach (JsonObject reagent in c.Array("reagents").OfType<JsonObject>()) c.Store.AddReagent(userId, BackendStore.Text(reagent, "Type"), BackendStore.Number(reagent, "Quantity"));
                 return true;
             });
-
-            const string H = "HeadlessService/Headless/";
-            server.Register(H + "GetMatchMatchingRatings", Ratings);
-            foreach (string queue in Queues)
-            {
-                foreach (string kind in new[] { "SkillRating_", "SkillConfidence_" })
-                {
-                    string field = kind + queue;
-                    server.Register(H + "Set" + field, c =>
-                    {
-                        JsonObject profile = c.Store.Profile(c.Int("userId"));
-                        if (profile == null) return false;
-                        profile[field] = c.Int("value");
-                        return true;
-                    });
-                }
-            }
-            server.Register(H + "GetBindedItems", c => new JsonArray(c.Array("dtos").OfType<JsonObject>().Select(dto =>
-            {
-                int userId = BackendStore.Number(dto, "UserId");
-                string defId = BackendStore.Text(dto, "CharacterDefId");
-                JsonObject character = c.Store.Character(userId, defId);
-                var bound = character == null ? new JsonNode[0] : BackendStore.Items(character, "ItemSlots").OfType<JsonObject>().Where(s => s["BindedItem"] != null).Select(s => (JsonNode)BackendStore.Text(s["BindedItem"], "DefId")).ToArray();
-                return (JsonNode)new JsonObject { ["UserId"] = userId, ["CharacterDefId"] = defId, ["BindedItemDefIds"] = new JsonArray(bound) };
-            }).ToArray()));
         }
 
         public static JsonObject Dto(JsonObject profile, int score)
@@ -309,22 +281,6 @@ namespace Backend
             }
             profile["Avatar"] = avatar;
             return true;
-        }
-
-        private static object Ratings(Call call)
-        {
-            JsonObject profile = call.Store.Profile(call.Int("userId"));
-            if (profile == null)
-            {
-                return null;
-            }
-            JsonObject ratings = new JsonObject { ["UserId"] = call.Int("userId") };
-            foreach (string queue in Queues)
-            {
-                ratings["SkillRating_" + queue] = BackendStore.Number(profile, "SkillRating_" + queue);
-                ratings["SkillConfidence_" + queue] = BackendStore.Number(profile, "SkillConfidence_" + queue);
-            }
-            return ratings;
         }
     }
 }

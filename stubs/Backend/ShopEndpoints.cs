@@ -9,11 +9,6 @@ namespace Backend
 {
     public static class ShopEndpoints
     {
-        // StartPurchaseMessage and RedeemCodeStatus values.
-        private const int StartSuccess = 1, IncorrectProductType = 2, IncorrectUser = 3, NoPlaceInInventory = 4, AlreadyOwned = 5, MaxPagesReached = 6;
-        private const int CodeSuccess = 1, CodeInvalid = 2, CodeExpired = 3, CodeUsed = 4, CodeSomeOwned = 5;
-        private const int FailedPayment = 4;
-
         public static void Register(BackendServer server)
         {
             const string S = "shopping/Shopping/";
@@ -30,20 +25,20 @@ namespace Backend
                 string id = "inventory_page_" + (BackendStore.Number(inventory, "PagesCount") + 1);
                 return c.Str("store") == "GooglePlayStore" ? id + "_android" : id;
             });
-            server.Register(S + "IsPurchasePossible", c => Check(c, c.Int("userId"), c.Str("productDefId"), c.Str("productType")));
+            server.Register(S + "IsPurchasePossible", c => (int)Check(c, c.Int("userId"), c.Str("productDefId"), c.Str("productType")));
             server.Register(S + "PurchaseProductForReagents", PurchaseForReagents);
             server.Register(S + "PurchaseProduct", c =>
             {
                 JsonObject transaction = new JsonObject
                 {
                     ["PurchaseId"] = c.Store.NextId("LastPurchaseId"), ["UserId"] = c.Int("userId"),
-                    ["ReceiptProductId"] = c.Str("productId"), ["Status"] = FailedPayment
+                    ["ReceiptProductId"] = c.Str("productId"), ["Status"] = (int)StatusType.FailedPayment
                 };
                 c.Store.List("Transactions").Add(transaction);
                 return transaction.DeepClone();
             });
             server.Register(S + "GetUserPendingTransaction", c => new JsonArray(c.Store.Objects("Transactions")
-                .Where(t => BackendStore.Number(t, "UserId") == c.Int("userId") && (BackendStore.Number(t, "Status") == 1 || BackendStore.Number(t, "Status") == 2))
+                .Where(t => BackendStore.Number(t, "UserId") == c.Int("userId") && (BackendStore.Number(t, "Status") == (int)StatusType.Start || BackendStore.Number(t, "Status") == (int)StatusType.Pending))
                 .Select(t => t.DeepClone()).ToArray()));
             server.Register(S + "PurchaseProductByCode", RedeemCode);
         }
@@ -53,28 +48,28 @@ namespace Backend
             return call.Store.Objects("Prices").FirstOrDefault(p => BackendStore.Text(p, "GameId") == gameId);
         }
 
-        private static int Check(Call call, int userId, string gameId, string productType)
+        private static StartPurchaseMessage Check(Call call, int userId, string gameId, string productType)
         {
             JsonObject inventory = call.Store.Inventory(userId);
             if (call.Store.Profile(userId) == null || inventory == null)
             {
-                return IncorrectUser;
+                return StartPurchaseMessage.INCORRECT_USER_ID;
             }
             JsonObject price = Price(call, gameId);
             if (price == null || BackendStore.Text(price, "ProductType") != productType)
             {
-                return IncorrectProductType;
+                return StartPurchaseMessage.INCORRECT_PRODUCT_TYPE;
             }
             switch (productType)
             {
                 case "Hero":
-                    return call.Store.Character(userId, gameId) != null ? AlreadyOwned : StartSuccess;
+                    return call.Store.Character(userId, gameId) != null ? StartPurchaseMessage.USER_ALREADY_OWNS_THAT_PRODUCT : StartPurchaseMessage.START_TRANSACTION_SUCCESS;
                 case "InventoryPage":
-                    return BackendStore.Number(inventory, "PagesCount") >= call.Store.Setting("MaxPages", 5) ? MaxPagesReached : StartSuccess;
+                    return BackendStore.Number(inventory, "PagesCount") >= call.Store.Setting("MaxPages", 5) ? StartPurchaseMessage.USER_REACHED_MAX_PAGES_NUMBER : StartPurchaseMessage.START_TRANSACTION_SUCCESS;
                 case "Skin":
                     if (call.Store.OwnsItemDef(userId, gameId))
                     {
-                        return AlreadyOwned;
+                        return StartPurchaseMessage.USER_ALREADY_OWNS_THAT_PRODUCT;
                     }
                     break;
             }
@@ -86,9 +81,9 @@ namespace Backend
                 {
                     call.Store.TakeItem(userId, BackendStore.Text(probe, "Id"));
                 }
-                return fits ? StartSuccess : NoPlaceInInventory;
+                return fits ? StartPurchaseMessage.START_TRANSACTION_SUCCESS : StartPurchaseMessage.INSUFFICIENT_PLACE_IN_USER_INVENTORY;
             }
-            return StartSuccess;
+            return StartPurchaseMessage.START_TRANSACTION_SUCCESS;
         }
 
         /// <summary>
@@ -100,7 +95,7 @@ namespace Backend
             int userId = call.Int("userId");
             string gameId = call.Str("gameItemId");
             string productType = call.Str("productType");
-            if (Check(call, userId, gameId, productType) != StartSuccess)
+            if (Check(call, userId, gameId, productType) != StartPurchaseMessage.START_TRANSACTION_SUCCESS)
             {
                 return false;
             }
@@ -149,16 +144,16 @@ namespace Backend
             JsonObject code = call.Store.Objects("Codes").FirstOrDefault(k => string.Equals(BackendStore.Text(k, "Code"), call.Str("code"), StringComparison.OrdinalIgnoreCase));
             if (code == null || call.Store.Profile(userId) == null)
             {
-                return CodeInvalid;
+                return (int)RedeemCodeStatus.InvalidCode;
             }
             if (code["ExpiresAt"] != null && BackendStore.ParseDate(code["ExpiresAt"]) < DateTime.UtcNow)
             {
-                return CodeExpired;
+                return (int)RedeemCodeStatus.ExpiredCode;
             }
             JsonArray usedBy = BackendStore.Items(code, "UsedBy");
             if (usedBy.Any(u => u.GetValue<int>() == userId))
             {
-                return CodeUsed;
+                return (int)RedeemCodeStatus.AlreadyUsedCode;
             }
             usedBy.Add(userId);
 
@@ -174,7 +169,7 @@ namespace Backend
                 if (call.Store.OwnsItemDef(userId, item.ToString())) skipped = true;
                 else call.Store.PlaceItem(userId, call.Store.NewItem(item.ToString()), true);
             }
-            return skipped ? CodeSomeOwned : CodeSuccess;
+            return (int)(skipped ? RedeemCodeStatus.SomeItemsAlreadyOwned : RedeemCodeStatus.Success);
         }
     }
 }

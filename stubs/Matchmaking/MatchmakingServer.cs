@@ -12,8 +12,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.Json.Nodes;
 using System.Threading;
+using MatchmakingClient;
+using Pathfinding.Serialization.JsonFx;
+using QuickgameData;
 
 namespace Matchmaking
 {
@@ -134,7 +136,7 @@ namespace Matchmaking
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    var request = (JsonObject)JsonNode.Parse(line);
+                    var request = JsonReader.Deserialize<QuickGameClient.Message>(line);
                     lock (gate)
                     {
                         Handle(client, request);
@@ -152,49 +154,49 @@ namespace Matchmaking
             client.Socket.Close();
         }
 
-        private void Handle(Client client, JsonObject request)
+        private void Handle(Client client, QuickGameClient.Message request)
         {
-            string operation = (string)request["Operation"];
-            string branch = (string)request["Branch"] ?? string.Empty;
-            JsonArray players = request["Players"] as JsonArray;
+            QuickgameOperationCodes operation = request.Operation;
+            string branch = request.Branch ?? string.Empty;
+            PlayerData[] players = request.Players;
             switch (operation)
             {
-                case "RequestRoom":
-                case "RequestDevRoom":
+                case QuickgameOperationCodes.RequestRoom:
+                case QuickgameOperationCodes.RequestDevRoom:
                     Leave(client);
                     var ticket = new Ticket
                     {
                         Branch = branch,
-                        Tag = (byte)request["Tag"],
-                        Dev = operation == "RequestDevRoom",
-                        Map = (string)request["Map"],
+                        Tag = request.Tag,
+                        Dev = operation == QuickgameOperationCodes.RequestDevRoom,
+                        Map = request.Map,
                         Since = DateTime.UtcNow
                     };
                     ticket.Members.Add(NewMember(client, players[0]));
                     client.Ticket = ticket;
-                    if (players.Count == 1)
+                    if (players.Length == 1)
                     {
-                        Reply(client, operation, "Ok", null, null);
+                        Reply(client, operation, QuickgameStatus.Ok, null, null);
                         Enqueue(ticket);
                         return;
                     }
                     ticket.Token = Guid.NewGuid().ToString("N");
-                    ticket.Expected.AddRange(players.Skip(1).Select(player => (string)player["Name"]));
+                    ticket.Expected.AddRange(players.Skip(1).Select(player => player.Name));
                     parties[ticket.Token] = ticket;
-                    Reply(client, operation, "Success", ticket.Token, Address);
+                    Reply(client, operation, QuickgameStatus.Success, ticket.Token, Address);
                     return;
-                case "JoinParty":
+                case QuickgameOperationCodes.JoinParty:
                     Leave(client);
                     Ticket party;
                     Member member = NewMember(client, players[0]);
-                    if (!parties.TryGetValue((string)request["Token"] ?? string.Empty, out party) || !party.Expected.Remove(member.Name))
+                    if (!parties.TryGetValue(request.Token ?? string.Empty, out party) || !party.Expected.Remove(member.Name))
                     {
-                        Reply(client, operation, "Error", null, null);
+                        Reply(client, operation, QuickgameStatus.Error, null, null);
                         return;
                     }
                     party.Members.Add(member);
                     client.Ticket = party;
-                    Reply(client, operation, "Ok", party.Token, Address);
+                    Reply(client, operation, QuickgameStatus.Ok, party.Token, Address);
                     if (party.Expected.Count == 0)
                     {
                         parties.Remove(party.Token);
@@ -202,20 +204,20 @@ namespace Matchmaking
                         Enqueue(party);
                     }
                     return;
-                case "Cancel":
+                case QuickgameOperationCodes.Cancel:
                     Leave(client);
-                    Reply(client, operation, "Ok", null, null);
+                    Reply(client, operation, QuickgameStatus.Ok, null, null);
                     return;
-                case "SetDevParams":
-                    devPlayers[branch] = (int)request["Value"];
-                    Reply(client, operation, "Ok", null, null);
+                case QuickgameOperationCodes.SetDevParams:
+                    devPlayers[branch] = request.Value;
+                    Reply(client, operation, QuickgameStatus.Ok, null, null);
                     return;
             }
         }
 
-        private static Member NewMember(Client client, JsonNode player)
+        private static Member NewMember(Client client, PlayerData player)
         {
-            return new Member { Client = client, Name = (string)player["Name"], UserId = (int)player["UserID"] };
+            return new Member { Client = client, Name = player.Name, UserId = player.UserID };
         }
 
         private void Enqueue(Ticket ticket)
@@ -223,7 +225,7 @@ namespace Matchmaking
             queue.Add(ticket);
             foreach (Member member in ticket.Members)
             {
-                Status(member.Client, "PoolSearch", settings.ExtendWaitSeconds);
+                Status(member.Client, QuickgameStatus.PoolSearch, settings.ExtendWaitSeconds);
             }
             Match(ticket);
         }
@@ -273,29 +275,29 @@ namespace Matchmaking
                 team.AddRange(ticket.Members.Select(member => member.UserId));
             }
 
-            var room = new JsonObject
+            var room = new RoomData
             {
-                ["Name"] = tickets[0].Branch + "-room-" + (++rooms),
-                ["Map"] = tickets[0].Map,
-                ["Server"] = settings.PhotonAddress,
-                ["Tag"] = tickets[0].Tag,
-                ["FirstTeam"] = Seats(first),
-                ["SecondTeam"] = Seats(second)
+                Name = tickets[0].Branch + "-room-" + (++rooms),
+                Map = tickets[0].Map,
+                Server = settings.PhotonAddress,
+                Tag = tickets[0].Tag,
+                FirstTeam = Seats(first),
+                SecondTeam = Seats(second)
             };
             foreach (Member member in tickets.SelectMany(ticket => ticket.Members))
             {
                 member.Client.Ticket = null;
-                Status(member.Client, "MatchFound", 0);
-                Send(member.Client, new JsonObject { ["Event"] = "RoomFound", ["Status"] = "Successful", ["Room"] = room.DeepClone() });
+                Status(member.Client, QuickgameStatus.MatchFound, 0);
+                Send(member.Client, new QuickGameClient.Message { Event = "RoomFound", Status = QuickgameStatus.Successful, Room = room });
             }
         }
 
-        private JsonArray Seats(List<int> userIds)
+        private int[] Seats(List<int> userIds)
         {
-            var seats = new JsonArray();
-            for (int i = 0; i < Math.Max(settings.TeamSize, userIds.Count); i++)
+            var seats = new int[Math.Max(settings.TeamSize, userIds.Count)];
+            for (int i = 0; i < seats.Length; i++)
             {
-                seats.Add(i < userIds.Count ? userIds[i] : -1);
+                seats[i] = i < userIds.Count ? userIds[i] : -1;
             }
             return seats;
         }
@@ -322,7 +324,7 @@ namespace Matchmaking
                 member.Client.Ticket = null;
                 if (member != leaver)
                 {
-                    Status(member.Client, "NotInParty", leaver.UserId);
+                    Status(member.Client, QuickgameStatus.NotInParty, leaver.UserId);
                 }
             }
         }
@@ -336,27 +338,27 @@ namespace Matchmaking
                     ticket.ExtendSent = true;
                     foreach (Member member in ticket.Members)
                     {
-                        Status(member.Client, "ExtendWait", -1);
+                        Status(member.Client, QuickgameStatus.ExtendWait, -1);
                     }
                 }
             }
         }
 
-        private void Reply(Client client, string operation, string status, string token, string server)
+        private void Reply(Client client, QuickgameOperationCodes operation, QuickgameStatus status, string token, string server)
         {
-            Send(client, new JsonObject { ["Event"] = "RequestReturn", ["Operation"] = operation, ["Status"] = status, ["Token"] = token, ["Server"] = server });
+            Send(client, new QuickGameClient.Message { Event = "RequestReturn", Operation = operation, Status = status, Token = token, Server = server });
         }
 
-        private void Status(Client client, string status, int value)
+        private void Status(Client client, QuickgameStatus status, int value)
         {
-            Send(client, new JsonObject { ["Event"] = "StatusUpdate", ["Status"] = status, ["Value"] = value });
+            Send(client, new QuickGameClient.Message { Event = "StatusUpdate", Status = status, Value = value });
         }
 
-        private static void Send(Client client, JsonObject message)
+        private static void Send(Client client, QuickGameClient.Message message)
         {
             try
             {
-                client.Writer.WriteLine(message.ToJsonString());
+                client.Writer.WriteLine(JsonWriter.Serialize(message));
             }
             catch (Exception)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -13,8 +14,6 @@ using Assets._Others.Tools;
 using Backend;
 using Galmetec.ServerEngine.Client.Communication;
 using Galmetec.ServerEngine.Client.Model;
-using Galmetec.ServerEngine.Client.Threading;
-using MFramework;
 using UnityEngine;
 using Xunit;
 
@@ -26,7 +25,6 @@ using Xunit;
 public abstract class AccountScene : IDisposable
 {
     protected readonly BackendServer backend;
-    private readonly string shippedDataFile = InitDataManager.InitDataJsonFileName;
 
     protected AccountScene(params Type[] states)
     {
@@ -37,26 +35,12 @@ public abstract class AccountScene : IDisposable
         ServiceSettings.InjectedUrl = backend.Url;
 
         new GameObject("BuildInfo").AddComponent<BuildInfo>().version = "1.0";
-        var updater = new GameObject("UpdateManager");
-        updater.SetActive(false);
-        updater.AddComponent<UpdateManager>().guiContainers = new List<GameObject>();
-        updater.GetComponent<UpdateManager>().enabled = false;
-        updater.SetActive(true);
+        GuiScene.Updater();
         new GameObject("LanguageManager").AddComponent<LanguageManager>();
-        InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
         new GameObject("InitDataManager").AddComponent<InitDataManager>().LoadDataFromJson();
 
-        // The state machine, each state on its own child object, in the first state given (the
-        // main menu when none is).
-        GameStates items = new GameObject("GameStates").AddComponent<GameStates>();
-        items.stateItems = (states.Length == 0 ? new[] { typeof(MainMenuState) } : states).Select(type =>
-        {
-            GameObject state = new GameObject(type.Name);
-            state.transform.parent = items.transform;
-            return new GameStateItem { Type = (GameStateType)Enum.Parse(typeof(GameStateType), type.Name.Replace("State", string.Empty)), State = (GameState)state.AddComponent(type) };
-        }).ToArray();
-        new GameObject("GameStateManager").AddComponent<GameStateManager>();
-        GameStateManager.Current = items.stateItems.FirstOrDefault();
+        // The state machine in the first state given (the main menu when none is).
+        GameStateManager.Current = GuiScene.States(states.Length == 0 ? new[] { typeof(MainMenuState) } : states).stateItems[0];
 
         new GameObject("GUIManager").AddComponent<GUIManager>();
         new GameObject("QualityManager").AddComponent<QualityManager>();
@@ -72,7 +56,6 @@ public abstract class AccountScene : IDisposable
         PlayerLoop.Reset();
         backend.Dispose();
         GalmetecPrefs.DeleteAll();
-        InitDataManager.InitDataJsonFileName = shippedDataFile;
         ServiceSettings.InjectedUrl = null;
         CommunicationManager.SessionToken = null;
         ServiceManager.User = null;
@@ -89,20 +72,6 @@ public abstract class AccountScene : IDisposable
     }
 
     /// <summary>
-    /// Runs frames (in real time: the service callbacks come on a 0.1 s tick) until done.
-    /// </summary>
-    protected static void RunUntil(Func<bool> done)
-    {
-        DateTime deadline = DateTime.UtcNow.AddSeconds(20);
-        while (!done() && DateTime.UtcNow < deadline)
-        {
-            PlayerLoop.RunFrame();
-            Thread.Sleep(5);
-        }
-        Assert.True(done());
-    }
-
-    /// <summary>
     /// The device login of ConnectingDBState and its download of the profile, the inventory and
     /// the hero rotation.
     /// </summary>
@@ -110,11 +79,11 @@ public abstract class AccountScene : IDisposable
     {
         PlayerLoop.RunFrame();
         ServiceManager.instance.LoginByDeviceUUID(device);
-        RunUntil(() => ServiceManager.OutGameUserProfile != null);
+        GuiScene.RunUntil(() => ServiceManager.OutGameUserProfile != null);
         PlayerAccount.Login();
         ServiceManager.OutGameUserProfile.Inventory.RefreshInventory(false);
         ServiceManager.instance.GetCharacterRotation();
-        RunUntil(() => ServiceManager.OutGameUserProfile.Inventory.IsInited && ServiceManager.CurrentRotation != null);
+        GuiScene.RunUntil(() => ServiceManager.OutGameUserProfile.Inventory.IsInited && ServiceManager.CurrentRotation != null);
     }
 
     /// <summary>
@@ -151,13 +120,6 @@ public abstract class AccountScene : IDisposable
         return BackendStore.Number(Stored(store => store.Profile(userId))["Reagents"].AsArray().OfType<JsonObject>().Single(r => BackendStore.Text(r, "Type") == type), "Quantity");
     }
 
-    protected static T Child<T>(Component parent, string name) where T : Component
-    {
-        GameObject child = new GameObject(name);
-        child.transform.parent = parent.transform;
-        return child.AddComponent<T>();
-    }
-
     /// <summary>
     /// A GUI script on its own control, its fields set before it wakes as the layout holds them.
     /// </summary>
@@ -177,26 +139,6 @@ public abstract class AccountScene : IDisposable
     }
 
     /// <summary>
-    /// The audio manager the menu states play their music through, with its GUI channel.
-    /// </summary>
-    protected static void Audio()
-    {
-        GameObject audio = new GameObject("AudioManager");
-        audio.SetActive(false);
-        AudioManager sound = audio.AddComponent<AudioManager>();
-        sound.emitterGUI = audio.AddComponent<AudioEmitter>();
-        sound.categoryGUI = ScriptableObject.CreateInstance<AudioCategory>();
-        audio.SetActive(true);
-    }
-
-    private static dfButton Button(Component parent, string name)
-    {
-        dfButton button = Child<dfButton>(parent, name);
-        button.gameObject.AddComponent<ControlNavigation>();
-        return button;
-    }
-
-    /// <summary>
     /// The GUI object the menu layout sits on, with its GUI and input managers and the given menus;
     /// the common layout's popup, on its own; the menu and layout managers.
     /// </summary>
@@ -209,16 +151,7 @@ public abstract class AccountScene : IDisposable
         GameObject common = new GameObject("CommonLayout");
         common.AddComponent<dfGUIManager>();
         common.AddComponent<dfInputManager>();
-        UIPopup popup = Child<dfPanel>(common.transform, "Popup").gameObject.AddComponent<UIPopup>();
-        popup.Dialog = Control<UIDialog>(popup, "Dialog", dialog =>
-        {
-            dialog.textMessage = Child<dfLabel>(dialog, "Message");
-            dialog.buttonLeft = Button(dialog, "ButtonLeft");
-            dialog.buttonCenter = Button(dialog, "ButtonCenter");
-            dialog.buttonRight = Button(dialog, "ButtonRight");
-            dialog.FullScreenBackground = Child<dfPanel>(dialog, "FullScreenBackground");
-            dialog.preloader = Child<dfSprite>(dialog, "Preloader").gameObject;
-        });
+        GuiScene.Popup().transform.parent = common.transform;
         gui.AddComponent<UIMenuLayout>().menuItems = menus;
         foreach (UIMenuItem menu in menus)
         {
@@ -245,13 +178,13 @@ public class PlayerNameTests : AccountScene
 
     public PlayerNameTests() : base(typeof(LoginState), typeof(ConnectingDBState), typeof(TutorialState))
     {
-        Audio();
+        GuiScene.Audio();
         login = Control<UILogin>(null, "Login", menu =>
         {
             menu.GameStateType = GameStateType.Login;
-            menu.panelMobile = Child<dfPanel>(menu, "PanelMobile");
-            menu.textFieldUsernameMobile = Child<dfTextbox>(menu.panelMobile, "Username");
-            menu.buttonOK = Child<dfButton>(menu.panelMobile, "OK");
+            menu.panelMobile = GuiScene.Child<dfPanel>(menu, "PanelMobile");
+            menu.textFieldUsernameMobile = GuiScene.Child<dfTextbox>(menu.panelMobile, "Username");
+            menu.buttonOK = GuiScene.Child<dfButton>(menu.panelMobile, "OK");
         });
         Gui(new UIMenuItem { Type = UIMenuType.Login, Menu = login });
         PlayerAccount.PlayerUUID = "device-new";
@@ -260,7 +193,7 @@ public class PlayerNameTests : AccountScene
         // The start: not logged in, so the Login state hands on to ConnectingDB, which creates the
         // device's account; it has no name, so the Login state asks for one.
         GameStateManager.GoToState(GameStateType.Login, true);
-        RunUntil(() => GameStateManager.Current.Type == GameStateType.Login && PlayerAccount.IsLoggedIn && login.panelMobile.IsVisible);
+        GuiScene.RunUntil(() => GameStateManager.Current.Type == GameStateType.Login && PlayerAccount.IsLoggedIn && login.panelMobile.IsVisible);
     }
 
     private void ChooseName(string name)
@@ -275,7 +208,7 @@ public class PlayerNameTests : AccountScene
     public void NewPlayerChoosesANameAndGoesOnToTheTutorial()
     {
         ChooseName("Newcomer");
-        RunUntil(() => GameStateManager.Current.Type == GameStateType.Tutorial);
+        GuiScene.RunUntil(() => GameStateManager.Current.Type == GameStateType.Tutorial);
 
         int userId = ServiceManager.User.UserId;
         JsonObject user = Stored(store => store.User(userId));
@@ -295,10 +228,10 @@ public class PlayerNameTests : AccountScene
         foreach (var attempt in new[] { Tuple.Create("bob", UIPopup.PopupType.PLAYER_NAME_EXISTS), Tuple.Create("Al", UIPopup.PopupType.USERNAME_TOO_SHORT) })
         {
             ChooseName(attempt.Item1);
-            RunUntil(() => UIPopup.instance.IsVisible && UIPopup.instance.CurrentPopupType == attempt.Item2);
+            GuiScene.RunUntil(() => UIPopup.instance.IsVisible && UIPopup.instance.CurrentPopupType == attempt.Item2);
             Assert.Null(PlayerAccount.PlayerName);
             AnswerPopup();
-            RunUntil(() => GameStateManager.Current.Type == GameStateType.Login && login.panelMobile.IsVisible);
+            GuiScene.RunUntil(() => GameStateManager.Current.Type == GameStateType.Login && login.panelMobile.IsVisible);
         }
         Assert.Null(BackendStore.Text(Stored(store => store.User(ServiceManager.User.UserId)), "Username"));
     }
@@ -310,7 +243,7 @@ public class OfflineProfileTests : AccountScene
     public OfflineProfileTests() : base(typeof(LoadingMenuState))
     {
         Gui();
-        Control<_GUI._Daikon.Screen.UILoadingScreen>(null, "LoadingScreen", screen => screen.preloader = Child<dfSprite>(screen, "Preloader"));
+        Control<_GUI._Daikon.Screen.UILoadingScreen>(null, "LoadingScreen", screen => screen.preloader = GuiScene.Child<dfSprite>(screen, "Preloader"));
         // The state is current: the menu layout it made has just been created.
         GameStateManager.Current.State.gameObject.SetActive(true);
     }
@@ -323,7 +256,14 @@ public class OfflineProfileTests : AccountScene
     {
         LogIn("device-alice");
         ServiceManager.instance.SaveOutGameDataToLocalFile();
-        GalmetecPrefs.SetString("init_data", File.ReadAllText(InitDataManager.InitDataJsonFileName), ContainerType.FileEncrypted);
+        // The init data as the last session's download left it: packed as the content server sends it.
+        var packed = new MemoryStream();
+        using (var gzip = new GZipStream(packed, CompressionMode.Compress))
+        {
+            byte[] json = File.ReadAllBytes(InitDataManager.InitDataJsonFileName);
+            gzip.Write(json, 0, json.Length);
+        }
+        GalmetecPrefs.SetString("init_data", Convert.ToBase64String(packed.ToArray()), ContainerType.FileEncrypted);
         GalmetecPrefs.Save();
         List<string> rotation = ServiceManager.CurrentRotation.Characters;
 
@@ -379,26 +319,26 @@ public class DailyRewardTests : AccountScene
         }
         LogIn("device-alice");
         Gui();
-        Audio();
+        GuiScene.Audio();
         new GameObject("NotificationManager").AddComponent<NotificationManager>();
         new GameObject("DailyRewardParent").AddComponent<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardParent>();
-        Control<UIHeader>(null, "Header", header => header.AccountButton = Child<dfButton>(header, "Account"));
+        Control<UIHeader>(null, "Header", header => header.AccountButton = GuiScene.Child<dfButton>(header, "Account"));
         GameObject item = PlayerLoop.CreatePrefab("DailyRewardItem");
         item.AddComponent<dfPanel>();
         var row = item.AddComponent<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardItem>();
-        row.ReagentsValue = Child<dfLabel>(row, "Reagents");
-        row.GameBonus = Child<dfLabel>(row, "Bonus");
-        row.GameBonusPanel = Child<dfPanel>(row, "BonusPanel");
-        row.DayLabel = Child<dfLabel>(row, "Day");
-        row.Highlight = Child<dfSprite>(row, "Highlight").gameObject;
+        row.ReagentsValue = GuiScene.Child<dfLabel>(row, "Reagents");
+        row.GameBonus = GuiScene.Child<dfLabel>(row, "Bonus");
+        row.GameBonusPanel = GuiScene.Child<dfPanel>(row, "BonusPanel");
+        row.DayLabel = GuiScene.Child<dfLabel>(row, "Day");
+        row.Highlight = GuiScene.Child<dfSprite>(row, "Highlight").gameObject;
         row.RewardAssets = new List<Assets._GUI._Daikon.Menu.DailyReward.RewardItem>();
         var menu = Control<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardMenu>(null, "DailyReward", daily =>
         {
             daily.DailyRewardItem = item;
-            daily.ScrollPanel = Child<dfScrollPanel>(daily, "Days");
-            daily.ProgressBar = Child<dfPanel>(daily, "Progress").gameObject.AddComponent<Assets._GUI._Daikon.Menu.DailyReward.ProgressBarPanel>();
-            daily.ReagentsLabel = Child<dfLabel>(daily, "Reagents");
-            daily.ClaimButton = Child<dfButton>(daily, "Claim");
+            daily.ScrollPanel = GuiScene.Child<dfScrollPanel>(daily, "Days");
+            daily.ProgressBar = GuiScene.Child<dfPanel>(daily, "Progress").gameObject.AddComponent<Assets._GUI._Daikon.Menu.DailyReward.ProgressBarPanel>();
+            daily.ReagentsLabel = GuiScene.Child<dfLabel>(daily, "Reagents");
+            daily.ClaimButton = GuiScene.Child<dfButton>(daily, "Claim");
             daily.Tween = daily.gameObject.AddComponent<dfTweenFloat>();
         });
         PlayerLoop.RunFrame();
@@ -441,14 +381,14 @@ public class StorePurchaseTests : AccountScene
         LogIn("device-bob");
 
         InAppPurchaseManager.instance.Buy(Bought, "hero_archer_android", "Archer", ProductType.Hero);
-        RunUntil(() => !"none".Equals(result));
+        GuiScene.RunUntil(() => !"none".Equals(result));
         Assert.Null(result);
         Assert.Equal("Item unavailable: hero_archer_android", message);
 
         result = "none";
         Prime31.IAP.androidPurchasedItems.Add(new Prime31.GooglePurchase { productId = "hero_archer_android", orderId = "order-1", purchaseState = Prime31.GooglePurchase.GooglePurchaseState.Purchased, purchaseToken = "token", signature = "signature" });
         InAppPurchaseManager.instance.Buy(Bought, "hero_archer_android", "Archer", ProductType.Hero);
-        RunUntil(() => !"none".Equals(result));
+        GuiScene.RunUntil(() => !"none".Equals(result));
         Assert.Null(result);
         Assert.Equal(LanguageManager.GetLocalizedString(LocalizationKey.PAYMENT_VERIFICATION_FAILED), message);
 
@@ -470,8 +410,8 @@ public class ShopTests : AccountScene
         Gui();
         var page = Control<Assets._GUI._Daikon.Menu.Shop.Page.PageReedemCode>(null, "RedeemCode", redeem =>
         {
-            redeem.Reedem = Child<dfButton>(redeem, "Redeem");
-            redeem.Textbox = Child<dfTextbox>(redeem, "Code");
+            redeem.Reedem = GuiScene.Child<dfButton>(redeem, "Redeem");
+            redeem.Textbox = GuiScene.Child<dfTextbox>(redeem, "Code");
         });
         PlayerLoop.RunFrame();
 
@@ -480,14 +420,14 @@ public class ShopTests : AccountScene
         Assert.Equal("WELC-OMEG-IFT2-0150", page.Textbox.Text);
         Assert.True(page.Reedem.IsEnabled);
         page.FirstButton_Click(page.Reedem, null);
-        RunUntil(() => UIDialog.instance.textMessage.Text == LanguageManager.GetLocalizedString(LocalizationKey.REEDEM_CODE_SUCCESS));
+        GuiScene.RunUntil(() => UIDialog.instance.textMessage.Text == LanguageManager.GetLocalizedString(LocalizationKey.REEDEM_CODE_SUCCESS));
 
         Assert.Equal(80, ServiceManager.OutGameUserProfile.Reagents.First().Quantity);
         Assert.True(ServiceManager.OutGameUserProfile.OwnsHero("Archer"));
         Assert.Contains(ServiceManager.OutGameUserProfile.Inventory.Items, i => i.DefId == "ring_ruby");
 
         page.FirstButton_Click(page.Reedem, null);
-        RunUntil(() => UIDialog.instance.textMessage.Text.EndsWith(LanguageManager.GetLocalizedString(LocalizationKey.REEDEM_CODE_USED)));
+        GuiScene.RunUntil(() => UIDialog.instance.textMessage.Text.EndsWith(LanguageManager.GetLocalizedString(LocalizationKey.REEDEM_CODE_USED)));
         Assert.Equal(80, StoredReagent(2, "Aether"));
     }
 
@@ -499,10 +439,10 @@ public class ShopTests : AccountScene
         LogIn("device-alice");
         object bought = null;
         ServiceManager.instance.GetForReagents("Archer", ProductType.Hero, (obj, task) => bought = obj);
-        RunUntil(() => bought != null);
+        GuiScene.RunUntil(() => bought != null);
         Assert.True((bool)bought);
         ServiceManager.OutGameUserProfile.RefreshHeroes();
-        RunUntil(() => ServiceManager.OutGameUserProfile.OwnsHero("Archer"));
+        GuiScene.RunUntil(() => ServiceManager.OutGameUserProfile.OwnsHero("Archer"));
         Assert.Equal(110, StoredReagent(1, "Vitriol"));
 
         bought = null;
@@ -511,7 +451,7 @@ public class ShopTests : AccountScene
             backend.Store.AddEachReagent(1, -100);
         }
         ServiceManager.instance.GetForReagents("Mage", ProductType.Hero, (obj, task) => bought = obj);
-        RunUntil(() => bought != null);
+        GuiScene.RunUntil(() => bought != null);
         Assert.False((bool)bought);
         Assert.Equal(10, StoredReagent(1, "Vitriol"));
         Assert.Equal(2, Stored(store => store.Profile(1))["Characters"].AsArray().Count);
@@ -536,7 +476,7 @@ public class ShopTests : AccountScene
         Prime31.IAP.androidPurchasedItems.Add(new Prime31.GooglePurchase { productId = "skin_knight_red_android", orderId = "order-2", purchaseState = Prime31.GooglePurchase.GooglePurchaseState.Purchased, purchaseToken = "token", signature = "signature" });
         InAppPurchaseManager.instance.Restore(done, null);
         Assert.True(InAppPurchaseManager.instance.IsRestoringItems);
-        RunUntil(() => !"none".Equals(restored));
+        GuiScene.RunUntil(() => !"none".Equals(restored));
         Assert.Equal(LanguageManager.GetLocalizedString(LocalizationKey.TRANSACTION_RECOVERY_FAILED), message);
         Assert.False(InAppPurchaseManager.instance.IsRestoringItems);
         Assert.Empty(Stored(store => store.Inventory(2))["Items"].AsArray());
@@ -561,7 +501,7 @@ public class HeroRotationTests : AccountScene
 
         ServiceManager.CurrentRotation = null;
         ServiceManager.instance.GetCharacterRotation();
-        RunUntil(() => ServiceManager.CurrentRotation != null);
+        GuiScene.RunUntil(() => ServiceManager.CurrentRotation != null);
         Assert.Equal(free, ServiceManager.CurrentRotation.Characters);
     }
 }
@@ -588,21 +528,21 @@ public class EquipmentTests : AccountScene
         ring.Position = new Vector2(4, 2);
         inventory.SaveItemsPosition(false);
         Assert.True(inventory.SaveItemsPositionQueued);
-        RunUntil(() => !inventory.IsEquipmentBlocked);
+        GuiScene.RunUntil(() => !inventory.IsEquipmentBlocked);
         Assert.Contains(knight.EquippedItems, i => i.Id == "item-2");
         Assert.DoesNotContain(inventory.Items, i => i.Id == "item-2");
         Assert.Equal("item-2", BackendStore.Text(Stored(store => store.Character(1, "Knight"))["ItemSlots"].AsArray().OfType<JsonObject>().Single(s => BackendStore.Text(s, "Type") == "Armor")["BindedItem"], "Id"));
-        RunUntil(() => BackendStore.Number(Stored(store => store.Inventory(1))["Items"].AsArray().OfType<JsonObject>().Single(i => BackendStore.Text(i, "Id") == "item-3"), "PageNo") == 1);
+        GuiScene.RunUntil(() => BackendStore.Number(Stored(store => store.Inventory(1))["Items"].AsArray().OfType<JsonObject>().Single(i => BackendStore.Text(i, "Id") == "item-3"), "PageNo") == 1);
 
         knight.RemoveEquipmentItem(armor);
-        RunUntil(() => !inventory.IsEquipmentBlocked);
+        GuiScene.RunUntil(() => !inventory.IsEquipmentBlocked);
         Assert.Contains(armor, inventory.Pages[0].Items);
         Assert.Equal(Vector2.zero, armor.Position);
         Assert.Contains(Stored(store => store.Inventory(1))["Items"].AsArray(), i => BackendStore.Text(i, "Id") == "item-2");
 
         List<Reagent> paid = null;
         ServiceManager.instance.SalvageItem((obj, task) => paid = (List<Reagent>)obj, "item-3");
-        RunUntil(() => paid != null);
+        GuiScene.RunUntil(() => paid != null);
         Assert.All(paid, r => Assert.Equal(Item.SalvagePrive(ring.Tier, ring.ItemType), r.Quantity));
         Assert.Equal(210 + Item.SalvagePrive(ring.Tier, ring.ItemType), StoredReagent(1, "Rebis"));
         Assert.DoesNotContain(Stored(store => store.Inventory(1))["Items"].AsArray(), i => BackendStore.Text(i, "Id") == "item-3");
@@ -628,18 +568,18 @@ public class ProficiencyTests : AccountScene
         }
         Assert.Equal(10, knight.HeroDataBaseValues.Proficiencies.Single(p => p.Type == "Item").Points);
         knight.InsertProficiencyPoint("Skill");
-        RunUntil(() => storedPoints("Skill") == 2);
+        GuiScene.RunUntil(() => storedPoints("Skill") == 2);
         Assert.Equal(10, storedPoints("Item"));
 
         knight.SkillUpgrades[0].Values[1] = 3;
         object saved = null;
         knight.SaveSkillUpgrades((obj, task) => saved = obj);
-        RunUntil(() => saved != null);
+        GuiScene.RunUntil(() => saved != null);
         Assert.Equal(3, Stored(store => store.Character(1, "Knight"))["SkillUpgrades"][0]["Values"][1].GetValue<int>());
 
         knight.ResetProficiencies();
         Assert.All(knight.HeroDataBaseValues.Proficiencies, p => Assert.Equal(0, p.Points));
-        RunUntil(() => storedPoints("Item") == 0);
+        GuiScene.RunUntil(() => storedPoints("Item") == 0);
         Assert.Equal(0, storedPoints("Skill"));
         Assert.Equal(2, Stored(store => store.Character(1, "Knight"))["SkillUpgrades"][0]["Values"][1].GetValue<int>());
     }
@@ -661,7 +601,7 @@ public class ProfileStatsTests : AccountScene
         int profiles = 0;
         ServiceManager.instance.onUserProfileRecieve += profile => profiles++;
         ServiceManager.OutGameUserProfile.RefreshProfile(false);
-        RunUntil(() => profiles == 1);
+        GuiScene.RunUntil(() => profiles == 1);
         Assert.Equal(13, ServiceManager.OutGameUserProfile.MatchCount);
         Assert.Equal(43, ServiceManager.OutGameUserProfile.OverallMatchStatistics.TotalKills);
         Assert.Equal(7, ServiceManager.OutGameUserProfile.OverallMatchStatistics.TotalWins);
@@ -670,7 +610,7 @@ public class ProfileStatsTests : AccountScene
         List<Match> history = null;
         object context = null;
         ServiceManager.instance.Optimal(() => ServiceManager.instance.UserMatchService.ReturnLastUserMatches(1, 0), (obj, task) => { history = (List<Match>)obj; context = task.Context; }, 1);
-        RunUntil(() => history != null);
+        GuiScene.RunUntil(() => history != null);
         Assert.Equal(1, context);
         Assert.Equal(matchId, history.Single().MatchId);
         Assert.Equal(3, history.Single().UserStats.Single().Kills);
@@ -678,7 +618,7 @@ public class ProfileStatsTests : AccountScene
 
         UserProfile friend = null;
         ServiceManager.instance.Optimal(() => ServiceManager.instance.UserProfileService.GetFriendUserProfileByUserId(2), (obj, task) => friend = (UserProfile)obj);
-        RunUntil(() => friend != null);
+        GuiScene.RunUntil(() => friend != null);
         Assert.Equal("Bob", friend.Username);
     }
 }
@@ -697,7 +637,7 @@ public class MatchRewardTests : AccountScene
 
         Reward reward = null;
         ServiceManager.instance.GetAfterMatchRewards(ServiceManager.lastFinishedMatchID, (obj, task) => reward = (Reward)obj);
-        RunUntil(() => reward != null);
+        GuiScene.RunUntil(() => reward != null);
         Assert.Equal(ServiceManager.lastFinishedMatchID, reward.MatchId);
         Assert.Equal(160, reward.Experience);
         Assert.All(reward.SpoilsOfWar, r => Assert.Equal(20, r.Quantity));
@@ -705,7 +645,7 @@ public class MatchRewardTests : AccountScene
         Assert.Equal(2, reward.WinInRow);
 
         ServiceManager.OutGameUserProfile.RefreshProfile(false);
-        RunUntil(() => ServiceManager.OutGameUserProfile.AccountExperience == 1760);
+        GuiScene.RunUntil(() => ServiceManager.OutGameUserProfile.AccountExperience == 1760);
         Assert.Equal(230, ServiceManager.OutGameUserProfile.Reagents.First().Quantity);
 
         ServiceManager.User = null;
@@ -730,14 +670,14 @@ public class WatchAdTests : AccountScene
         new GameObject("AdManager").AddComponent<AdManager>();
         UIWatchAdDialog dialog = Control<UIWatchAdDialog>(null, "WatchAd", ad =>
         {
-            ad.AdButton = Child<dfButton>(ad, "Ad");
-            ad.RewardControl = Child<dfPanel>(ad, "Reward");
-            ad.FailedControl = Child<dfPanel>(ad, "Failed");
-            ad.BeforeWatchButtons = Child<dfPanel>(ad, "Before");
-            ad.AfterWatchButtons = Child<dfPanel>(ad, "After");
-            ad.WatchButton = Child<dfButton>(ad.BeforeWatchButtons, "Watch");
-            ad.DismissButton = Child<dfButton>(ad.BeforeWatchButtons, "Dismiss");
-            ad.CloseButton = Child<dfButton>(ad.AfterWatchButtons, "Close");
+            ad.AdButton = GuiScene.Child<dfButton>(ad, "Ad");
+            ad.RewardControl = GuiScene.Child<dfPanel>(ad, "Reward");
+            ad.FailedControl = GuiScene.Child<dfPanel>(ad, "Failed");
+            ad.BeforeWatchButtons = GuiScene.Child<dfPanel>(ad, "Before");
+            ad.AfterWatchButtons = GuiScene.Child<dfPanel>(ad, "After");
+            ad.WatchButton = GuiScene.Child<dfButton>(ad.BeforeWatchButtons, "Watch");
+            ad.DismissButton = GuiScene.Child<dfButton>(ad.BeforeWatchButtons, "Dismiss");
+            ad.CloseButton = GuiScene.Child<dfButton>(ad.AfterWatchButtons, "Close");
         });
         dialog.FailedControl.Hide();
         PlayerLoop.RunFrame();
@@ -768,20 +708,18 @@ public class BackendAdminTests : AccountScene
         LogIn("device-alice");
 
         InitDataManager.instance.ExportInitToDB();
-        RunUntil(() => Stored(store => store.Data)["CurrentInitData"] != null);
+        GuiScene.RunUntil(() => Stored(store => store.Data)["CurrentInitData"] != null);
         Assert.Contains("boots_swift", Stored(store => store.Data)["CurrentInitData"].ToString());
 
         ServiceManager.instance.AddItemDefsToDB();
-        RunUntil(() => Stored(store => store.ItemDef("boots_swift")) != null);
+        GuiScene.RunUntil(() => Stored(store => store.ItemDef("boots_swift")) != null);
         JsonObject boots = Stored(store => store.ItemDef("boots_swift"));
         Assert.Equal("Boots", BackendStore.Text(boots, "Type"));
         Assert.Equal(2, BackendStore.Number(boots, "Tier"));
         Assert.Equal(2, BackendStore.Number(boots, "SizeX"));
         Assert.Equal("Common", BackendStore.Text(Stored(store => store.ItemDef("sword_iron")), "Rarity"));
 
-#pragma warning disable CS0618 // the admin call is marked obsolete for players, not for this job
         ServiceManager.instance.SetHeroesLevels(null, 5);
-#pragma warning restore CS0618
-        RunUntil(() => BackendStore.Number(Stored(store => store.Character(1, "Knight")), "Level") == 5);
+        GuiScene.RunUntil(() => BackendStore.Number(Stored(store => store.Character(1, "Knight")), "Level") == 5);
     }
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// AudioManager's volumes reach their categories, and what it plays plays for its clip's length.
+/// What AudioManager plays takes its channel's category and plays for its clip's length.
 /// </summary>
 public class AudioTests
 {
@@ -14,25 +14,10 @@ public class AudioTests
     }
 
     [Fact]
-    public void VolumeReachesTheCategoryAndAPlayedEventEndsWithItsClip()
+    public void PlayedEventTakesItsCategoryAndEndsWithItsClip()
     {
         new GameObject("QualityManager").AddComponent<QualityManager>();
-        GameObject audio = new GameObject("AudioManager");
-        audio.SetActive(false);
-        AudioManager manager = audio.AddComponent<AudioManager>();
-        manager.categoryGUI = ScriptableObject.CreateInstance<AudioCategory>();
-        manager.categoryMusic = ScriptableObject.CreateInstance<AudioCategory>();
-        manager.categorySounds = ScriptableObject.CreateInstance<AudioCategory>();
-        manager.categoryVoiceovers = ScriptableObject.CreateInstance<AudioCategory>();
-        manager.categoryAnnouncer = ScriptableObject.CreateInstance<AudioCategory>();
-        manager.emitterGUI = new GameObject("GUI").AddComponent<AudioEmitter>();
-        manager.emitterMusic = new GameObject("Music").AddComponent<AudioEmitter>();
-        manager.emitterSounds = new GameObject("Sounds").AddComponent<AudioEmitter>();
-        manager.emitterAnnouncer = new GameObject("Announcer").AddComponent<AudioEmitter>();
-        audio.SetActive(true);
-
-        manager.VolumeSounds = 0.5f;
-        Assert.Equal(0.5f, manager.categorySounds.GetVolumeScalar());
+        AudioManager manager = GuiScene.Audio();
 
         AudioEvent click = ScriptableObject.CreateInstance<AudioEvent>();
         click.m_AudioClip = new AudioClip { length = 0.3f };

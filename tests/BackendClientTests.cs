@@ -4,8 +4,6 @@ using System.IO;
 using System.Threading;
 using Backend;
 using Galmetec.ServerEngine.Client.Communication;
-using Galmetec.ServerEngine.Client.JsonFx;
-using Galmetec.ServerEngine.Client.Model;
 using Galmetec.ServerEngine.Client.Service;
 using Galmetec.ServerEngine.Client.Threading;
 using Xunit;
@@ -15,11 +13,12 @@ using Xunit;
 /// Calls go as ServiceManager queues them: an AsyncTask run by AsyncCallManager off this thread,
 /// its callback taken back here with RunNextCallback.
 /// </summary>
-public abstract class BackendTestBase : IDisposable
+[Collection("Backend")]
+public class BackendClientTests : IDisposable
 {
-    protected readonly BackendServer server;
+    private readonly BackendServer server;
 
-    protected BackendTestBase()
+    public BackendClientTests()
     {
         server = new BackendServer(BackendStore.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")), 0);
         server.Start();
@@ -35,7 +34,7 @@ public abstract class BackendTestBase : IDisposable
         TaskInspector.ServiceErrorHandler = null;
     }
 
-    internal static AsyncTask Run(Func<object> method)
+    private static AsyncTask Run(Func<object> method)
     {
         AsyncCallManager manager = new AsyncCallManager();
         AsyncTask finished = null;
@@ -55,34 +54,6 @@ public abstract class BackendTestBase : IDisposable
         Assert.NotNull(finished);
         Assert.Equal(Thread.CurrentThread.ManagedThreadId, callbackThread);
         return finished;
-    }
-}
-
-[Collection("Backend")]
-public class BackendClientTests : BackendTestBase
-{
-    // The login job of ConnectingDBState: an unknown device is refused, the game adds a user for
-    // it, and the device then logs in as that user with a session.
-    [Fact]
-    public void NewDeviceIsRefusedThenAddedThenLogsIn()
-    {
-        UserService users = new UserService();
-
-        User refused = (User)Run(() => users.LoginByDevice("device-new")).Result;
-        Assert.Equal(-1, refused.UserId);
-
-        User added = (User)Run(() => users.AddUser(new User { DevicesList = { "device-new" } })).Result;
-        Assert.True(added.UserId > 2);
-
-        User user = (User)Run(() => users.LoginByDevice("device-new")).Result;
-        Assert.Equal(added.UserId, user.UserId);
-        Assert.Equal(new List<string> { "device-new" }, user.DevicesList);
-        Assert.False(string.IsNullOrEmpty(CommunicationManager.SessionToken));
-
-        User alice = (User)Run(() => users.LoginByDevice("device-alice")).Result;
-        Assert.Equal("Alice", alice.Username);
-        Assert.Equal(new DateTime(2015, 1, 1, 0, 0, 0, DateTimeKind.Utc), alice.CreatedAt);
-        Assert.Equal(User.Status.active, alice.UserStatus);
     }
 
     private class RecordingHandler : IServiceErrorHandler
@@ -152,43 +123,6 @@ public class BackendClientTests : BackendTestBase
         Assert.Null(noServer.Result);
         Assert.Equal(TaskErrorCodeEnum.NoInternetConnection, noServer.TaskErrorCode);
         Assert.Equal(new List<string> { "ServerNotAvailable", "NoInternetConnection" }, handler.Calls);
-    }
-
-    // The match record job of the match host: the match gets its id when it starts, the finished
-    // update settles it, and the player's history returns it with its dates and stats intact.
-    [Fact]
-    public void MatchStartedAndFinishedComesBackInHistory()
-    {
-        HeadlessMatchService matches = new HeadlessMatchService();
-        DateTime started = new DateTime(2016, 5, 4, 10, 0, 0, DateTimeKind.Utc);
-        Match match = new Match
-        {
-            StartedAt = started,
-            Map = "map_valley",
-            GameMode = 2,
-            Region = "eu",
-            UserStats = { new UserMatchStat { UserId = 1, Character = "Knight", Team = "West" } }
-        };
-
-        Match begun = (Match)Run(() => matches.StartMatch(match)).Result;
-        Assert.True(begun.MatchId > 0);
-        Assert.Equal(started, begun.StartedAt);
-
-        begun.FinishedAt = started.AddMinutes(25);
-        begun.WinnerTeam = "West";
-        begun.UserStats[0].IsWin = true;
-        begun.UserStats[0].Kills = 4;
-        Assert.NotNull(Run(() => matches.UpdateMatch(begun)).Result);
-
-        Match last = (Match)Run(() => new UserMatchesService().GetLastUserMatch(1)).Result;
-        Assert.Equal(begun.MatchId, last.MatchId);
-        Assert.Equal(started.AddMinutes(25), last.FinishedAt);
-        Assert.Equal("West", last.WinnerTeam);
-        Assert.Equal(4, last.UserStats[0].Kills);
-        Assert.True(last.UserStats[0].IsWin);
-
-        List<Match> history = (List<Match>)Run(() => new UserMatchesService().ReturnLastUserMatches(1, 0)).Result;
-        Assert.Single(history);
     }
 }
 

@@ -7,9 +7,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Console jobs the debug manager joins at its start: the benchmarks and device information, and
-/// the local notifications, run with what the main scene holds for them. The bug tracker the
-/// benchmark posts its results to is a server of the test's own on loopback.
+/// Console jobs the debug manager joins at its start: the benchmarks and device information, run
+/// with what the main scene holds for them. The bug tracker the benchmark posts its results to is a
+/// server of the test's own on loopback.
 /// </summary>
 public class ConsoleJobTests : IDisposable
 {
@@ -27,7 +27,6 @@ public class ConsoleJobTests : IDisposable
         debug.AddComponent<PlayerManager>();
         debug.AddComponent<DebugManager>();
         new GameObject("FileUploader").AddComponent<FileUploader>();
-        new GameObject("NotificationManager").AddComponent<NotificationManager>();
         PlayerLoop.RunFrame();
         // The console hands on the engine's log.
         DebugConsole.logHandleEvent += Logged;
@@ -65,30 +64,11 @@ public class ConsoleJobTests : IDisposable
         Assert.StartsWith("ObjBenchamrk ", FormServer.Field(body, "title"));
         string results = FormServer.Field(body, "file_log");
         Assert.StartsWith("ObjectBenchmark:", results);
-        foreach (string measured in new[] { "Managers", "Audio", "Main Camera", "FileUploader", "NotificationManager" })
+        foreach (string measured in new[] { "Managers", "Audio", "Main Camera", "FileUploader" })
             Assert.Contains("\n" + measured + ";", results);
         Assert.DoesNotContain("\nDebug;", results);
         Assert.True(managers.activeSelf && audio.activeSelf);
         Assert.Contains("Bug sending result: {\"result\":true}", log);
         Assert.True(long.Parse((string)DebugConsole.Execute("GetUsedRAM")) > 0);
-    }
-
-    // The local notifications the console and the daily reward schedule go to the device plug-in;
-    // no device is here, so none is shown or ever comes back to the game.
-    [Fact]
-    public void NotificationsAreScheduledOnTheDeviceAndNoneComesBack()
-    {
-        Assert.Equal("Scheduled notification in 5 seconds", DebugConsole.Execute("TestLocalNotification 5"));
-        Assert.Equal("Failed to create a notification", DebugConsole.Execute("TestLocalNotification soon"));
-        Assert.Equal("Scheduled notification at 9", DebugConsole.Execute("TestLocalDailyNotification 9"));
-        NotificationManager.instance.CancelLocalNotifications();
-        NotificationManager.instance.ScheduleDailyNotification("10", "10%");
-        NotificationManager.instance.ScheduleWeeklyNotification();
-
-        for (int i = 0; i < 100; i++)
-            PlayerLoop.RunFrame();
-        PlayerLoop.Pause(true);
-        PlayerLoop.Pause(false);
-        Assert.DoesNotContain(log, line => line.StartsWith("Received notification"));
     }
 }

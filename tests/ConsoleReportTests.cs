@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Galmetec.ServerEngine.Client.Communication;
 using Host;
 using UnityEngine;
@@ -17,7 +16,7 @@ public class ConsoleReportTests : IDisposable
     public ConsoleReportTests()
     {
         PlayerLoop.Reset();
-        typeof(InitDataManager).GetField("dataLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        GuiScene.ForgetInitData();
         RoomLobbyLogic.RoomData = null;
     }
 

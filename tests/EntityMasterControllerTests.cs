@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Assets._Client;
 using Assets._Controllable.BasicEntity;
@@ -18,15 +16,10 @@ using Xunit;
 /// </summary>
 public class EntityMasterControllerTests : IDisposable
 {
-    private readonly string dataFile = Path.Combine(Path.GetTempPath(), "initData-" + Guid.NewGuid().ToString("N") + ".json");
-    private readonly string shippedDataFile = InitDataManager.InitDataJsonFileName;
-
     public EntityMasterControllerTests()
     {
         PlayerLoop.Reset();
         PlayerLoop.fixedStep = 0.05f;
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "initData.json"), dataFile);
-        InitDataManager.InitDataJsonFileName = dataFile;
         foreach (DebugOption option in new[] { DebugOption.attack, DebugOption.path, DebugOption.search, DebugOption.qtree })
             DebugManager.options[option] = true;
         // No minimap pawns: the scene's pawn particle systems are art (DebugManager.Start may have turned them on).
@@ -39,39 +32,16 @@ public class EntityMasterControllerTests : IDisposable
         managers.AddComponent<GameStateManager>();
         GameStateManager.Current = new GameStateItem { Type = GameStateType.PlayingGame };
         managers.AddComponent<MapManager>();
-        managers.AddComponent<DataLoader>();
-        managers.AddComponent<DataPackageManager>();
-        managers.AddComponent<EntityManager>().prefabs = new Entity[0];
         // The match clock only; its Start would enter the game's state machine.
         managers.AddComponent<Assets.game.GameManager>().enabled = false;
-        var effects = managers.AddComponent<EffectManager>();
-        effects.bloodPrefab = PlayerLoop.CreatePrefab("Blood");
-        effects.goldPrefab = PlayerLoop.CreatePrefab("Gold");
-        managers.AddComponent<LanguageManager>();
-        managers.AddComponent<InitDataManager>().LoadDataFromJson();
-
-        var map = new GameObject("Minimap");
-        map.SetActive(false);
-        var pawns = map.AddComponent<PawnDrawer>();
-        var minimap = map.AddComponent<MinimapScreener>();
-        minimap.mapLeftBot = new Vector2(-50, -50);
-        minimap.mapSize = new Vector2(100, 100);
-        minimap.fullViewMapPlane = new GameObject("MapPlane").transform;
-        map.SetActive(true);
-        managers.AddComponent<QuadTreeSystem>();
-        // The minimap's drawing has no camera to draw with here.
-        minimap.enabled = false;
-        pawns.enabled = false;
-        managers.AddComponent<AstarPath>();
-
+        GuiScene.EntityManagers(managers);
+        GuiScene.Minimap();
         managers.AddComponent<JungleManager>();
         PlayerLoop.RunFrame();
     }
 
     public void Dispose()
     {
-        InitDataManager.InitDataJsonFileName = shippedDataFile;
-        File.Delete(dataFile);
         PlayerLoop.Reset();
     }
 
@@ -95,22 +65,10 @@ public class EntityMasterControllerTests : IDisposable
 
     private static Hero SpawnBot(Vector3 spawnPoint)
     {
-        var managers = GameObject.Find("Managers");
         InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
-        managers.AddComponent<SkillManager>().skillPrefab = PlayerLoop.CreatePrefab("Skill").AddComponent<Skill>();
-        managers.AddComponent<ShopManager>();
-        var botManager = managers.AddComponent<BotManager>();
-        var prefab = PlayerLoop.CreatePrefab("Hero");
-        prefab.AddComponent<Seeker>();
-        prefab.AddComponent<lolAvoidance>();
-        prefab.AddComponent<EntityPath>();
-        prefab.AddComponent<Hero>().EntityType = EType.Hero;
-        prefab.AddComponent<HeroMasterController>();
-        PlayerManager.instance.prefab = prefab.GetComponent<Hero>();
-        var spawn = new DictionaryTeam<DictionaryEType<List<Vector3>>>();
-        spawn[Team.West] = new DictionaryEType<List<Vector3>>();
-        spawn[Team.West][EType.Hero] = new List<Vector3> { spawnPoint };
-        Singleton<EntityManager>.instance.spawn = spawn;
+        var botManager = GameObject.Find("Managers").AddComponent<BotManager>();
+        GuiScene.HeroPrefab();
+        GuiScene.HeroSpawn(Team.West, spawnPoint);
         PlayerLoop.RunFrame();
 
         botManager.SpawnBotHero(new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.West, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });

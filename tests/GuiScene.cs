@@ -2,17 +2,23 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using _GUI._Daikon.Popup;
+using Assets._Client;
+using Assets._Controllable.BasicEntity;
+using Assets._Manager;
 using Host;
+using MFramework;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
-/// What the GUI jobs' tests build of the scenes and layouts: controls as a layout would hold them,
-/// the state machine's states each on its own child object, and a content server on loopback that
-/// serves the files a test writes, with the outside host names the code downloads from pointed at it.
+/// What the jobs' tests build of the scenes and layouts: controls as a layout would hold them,
+/// the state machine's states each on its own child object, the audio manager, the managers, minimap
+/// and hero prefab a unit's spawn reaches, and a content server on loopback that serves the files a
+/// test writes, with the outside host names the code downloads from pointed at it.
 /// </summary>
 internal static class GuiScene
 {
@@ -42,15 +48,22 @@ internal static class GuiScene
         panel.SetActive(false);
         panel.AddComponent<dfPanel>();
         UIPopup popup = panel.AddComponent<UIPopup>();
-        var dialog = Child<dfPanel>(popup, "Dialog");
-        popup.Dialog = dialog.gameObject.AddComponent<UIDialog>();
-        popup.Dialog.textMessage = Child<dfLabel>(dialog, "Message");
-        popup.Dialog.buttonLeft = Button(dialog, "ButtonLeft");
-        popup.Dialog.buttonCenter = Button(dialog, "ButtonCenter");
-        popup.Dialog.buttonRight = Button(dialog, "ButtonRight");
-        popup.Dialog.preloader = Child<dfSprite>(dialog, "Preloader").gameObject;
+        popup.Dialog = Dialog(popup);
         panel.SetActive(true);
         return popup;
+    }
+
+    // A dialog as the layouts hold it, under a parent that is not awake yet.
+    internal static UIDialog Dialog(Component parent)
+    {
+        UIDialog dialog = Child<dfPanel>(parent, "Dialog").gameObject.AddComponent<UIDialog>();
+        dialog.textMessage = Child<dfLabel>(dialog, "Message");
+        dialog.buttonLeft = Button(dialog, "ButtonLeft");
+        dialog.buttonCenter = Button(dialog, "ButtonCenter");
+        dialog.buttonRight = Button(dialog, "ButtonRight");
+        dialog.FullScreenBackground = Child<dfPanel>(dialog, "FullScreenBackground");
+        dialog.preloader = Child<dfSprite>(dialog, "Preloader").gameObject;
+        return dialog;
     }
 
     private static dfButton Button(Component parent, string name)
@@ -76,6 +89,90 @@ internal static class GuiScene
         machine.stateItems = items.ToArray();
         new GameObject("GameStateManager").AddComponent<GameStateManager>();
         return machine;
+    }
+
+    // The audio manager with its channels, the menus' and the match's sounds played through it.
+    internal static AudioManager Audio()
+    {
+        var audio = new GameObject("AudioManager");
+        audio.SetActive(false);
+        AudioManager sound = audio.AddComponent<AudioManager>();
+        sound.emitterGUI = Child<AudioEmitter>(sound, "GUI");
+        sound.emitterMusic = Child<AudioEmitter>(sound, "Music");
+        sound.emitterSounds = Child<AudioEmitter>(sound, "Sounds");
+        sound.emitterAnnouncer = Child<AudioEmitter>(sound, "Announcer");
+        sound.categoryGUI = ScriptableObject.CreateInstance<AudioCategory>();
+        sound.categoryMusic = ScriptableObject.CreateInstance<AudioCategory>();
+        sound.categorySounds = ScriptableObject.CreateInstance<AudioCategory>();
+        sound.categoryVoiceovers = ScriptableObject.CreateInstance<AudioCategory>();
+        sound.categoryAnnouncer = ScriptableObject.CreateInstance<AudioCategory>();
+        audio.SetActive(true);
+        return sound;
+    }
+
+    // What a fresh process has: no init data loaded yet.
+    internal static void ForgetInitData()
+    {
+        typeof(InitDataManager).GetField("dataLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+    }
+
+    // The managers a unit's spawn reaches, on the main scene's managers: the shipped init data, the
+    // data packages, the entities and their effects, the skills and the shop.
+    internal static EffectManager EntityManagers(GameObject managers)
+    {
+        managers.AddComponent<LanguageManager>();
+        managers.AddComponent<InitDataManager>().LoadDataFromJson();
+        managers.AddComponent<DataLoader>();
+        managers.AddComponent<DataPackageManager>();
+        managers.AddComponent<EntityManager>().prefabs = new Entity[0];
+        EffectManager effects = managers.AddComponent<EffectManager>();
+        effects.bloodPrefab = PlayerLoop.CreatePrefab("Blood");
+        effects.goldPrefab = PlayerLoop.CreatePrefab("Gold");
+        managers.AddComponent<SkillManager>().skillPrefab = PlayerLoop.CreatePrefab("Skill").AddComponent<Skill>();
+        managers.AddComponent<ShopManager>();
+        return effects;
+    }
+
+    // The map's minimap, whose extent the entities' quadtree takes, and the map's pathfinding. The
+    // minimap's drawing has no camera to draw with here.
+    internal static GameObject Minimap()
+    {
+        var map = new GameObject("Minimap");
+        map.SetActive(false);
+        PawnDrawer pawns = map.AddComponent<PawnDrawer>();
+        MinimapScreener minimap = map.AddComponent<MinimapScreener>();
+        minimap.mapLeftBot = new Vector2(-50, -50);
+        minimap.mapSize = new Vector2(100, 100);
+        minimap.fullViewMapPlane = new GameObject("MapPlane").transform;
+        map.SetActive(true);
+        minimap.enabled = false;
+        pawns.enabled = false;
+        map.AddComponent<QuadTreeSystem>();
+        map.AddComponent<AstarPath>();
+        return map;
+    }
+
+    // The heroes' prefab the PlayerManager spawns.
+    internal static Hero HeroPrefab()
+    {
+        GameObject prefab = PlayerLoop.CreatePrefab("Hero");
+        prefab.AddComponent<Seeker>();
+        prefab.AddComponent<lolAvoidance>();
+        prefab.AddComponent<EntityPath>();
+        Hero hero = prefab.AddComponent<Hero>();
+        hero.EntityType = EType.Hero;
+        prefab.AddComponent<HeroMasterController>();
+        PlayerManager.instance.prefab = hero;
+        return hero;
+    }
+
+    // A team's hero spawn point, as the map's spawn points give it to the entity manager.
+    internal static void HeroSpawn(Team team, Vector3 point)
+    {
+        var spawn = new DictionaryTeam<DictionaryEType<List<Vector3>>>();
+        spawn[team] = new DictionaryEType<List<Vector3>>();
+        spawn[team][EType.Hero] = new List<Vector3> { point };
+        EntityManager.instance.spawn = spawn;
     }
 
     // A content server serving the files (path -> text) written to a folder of the tests' own, the
@@ -104,6 +201,7 @@ internal static class GuiScene
             PlayerLoop.RunFrame();
             Thread.Sleep(5);
         }
+        Assert.True(done(), "timed out");
     }
 }
 
@@ -120,10 +218,7 @@ internal sealed class FormServer : IDisposable
     internal FormServer(string reply)
     {
         this.reply = reply;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
+        Url = "http://127.0.0.1:" + Backend.BackendServer.FreePort() + "/";
         listener.Prefixes.Add(Url);
         listener.Start();
         listener.BeginGetContext(Answer, null);

@@ -1,4 +1,3 @@
-using System.Reflection;
 using _GUI._Daikon.Core;
 using _GUI._Daikon.Layout;
 using _GUI._Daikon.Menu;
@@ -21,7 +20,7 @@ public class LoginFlowTests : AccountScene
     public LoginFlowTests() : base(typeof(LoadingMenuState), typeof(LoginState), typeof(ConnectingDBState), typeof(TutorialState))
     {
         PlayerPrefs.DeleteKey("TutorialShown");
-        Audio();
+        GuiScene.Audio();
         // The heroes' lobby packages are held in the asset bundles, so no hero is marked used in
         // game and the loading menu has none to wait for.
         foreach (HeroInitValues hero in InitDataManager.instance.Heroes)
@@ -30,13 +29,13 @@ public class LoginFlowTests : AccountScene
         new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
         UILogin login = Control<UILogin>(null, "Login", menu =>
         {
-            menu.panelMobile = Child<dfPanel>(menu, "PanelMobile");
-            menu.textFieldUsernameMobile = Child<dfTextbox>(menu.panelMobile, "Username");
-            menu.buttonOK = Child<dfButton>(menu.panelMobile, "ButtonOK");
+            menu.panelMobile = GuiScene.Child<dfPanel>(menu, "PanelMobile");
+            menu.textFieldUsernameMobile = GuiScene.Child<dfTextbox>(menu.panelMobile, "Username");
+            menu.buttonOK = GuiScene.Child<dfButton>(menu.panelMobile, "ButtonOK");
         });
         tutorial = Control<UITutorial>(null, "Tutorial", menu => { });
         Gui(new UIMenuItem { Type = UIMenuType.Login, Menu = login }, new UIMenuItem { Type = UIMenuType.Tutorial, Menu = tutorial });
-        Control<UILoadingScreen>(null, "LoadingScreen", screen => screen.preloader = Child<dfSprite>(screen, "Preloader"));
+        Control<UILoadingScreen>(null, "LoadingScreen", screen => screen.preloader = GuiScene.Child<dfSprite>(screen, "Preloader"));
         // The loading menu's state, whose menu layout is loading.
         GameStateManager.Current.State.EnterLogic();
         PlayerLoop.RunFrame();
@@ -47,7 +46,7 @@ public class LoginFlowTests : AccountScene
         base.Dispose();
         PlayerPrefs.DeleteKey(PrefsKeys.UUID);
         PlayerPrefs.DeleteKey("TutorialShown");
-        typeof(InitDataManager).GetField("dataLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        GuiScene.ForgetInitData();
     }
 
     // A player's first login on a device the backend knows, from the loading menu as the layout
@@ -59,7 +58,7 @@ public class LoginFlowTests : AccountScene
     {
         PlayerAccount.PlayerUUID = "device-bob";
         ((LoadingMenuState)GameStateManager.Current.State).OnMenuLayoutCreated();
-        RunUntil(() => GameStateManager.Current.Type == GameStateType.Tutorial);
+        GuiScene.RunUntil(() => GameStateManager.Current.Type == GameStateType.Tutorial);
 
         Assert.True(tutorial.IsVisible);
         Assert.True(PlayerAccount.IsLoggedIn);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Assets._Client;
 using Assets._Controllable.BasicEntity;
@@ -28,7 +27,6 @@ using _GUI._Daikon.Menu.Play;
 using _GUI._Daikon.Menu.RoomLobby;
 using _GUI._Daikon.Screen;
 using UnityEngine;
-using MFramework;
 using Xunit;
 
 /// <summary>
@@ -42,7 +40,6 @@ using Xunit;
 public class MatchTests : IDisposable
 {
     private const string MapScene = "hi/arena/3x3_arena_pvp.unity3d";
-    private readonly string shippedDataFile = InitDataManager.InitDataJsonFileName;
     private readonly bool[] options = (bool[])DebugManager.DebugOptions.options.Clone();
     private readonly Stage stage = Galmetec.ServerEngine.Client.Communication.ServiceSettings.Stage;
     private readonly GameObject managers;
@@ -56,9 +53,6 @@ public class MatchTests : IDisposable
     {
         PlayerLoop.Reset();
         PlayerLoop.fixedStep = 0.05f;
-        InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
-        // The player's resources, as the build ships them.
-        Resources.folder = Path.Combine(AppContext.BaseDirectory, "Resources");
         // The options DebugManager.Start sets on; no minimap pawns, which are art.
         foreach (DebugOption option in new[] { DebugOption.attack, DebugOption.path, DebugOption.search, DebugOption.qtree, DebugOption.bots })
             DebugManager.options[option] = true;
@@ -71,36 +65,20 @@ public class MatchTests : IDisposable
         managers.AddComponent<QualityManager>();
         managers.AddComponent<PlayerManager>();
         managers.AddComponent<NetworkManager>().IsSoloMode = true;
-        managers.AddComponent<GameStateManager>();
-        var states = managers.AddComponent<GameStates>();
-        states.stateItems = new[] { State<MainMenuState>(states, GameStateType.MainMenu), State<RoomLobbyState>(states, GameStateType.RoomLobby), State<LoadingGameState>(states, GameStateType.LoadingGame), State<PlayingGameState>(states, GameStateType.PlayingGame), State<AfterGameState>(states, GameStateType.AfterGame), State<LoadingMenuState>(states, GameStateType.LoadingMenu) };
+        GameStates states = GuiScene.States(typeof(MainMenuState), typeof(RoomLobbyState), typeof(LoadingGameState), typeof(PlayingGameState), typeof(AfterGameState), typeof(LoadingMenuState));
         // The loading state, as it leaves the match to start.
         GameStateManager.Current = states.GetGameStateItem(GameStateType.LoadingGame);
         managers.AddComponent<QuestManager>();
         managers.AddComponent<BundleManager>();
         managers.AddComponent<MapManager>().maps = new[] { new Map { mapName = "3x3_arena_pvp", mapSceneName = "3x3_arena_pvp", mapType = MapType.Map3x3, gameMode = GameMode.ConquestPoint } };
-        managers.AddComponent<DataLoader>();
-        managers.AddComponent<DataPackageManager>();
-        managers.AddComponent<EntityManager>().prefabs = new Entity[0];
         managers.AddComponent<GameManager>().enabled = false;
-        var effects = managers.AddComponent<EffectManager>();
-        effects.bloodPrefab = PlayerLoop.CreatePrefab("Blood");
-        effects.goldPrefab = PlayerLoop.CreatePrefab("Gold");
+        GuiScene.Audio();
+        EffectManager effects = GuiScene.EntityManagers(managers);
         effects.levelUpPrefab = PlayerLoop.CreatePrefab("LevelUp").AddComponent<SimpleEffect>();
         effects.armorCrushPrefab = BoostMark("ArmorCrush");
         effects.mResistCrushPrefab = BoostMark("MResistCrush");
         effects.inGameEffects = new[] { new Material((Shader)null) };
         effects.distortionCameraPrefab = PlayerLoop.CreatePrefab("Distortion").AddComponent<Camera>();
-        managers.AddComponent<LanguageManager>();
-        var audio = new GameObject("AudioManager");
-        audio.SetActive(false);
-        var sound = audio.AddComponent<AudioManager>();
-        sound.emitterGUI = audio.AddComponent<AudioEmitter>();
-        sound.categoryGUI = ScriptableObject.CreateInstance<AudioCategory>();
-        audio.SetActive(true);
-        managers.AddComponent<InitDataManager>().LoadDataFromJson();
-        managers.AddComponent<SkillManager>().skillPrefab = PlayerLoop.CreatePrefab("Skill").AddComponent<Skill>();
-        managers.AddComponent<ShopManager>();
         managers.AddComponent<TextureManager>();
         // No behaviour trees: the bots' come with the game's data.
         managers.AddComponent<BotManager>().modesAI = new CustomReactsInMode[0];
@@ -140,48 +118,24 @@ public class MatchTests : IDisposable
         }
         Control<UIPopup>(managers.transform);
         // The heroes' prefab, the local input dispatcher on a child as the player's hero takes it.
-        var prefab = PlayerLoop.CreatePrefab("Hero");
-        prefab.AddComponent<Seeker>();
-        prefab.AddComponent<lolAvoidance>();
-        prefab.AddComponent<EntityPath>();
-        var hero = prefab.AddComponent<Hero>();
-        hero.EntityType = EType.Hero;
-        prefab.AddComponent<HeroMasterController>();
+        Hero hero = GuiScene.HeroPrefab();
         var click = new GameObject("Click");
-        click.transform.parent = prefab.transform;
+        click.transform.parent = hero.transform;
         click.AddComponent<BoxCollider>();
         hero.clickableObject = click.AddComponent<ClickableObject>();
         var dispatcher = new GameObject("Input");
-        dispatcher.transform.parent = prefab.transform;
+        dispatcher.transform.parent = hero.transform;
         dispatcher.AddComponent<HeroInputLocalDispatcher>();
-        managers.GetComponent<PlayerManager>().prefab = hero;
-        // The updater as the main scene finds it: its lists done, its own start long over.
-        var updater = new GameObject("UpdateManager");
-        updater.SetActive(false);
-        UpdateManager update = updater.AddComponent<UpdateManager>();
-        update.guiContainers = new List<GameObject>();
-        update.enabled = false;
-        updater.SetActive(true);
-        update.AllCachedBundles.Add(MapScene);
+        // The updater as the main scene finds it, its lists done.
+        GuiScene.Updater().AllCachedBundles.Add(MapScene);
 
         PlayerLoop.RegisterScene(MapScene, () =>
         {
-            var map = new GameObject("Minimap");
-            map.SetActive(false);
-            var pawns = map.AddComponent<PawnDrawer>();
+            GameObject map = GuiScene.Minimap();
+            var pawns = map.GetComponent<PawnDrawer>();
             pawns.localHeroIconPrefab = Blank(PlayerLoop.CreatePrefab("HeroIcon")).renderer;
             pawns.conquestIconPrefab = Blank(PlayerLoop.CreatePrefab("ConquestIcon")).renderer;
-            var minimap = map.AddComponent<MinimapScreener>();
-            minimap.effectDrawer = map.AddComponent<MinimapEffectDrawer>();
-            minimap.mapLeftBot = new Vector2(-50, -50);
-            minimap.mapSize = new Vector2(100, 100);
-            minimap.fullViewMapPlane = new GameObject("MapPlane").transform;
-            map.SetActive(true);
-            // The minimap's drawing has no camera to draw with here.
-            minimap.enabled = false;
-            pawns.enabled = false;
-            map.AddComponent<QuadTreeSystem>();
-            map.AddComponent<AstarPath>();
+            map.GetComponent<MinimapScreener>().effectDrawer = map.AddComponent<MinimapEffectDrawer>();
             var ground = new GameObject("Ground");
             var box = ground.AddComponent<BoxCollider>();
             box.size = new Vector3(100, 1, 100);
@@ -231,17 +185,8 @@ public class MatchTests : IDisposable
         PlayerLoop.RunFrame();
     }
 
-    private static GameStateItem State<T>(GameStates states, GameStateType type) where T : GameState
-    {
-        var state = new GameObject(typeof(T).Name);
-        state.transform.parent = states.transform;
-        return new GameStateItem { Type = type, State = state.AddComponent<T>() };
-    }
-
     public void Dispose()
     {
-        InitDataManager.InitDataJsonFileName = shippedDataFile;
-        Resources.folder = null;
         options.CopyTo(DebugManager.DebugOptions.options, 0);
         Galmetec.ServerEngine.Client.Communication.ServiceSettings.Stage = stage;
         PlayerLoop.Reset();

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Matchmaking;
 using MatchmakingClient;
@@ -39,15 +37,13 @@ public class MatchmakingTests : IDisposable
         public readonly PlayerData Data;
         public readonly List<QuickgameStatus> Returns = new List<QuickgameStatus>();
         public readonly List<QuickgameStatus> Statuses = new List<QuickgameStatus>();
-        public string Token;
-        public string TokenServer;
         public RoomData Room;
 
         public Player(QuickGameClient client, int userId)
         {
             Client = client;
             Data = new PlayerData { Id = 1, Name = "player" + userId, UserID = userId };
-            client.OnRequestReturn += (operation, code, gameId, address) => { Returns.Add(code); Token = gameId; TokenServer = address; };
+            client.OnRequestReturn += (operation, code, gameId, address) => Returns.Add(code);
             client.OnStatusUpdate += (code, value) => Statuses.Add(code);
             client.OnRoomFound += (code, room) => { if (code == QuickgameStatus.Successful) Room = room; };
         }
@@ -55,12 +51,7 @@ public class MatchmakingTests : IDisposable
 
     private static void Pump(Func<bool> done, params Player[] players)
     {
-        Pump(10, done, players);
-    }
-
-    private static void Pump(double seconds, Func<bool> done, params Player[] players)
-    {
-        DateTime deadline = DateTime.UtcNow.AddSeconds(seconds);
+        DateTime deadline = DateTime.UtcNow.AddSeconds(10);
         while (!done() && DateTime.UtcNow < deadline)
         {
             foreach (Player player in players)
@@ -94,53 +85,10 @@ public class MatchmakingTests : IDisposable
     }
 
     [Fact]
-    public void CancelledRequestLeavesTheQueue()
-    {
-        var leaver = new Player(new QuickGameClient(), 1);
-        var second = new Player(new QuickGameClient(), 2);
-        var third = new Player(new QuickGameClient(), 3);
-
-        leaver.Client.RequestRoom(leaver.Data, "map", RoomTag.PVP);
-        Pump(() => leaver.Statuses.Contains(QuickgameStatus.PoolSearch), leaver);
-        leaver.Client.RequestCancel();
-        Pump(() => leaver.Returns.Count == 2, leaver);
-        second.Client.RequestRoom(second.Data, "map", RoomTag.PVP);
-        Pump(0.5, () => second.Room != null, leaver, second);
-        Assert.Null(second.Room);
-
-        third.Client.RequestRoom(third.Data, "map", RoomTag.PVP);
-        Pump(() => second.Room != null && third.Room != null, leaver, second, third);
-        Assert.Null(leaver.Room);
-        Assert.Equal(new[] { 2, -1, -1 }, second.Room.FirstTeam);
-        Assert.Equal(new[] { 3, -1, -1 }, second.Room.SecondTeam);
-    }
-
-    [Fact]
-    public void PartyGetsATokenItsFriendJoinsAndOneTeam()
-    {
-        var inviter = new Player(new QuickGameClient(), 4);
-        var friend = new Player(new QuickGameClient(), 5);
-
-        inviter.Client.RequestRoom(inviter.Data, new List<PlayerData> { inviter.Data, new PlayerData { Name = friend.Data.Name } }, "map", RoomTag.COOP_EASY, null);
-        Pump(() => inviter.Token != null, inviter);
-        Assert.Equal(QuickgameStatus.Success, inviter.Returns.Single());
-        Assert.Null(inviter.Room);
-
-        friend.Client.JoinParty(friend.Data, inviter.Token, inviter.TokenServer, null);
-        Pump(() => inviter.Room != null && friend.Room != null, inviter, friend);
-        Assert.Equal(new[] { 4, 5, -1 }, inviter.Room.FirstTeam);
-        Assert.Equal(inviter.Room.Name, friend.Room.Name);
-    }
-
-    [Fact]
     public void UnreachableOrLostServerEndsTheRequestWithAnError()
     {
         var player = new Player(new QuickGameClient(), 6);
-        TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-        closed.Start();
-        string nobody = "127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port;
-        closed.Stop();
-        QuickGameClient.serverAddress = nobody;
+        QuickGameClient.serverAddress = "127.0.0.1:" + Backend.BackendServer.FreePort();
         player.Client.RequestRoom(player.Data, "map", RoomTag.PVP);
         Pump(() => player.Returns.Count > 0, player);
         Assert.Equal(QuickgameStatus.Error, player.Returns.Single());

@@ -11,7 +11,6 @@ using Assets.game;
 using Assets.maps;
 using ExitGames.Client.Photon;
 using Matchmaking;
-using MFramework;
 using MatchmakingClient;
 using QuickgameData;
 using UnityEngine;
@@ -33,23 +32,14 @@ public class NetworkJobTests : IDisposable
         build = new GameObject("BuildInfo").AddComponent<BuildInfo>();
         build.version = "1.0";
         build.branch = "default8";
-        // The state machine as the main scene holds it, each state on its own child object; the
-        // menus (the play menu among them) are up.
-        new GameObject("GameStateManager").AddComponent<GameStateManager>();
-        var states = new GameObject("GameStates").AddComponent<GameStates>();
-        states.stateItems = new[] { State<MainMenuState>(states, GameStateType.MainMenu), State<PlayingGameState>(states, GameStateType.PlayingGame) };
-        GameStateManager.Current = states.stateItems[0];
+        // The state machine as the main scene holds it; the menus (the play menu among them) are up.
+        GameStateManager.Current = GuiScene.States(typeof(MainMenuState), typeof(PlayingGameState)).stateItems[0];
         // The match clock; its Start would enter the Initializing state, whose menus this scene lacks.
         new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
         new GameObject("GUIManager").AddComponent<GUIManager>();
-        // The audio the playing state starts: its GUI channel, and the emitter pool sized by quality.
+        // The audio the playing state starts, and the quality its emitter pool is sized by.
         new GameObject("QualityManager").AddComponent<QualityManager>();
-        var audio = new GameObject("AudioManager");
-        audio.SetActive(false);
-        var sound = audio.AddComponent<AudioManager>();
-        sound.emitterGUI = audio.AddComponent<AudioEmitter>();
-        sound.categoryGUI = ScriptableObject.CreateInstance<AudioCategory>();
-        audio.SetActive(true);
+        GuiScene.Audio();
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.AddComponent<Camera>();
         camera.AddComponent<AudioListener>();
@@ -58,28 +48,11 @@ public class NetworkJobTests : IDisposable
         network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
     }
 
-    private static GameStateItem State<T>(GameStates states, GameStateType type) where T : GameState
-    {
-        var state = new GameObject(typeof(T).Name);
-        state.transform.parent = states.transform;
-        return new GameStateItem { Type = type, State = state.AddComponent<T>() };
-    }
-
     public void Dispose()
     {
         PlayerLoop.Reset();
         NetworkManager.InjectedMatchmakingAdress = string.Empty;
         HeadlessMasterClient.IsRunning = false;
-    }
-
-    private static void RunUntil(Func<bool> done)
-    {
-        DateTime deadline = DateTime.UtcNow.AddSeconds(10);
-        while (!done() && DateTime.UtcNow < deadline)
-        {
-            PlayerLoop.RunFrame();
-            Thread.Sleep(5);
-        }
     }
 
     [Fact]
@@ -96,7 +69,7 @@ public class NetworkJobTests : IDisposable
             QuickgameStatus status = QuickgameStatus.Error;
             QuickGameClient.Instance.OnRoomFound += (code, room) => { status = code; found = room; };
             QuickGameClient.Instance.RequestRoom(new PlayerData { Name = "player", UserID = 7 }, "3x3_arena", RoomTag.COOP_EASY, null);
-            RunUntil(() => found != null);
+            GuiScene.RunUntil(() => found != null);
             Assert.Equal(QuickgameStatus.Successful, status);
 
             // The game server's headless master opens the room the matchmaking server named.
@@ -112,7 +85,7 @@ public class NetworkJobTests : IDisposable
 
             RoomLobbyLogic.RoomData = found;
             network.JoinHeadlessRoom(found, false);
-            RunUntil(() => network.lobby.IsInRoom);
+            GuiScene.RunUntil(() => network.lobby.IsInRoom);
             Assert.Equal(found.Name, network.CurrentRoom.idName);
             host.Disconnect();
         }
@@ -146,19 +119,19 @@ public class NetworkJobTests : IDisposable
         PlayerLoop.RunFrame();
         build.stage = Stage.PRODUCTION;
         network.CreateRoom("replayRoom", MapManager.instance.maps[0], RoomTag.Faceted, false, DraftType.AllPick);
-        RunUntil(() => network.lobby.IsInRoom);
+        GuiScene.RunUntil(() => network.lobby.IsInRoom);
 
         var player = new RosterCatcher { MasterServerAddress = "localhost:5056", AutoJoinLobby = false };
         player.LocalPlayer.Name = "player";
         player.Connect();
-        RunUntil(() => { player.loadBalancingPeer.Service(); return player.State == Assets._Network.Photon.LoadbalancingApi.ClientState.Authenticated; });
+        GuiScene.RunUntil(() => { player.loadBalancingPeer.Service(); return player.State == Assets._Network.Photon.LoadbalancingApi.ClientState.Authenticated; });
         player.OpJoinRoom("replayRoom");
-        RunUntil(() => { player.loadBalancingPeer.Service(); return network.GetPlayersInRoom().Count == 1; });
+        GuiScene.RunUntil(() => { player.loadBalancingPeer.Service(); return network.GetPlayersInRoom().Count == 1; });
 
         // The host starts the match: the roster goes to the room, and the host records the replay.
         RoomLobbyLogic.Initialize();
         RoomLobbyLogic.instance.SendPlayerAndBotData();
-        RunUntil(() => { player.loadBalancingPeer.Service(); return player.Roster != null; });
+        GuiScene.RunUntil(() => { player.loadBalancingPeer.Service(); return player.Roster != null; });
         Assert.Equal("player", player.Roster.Single().Name);
 
         InGameSettings.currentInstance = new InGameSettings();
@@ -175,10 +148,7 @@ public class NetworkJobTests : IDisposable
 
         string file = Path.Combine(Application.temporaryCachePath, "gameData/_replays/replay" + network.CurrentRoom.matchID);
         var listener = new HttpListener();
-        var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        int port = Backend.BackendServer.FreePort();
         listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         listener.Start();
         listener.BeginGetContext(result =>

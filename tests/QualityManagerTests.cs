@@ -3,8 +3,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The quality forced in the settings (the ForceQuality pref the settings menu and the console
-/// write) wins over the device's; -1 forces none and QualityCalculator decides from the device.
+/// A ForceQuality pref of -1 (the settings menu and the console write it) forces no quality, and
+/// QualityCalculator decides from the device.
 /// </summary>
 public class QualityManagerTests : IDisposable
 {
@@ -25,20 +25,12 @@ public class QualityManagerTests : IDisposable
     }
 
     [Fact]
-    public void ForcedQualityWinsAndMinusOneLeavesItToTheDevice()
+    public void MinusOneLeavesTheQualityToTheDevice()
     {
-        PlayerPrefs.SetInt("ForceQuality", (int)Quality.VeryHi);
-        QualityManager manager = new GameObject("QualityManager").AddComponent<QualityManager>();
-
-        Assert.True(manager.Inited);
-        Assert.Equal(Quality.VeryHi, manager.GameQuality);
-        Assert.Equal(Quality.Hi, manager.AssetQuality);
-        Assert.Equal((int)Quality.VeryHi, QualitySettings.GetQualityLevel());
-
         PlayerPrefs.SetInt("ForceQuality", -1);
         SystemInfo.processorCount = 2;
         SystemInfo.systemMemorySize = 2000;
-        manager.ReComputeQuality();
+        QualityManager manager = new GameObject("QualityManager").AddComponent<QualityManager>();
 
         Assert.Equal(Quality.Lo, manager.GameQuality);
         Assert.Equal(Quality.Lo, manager.AssetQuality);

@@ -32,27 +32,20 @@ public class ReportBugTests : IDisposable
         var screen = new GameObject("ReportBug");
         screen.AddComponent<dfPanel>();
         report = screen.AddComponent<UIReportBugScreen>();
-        report.buttonSend = Child<dfButton>(screen);
-        report.buttonAddText = Child<dfButton>(screen);
-        report.buttonReset = Child<dfButton>(screen);
-        report.buttonClose = Child<dfButton>(screen);
-        report.canvas = Child<dfTextureSprite>(screen);
-        report.screenshot = Child<dfTextureSprite>(screen);
-        report.canvasCollider = Child<BoxCollider>(screen);
-        report.textFieldBG = Child<dfSprite>(screen);
-        report.labelTitle = Child<dfLabel>(screen);
-        report.labelDescription = Child<dfLabel>(screen);
-        report.labelMessage = Child<dfLabel>(screen);
-        report.textFieldTitle = Child<dfTextbox>(screen);
-        report.textFieldDescription = Child<dfTextbox>(screen);
+        report.buttonSend = GuiScene.Child<dfButton>(report);
+        report.buttonAddText = GuiScene.Child<dfButton>(report);
+        report.buttonReset = GuiScene.Child<dfButton>(report);
+        report.buttonClose = GuiScene.Child<dfButton>(report);
+        report.canvas = GuiScene.Child<dfTextureSprite>(report);
+        report.screenshot = GuiScene.Child<dfTextureSprite>(report);
+        report.canvasCollider = GuiScene.Child<BoxCollider>(report);
+        report.textFieldBG = GuiScene.Child<dfSprite>(report);
+        report.labelTitle = GuiScene.Child<dfLabel>(report);
+        report.labelDescription = GuiScene.Child<dfLabel>(report);
+        report.labelMessage = GuiScene.Child<dfLabel>(report);
+        report.textFieldTitle = GuiScene.Child<dfTextbox>(report);
+        report.textFieldDescription = GuiScene.Child<dfTextbox>(report);
         PlayerLoop.RunFrame();
-    }
-
-    private static T Child<T>(GameObject parent) where T : Component
-    {
-        var child = new GameObject(typeof(T).Name);
-        child.transform.parent = parent.transform;
-        return child.AddComponent<T>();
     }
 
     public void Dispose()
@@ -61,21 +54,11 @@ public class ReportBugTests : IDisposable
         PlayerLoop.Reset();
     }
 
-    private static void RunUntil(Func<bool> done)
-    {
-        DateTime deadline = DateTime.UtcNow.AddSeconds(10);
-        while (!done() && DateTime.UtcNow < deadline)
-        {
-            PlayerLoop.RunFrame();
-            System.Threading.Thread.Sleep(5);
-        }
-    }
-
     [Fact]
     public void ReportScreenCapturesTheScreenAndClosesOnceTheReportIsSent()
     {
         report.Show();
-        RunUntil(() => report.screenshot.Texture != null && report.buttonAddText.IsVisible);
+        GuiScene.RunUntil(() => report.screenshot.Texture != null && report.buttonAddText.IsVisible);
         Assert.Equal((int)(Screen.width / UIReportBugScreen.SCREEN_RES_DIV), report.screenshot.Texture.width);
         Assert.NotNull(report.canvas.Texture);
         Assert.False(common.dfInputManager.UseMouse);
@@ -85,7 +68,7 @@ public class ReportBugTests : IDisposable
         Assert.Equal("Bug #", report.textFieldTitle.Text);
         report.textFieldTitle.Text = "Bug #1";
         report.OnSendClick(null, null);
-        RunUntil(() => !report.IsVisible);
+        GuiScene.RunUntil(() => !report.IsVisible);
         Assert.False(report.IsVisible);
         Assert.True(common.dfInputManager.UseMouse);
         Assert.Contains("Before: Bug #1", LogCatcher.fullLog.ToString());

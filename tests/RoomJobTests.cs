@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using _GUI._Daikon.Menu.Play;
 using _GUI._Daikon.Popup;
 using Assets._Client;
-using Assets._Controllable.BasicEntity;
 using Assets._Network.Codes;
 using Assets._Network.Photon;
 using Assets._OutGame;
@@ -48,32 +46,13 @@ public class RoomJobTests : IDisposable
         var build = new GameObject("BuildInfo").AddComponent<BuildInfo>();
         build.version = "1.0";
         build.branch = "default8";
-        new GameObject("GameStateManager").AddComponent<GameStateManager>();
-        var states = new GameObject("GameStates").AddComponent<GameStates>();
-        states.stateItems = new[]
-        {
-            State<MainMenuState>(states, GameStateType.MainMenu), State<ConnectingRoomState>(states, GameStateType.ConnectingRoom),
-            State<RoomLobbyState>(states, GameStateType.RoomLobby), State<LoadingGameState>(states, GameStateType.LoadingGame)
-        };
-        GameStateManager.Current = states.stateItems[0];
+        GameStateManager.Current = GuiScene.States(typeof(MainMenuState), typeof(ConnectingRoomState), typeof(RoomLobbyState), typeof(LoadingGameState)).stateItems[0];
         new GameObject("GUIManager").AddComponent<GUIManager>();
         new GameObject("PlayerManager").AddComponent<Assets._Manager.PlayerManager>();
         // The match clock; its Start would enter the Initializing state, whose menus this scene lacks.
         new GameObject("GameManager").AddComponent<Assets.game.GameManager>().enabled = false;
         new GameObject("BotManager").AddComponent<BotManager>();
-        // The popup of the common layout, set up before it wakes.
-        var popup = new GameObject("Popup");
-        popup.SetActive(false);
-        popup.AddComponent<dfPanel>();
-        var dialog = Child<dfPanel>(popup, "Dialog").gameObject.AddComponent<UIDialog>();
-        dialog.textMessage = Child<dfLabel>(dialog.gameObject, "Message");
-        dialog.buttonLeft = Button(dialog.gameObject, "ButtonLeft");
-        dialog.buttonCenter = Button(dialog.gameObject, "ButtonCenter");
-        dialog.buttonRight = Button(dialog.gameObject, "ButtonRight");
-        dialog.FullScreenBackground = Child<dfPanel>(popup, "FullScreenBackground");
-        dialog.preloader = Child<dfSprite>(dialog.gameObject, "Preloader").gameObject;
-        popup.AddComponent<UIPopup>().Dialog = dialog;
-        popup.SetActive(true);
+        GuiScene.Popup();
         var maps = new GameObject("MapManager").AddComponent<MapManager>();
         maps.maps = new[] { new Map { mapName = "3x3_arena", mapType = MapType.Map3x3 } };
         network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
@@ -96,38 +75,15 @@ public class RoomJobTests : IDisposable
         QuickGameClient.serverAddress = null;
     }
 
-    private static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var child = new GameObject(name);
-        child.transform.parent = parent.transform;
-        return child.AddComponent<T>();
-    }
-
-    private static dfButton Button(GameObject parent, string name)
-    {
-        var button = Child<dfButton>(parent, name);
-        button.BackgroundSprite = button.FocusSprite = "button_red";
-        button.gameObject.AddComponent<ControlNavigation>();
-        return button;
-    }
-
     /// <summary>
     /// The shipped init data, as InitDataManager reads it from its local file.
     /// </summary>
     private static InitDataManager LoadInitData(GameObject managers)
     {
-        string file = InitDataManager.InitDataJsonFileName;
-        InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
         managers.AddComponent<Assets._Manager.LanguageManager>();
         var data = managers.AddComponent<InitDataManager>();
         data.LoadDataFromJson();
-        InitDataManager.InitDataJsonFileName = file;
         return data;
-    }
-
-    private static GameStateItem State<T>(GameStates states, GameStateType type) where T : GameState
-    {
-        return new GameStateItem { Type = type, State = Child<T>(states.gameObject, typeof(T).Name) };
     }
 
     /// <summary>
@@ -221,11 +177,11 @@ public class RoomJobTests : IDisposable
         var panel = new GameObject("CreateGame");
         panel.AddComponent<dfPanel>();
         var menu = panel.AddComponent<UICreateGame>();
-        menu.mapList = Child<dfScrollPanel>(panel, "MapList");
+        menu.mapList = GuiScene.Child<dfScrollPanel>(menu, "MapList");
         menu.mapListItemPrefab = PlayerLoop.CreatePrefab("MapListItem");
         menu.mapListItemPrefab.AddComponent<dfButton>();
         menu.mapListItemPrefab.AddComponent<UIMapScrollListItem>();
-        menu.playGameButton = Child<dfButton>(panel, "PlayGame");
+        menu.playGameButton = GuiScene.Child<dfButton>(menu, "PlayGame");
         PlayerLoop.RunFrame();
     }
 
@@ -257,15 +213,15 @@ public class RoomJobTests : IDisposable
         var panel = new GameObject("JoinGame");
         panel.AddComponent<dfPanel>();
         var menu = panel.AddComponent<UIJoinGame>();
-        menu.roomsList = Child<dfScrollPanel>(panel, "RoomsList");
+        menu.roomsList = GuiScene.Child<dfScrollPanel>(menu, "RoomsList");
         menu.gameListItemPrefab = PlayerLoop.CreatePrefab("GameListItem");
         menu.gameListItemPrefab.AddComponent<dfButton>();
         var item = menu.gameListItemPrefab.AddComponent<UIGameScrollListItem>();
-        item.playerLabel = Child<dfLabel>(menu.gameListItemPrefab, "Players");
-        item.mapLabel = Child<dfLabel>(menu.gameListItemPrefab, "Map");
-        menu.joinButton = Child<dfButton>(panel, "Join");
-        menu.labelNoRooms = Child<dfLabel>(panel, "NoRooms");
-        menu.labelRefreshing = Child<dfLabel>(panel, "Refreshing");
+        item.playerLabel = GuiScene.Child<dfLabel>(item, "Players");
+        item.mapLabel = GuiScene.Child<dfLabel>(item, "Map");
+        menu.joinButton = GuiScene.Child<dfButton>(menu, "Join");
+        menu.labelNoRooms = GuiScene.Child<dfLabel>(menu, "NoRooms");
+        menu.labelRefreshing = GuiScene.Child<dfLabel>(menu, "Refreshing");
 
         RunUntil(() => menu.roomsList.Controls.Count == 1);
         Assert.StartsWith("test_room123", menu.roomsList.Controls[0].GetComponent<UIGameScrollListItem>().playerLabel.Text);
@@ -510,40 +466,12 @@ public class RoomJobTests : IDisposable
     private static Hero SpawnHero(PlayerInfo player)
     {
         Assets._Debug.DebugManager.options[Assets._Debug.DebugOption.minimap] = false;
-        var managers = new GameObject("Managers");
-        LoadInitData(managers);
+        GuiScene.EntityManagers(new GameObject("Managers"));
         InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
-        managers.AddComponent<DataLoader>();
-        managers.AddComponent<DataPackageManager>();
-        managers.AddComponent<EntityManager>().prefabs = new Entity[0];
-        var effects = managers.AddComponent<EffectManager>();
-        effects.bloodPrefab = PlayerLoop.CreatePrefab("Blood");
-        effects.goldPrefab = PlayerLoop.CreatePrefab("Gold");
-        // The map's extent, which the quadtree of the entities takes from the minimap.
-        var map = new GameObject("Minimap");
-        map.SetActive(false);
-        var minimap = map.AddComponent<MinimapScreener>();
-        minimap.mapLeftBot = new Vector2(-50, -50);
-        minimap.mapSize = new Vector2(100, 100);
-        minimap.fullViewMapPlane = new GameObject("MapPlane").transform;
-        map.SetActive(true);
-        minimap.enabled = false;
-        managers.AddComponent<QuadTreeSystem>();
-        managers.AddComponent<AstarPath>();
-        managers.AddComponent<SkillManager>().skillPrefab = PlayerLoop.CreatePrefab("Skill").AddComponent<Skill>();
-        managers.AddComponent<ShopManager>();
-        var prefab = PlayerLoop.CreatePrefab("Hero");
-        prefab.AddComponent<Seeker>();
-        prefab.AddComponent<lolAvoidance>();
-        prefab.AddComponent<EntityPath>();
-        prefab.AddComponent<Hero>().EntityType = EType.Hero;
-        prefab.AddComponent<HeroMasterController>();
-        Assets._Manager.PlayerManager.instance.prefab = prefab.GetComponent<Hero>();
-        var spawn = new DictionaryTeam<DictionaryEType<List<Vector3>>>();
-        spawn[player.Team] = new DictionaryEType<List<Vector3>>();
-        spawn[player.Team][EType.Hero] = new List<Vector3> { Vector3.zero };
+        GuiScene.Minimap();
+        GuiScene.HeroPrefab();
         PlayerLoop.RunFrame();
-        EntityManager.instance.spawn = spawn;
+        GuiScene.HeroSpawn(player.Team, Vector3.zero);
         return Assets._Manager.PlayerManager.instance.SpawnHeroForPlayer(player);
     }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text;
 using _GUI._Daikon.Menu;
@@ -8,19 +7,16 @@ using _GUI._Daikon.Popup;
 using Assets._Manager;
 using Assets.game;
 using Host;
-using MFramework;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// The settings menu as the menu layout holds it: its sliders reach the audio and vibration
 /// managers, and applying it switches the language (downloaded from the content server into the
-/// GUI's language manager), the DPI and the quality. Player prefs go to a folder of the test's own.
+/// GUI's language manager), the DPI and the quality.
 /// </summary>
 public class SettingsTests : IDisposable
 {
-    private readonly string prefsFolder = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
-    private readonly string shippedDataFile = InitDataManager.InitDataJsonFileName;
     private readonly int width = Screen.width, height = Screen.height;
     private readonly ContentServer content;
     private readonly UIPopup popup;
@@ -30,7 +26,6 @@ public class SettingsTests : IDisposable
     public SettingsTests()
     {
         PlayerLoop.Reset();
-        Application.persistentDataPath = prefsFolder;
         PlayerPrefs.SetInt("ForceQuality", (int)Quality.VeryHi);
         // A downloaded language file is taken only when it is longer than 90000 characters.
         var german = new StringBuilder("KEY,DE\nGREETING,Hallo\n");
@@ -46,26 +41,13 @@ public class SettingsTests : IDisposable
         new GameObject("BuildInfo").AddComponent<BuildInfo>().version = "8";
         new GameObject("FileDownloader").AddComponent<FileDownloader>();
         new GameObject("LanguageManager").AddComponent<LanguageManager>().LoadLanguages = true;
-        InitDataManager.InitDataJsonFileName = Path.Combine(AppContext.BaseDirectory, "initData.json");
         new GameObject("InitDataManager").AddComponent<InitDataManager>().LoadDataFromJson();
         new GameObject("QualityManager").AddComponent<QualityManager>();
         new GameObject("PlayerManager").AddComponent<PlayerManager>();
         new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
         new GameObject("VibrationManager").AddComponent<VibrationManager>();
         new GameObject("AdManager").AddComponent<AdManager>();
-        var audio = new GameObject("AudioManager");
-        audio.SetActive(false);
-        AudioManager sound = audio.AddComponent<AudioManager>();
-        sound.emitterGUI = GuiScene.Child<AudioEmitter>(sound, "GUI");
-        sound.emitterMusic = GuiScene.Child<AudioEmitter>(sound, "Music");
-        sound.emitterSounds = GuiScene.Child<AudioEmitter>(sound, "Sounds");
-        sound.emitterAnnouncer = GuiScene.Child<AudioEmitter>(sound, "Announcer");
-        sound.categoryGUI = ScriptableObject.CreateInstance<AudioCategory>();
-        sound.categoryMusic = ScriptableObject.CreateInstance<AudioCategory>();
-        sound.categorySounds = ScriptableObject.CreateInstance<AudioCategory>();
-        sound.categoryVoiceovers = ScriptableObject.CreateInstance<AudioCategory>();
-        sound.categoryAnnouncer = ScriptableObject.CreateInstance<AudioCategory>();
-        audio.SetActive(true);
+        GuiScene.Audio();
         gui = new GameObject("GUI").AddComponent<dfLanguageManager>();
         popup = GuiScene.Popup();
         GuiScene.States();
@@ -81,11 +63,11 @@ public class SettingsTests : IDisposable
         new GameObject("GUI").AddComponent<dfLanguageManager>().LoadLanguage(dfLanguageCode.None, string.Empty);
         PlayerLoop.Reset();
         NetworkManager.isOfflineMode = false;
-        InitDataManager.InitDataJsonFileName = shippedDataFile;
         Screen.SetResolution(width, height, true);
         QualityManager.LastDpi = 0;
-        Application.persistentDataPath = null;
-        Directory.Delete(prefsFolder, true);
+        foreach (string key in new[] { "ForceQuality", "VolumeMusic", "VolumeSounds", VibrationManager.vibrationPrefsName, "ForcedLanguage", "lastDpi", "LanguagesAvailable", "EN.csv", "DE.csv" })
+            PlayerPrefs.DeleteKey(key);
+        PlayerPrefs.Save();
     }
 
     // The settings menu with its sliders and language flags, shown as the menu manager brings it in.

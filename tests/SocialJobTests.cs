@@ -32,24 +32,6 @@ public class SocialJobTests : IDisposable
             Assets._Network.MatchmakingWithFriends.Instance.Dispose();
     }
 
-    private static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var child = new GameObject(name);
-        child.transform.parent = parent.transform;
-        return child.AddComponent<T>();
-    }
-
-    private static void RunUntil(Func<bool> done)
-    {
-        DateTime deadline = DateTime.UtcNow.AddSeconds(10);
-        while (!done() && DateTime.UtcNow < deadline)
-        {
-            PlayerLoop.RunFrame();
-            Thread.Sleep(5);
-        }
-        Assert.True(done(), "timed out");
-    }
-
     // Job 14: the console's chat starts the friends' client of a logged-in player. The chat
     // library refuses its licence, so the client never connects: it reports the disconnection
     // (the friends menus mark every friend offline) and tries again, and an invitation is
@@ -77,7 +59,7 @@ public class SocialJobTests : IDisposable
             disconnections++;
             refused = library.GetValue(friends);
         };
-        RunUntil(() => disconnections == 1);
+        GuiScene.RunUntil(() => disconnections == 1);
         // The next attempt is on its way: its thread makes a new library client, which opens a
         // second later. Once it is made, closing the friends' client at the end closes it too.
         Assert.True(SpinWait.SpinUntil(() => library.GetValue(friends) != refused, 5000));
@@ -94,25 +76,13 @@ public class SocialJobTests : IDisposable
     {
         var gui = new GameObject("GUI");
         gui.SetActive(false);
-        var dialog = Child<dfPanel>(gui, "Dialog").gameObject.AddComponent<UIDialog>();
-        dialog.textMessage = Child<dfLabel>(dialog.gameObject, "Message");
-        foreach (string name in new[] { "ButtonLeft", "ButtonCenter", "ButtonRight" })
-        {
-            var button = Child<dfButton>(dialog.gameObject, name);
-            button.BackgroundSprite = button.FocusSprite = "button_red";
-            button.gameObject.AddComponent<ControlNavigation>();
-        }
-        dialog.buttonLeft = dialog.transform.Find("ButtonLeft").GetComponent<dfButton>();
-        dialog.buttonCenter = dialog.transform.Find("ButtonCenter").GetComponent<dfButton>();
-        dialog.buttonRight = dialog.transform.Find("ButtonRight").GetComponent<dfButton>();
-        dialog.FullScreenBackground = Child<dfPanel>(gui, "FullScreenBackground");
-        dialog.preloader = Child<dfSprite>(dialog.gameObject, "Preloader").gameObject;
-        var share = Child<dfPanel>(gui, "Share").gameObject.AddComponent<UIShareDialog>();
-        share.Textbox = Child<dfTextbox>(share.gameObject, "Comment");
-        share.Buttons = Child<dfPanel>(share.gameObject, "Buttons");
-        share.ShareButton = Child<dfButton>(share.Buttons.gameObject, "ShareButton");
-        share.DismissButton = Child<dfButton>(share.Buttons.gameObject, "DismissButton");
-        share.ScreenshotSprite = Child<dfTextureSprite>(share.gameObject, "Screenshot");
+        GuiScene.Dialog(gui.transform);
+        var share = GuiScene.Child<dfPanel>(gui.transform, "Share").gameObject.AddComponent<UIShareDialog>();
+        share.Textbox = GuiScene.Child<dfTextbox>(share, "Comment");
+        share.Buttons = GuiScene.Child<dfPanel>(share, "Buttons");
+        share.ShareButton = GuiScene.Child<dfButton>(share.Buttons, "ShareButton");
+        share.DismissButton = GuiScene.Child<dfButton>(share.Buttons, "DismissButton");
+        share.ScreenshotSprite = GuiScene.Child<dfTextureSprite>(share, "Screenshot");
         gui.SetActive(true);
         new GameObject("SocialManager").AddComponent<SocialManager>();
         PlayerLoop.RunFrame();
@@ -128,7 +98,7 @@ public class SocialJobTests : IDisposable
         UIShareDialog share = ShareScene();
 
         PersistentSingleton<SocialManager>.instance.Share(SharingPlatform.Facebook, SharingSubject.Profile);
-        RunUntil(() => share.IsVisible);
+        GuiScene.RunUntil(() => share.IsVisible);
         Assert.NotNull(share.ScreenshotSprite.Texture);
         share.Textbox.Text = "gg";
         share.Share();
@@ -151,7 +121,7 @@ public class SocialJobTests : IDisposable
         try
         {
             PersistentSingleton<SocialManager>.instance.Share(SharingPlatform.Twitter, SharingSubject.Scores);
-            RunUntil(() => share.IsVisible);
+            GuiScene.RunUntil(() => share.IsVisible);
             share.Textbox.Text = "gg";
             share.Share();
             for (int i = 0; i < 20; i++)

@@ -1,6 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.Reflection;
 using Galmetec.ServerEngine.Client.Communication;
 using Host;
 using UnityEngine;
@@ -13,7 +11,7 @@ public class StartTests : IDisposable
     {
         PlayerLoop.Reset();
         // What a fresh process has: no init data loaded yet, no room found by the matchmaking.
-        typeof(InitDataManager).GetField("dataLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        GuiScene.ForgetInitData();
         RoomLobbyLogic.RoomData = null;
     }
 
@@ -27,13 +25,6 @@ public class StartTests : IDisposable
         XmppClient.InjectedServerAdress = string.Empty;
     }
 
-    static void RunUntil(Func<bool> done)
-    {
-        Stopwatch watch = Stopwatch.StartNew();
-        while (!done() && watch.Elapsed < TimeSpan.FromSeconds(60))
-            PlayerLoop.Run(1);
-    }
-
     // Through the licence gate and the updater into the main scene, whose state machine enters its
     // first state, with the init data downloaded from the content-server stand-in.
     [Fact]
@@ -41,7 +32,7 @@ public class StartTests : IDisposable
     {
         using (Startup startup = Startup.Begin(new Settings(Settings.DefaultFile), false))
         {
-            RunUntil(() => GameStateManager.Current != null && InitDataManager.instance.DataLoaded);
+            GuiScene.RunUntil(() => GameStateManager.Current != null && InitDataManager.instance.DataLoaded, 60);
 
             Assert.Equal(GameStateType.Initializing, GameStateManager.Current.Type);
             Assert.Contains("moba/gamedata/8/initData.json 200", startup.Content.Served);
@@ -56,7 +47,7 @@ public class StartTests : IDisposable
     {
         using (Startup.Begin(new Settings(Settings.DefaultFile), true))
         {
-            RunUntil(() => GameStateManager.Current != null && GameStateManager.Current.Type == GameStateType.RoomLobby);
+            GuiScene.RunUntil(() => GameStateManager.Current != null && GameStateManager.Current.Type == GameStateType.RoomLobby, 60);
 
             Assert.Equal(GameStateType.RoomLobby, GameStateManager.Current.Type);
             Assert.True(NetworkManager.instance.lobby.IsInRoom);

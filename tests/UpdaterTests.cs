@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using _GUI._Daikon.Menu;
@@ -18,22 +17,18 @@ using Xunit;
 public class UpdaterTests : IDisposable
 {
     private static readonly FieldInfo serverGameVersion = typeof(UpdateManager).GetField("serverGameVersion", BindingFlags.NonPublic | BindingFlags.Static);
-    private static readonly FieldInfo dataLoaded = typeof(InitDataManager).GetField("dataLoaded", BindingFlags.NonPublic | BindingFlags.Static);
     private ContentServer content;
     private UIPopup popup;
 
     public UpdaterTests()
     {
         PlayerLoop.Reset();
-        // The player's resources: the names the offline user is given.
-        Resources.folder = Path.Combine(AppContext.BaseDirectory, "Resources");
         PlayerPrefs.DeleteKey(PrefsKeys.UpdateMessages);
     }
 
     public void Dispose()
     {
         PlayerLoop.Reset();
-        Resources.folder = null;
         if (content != null)
             content.Dispose();
         PlayerPrefs.DeleteKey(PrefsKeys.UpdateMessages);
@@ -127,13 +122,13 @@ public class UpdaterTests : IDisposable
     public void StartWithTheContentServerDownGoesOnOfflineFromTheLastStartsCache()
     {
         var settings = new Settings(Settings.DefaultFile);
-        dataLoaded.SetValue(null, false);
+        GuiScene.ForgetInitData();
         using (Startup.Begin(settings, false))
             GuiScene.RunUntil(() => GameStateManager.Current != null && InitDataManager.instance.DataLoaded, 60);
         Assert.False(NetworkManager.isOfflineMode);
 
         PlayerLoop.Reset();
-        dataLoaded.SetValue(null, false);
+        GuiScene.ForgetInitData();
         Scenes.Register(settings, false);
         Application.LoadLevel(0);
         GuiScene.RunUntil(() => GameStateManager.Current != null && InitDataManager.instance.DataLoaded, 60);

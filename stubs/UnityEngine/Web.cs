@@ -208,11 +208,8 @@ namespace UnityEngine {
 	}
 
 	public static class Resources {
-		static string m_Folder;
 		static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
-		// The folder of plain files Load reads; Application.dataPath/Resources unless set.
-		public static string folder { get => m_Folder ?? Path.Combine(Application.dataPath, "Resources"); set => m_Folder = value; }
 		// An object the start program made in code, loaded under this path (what a prefab would be).
 		public static void Register(string path, Object asset) => cache[path + "|"] = asset;
 
@@ -226,7 +223,7 @@ namespace UnityEngine {
 			}
 			string key = path + "|" + systemTypeInstance.FullName;
 			if (cache.TryGetValue(key, out Object asset) && asset != null) return asset;
-			string full = Path.Combine(folder, path), dir = Path.GetDirectoryName(full);
+			string full = Path.Combine(Application.dataPath, "Resources", path), dir = Path.GetDirectoryName(full);
 			if (!Directory.Exists(dir)) return null;
 			foreach (string file in Directory.GetFiles(dir, Path.GetFileName(full) + ".*").OrderBy(f => f)) {
 				asset = Assets.FromBytes(file, File.ReadAllBytes(file), systemTypeInstance);

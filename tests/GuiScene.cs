@@ -209,35 +209,19 @@ internal static class GuiScene
 /// A web server on loopback standing in for an outside host the code posts forms to (the bug
 /// tracker): it keeps each request's path and body and answers with a fixed reply.
 /// </summary>
-internal sealed class FormServer : IDisposable
+internal sealed class FormServer : Backend.LoopbackHttpServer
 {
-    private readonly HttpListener listener = new HttpListener();
     private readonly string reply;
     public readonly List<KeyValuePair<string, string>> Posts = new List<KeyValuePair<string, string>>();
 
-    internal FormServer(string reply)
+    internal FormServer(string reply) : base(0)
     {
         this.reply = reply;
-        Url = "http://127.0.0.1:" + Backend.BackendServer.FreePort() + "/";
-        listener.Prefixes.Add(Url);
-        listener.Start();
-        listener.BeginGetContext(Answer, null);
+        Start();
     }
 
-    internal string Url { get; private set; }
-
-    private void Answer(IAsyncResult result)
+    protected override void Answer(HttpListenerContext context)
     {
-        HttpListenerContext context;
-        try
-        {
-            context = listener.EndGetContext(result);
-            listener.BeginGetContext(Answer, null);
-        }
-        catch (Exception)
-        {
-            return;
-        }
         using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
         {
             string body = reader.ReadToEnd();
@@ -258,10 +242,5 @@ internal sealed class FormServer : IDisposable
             return null;
         at = body.IndexOf("\r\n\r\n", at, StringComparison.Ordinal) + 4;
         return body.Substring(at, body.IndexOf("\r\n--", at, StringComparison.Ordinal) - at);
-    }
-
-    public void Dispose()
-    {
-        listener.Close();
     }
 }

@@ -88,7 +88,7 @@ public class MatchmakingTests : IDisposable
     public void UnreachableOrLostServerEndsTheRequestWithAnError()
     {
         var player = new Player(new QuickGameClient(), 6);
-        QuickGameClient.serverAddress = "127.0.0.1:" + Backend.BackendServer.FreePort();
+        QuickGameClient.serverAddress = "127.0.0.1:" + Backend.LoopbackHttpServer.FreePort();
         player.Client.RequestRoom(player.Data, "map", RoomTag.PVP);
         Pump(() => player.Returns.Count > 0, player);
         Assert.Equal(QuickgameStatus.Error, player.Returns.Single());

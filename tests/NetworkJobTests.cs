@@ -148,7 +148,7 @@ public class NetworkJobTests : IDisposable
 
         string file = Path.Combine(Application.temporaryCachePath, "gameData/_replays/replay" + network.CurrentRoom.matchID);
         var listener = new HttpListener();
-        int port = Backend.BackendServer.FreePort();
+        int port = Backend.LoopbackHttpServer.FreePort();
         listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         listener.Start();
         listener.BeginGetContext(result =>

@@ -39,7 +39,7 @@ namespace Backend
 
         protected abstract void Answer(HttpListenerContext context);
 
-        private static int FreePort()
+        public static int FreePort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

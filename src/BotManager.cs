@@ -13,7 +13,7 @@ using Assets._Skins;
 using Assets._OutGame;
 using Assets.game;
 using UnityEngine;
-using static Assets._Others.Names;
+using Assets._Others;
 using System.Runtime.CompilerServices;
 using Assets._AI;
 
@@ -354,7 +354,7 @@ public class BotManager : Singleton<BotManager>
             // slot-based names and always a random level, which overrides the fixed one.
             if (isCoop && add.Team == Team.East)
             {
-                add.Name = botNames.RandomName;
+                add.Name = Names.botNames.RandomName;
             }
             else
             {

@@ -36,7 +36,6 @@ public class ChestVendorMasterController : EntityMasterController{
 
     private void TryAddItemToHero(IEntityControllable heroControllable)
     {
-        // The cast throws if a Mover is not an IHeroControllable.
         var hero = (IHeroControllable)heroControllable;
 
         foreach (ShopCategory category in hero.HeroItemPreferences.Keys)

@@ -2,7 +2,7 @@ using _GUI._Daikon.Core;
 using _GUI._Daikon.Menu;
 using _GUI._Daikon.Popup;
 using Assets._Manager;
-using static Assets._Others.Names;
+using Assets._Others;
 using Assets._Others.Tools;
 using Galmetec.ServerEngine.Client.Model;
 using Galmetec.ServerEngine.Client.Threading;
@@ -85,7 +85,7 @@ public class ConnectingDBState : GameState
         if (ServiceManager.ServiceCrash)
         {
             ServiceManager.User = new Galmetec.ServerEngine.Client.Model.User();
-            ServiceManager.User.Username = (PlayerAccount.PlayerName.IsEmptyOrNull()) ? botNames.RandomName : PlayerAccount.PlayerName;
+            ServiceManager.User.Username = (PlayerAccount.PlayerName.IsEmptyOrNull()) ? Names.botNames.RandomName : PlayerAccount.PlayerName;
             GoToNextState();
             yield break;
         }

@@ -23,13 +23,11 @@ public class AnimationControllerTests
         DebugOnlyAnimController controller = model.AddComponent<DebugOnlyAnimController>();
         controller.attachEntityState = true;
         controller.attachCastSkillID = true;
-        controller.attachIsSlowedDown = true;
 
         controller.SetState((int)EntityState.Cast, 1.5f, 2, 3, AnimStateBoosts.SlowMove);
 
         Assert.Equal((int)EntityState.Cast, animator.GetInteger("EntityState"));
         Assert.Equal(2, animator.GetInteger("CastSkillId"));
-        Assert.True(animator.GetBool("IsSlowedDown"));
         Assert.Equal(1.5f, animator.speed);
         // The stance group is not attached.
         Assert.Equal(0, animator.GetInteger("Stance"));

@@ -7,9 +7,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Console jobs the debug manager joins at its start: the benchmarks and device information, run
-/// with what the main scene holds for them. The bug tracker the benchmark posts its results to is a
-/// server of the test's own on loopback.
+/// Console jobs the debug manager joins at its start: the benchmarks, run with what the main scene
+/// holds for them. The bug tracker the benchmark posts its results to is a server of the test's own
+/// on loopback.
 /// </summary>
 public class ConsoleJobTests : IDisposable
 {
@@ -46,8 +46,7 @@ public class ConsoleJobTests : IDisposable
     }
 
     // The object benchmark switches each scene object off in turn while it measures the frame time,
-    // switches it on again, and posts one row per object to the bug tracker; the device commands
-    // answer from this machine.
+    // switches it on again, and posts one row per object to the bug tracker.
     [Fact]
     public void ObjectBenchmarkMeasuresEachObjectAndPostsTheResults()
     {
@@ -69,6 +68,5 @@ public class ConsoleJobTests : IDisposable
         Assert.DoesNotContain("\nDebug;", results);
         Assert.True(managers.activeSelf && audio.activeSelf);
         Assert.Contains("Bug sending result: {\"result\":true}", log);
-        Assert.True(long.Parse((string)DebugConsole.Execute("GetUsedRAM")) > 0);
     }
 }

@@ -19,8 +19,9 @@ public class DebugConsoleTests
         debug.AddComponent<NetworkManager>().isMultiplayer = false;
         debug.AddComponent<DebugManager>().Start();
 
-        Assert.Equal(Application.dataPath, DebugConsole.Execute("DataPath"));
-        Assert.Equal(Application.dataPath, DebugConsole.LastLogMessage());
+        string info = DebugConsole.Execute("info").ToString();
+        Assert.StartsWith("is multiplayer: False", info);
+        Assert.Equal(info, DebugConsole.LastLogMessage());
         Assert.Equal("no localhero", DebugConsole.Execute("WinGame"));
         Assert.Equal("Command nosuchword not found", DebugConsole.Execute("nosuchword"));
         Assert.Equal("Command nosuchword not found", DebugConsole.LastLogMessage());

@@ -67,7 +67,8 @@ public class EntityMasterControllerTests : IDisposable
     {
         InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
         var botManager = GameObject.Find("Managers").AddComponent<BotManager>();
-        GuiScene.HeroPrefab();
+        // The hero's prefab carries the bot actions its behaviour trees name.
+        GuiScene.HeroPrefab().gameObject.AddComponent<IorwethActionsWithHeroesAndFountain>();
         GuiScene.HeroSpawn(Team.West, spawnPoint);
         PlayerLoop.RunFrame();
 
@@ -152,22 +153,25 @@ public class EntityMasterControllerTests : IDisposable
     }
 
     [Fact]
-    public void BotHeroRunsItsBehaviourTreeBackToItsFountain()
+    public void BotHeroRunsItsBehaviourTreeAndCastsItsEscapeSkill()
     {
         var fountain = new Vector3(-10, 0, 0);
         Hero bot = SpawnBot(fountain);
         var controller = (HeroMasterController)bot.Controller;
         var tree = ScriptableObject.CreateInstance<Reactable>();
-        tree.json = "{\"__type\":\"React.Root\",\"children\":[{\"__type\":\"React.ActionNode\",\"method\":\"RetreatToFountain\"}]}";
-        tree.behaviourTypes = new[] { "HeroActions" };
+        tree.json = "{\"__type\":\"React.Root\",\"children\":[{\"__type\":\"React.ActionNode\",\"method\":\"CastVendettaTowardsFountain\"}]}";
+        tree.behaviourTypes = new[] { "IorwethActionsWithHeroesAndFountain" };
         controller.heroAI.AIReactor.reactable = tree;
+        // Away from its fountain (the spawn point), so the escape has a way to go.
         bot.FixedPosition = fountain + new Vector3(0, 0, 8);
+        Skill skill = bot.GetSkill(2);
+        skill.Level = 1;
 
         controller.RunAI();
-        RunFrames(100);
+        RunFrames(40);
 
         Assert.True(controller.heroAI.IsHeroControlledByAI);
-        Assert.InRange((bot.Position - fountain).magnitude, 0, 3f);
-        Assert.Equal(EntityState.Stay, bot.State);
+        Assert.Same(skill, bot.LastCastedSkill);
+        Assert.False(skill.IsActivable);
     }
 }

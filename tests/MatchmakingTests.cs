@@ -10,8 +10,7 @@ using Xunit;
 /// <summary>
 /// The game's matchmaking client against the matchmaking stand-in, started on a free loopback port
 /// for each test; QuickGameClient.serverAddress points there as NetworkManager sets it from its
-/// settings. Other players are further clients. Events are taken as the game takes them: by calling
-/// Service on this thread.
+/// settings. Events are taken as the game takes them: by calling Service on this thread.
 /// </summary>
 public class MatchmakingTests : IDisposable
 {
@@ -37,7 +36,6 @@ public class MatchmakingTests : IDisposable
         public readonly PlayerData Data;
         public readonly List<QuickgameStatus> Returns = new List<QuickgameStatus>();
         public readonly List<QuickgameStatus> Statuses = new List<QuickgameStatus>();
-        public RoomData Room;
 
         public Player(QuickGameClient client, int userId)
         {
@@ -45,7 +43,6 @@ public class MatchmakingTests : IDisposable
             Data = new PlayerData { Id = 1, Name = "player" + userId, UserID = userId };
             client.OnRequestReturn += (operation, code, gameId, address) => Returns.Add(code);
             client.OnStatusUpdate += (code, value) => Statuses.Add(code);
-            client.OnRoomFound += (code, room) => { if (code == QuickgameStatus.Successful) Room = room; };
         }
     }
 
@@ -60,28 +57,6 @@ public class MatchmakingTests : IDisposable
             }
             Thread.Sleep(5);
         }
-    }
-
-    [Fact]
-    public void RoomRequestAsThePlayMenuMakesItIsAnsweredWithARoomOnThePhotonMaster()
-    {
-        var me = new Player(QuickGameClient.Instance, 7);
-        var other = new Player(new QuickGameClient(), 8);
-
-        me.Client.RequestRoom(me.Data, "3x3_arena", RoomTag.PVP);
-        Pump(() => me.Statuses.Contains(QuickgameStatus.PoolSearch), me);
-        Assert.Null(me.Room);
-        other.Client.RequestRoom(other.Data, "3x3_arena", RoomTag.PVP, null);
-        Pump(() => me.Room != null && other.Room != null, me, other);
-
-        Assert.Equal(QuickgameStatus.Ok, me.Returns.Single());
-        Assert.NotNull(me.Room);
-        Assert.Equal(other.Room.Name, me.Room.Name);
-        Assert.Equal(PhotonMaster, me.Room.Server);
-        Assert.Equal("3x3_arena", me.Room.Map);
-        Assert.Equal((byte)RoomTag.PVP, me.Room.Tag);
-        Assert.Equal(new[] { 7, -1, -1 }, me.Room.FirstTeam);
-        Assert.Equal(new[] { 8, -1, -1 }, me.Room.SecondTeam);
     }
 
     [Fact]

@@ -38,9 +38,7 @@ public class NewsTests : IDisposable
     public void NewsTabOpensItsPageOnlyOnceTheVisitIsConfirmed()
     {
         UIPopup popup = GuiScene.Popup();
-        // The menu layout loads with its menus hidden until one is brought in.
         var menu = new GameObject("NewsMenu").AddComponent<dfPanel>();
-        menu.IsVisible = false;
         dfScrollPanel panel = GuiScene.Child<dfScrollPanel>(menu, "Roller");
         dfNewsMenuRoller roller = panel.gameObject.AddComponent<dfNewsMenuRoller>();
         roller.ScrollPanel = panel;
@@ -60,6 +58,9 @@ public class NewsTests : IDisposable
         roller.NewsDotButtonPrefab = Prefab<dfButton>("NewsDot").GetComponent<dfButton>();
         PlayerLoop.RunFrame();
         Assert.Equal(3, roller.Panels.Count);
+        // The first tab's dot holds the focus and its thumbnail keeps the highlight.
+        Assert.True(roller.DotButtonsScrollPanel.Controls[0].HasFocus);
+        Assert.Equal(dfButton.ButtonState.Focus, ((dfButton)roller.ButtonsScrollPanel.Controls[0]).State);
 
         NewsTab first = roller.Panels[0].GetComponent<NewsTab>();
         first.OnNewsClick(roller.Panels[0], null);

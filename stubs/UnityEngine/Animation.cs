@@ -30,7 +30,6 @@ namespace UnityEngine {
 		}
 		T Get<T>(int id) => parameters.TryGetValue(id, out object v) && v is T t ? t : default(T);
 		public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
-		public bool GetBool(string name) => Get<bool>(StringToHash(name));
 		public void SetInteger(string name, int value) => parameters[StringToHash(name)] = value;
 		public int GetInteger(string name) => Get<int>(StringToHash(name));
 		public void SetFloat(string name, float value) => parameters[StringToHash(name)] = value;

@@ -86,12 +86,9 @@ namespace UnityEngine {
 	}
 
 	public static class QualitySettings {
-		static int level;
-		public static string[] names { get; set; } = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
 		public static int vSyncCount { get; set; }
-		public static int GetQualityLevel() => level;
-		public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = Mathf.Clamp(index, 0, names.Length - 1);
+		// Nothing renders, so no level changes anything.
+		public static void SetQualityLevel(int index) { }
 	}
 
 	public static class Handheld {

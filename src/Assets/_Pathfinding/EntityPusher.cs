@@ -149,7 +149,7 @@ namespace Assets._Pathfinding {
         }
 
         /// <summary>
-        /// Enemy movers are checked first; allies are only considered when no enemy overlaps. The
+        /// Enemy heroes are checked first; allies are only considered when no enemy overlaps. The
         /// unit itself is excluded by Id. FirstOrDefault returns the first match in list order, not
         /// the closest.
         /// </summary>

@@ -1,9 +1,7 @@
-using System.Collections.Generic;
 using System.Linq;
 using Assets._AI;
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
-using React;
 using UnityEngine;
 
 /// <summary>
@@ -105,28 +103,4 @@ public class HeroActions : AttackerActions
             return Hero.SpawnPoint;
         }
     }
-
-    #region Conditions
-
-    public bool IsAtFountain()
-    {
-        return Hero.HasInRange(FountainPosition, 3f);
-    }
-
-    #endregion
-
-    #region Actions
-
-    /// <summary>
-    /// Walks to the fountain, answering attacks on the way only when hit.
-    /// </summary>
-    public IEnumerator<NodeResult> RetreatToFountain()
-    {
-        Controller.MoveToPositionOnMap(FountainPosition);
-        while (Hero.IsAlive && !IsAtFountain() && Hero.State == EntityState.Run)
-            yield return NodeResult.Continue;
-        yield return IsAtFountain() ? NodeResult.Success : NodeResult.Failure;
-    }
-
-    #endregion
 }

@@ -549,7 +549,13 @@ namespace Assets.DFGUI.Scripts.Controls.Galmetec
             if (button != null && ScrollPanel.SelectedIndex == buttons.IndexOf(button))
             {
                 button.State = dfButton.ButtonState.Focus;
-                button.Focus();
+                // The thumbnail and the dot of a tab would take the focus back from each other
+                // without end, so the one that lost it to the other keeps only its highlight.
+                dfControl focused = dfGUIManager.GetFocusedControl();
+                if (focused == null || focused.Parent != ButtonsScrollPanel && focused.Parent != DotButtonsScrollPanel)
+                {
+                    button.Focus();
+                }
             }
         }
         #endregion

@@ -80,9 +80,11 @@ public class AchievementManager : Singleton<AchievementManager> {
     }
 
     private void SetAchievementProgress(string achievementId, int progress) {
+        new JobSetAchievementProgress { userID = ServiceManager.User.UserId, achID = achievementId, newProgressValue = progress }.Start();
     }
 
     private void GetUserAchievements() {
+        new JobGetUserAchievements { userID = ServiceManager.User.UserId }.Start();
     }
 
     /// <summary>

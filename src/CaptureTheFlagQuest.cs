@@ -421,14 +421,13 @@ public class CaptureTheFlagQuest : Quest
     }
 
     /// <summary>
-    /// One-shot: it unsubscribes on any state change, not only death, so a carrier that changes
-    /// state and survives is no longer watched.
+    /// One-shot: it unsubscribes when the carrier dies, and drops the flag it holds.
     /// </summary>
     private void OnStateChange(EntityState before, EntityState after, IEntityControllable entity)
     {
-        entity.LocalEntity.onStateChanged -= this.OnStateChange;
         if (after == EntityState.Dead)
         {
+            entity.LocalEntity.onStateChanged -= this.OnStateChange;
             if (entity.EntityTeam == Team.East)
             {
                 if (this.WestFlagOwnerId == entity.Id)

@@ -442,7 +442,10 @@ public class EntityManager : Singleton<EntityManager> {
             Debug.LogWarning("Empty event NotifyAboutDeathCallback!");
             return;
         }
-        NotifyAboutDeathCallback(entity, attacker, assisters);
+        // The entities' controllers credit the kill before the quests and the HUD read the score;
+        // a controller enabled again on a respawn is subscribed behind them.
+        foreach (DeathEvent handler in NotifyAboutDeathCallback.GetInvocationList().OrderBy(h => h.Target is IEntityController ? 0 : 1))
+            handler(entity, attacker, assisters);
     }
 
     internal void NotifyEntitiesAboutHit(IEntityControllable entity, IAttackerControllable attacker, float damage) {

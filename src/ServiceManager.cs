@@ -743,6 +743,8 @@ public class ServiceManager : PersistentSingleton<ServiceManager>
         {
             LoginCallback(ResultCodes.LoginSuccess);
         }
+        new JobGetAllAchievements().Start();
+        new JobGetUserAchievements { userID = User.UserId }.Start();
     }
 
     private void MatchStatsUpdateCallback(object result)

@@ -48,6 +48,7 @@ public abstract class AccountScene : IDisposable
         new GameObject("NetworkManager").AddComponent<NetworkManager>();
         new GameObject("SocialManager").AddComponent<SocialManager>();
         new GameObject("ServiceManager").AddComponent<ServiceManager>();
+        new GameObject("AchievementManager").AddComponent<AchievementManager>();
         new GameObject("InAppPurchaseManager").AddComponent<InAppPurchaseManager>();
     }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Assets._Client;
 using Assets._Controllable.BasicEntity;
 using Assets._Debug;
@@ -14,6 +16,9 @@ using Assets._Shop;
 using Assets.game;
 using Assets.maps;
 using Assets.terrain;
+using Backend;
+using Galmetec.ServerEngine.Client.Communication;
+using Galmetec.ServerEngine.Client.Model;
 using _GUI._Daikon.HUD;
 using _GUI._Daikon.HUD.Item;
 using _GUI._Daikon.Item;
@@ -43,6 +48,8 @@ public class MatchTests : IDisposable
     private readonly bool[] options = (bool[])DebugManager.DebugOptions.options.Clone();
     private readonly Stage stage = Galmetec.ServerEngine.Client.Communication.ServiceSettings.Stage;
     private readonly GameObject managers;
+    private BackendServer backend;
+    private CaptureTheFlagQuest flags;
 
     /// <summary>
     /// What the map scene holds besides its ground, camera and minimap.
@@ -105,6 +112,7 @@ public class MatchTests : IDisposable
         managers.AddComponent<dfInputManager>();
         managers.AddComponent<UICommonLayout>();
         managers.AddComponent<ServiceManager>();
+        managers.AddComponent<AchievementManager>();
         var report = new GameObject("ReportBug");
         report.AddComponent<dfPanel>().IsVisible = false;
         report.AddComponent<UIReportBugScreen>();
@@ -190,6 +198,29 @@ public class MatchTests : IDisposable
         options.CopyTo(DebugManager.DebugOptions.options, 0);
         Galmetec.ServerEngine.Client.Communication.ServiceSettings.Stage = stage;
         PlayerLoop.Reset();
+        if (backend != null)
+        {
+            backend.Dispose();
+            ServiceSettings.InjectedUrl = null;
+            CommunicationManager.SessionToken = null;
+            ServiceManager.User = null;
+            ServiceManager.OutGameUserProfile = null;
+        }
+    }
+
+    /// <summary>
+    /// The backend stand-in on loopback, and the player logged in on her device as the connecting
+    /// state logs her in, the achievements loaded.
+    /// </summary>
+    private void LogIn()
+    {
+        backend = new BackendServer(BackendStore.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")), 0);
+        backend.Start();
+        ServiceSettings.InjectedUrl = backend.Url;
+        managers.AddComponent<SocialManager>();
+        PlayerLoop.RunFrame();
+        ServiceManager.instance.LoginByDeviceUUID("device-alice");
+        GuiScene.RunUntil(() => ServiceManager.OutGameUserProfile != null && AchievementManager.instance.AchievementDefs.Count > 0);
     }
 
     /// <summary>
@@ -636,10 +667,12 @@ public class MatchTests : IDisposable
         Assert.False(potion.CanBeUsed(hero.ConsumableInventory));
     }
 
-    [Fact]
-    public void FlagCarriedHomeScoresACaptureUpToThePointsLimit()
+    /// <summary>
+    /// Capture the flag on the map: each team's flag north of the other's fountain, where the
+    /// other team takes it from, and a capture wins.
+    /// </summary>
+    private void PlaceFlags()
     {
-        CaptureTheFlagQuest flags = null;
         mapObjects = () =>
         {
             Func<float, float, Transform> at = (x, z) => { var point = new GameObject("Point").transform; point.position = new Vector3(x, 0, z); return point; };
@@ -654,6 +687,12 @@ public class MatchTests : IDisposable
             flags.westFlag = new CaptureTheFlagQuest.FlagData { flagPoint = at(10, 12), flagToHold = at(10, 12) };
             flags.neutralFlag = new CaptureTheFlagQuest.FlagData { flagPoint = at(0, 40), flagToHold = at(0, 40) };
         };
+    }
+
+    [Fact]
+    public void FlagCarriedHomeScoresACaptureUpToThePointsLimit()
+    {
+        PlaceFlags();
         Hero hero = StartMatch(GameMode.CaptureTheFlag);
 
         Tap(new Vector3(-10, 0, 12));
@@ -683,5 +722,125 @@ public class MatchTests : IDisposable
         Assert.Equal(GameStateType.LoadingMenu, GameStateManager.Current.Type);
         Assert.Equal(Team.None, GameManager.instance.Winner);
         Assert.Equal("goToMain", Application.loadedLevelName);
+    }
+
+    [Fact]
+    public void BoughtItemsRaiseTheStatsTheyList()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint);
+        var vendor = UnityEngine.Object.FindObjectOfType<VendorEntity>();
+        var sword = (IItem)LayoutManager.instance.currentGameLayout.HUDShop.GetComponentInChildren<HUDShopSlot>().Item;
+        var greatSword = (IItem)PersistentSingleton<InitDataManager>.instance.GetItemById(sword.ChildrenIds[0]);
+        hero.Wallet.Cash += 2000;
+        float damage = hero.Damage;
+
+        foreach (IItem item in new[] { sword, greatSword })
+        {
+            PlayerManager.InputDispatcher.BuyItem(item.Id, vendor);
+            RunFrames(5);
+            damage += item.Statistics.GetStatistic(Assets._Common.StatisticType.Damage).Value;
+            Assert.Equal(damage, hero.Damage, 3);
+        }
+    }
+
+    [Fact]
+    public void KilledFlagCarrierDropsTheFlag()
+    {
+        PlaceFlags();
+        Hero hero = StartMatch(GameMode.CaptureTheFlag, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        var enemy = (Hero)EntityManager.instance.GetEntity(80);
+        Tap(new Vector3(-10, 0, 12));
+        RunFrames(80);
+        Assert.Equal(hero.Id, flags.EastFlagOwnerId);
+        // The carrier walks off with it, then falls.
+        Tap(new Vector3(-10, 0, 8));
+        RunFrames(30);
+
+        hero.Controller.HandleHit(10000, enemy, null);
+        RunFrames(2);
+
+        Assert.Equal(-1, flags.EastFlagOwnerId);
+    }
+
+    [Fact]
+    public void LastKillOfTheMatchCountsInTheSummaryAndTheRecord()
+    {
+        LogIn();
+        mapObjects = () => new GameObject("Frags").AddComponent<DeathMatchQuest>().fragLimit = 2;
+        GUIManager.instance.SelectedMap = "3x3_arena_pvp";
+        Hero hero = StartMatch(GameMode.DeathMatch, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        // The practice match the loading state starts on the backend.
+        ServiceManager.instance.StartMatch();
+        GuiScene.RunUntil(() => ServiceManager.instance.currentMatch != null);
+        long match = ServiceManager.instance.currentMatch.MatchId;
+
+        EntityManager.instance.GetEntity(80).Controller.HandleHit(10000, hero, null);
+
+        Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
+        Assert.Equal(1, PlayerManager.CachedLocalPlayerTeam.Single().Kills);
+        Assert.Equal(1, PlayerManager.CachedLocalPlayerEnemyTeam.Single().Deaths);
+        GuiScene.RunUntil(() => Stored(store => store.Objects("Matches").FirstOrDefault(m => (long)m["MatchId"] == match && BackendStore.Text(m, "WinnerTeam") == "West")) != null);
+        JsonNode recorded = Stored(store => store.Objects("Matches").Single(m => (long)m["MatchId"] == match)["UserStats"].DeepClone());
+        Assert.Equal(1, (int)recorded[0]["Kills"]);
+        Assert.Equal(1, (int)recorded[1]["Deaths"]);
+    }
+
+    /// <summary>
+    /// What the backend holds, read while its server is not changing it.
+    /// </summary>
+    private T Stored<T>(Func<BackendStore, T> read)
+    {
+        lock (backend.Store)
+            return read(backend.Store);
+    }
+
+    [Fact]
+    public void RespawnedHerosKillThatEndsAConquestCountsInTheSummary()
+    {
+        TicketCaptureQuest tickets = null;
+        mapObjects = () =>
+        {
+            tickets = new GameObject("Tickets").AddComponent<TicketCaptureQuest>();
+            tickets.startTicketsCount = 4;
+            tickets.conquestTicketsInterval = 100;
+            tickets.ticketCosts = new TicketCaptureQuest.TicketTeamCosts();
+            tickets.conquestPoints = new ConquestPoint[0];
+        };
+        Hero hero = StartMatch(GameMode.ConquestPoint, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        var enemy = (Hero)EntityManager.instance.GetEntity(80);
+        hero.Controller.HandleHit(10000, enemy, null);
+        RunFrames(200);
+        Assert.True(hero.IsAlive);
+        // One kill more ends it.
+        tickets.EastTicketsCount = 2;
+
+        enemy.Controller.HandleHit(10000, hero, null);
+
+        Assert.Equal(Team.West, GameManager.instance.Winner);
+        Assert.Equal(1, PlayerManager.CachedLocalPlayerTeam.Single().Kills);
+        Assert.Equal(1, PlayerManager.CachedLocalPlayerEnemyTeam.Single().Deaths);
+    }
+
+    [Fact]
+    public void WonOnlineMatchAddsToTheAchievementsOnTheBackendAndTellsOfEachEarnedOnce()
+    {
+        LogIn();
+        StartMatch(GameMode.Classic);
+        var earned = new List<string>();
+        Action<UserAchievement> onEarned = achievement => earned.Add(achievement.AchievementDefID);
+        AchievementManager.achievementEarnedEvent += onEarned;
+        // As in a room on the Photon server.
+        NetworkManager.instance.isMultiplayer = true;
+
+        GameManager.instance.ShowWinner(Team.West);
+        // Earned already, so not again.
+        AchievementManager.instance.AddProgressToAchievement("win_the_game_without_losing_a_life", 1);
+        AchievementManager.achievementEarnedEvent -= onEarned;
+
+        Func<string, int> progress = id => Stored(store => BackendStore.Number(BackendStore.Items(store.User(ServiceManager.User.UserId), "UserAchievements").Single(a => BackendStore.Text(a, "AchievementDefID") == id), "Progres"));
+        Assert.Equal(1, progress("10_wins"));
+        Assert.Equal(1, progress("win_the_game_without_losing_a_life"));
+        Assert.Single(earned, "win_the_game_without_losing_a_life");
+        Assert.DoesNotContain("10_wins", earned);
     }
 }

@@ -22,7 +22,7 @@ namespace Backend
         private BackendStore(JsonObject data)
         {
             Data = data;
-            foreach (string list in new[] { "Users", "Profiles", "Inventories", "ItemDefs", "RandomItemDefs", "Prices", "Codes", "Matches", "Rewards", "Transactions" })
+            foreach (string list in new[] { "Users", "Profiles", "Inventories", "ItemDefs", "RandomItemDefs", "Prices", "Codes", "Matches", "Rewards", "Transactions", "AchievementDefs" })
             {
                 if (!(Data[list] is JsonArray))
                 {

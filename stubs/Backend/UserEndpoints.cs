@@ -1,4 +1,5 @@
-// Stand-in for the game's backend server (not the real one): user/User/* (accounts and logins).
+// Stand-in for the game's backend server (not the real one): user/User/* (accounts and logins)
+// and achievement/Achievement/* (the achievements there are, a user's progress).
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -38,6 +39,12 @@ namespace Backend
             server.Register("user/User/GetUsername", c => BackendStore.Text(c.Store.User(c.Int("userId")), "Username"));
             server.Register("user/User/PingUser", c => c.SessionUserId == c.Int("userId"));
             server.Register("user/User/SetAchievementProgress", SetAchievementProgress);
+            server.Register("achievement/Achievement/GetAllAchievements", c => c.Store.List("AchievementDefs").DeepClone());
+            server.Register("achievement/Achievement/GetUserAchievements", c =>
+            {
+                JsonObject user = c.Store.User(c.Int("userId"));
+                return user == null ? null : BackendStore.Items(user, "UserAchievements").DeepClone();
+            });
         }
 
         private static JsonObject FindBy(Call call, string field, string value, bool ignoreCase = false)
@@ -138,7 +145,7 @@ namespace Backend
                 return false;
             }
             string defId = call.Str("achievementDefId");
-            JsonObject def = call.Store.Data["AchievementDefs"] is JsonArray defs ? defs.OfType<JsonObject>().FirstOrDefault(d => BackendStore.Text(d, "Id") == defId) : null;
+            JsonObject def = call.Store.Objects("AchievementDefs").FirstOrDefault(d => BackendStore.Text(d, "Id") == defId);
             JsonArray achievements = BackendStore.Items(user, "UserAchievements");
             JsonObject achievement = achievements.OfType<JsonObject>().FirstOrDefault(a => BackendStore.Text(a, "AchievementDefID") == defId);
             if (achievement == null)

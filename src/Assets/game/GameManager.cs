@@ -329,6 +329,7 @@ namespace Assets.game
 		    // Clients that are not the multiplayer game master leave on their own 20 s after the
 		    // result.
 		    if (!NetworkManager.IsMultiplayerGameMaster) StartCoroutine(FinishGameAfterTime(20));
+		    AddEndGameAchievements(winner);
 		}
 
         IEnumerator ShowLoadingScreenAfterTime(float time) {

@@ -132,8 +132,8 @@ namespace Assets._Inventory.New
 
                 GenerateStats();
 
-                // Listeners get the difference between the old snapshot and the new totals.
-                CallInventoryChangeEvents(Statistics.SubstractStats(_lastItemStats, _itemsStats), slot, action);
+                // Listeners get the difference between the new totals and the old snapshot.
+                CallInventoryChangeEvents(Statistics.SubstractStats(_itemsStats, _lastItemStats), slot, action);
             }
             return slot;
         }
@@ -233,7 +233,7 @@ namespace Assets._Inventory.New
                 {
                     GenerateStats();
 
-                    CallInventoryChangeEvents(Statistics.SubstractStats(_lastItemStats, _itemsStats), slot,
+                    CallInventoryChangeEvents(Statistics.SubstractStats(_itemsStats, _lastItemStats), slot,
                         InventoryAction.ItemAdded);
                 }
             }
@@ -306,7 +306,7 @@ namespace Assets._Inventory.New
             {
                 GenerateStats();
 
-                CallInventoryChangeEvents(Statistics.SubstractStats(_lastItemStats, _itemsStats), slot,
+                CallInventoryChangeEvents(Statistics.SubstractStats(_itemsStats, _lastItemStats), slot,
                     InventoryAction.ItemRemoved);
                 return true;
             }

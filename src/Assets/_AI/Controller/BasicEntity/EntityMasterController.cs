@@ -221,18 +221,20 @@ public abstract class EntityMasterController : IEntityController
     }
 
     /// <summary>
-    /// The same order as a slave applies a network death: no life left, the killer, the state,
-    /// then every controller hears of it.
+    /// No life left and the killer, as a slave applies a network death; then, as the boss's master
+    /// tells its death, every controller hears of it and credits the kill before the Dead state,
+    /// whose handlers may end the match and read the score.
     /// </summary>
     protected virtual void Die(IAttackerControllable attacker)
     {
         Entity.LostLife = Entity.MaxLife;
         Entity.Killer = Entity.ComputeLastKiller() ?? attacker;
-        Entity.StateSync = EntityState.Dead;
 
         Singleton<EntityManager>.instance.NotifyEntitiesAboutDeath(Entity,
             Entity.Killer,
             (Entity.EntityType == EType.Hero) ? ((Hero)Entity).HitList : Enumerable.Empty<HitInfo>());
+
+        Entity.StateSync = EntityState.Dead;
     }
 
     public override void Respawn(Vector3 pos)

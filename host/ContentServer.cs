@@ -2,13 +2,16 @@
 // data are downloaded from; not the real one): serves the files of a folder over HTTP on loopback. In a
 // text file, {name} stands for the address of the stand-in server of that name (the messages file's
 // first line hands the game the backend and matchmaking addresses). Published files are served
-// packed as the content server keeps the init data: gzipped, then Base64.
+// packed as the content server keeps the init data: gzipped, then Base64. A file posted to an
+// uploadFile.php (a match's replay) is kept in the folder and served from there.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Text;
+using Microsoft.AspNetCore.WebUtilities;
+using Microsoft.Net.Http.Headers;
 
 namespace Host
 {
@@ -38,7 +41,7 @@ namespace Host
             using (HttpListenerResponse response = context.Response)
             {
                 string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/');
-                byte[] body = Read(path);
+                byte[] body = Path.GetFileName(path) == "uploadFile.php" ? Keep(Path.GetDirectoryName(path), context.Request) : Read(path);
                 response.StatusCode = body == null ? 404 : 200;
                 lock (Served)
                     Served.Add(path + " " + response.StatusCode);
@@ -57,10 +60,38 @@ namespace Host
                 return null;
             if (file.EndsWith(".unity3d"))
                 return File.ReadAllBytes(file);
-            string text = File.ReadAllText(file);
+            // Latin-1 keeps each byte as it is, so a binary file (a replay) passes unchanged.
+            string text = Encoding.Latin1.GetString(File.ReadAllBytes(file));
             foreach (var address in Addresses)
                 text = text.Replace("{" + address.Key + "}", address.Value);
-            return Encoding.UTF8.GetBytes(text);
+            return Encoding.Latin1.GetBytes(text);
+        }
+
+        // An upload as FileUploader posts it: a multipart form with the folder under "path" and the
+        // file under "file". The file is kept in that folder beside uploadFile.php, where its download
+        // looks; the answer is empty, or null when the form names no file or a place outside the folder.
+        byte[] Keep(string directory, HttpListenerRequest request)
+        {
+            MultipartReader form = new MultipartReader(HeaderUtilities.RemoveQuotes(MediaTypeHeaderValue.Parse(request.ContentType).Boundary).Value, request.InputStream);
+            string place = string.Empty, name = null;
+            MemoryStream contents = new MemoryStream();
+            for (MultipartSection field; (field = form.ReadNextSectionAsync().Result) != null; )
+            {
+                ContentDispositionHeaderValue disposition = field.GetContentDispositionHeader();
+                if (disposition.Name == "path")
+                    place = field.ReadAsStringAsync().Result;
+                else if (disposition.Name == "file")
+                {
+                    name = disposition.FileName.Value;
+                    field.Body.CopyTo(contents);
+                }
+            }
+            string file = Path.GetFullPath(Path.Combine(folder, directory, place, name ?? string.Empty));
+            if (name == null || !file.StartsWith(Path.GetFullPath(folder)))
+                return null;
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, contents.ToArray());
+            return new byte[0];
         }
 
         static string Pack(string text)

@@ -1,6 +1,7 @@
 // What the start program sets up around the game before the first frame: the stand-in servers on
 // loopback (content, backend, matchmaking), the outside host names the code downloads from pointed at
-// the content server (through WWW, and as the proxy of the game's other HTTP requests), the start scenes
+// the content server (through WWW, and as the proxy of the game's other HTTP requests), the fixed
+// matchmaking and Photon addresses the code names pointed at their stand-ins, the start scenes
 // registered and the first one loading.
 using System;
 using System.IO;
@@ -37,15 +38,25 @@ namespace Host
             foreach (var published in content["publish"].AsObject())
                 startup.Content.Publish(published.Key, Path.Combine(folder, (string)published.Value));
             startup.Content.Start();
-            foreach (var host in content["hosts"].AsArray())
-                PlayerLoop.hosts[(string)host] = startup.Content.Url;
+            PointHosts(settings, "content", startup.Content.Url);
+            PointHosts(settings, "matchmaking", startup.matchmaking.Address);
+            PointHosts(settings, "photon", photon);
             // The game's own HTTP requests (the backend client's, a replay's download) for a host that is
-            // not this machine go to the content server as their proxy, which answers them not found.
+            // neither this machine nor listed go to the content server as their proxy, which answers them
+            // not found.
             HttpClient.DefaultProxy = new WebProxy(startup.Content.Url) { BypassProxyOnLocal = true };
 
             Scenes.Register(settings, headless);
             Application.LoadLevel(0);
             return startup;
+        }
+
+        // The outside host names (and addresses) the settings list for the server are answered by the
+        // server's stand-in on this machine, at its local address.
+        static void PointHosts(Settings settings, string server, string local)
+        {
+            foreach (var host in settings.Server(server)["hosts"].AsArray())
+                PlayerLoop.hosts[(string)host] = local;
         }
 
         public void Dispose()

@@ -950,7 +950,13 @@ public class ServiceManager : PersistentSingleton<ServiceManager>
 
         // currentMatch stays null until the server returns. If the match ends before then,
         // EndCurrentMatch skips reporting.
-        Optimal(() => StartPracticeMatch(match), (m, t) => currentMatch = m as Match);
+        Optimal(() => StartPracticeMatch(match), (m, t) =>
+        {
+            currentMatch = m as Match;
+            // In a room, its MatchID is where the players, spectators and replays read the match's id.
+            if (currentMatch != null)
+                NetworkManager.instance.SetRoomProperty(currentMatch.MatchId, "MatchID");
+        });
     }
 
     private Match StartPracticeMatch(Match match)

@@ -63,28 +63,6 @@ public class MatchmakingTests : IDisposable
     }
 
     [Fact]
-    public void RoomRequestAsThePlayMenuMakesItIsAnsweredWithARoomOnThePhotonMaster()
-    {
-        var me = new Player(QuickGameClient.Instance, 7);
-        var other = new Player(new QuickGameClient(), 8);
-
-        me.Client.RequestRoom(me.Data, "3x3_arena", RoomTag.PVP);
-        Pump(() => me.Statuses.Contains(QuickgameStatus.PoolSearch), me);
-        Assert.Null(me.Room);
-        other.Client.RequestRoom(other.Data, "3x3_arena", RoomTag.PVP, null);
-        Pump(() => me.Room != null && other.Room != null, me, other);
-
-        Assert.Equal(QuickgameStatus.Ok, me.Returns.Single());
-        Assert.NotNull(me.Room);
-        Assert.Equal(other.Room.Name, me.Room.Name);
-        Assert.Equal(PhotonMaster, me.Room.Server);
-        Assert.Equal("3x3_arena", me.Room.Map);
-        Assert.Equal((byte)RoomTag.PVP, me.Room.Tag);
-        Assert.Equal(new[] { 7, -1, -1 }, me.Room.FirstTeam);
-        Assert.Equal(new[] { 8, -1, -1 }, me.Room.SecondTeam);
-    }
-
-    [Fact]
     public void UnreachableOrLostServerEndsTheRequestWithAnError()
     {
         var player = new Player(new QuickGameClient(), 6);

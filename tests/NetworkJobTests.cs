@@ -1,15 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Threading;
 using Assets._Client;
 using Assets._Network;
 using Assets._Network.Codes;
 using Assets._Network.Photon;
 using Assets.game;
 using Assets.maps;
+using Backend;
 using ExitGames.Client.Photon;
+using Galmetec.ServerEngine.Client.Communication;
+using Host;
 using Matchmaking;
 using MatchmakingClient;
 using QuickgameData;
@@ -17,9 +19,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The network jobs that run through NetworkManager: a room the matchmaking stand-in found is joined
-/// on the Photon master of this machine, and a recorded replay is read back. The scene holds what the
-/// start scene gives these managers.
+/// The network jobs that run through NetworkManager: the match host's room the matchmaking stand-in
+/// found is joined on the Photon master of this machine, and the replay the match host records under
+/// the match id the backend gave it is uploaded to the content server and downloaded back. The scene
+/// holds what the start scene gives these managers.
 /// </summary>
 public class NetworkJobTests : IDisposable
 {
@@ -52,18 +55,24 @@ public class NetworkJobTests : IDisposable
     {
         PlayerLoop.Reset();
         NetworkManager.InjectedMatchmakingAdress = string.Empty;
+        ServiceSettings.InjectedUrl = null;
         HeadlessMasterClient.IsRunning = false;
     }
 
     [Fact]
-    public void RoomFoundForThePlayMenuIsJoinedByNetworkManager()
+    public void RoomFoundForThePlayMenuIsTheMatchHostsAndIsJoinedByNetworkManager()
     {
-        using (var server = new MatchmakingServer(new MatchmakingSettings { Port = 0, PhotonAddress = "localhost:5055" }))
+        using (var server = new MatchmakingServer(new MatchmakingSettings { Port = 0, PhotonAddress = "localhost:5057" }))
         {
             server.Start();
             NetworkManager.InjectedMatchmakingAdress = server.Address;
-            PlayerLoop.RunFrame();
-            Assert.Equal(server.Address, QuickGameClient.serverAddress);
+            // The game server's headless master, a process of its own, has opened its room, named by
+            // the room server, with only itself in it.
+            var host = new PhotonGame { MasterServerAddress = "localhost:5057", AutoJoinLobby = false };
+            host.Connect();
+            GuiScene.RunUntil(() => { host.loadBalancingPeer.Service(); return host.State == Assets._Network.Photon.LoadbalancingApi.ClientState.Authenticated; });
+            host.OpCreateRoom(null, true, true, 11, new Hashtable { { "Branch", build.branch } }, new[] { "Branch" });
+            host.loadBalancingPeer.Service();
 
             RoomData found = null;
             QuickgameStatus status = QuickgameStatus.Error;
@@ -72,21 +81,11 @@ public class NetworkJobTests : IDisposable
             GuiScene.RunUntil(() => found != null);
             Assert.Equal(QuickgameStatus.Successful, status);
 
-            // The game server's headless master opens the room the matchmaking server named.
-            var host = new PhotonGame { MasterServerAddress = found.Server, AutoJoinLobby = false };
-            host.Connect();
-            for (int i = 0; i < 200 && host.State != Assets._Network.Photon.LoadbalancingApi.ClientState.Authenticated; i++)
-            {
-                host.loadBalancingPeer.Service();
-                Thread.Sleep(5);
-            }
-            host.OpCreateRoom(found.Name, true, true, 11);
-            host.loadBalancingPeer.Service();
-
             RoomLobbyLogic.RoomData = found;
             network.JoinHeadlessRoom(found, false);
             GuiScene.RunUntil(() => network.lobby.IsInRoom);
             Assert.Equal(found.Name, network.CurrentRoom.idName);
+            Assert.Equal(2, network.photonInstance.currentPhotonRoom.PlayerCount);
             host.Disconnect();
         }
     }
@@ -109,17 +108,28 @@ public class NetworkJobTests : IDisposable
     }
 
     [Fact]
-    public void MatchHostHandsOnTheRosterAndUploadsTheReplayItRecorded()
+    public void MatchHostRecordsTheReplayUnderTheMatchIdAndTheContentServerServesItBack()
     {
         HeadlessMasterClient.IsRunning = true;
         new GameObject("FileUploader").AddComponent<FileUploader>();
         new GameObject("BotManager").AddComponent<BotManager>();
         new GameObject("PlayerManager").AddComponent<Assets._Manager.PlayerManager>();
+        new GameObject("EntityManager").AddComponent<EntityManager>().prefabs = new Assets._Controllable.BasicEntity.Entity[0];
+        // The backend the match host reports its matches to (the service takes the updater's stage),
+        // and the content server the replays are uploaded to and downloaded from.
+        GuiScene.Updater();
+        new GameObject("ServiceManager").AddComponent<ServiceManager>();
+        using var backend = new BackendServer(BackendStore.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")), 0);
+        using ContentServer content = GuiScene.Content(new Dictionary<string, string>());
+        backend.Start();
+        ServiceSettings.InjectedUrl = backend.Url;
+        PlayerLoop.hosts["gamedata.example"] = content.Url;
         network.MasterServerAdress = "localhost:5056";
         PlayerLoop.RunFrame();
-        build.stage = Stage.PRODUCTION;
         network.CreateRoom("replayRoom", MapManager.instance.maps[0], RoomTag.Faceted, false, DraftType.AllPick);
         GuiScene.RunUntil(() => network.lobby.IsInRoom);
+        // The host is signed in as a registered user, whose matches the backend records.
+        network.LocalPlayer.UserDBID = 1;
 
         var player = new RosterCatcher { MasterServerAddress = "localhost:5056", AutoJoinLobby = false };
         player.LocalPlayer.Name = "player";
@@ -134,6 +144,14 @@ public class NetworkJobTests : IDisposable
         GuiScene.RunUntil(() => { player.loadBalancingPeer.Service(); return player.Roster != null; });
         Assert.Equal("player", player.Roster.Single().Name);
 
+        // The loading state has the game master start the match, on the selected map, with the
+        // backend; the id it gives is the room's match id, which the players and spectators see.
+        GUIManager.instance.SelectedMap = "3x3_arena";
+        ServiceManager.instance.StartMatch();
+        GuiScene.RunUntil(() => { player.loadBalancingPeer.Service(); return new Room(player.currentPhotonRoom).matchID > 0; });
+        long matchId = ServiceManager.instance.currentMatch.MatchId;
+        Assert.Equal(matchId, new Room(player.currentPhotonRoom).matchID);
+
         InGameSettings.currentInstance = new InGameSettings();
         GameManager.instance.StartGame();
         for (int id = 1; id <= 2; id++)
@@ -145,23 +163,10 @@ public class NetworkJobTests : IDisposable
         network.UploadReplay();
         float uploadedBy = network.ServerTimeInSeconds;
         player.Disconnect();
+        GuiScene.RunUntil(() => content.Served.Contains("moba/uploadFile.php 200"));
 
-        string file = Path.Combine(Application.temporaryCachePath, "gameData/_replays/replay" + network.CurrentRoom.matchID);
-        var listener = new HttpListener();
-        int port = Backend.LoopbackHttpServer.FreePort();
-        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-        listener.Start();
-        listener.BeginGetContext(result =>
-        {
-            HttpListenerContext context = listener.EndGetContext(result);
-            byte[] bytes = File.ReadAllBytes(file);
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
-        }, null);
-
-        ReplayDeSerializer replay = ReplayDeSerializer.GetReplayDeSerializer("127.0.0.1:" + port, network.CurrentRoom.matchID.ToString());
-        listener.Close();
+        // The console's "replay <id>" downloads it by the match's id.
+        ReplayDeSerializer replay = ReplayDeSerializer.GetReplayDeSerializer(string.Empty, matchId.ToString());
         Assert.Equal(build.FullVersion, replay.FullVersion);
         Assert.Equal(MapType.Map3x3, replay.MapType);
         Assert.Equal("3x3_arena", replay.MapAsset);

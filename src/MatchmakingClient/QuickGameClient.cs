@@ -310,10 +310,16 @@ namespace MatchmakingClient
                 string reason = "connection closed";
                 try
                 {
-                    int colon = Address.LastIndexOf(':');
-                    string host = colon > 0 ? Address.Substring(0, colon).Trim('[', ']') : Address;
+                    // An outside address the start points at this machine is reached there.
+                    string address;
+                    if (!UnityEngine.PlayerLoop.hosts.TryGetValue(Address, out address))
+                    {
+                        address = Address;
+                    }
+                    int colon = address.LastIndexOf(':');
+                    string host = colon > 0 ? address.Substring(0, colon).Trim('[', ']') : address;
                     socket = new TcpClient();
-                    socket.Connect(host, colon > 0 ? int.Parse(Address.Substring(colon + 1)) : DefaultPort);
+                    socket.Connect(host, colon > 0 ? int.Parse(address.Substring(colon + 1)) : DefaultPort);
                     var reader = new StreamReader(socket.GetStream(), Encoding.UTF8);
                     Writer = new StreamWriter(socket.GetStream(), new UTF8Encoding(false)) { NewLine = "\n" };
                     Connected = true;

@@ -1,10 +1,11 @@
 // Stand-in for the game's matchmaking server (not the real one). It speaks the protocol of the
 // game's MatchmakingClient.QuickGameClient: one JSON object a line each way over TCP on loopback.
-// Room requests queue by room tag (the mode), branch and dev flag; a queue is answered with a room
-// on the Photon master of this machine once enough players wait, or at once for one request in a
-// mode that fills the room with bots (seats of user id -1). A party asks for a token that its other
-// members join with; it queues once all of them joined. Cancelling, or losing the connection,
-// leaves the queue and breaks up the party.
+// Room requests queue by room tag (the mode), branch and dev flag; a queue is answered once enough
+// players wait, or at once for one request in a mode that fills the room with bots (seats of user id
+// -1), with the room of a free match host on the Photon master (free as the game's
+// Lobby.GetEmptyRoom judges it, of the request's branch and not handed out before), or with an error
+// when there is none. A party asks for a token that its other members join with; it queues once all
+// of them joined. Cancelling, or losing the connection, leaves the queue and breaks up the party.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +14,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Assets._Network;
+using Assets._Network.Photon;
+using Assets._Network.Photon.LoadbalancingApi;
+using ExitGames.Client.Photon;
 using MatchmakingClient;
 using Pathfinding.Serialization.JsonFx;
 using QuickgameData;
@@ -38,8 +43,9 @@ namespace Matchmaking
         private readonly Dictionary<string, Ticket> parties = new Dictionary<string, Ticket>();
         private readonly Dictionary<string, int> devPlayers = new Dictionary<string, int>();
         private readonly List<Client> clients = new List<Client>();
+        private readonly HashSet<string> handedOut = new HashSet<string>();
+        private RoomList roomList;
         private Timer timer;
-        private int rooms;
 
         private sealed class Client
         {
@@ -72,6 +78,17 @@ namespace Matchmaking
             public bool ExtendSent;
         }
 
+        /// <summary>
+        /// A client in the Photon master's lobby, which lists the rooms there.
+        /// </summary>
+        private sealed class RoomList : LoadBalancingClient
+        {
+            protected internal override Player CreatePlayer(string actorName, int actorNumber, bool isLocal, Hashtable actorProperties)
+            {
+                return new Player(actorName, actorNumber, isLocal);
+            }
+        }
+
         public MatchmakingServer(MatchmakingSettings settings)
         {
             this.settings = settings;
@@ -99,6 +116,10 @@ namespace Matchmaking
             listener.Stop();
             lock (gate)
             {
+                if (roomList != null)
+                {
+                    roomList.Disconnect();
+                }
                 foreach (Client client in clients.ToArray())
                 {
                     client.Socket.Close();
@@ -275,9 +296,10 @@ namespace Matchmaking
                 team.AddRange(ticket.Members.Select(member => member.UserId));
             }
 
-            var room = new RoomData
+            Room free = FreeRoom(tickets[0].Branch);
+            var room = free == null ? null : new RoomData
             {
-                Name = tickets[0].Branch + "-room-" + (++rooms),
+                Name = free.idName,
                 Map = tickets[0].Map,
                 Server = settings.PhotonAddress,
                 Tag = tickets[0].Tag,
@@ -287,9 +309,39 @@ namespace Matchmaking
             foreach (Member member in tickets.SelectMany(ticket => ticket.Members))
             {
                 member.Client.Ticket = null;
-                Status(member.Client, QuickgameStatus.MatchFound, 0);
-                Send(member.Client, new QuickGameClient.Message { Event = "RoomFound", Status = QuickgameStatus.Successful, Room = room });
+                if (room != null)
+                {
+                    Status(member.Client, QuickgameStatus.MatchFound, 0);
+                }
+                Send(member.Client, new QuickGameClient.Message { Event = "RoomFound", Status = room == null ? QuickgameStatus.Error : QuickgameStatus.Successful, Room = room });
             }
+        }
+
+        /// <summary>
+        /// A match host's room on the Photon master that is free as the game's lobby judges it (only
+        /// its host in it, the game not running, not the test room), of the branch and not handed out
+        /// before; null when there is none.
+        /// </summary>
+        private Room FreeRoom(string branch)
+        {
+            if (roomList == null || roomList.State == ClientState.Disconnected)
+            {
+                roomList = new RoomList { MasterServerAddress = settings.PhotonAddress };
+                roomList.Connect();
+            }
+            for (int i = 0; i < 100 && roomList.State != ClientState.JoinedLobby && roomList.State != ClientState.Disconnected; i++)
+            {
+                roomList.loadBalancingPeer.Service();
+                Thread.Sleep(5);
+            }
+            roomList.loadBalancingPeer.Service();
+            Room free = roomList.RoomInfoList.Values.Select(info => new Room(info))
+                .FirstOrDefault(room => !room.isVisible && !room.IsGameRunning && room.idName != "TestRoom" && room.branch == branch && !handedOut.Contains(room.idName));
+            if (free != null)
+            {
+                handedOut.Add(free.idName);
+            }
+            return free;
         }
 
         private int[] Seats(List<int> userIds)

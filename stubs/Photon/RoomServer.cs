@@ -78,12 +78,18 @@ namespace ExitGames.Client.Photon
 
         /// <summary>
         /// The server at a loopback address ("localhost", "127.0.0.1", "[::1]", with or without a
-        /// port); null for any other address.
+        /// port), or at the one UnityEngine.PlayerLoop.hosts points the address at; null for any
+        /// other address.
         /// </summary>
         internal static RoomServer Find(string address)
         {
             Uri uri;
             IPAddress ip;
+            string local;
+            if (address != null && UnityEngine.PlayerLoop.hosts.TryGetValue(address, out local))
+            {
+                address = local;
+            }
             if (string.IsNullOrEmpty(address) || !Uri.TryCreate("udp://" + address, UriKind.Absolute, out uri)
                 || !(uri.IsLoopback || (IPAddress.TryParse(uri.DnsSafeHost, out ip) && IPAddress.IsLoopback(ip))))
             {

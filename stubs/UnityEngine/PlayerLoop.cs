@@ -24,7 +24,9 @@ namespace UnityEngine {
 		internal static float Clock() => fixedStep > 0 ? (float)clock : (float)watch.Elapsed.TotalSeconds;
 
 		// Outside host names this machine answers for, as a hosts file does: host -> base URL of a server on
-		// this machine (e.g. "http://127.0.0.1:8080"); WWW sends a request for such a host there.
+		// this machine (e.g. "http://127.0.0.1:8080"); WWW (and a replay's download) sends a request for such a
+		// host there. An outside address ("host:port") -> the address of a server on this machine (e.g.
+		// "127.0.0.1:5005"): the matchmaking client's and the Photon peer's connections to it go there.
 		public static readonly Dictionary<string, string> hosts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
 		// Registers a scene under the next build index: create makes the objects the scene holds.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading;
 using _GUI._Daikon.Core;
@@ -135,6 +136,26 @@ public abstract class AccountScene : IDisposable
         T script = control.AddComponent<T>();
         fields(script);
         control.SetActive(true);
+        return script;
+    }
+
+    /// <summary>
+    /// The script's controls and objects as its layout holds them: each control, engine component
+    /// or object (a panel) its fields name and that is not set yet is a child of its own.
+    /// </summary>
+    protected static T Fill<T>(T script) where T : Component
+    {
+        foreach (FieldInfo field in script.GetType().GetFields())
+        {
+            Type type = field.FieldType == typeof(GameObject) ? typeof(dfPanel) : field.FieldType;
+            if (field.IsStatic || field.GetValue(script) != null || type.IsAbstract || !typeof(Component).IsAssignableFrom(type)
+                || !typeof(dfControl).IsAssignableFrom(type) && type.Assembly != typeof(Component).Assembly)
+                continue;
+            GameObject child = new GameObject(field.Name);
+            child.transform.parent = script.transform;
+            Component part = type == typeof(Transform) ? child.transform : child.AddComponent(type);
+            field.SetValue(script, field.FieldType == typeof(GameObject) ? (object)child : part);
+        }
         return script;
     }
 
@@ -309,7 +330,7 @@ public class DailyRewardTests : AccountScene
 
     // The daily reward (job 7): the second day in a row the backend grants that day's reward, and
     // the main menu shows the reward row with the second day marked and the reagents before the
-    // reward; it shows once, not again on the next check.
+    // reward; it shows once, not again after the main menu's next profile refresh.
     [Fact]
     public void SecondDayInARowShowsItsRewardOnce()
     {
@@ -322,7 +343,10 @@ public class DailyRewardTests : AccountScene
         GuiScene.Audio();
         new GameObject("NotificationManager").AddComponent<NotificationManager>();
         new GameObject("DailyRewardParent").AddComponent<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardParent>();
-        Control<UIHeader>(null, "Header", header => header.AccountButton = GuiScene.Child<dfButton>(header, "Account"));
+        // The header shows the refreshed profile with the main scene's avatars and textures.
+        new GameObject("TextureManager").AddComponent<TextureManager>();
+        new GameObject("AvatarManager").AddComponent<AvatarManager>().AllAvailableAvatars = new List<AvatarModel>();
+        Control<UIHeader>(null, "Header", header => Fill(header));
         GameObject item = PlayerLoop.CreatePrefab("DailyRewardItem");
         item.AddComponent<dfPanel>();
         var row = item.AddComponent<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardItem>();
@@ -354,6 +378,10 @@ public class DailyRewardTests : AccountScene
         Assert.Equal("200", menu.ReagentsLabel.Text);
 
         menu.Hide();
+        bool refreshed = false;
+        ServiceManager.instance.onUserProfileRecieve += profile => refreshed = true;
+        ServiceManager.OutGameUserProfile.RefreshProfile(false);
+        GuiScene.RunUntil(() => refreshed);
         menu.Check();
         Assert.False(menu.IsVisible);
     }
@@ -432,7 +460,8 @@ public class ShopTests : AccountScene
     }
 
     // Buying for reagents (job 9): the shop's purchase takes the price from each reagent and gives
-    // the hero, which the next hero refresh shows; a price the player cannot pay gives nothing.
+    // the hero, which the next hero refresh shows; a price the player cannot pay gives nothing, and
+    // a store product, which has no reagent price, is not sold for reagents.
     [Fact]
     public void HeroBoughtForReagentsIsPaidAndOwned()
     {
@@ -455,6 +484,42 @@ public class ShopTests : AccountScene
         Assert.False((bool)bought);
         Assert.Equal(10, StoredReagent(1, "Vitriol"));
         Assert.Equal(2, Stored(store => store.Profile(1))["Characters"].AsArray().Count);
+
+        bought = null;
+        ServiceManager.instance.GetForReagents("reagents_pack", ProductType.Reagents, (obj, task) => bought = obj);
+        GuiScene.RunUntil(() => bought != null);
+        Assert.False((bool)bought);
+        Assert.Equal(10, StoredReagent(1, "Vitriol"));
+    }
+
+    // Buying an inventory page (job 9): the shop's page asks the backend for the next page's
+    // product, pays its reagent price and, once the profile holds the new page, says so.
+    [Fact]
+    public void InventoryPageBoughtForReagentsIsAdded()
+    {
+        LogIn("device-alice");
+        Gui();
+        Control<UIHeader>(null, "Header", header => Fill(header));
+        var page = Control<Assets._GUI._Daikon.Menu.Shop.Page.PageBuyInventory>(null, "InventoryPage", buy =>
+        {
+            // Each price button shows its price on a label.
+            buy.PayCash = GuiScene.Child<dfButton>(buy, "PayCash");
+            buy.PayGame = GuiScene.Child<dfButton>(buy, "PayGame");
+            GuiScene.Child<dfLabel>(buy.PayCash);
+            GuiScene.Child<dfLabel>(buy.PayGame);
+            Fill(buy);
+        });
+        GuiScene.RunUntil(() => InAppPurchaseManager.instance.IsReagentPricesDownloaded && InAppPurchaseManager.instance.nextPageProductId != string.Empty);
+
+        page.Init();
+        page.BuyForInGameCash();
+        // The purchase dialog's yes.
+        UIDialog.instance.buttonRight.DoClick();
+        GuiScene.RunUntil(() => UIDialog.instance.textMessage.Text == LanguageManager.GetLocalizedString(LocalizationKey.SHOP_TRANSACTION_SUCCESS));
+
+        Assert.Equal(3, ServiceManager.OutGameUserProfile.Inventory.PagesCount);
+        Assert.Equal(3, BackendStore.Number(Stored(store => store.Inventory(1)), "PagesCount"));
+        Assert.Equal(130, StoredReagent(1, "Aether"));
     }
 
     // Restoring purchases (job 9): with no purchase in the store nothing is sent and the restore
@@ -495,7 +560,7 @@ public class HeroRotationTests : AccountScene
 
         List<string> free = ServiceManager.CurrentRotation.Characters;
         Assert.Equal(4, free.Count);
-        string[] all = { "Knight", "Archer", "Mage", "Rogue", "Cleric", "Druid" };
+        string[] all = { "Knight", "Archer", "Mage", "Rogue", "Warrior", "Sorceress" };
         Assert.All(free, hero => Assert.True(ServiceManager.IsHeroInRotation(new Assets._OutGame.Hero { HeroDefId = hero })));
         Assert.Equal(2, all.Count(hero => !ServiceManager.IsHeroInRotation(hero)));
 
@@ -503,6 +568,76 @@ public class HeroRotationTests : AccountScene
         ServiceManager.instance.GetCharacterRotation();
         GuiScene.RunUntil(() => ServiceManager.CurrentRotation != null);
         Assert.Equal(free, ServiceManager.CurrentRotation.Characters);
+    }
+}
+
+[Collection("Backend")]
+public class HeroMenuTests : AccountScene
+{
+    // The hero list: the profile menu lists each hero of the data.
+    [Fact]
+    public void HeroListShowsTheHeroesOfTheData()
+    {
+        LogIn("device-alice");
+        new GameObject("TextureManager").AddComponent<TextureManager>();
+        GameObject item = PlayerLoop.CreatePrefab("Character");
+        item.AddComponent<dfPanel>();
+        Fill(item.AddComponent<ProfileCharacterListItem>());
+        var profile = Control<_GUI._Daikon.Menu.Profile.UIProfileMenu>(null, "Profile", menu =>
+        {
+            menu.profileCharacterListItem = item;
+            menu.placeholderChars = new List<string>();
+            Fill(menu);
+        });
+
+        profile.GetAllHeroes();
+
+        Assert.Equal(InitDataManager.instance.Heroes.Select(hero => hero.entityName), profile.ProfileCharacterListItems.Select(hero => hero.name));
+    }
+
+    // The hero's equipment and proficiency pages (jobs 11 and 12) open on an owned hero: the
+    // equipment page with the inventory's first page, the proficiency page with the hero's points
+    // and the tiers they reach.
+    [Fact]
+    public void EquipmentAndProficiencyPagesOpenOnTheHero()
+    {
+        LogIn("device-alice");
+        Assets._OutGame.Hero knight = InitDataManager.instance.OutGameHeroes.Single(hero => hero.HeroDefId == "Knight");
+        new GameObject("UIColors").AddComponent<UIColors>();
+        new GameObject("TextureManager").AddComponent<TextureManager>();
+        new GameObject("Drag").AddComponent<dfPanel>().gameObject.AddComponent<InventoryCommonDrag>();
+        GameObject icon = PlayerLoop.CreatePrefab("Item");
+        icon.AddComponent<dfTextureSprite>();
+        icon.AddComponent<dfPropertyBinding>();
+        Fill(icon.AddComponent<Assets._OutGame.InventoryDragableItem>()).TintMaterial = new Material((Shader)null);
+        // The character menu the page sits in and the page's tooltip, their own start (which needs
+        // the rest of the layout) left out.
+        var equipment = Control<Assets._OutGame.EquipmentMenu>(null, "Equipment", menu =>
+        {
+            menu.InventoryItemPrefab = icon;
+            menu.Slots = new List<Assets._OutGame.EquipmentSlot>();
+            menu.CharacterMenu = Control<_GUI._Daikon.Menu.Profile.UICharacterMenu>(menu, "Character", character => character.enabled = false);
+            menu.CraftingMenu = Control<Assets._OutGame.CraftingMenu>(menu, "Crafting", crafting => { });
+            menu.InventoryItemTooltip = Control<InventoryItemTooltip>(menu, "Tooltip", tooltip => tooltip.enabled = false);
+            Fill(menu);
+        });
+        var proficiencies = Control<Assets._OutGame.ProficienciesMenu>(null, "Proficiencies", menu =>
+        {
+            menu.proficiencyItem = Fill(GuiScene.Child<ProficiencyItem>(menu, "Items"));
+            menu.proficiencySkillItem = Fill(GuiScene.Child<ProficiencyItem>(menu, "Skills"));
+            Fill(menu);
+        });
+        PlayerLoop.RunFrame();
+
+        equipment.InitWithHeroInitValues(knight);
+        equipment.Show();
+        proficiencies.InitWithHeroInitValues(knight);
+        proficiencies.Show();
+
+        Assert.Equal(new[] { "item-2", "item-3" }, equipment.InventoryDragableItems.Select(i => i.item.Id));
+        Assert.Equal(2, proficiencies.proficiencyItem.itemLevel);
+        Assert.Equal(1, proficiencies.proficiencySkillItem.itemLevel);
+        Assert.Equal("0", proficiencies.proficiencyPointsLabel.Text);
     }
 }
 
@@ -624,11 +759,37 @@ public class ProfileStatsTests : AccountScene
 }
 
 [Collection("Backend")]
+public class AvatarTests : AccountScene
+{
+    // Changing the avatar: the player picks an avatar the profile has unlocked; the change goes to
+    // the backend and the avatar stays after the next profile refresh.
+    [Fact]
+    public void ChosenAvatarIsKeptOnTheBackendAndAfterARefresh()
+    {
+        LogIn("device-alice");
+        var avatars = new GameObject("AvatarManager").AddComponent<AvatarManager>();
+        avatars.AllAvailableAvatars = new List<AvatarModel>();
+        avatars.syncAvatarChangeDelay = 0;
+        PlayerLoop.RunFrame();
+        Assert.Equal("default", avatars.CurrentAvatar.AvatarId);
+
+        avatars.CurrentAvatar = avatars.GetAvatarByName("s1_bronze");
+        GuiScene.RunUntil(() => BackendStore.Text(Stored(store => store.Profile(1)), "Avatar") == "s1_bronze");
+        bool refreshed = false;
+        ServiceManager.instance.onUserProfileRecieve += profile => refreshed = true;
+        ServiceManager.OutGameUserProfile.RefreshProfile(false);
+        GuiScene.RunUntil(() => refreshed);
+        Assert.Equal("s1_bronze", avatars.CurrentAvatar.AvatarId);
+    }
+}
+
+[Collection("Backend")]
 public class MatchRewardTests : AccountScene
 {
     // Match rewards (job 28): the summary asks for the reward of the match just finished; it holds
-    // the experience and the spoils the backend gave, which the next profile shows. With no
-    // logged-in user there is nothing to ask and the answer is empty at once.
+    // the experience and the spoils the backend gave, and the summary's reward dialog shows it
+    // (with no chest rolled); the next profile shows the reward. With no logged-in user there is
+    // nothing to ask and the answer is empty at once.
     [Fact]
     public void SummaryGetsTheRewardOfTheFinishedMatch()
     {
@@ -643,6 +804,30 @@ public class MatchRewardTests : AccountScene
         Assert.All(reward.SpoilsOfWar, r => Assert.Equal(20, r.Quantity));
         Assert.Equal(6, reward.SpoilsOfWar.Count);
         Assert.Equal(2, reward.WinInRow);
+
+        // The summary menu and its reward dialog, as the game layout holds them.
+        GuiScene.Audio();
+        new GameObject("TextureManager").AddComponent<TextureManager>();
+        new GameObject("AvatarManager").AddComponent<AvatarManager>().AllAvailableAvatars = new List<AvatarModel>();
+        PlayerLoop.RunFrame();
+        Assets._GUI._Daikon.Popup.UIRewardDialog dialog = null;
+        var summary = Control<Assets._GUI._Daikon.Menu.Summary.UISummary>(null, "Summary", menu =>
+        {
+            menu.RewardDialog = dialog = Control<Assets._GUI._Daikon.Popup.UIRewardDialog>(menu, "Reward", rewards =>
+            {
+                rewards.Summary = menu;
+                rewards.RewardCutMaskSupport = GuiScene.Child<GUICutMaskSupport>(rewards);
+                Fill(rewards);
+                // The counters and bars fill with their tweens.
+                foreach (dfControl counter in new dfControl[] { rewards.ExperienceLabel, rewards.CashLabel, rewards.AccountLevelProgressBar, rewards.CharacterLevelProgressBar, rewards.RankLevelProgressBar })
+                    counter.gameObject.AddComponent<dfTweenFloat>();
+                rewards.claimButton.gameObject.AddComponent<ControlNavigation>();
+            });
+            Fill(menu);
+        });
+        summary.ShowRewardDialog(reward);
+        Assert.True(dialog.IsVisible);
+        Assert.True(dialog.RewardRecieved);
 
         ServiceManager.OutGameUserProfile.RefreshProfile(false);
         GuiScene.RunUntil(() => ServiceManager.OutGameUserProfile.AccountExperience == 1760);

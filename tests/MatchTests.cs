@@ -187,6 +187,7 @@ public class MatchTests : IDisposable
 
     public void Dispose()
     {
+        TutorialManager.IsTutorialModeOn = false;
         options.CopyTo(DebugManager.DebugOptions.options, 0);
         Galmetec.ServerEngine.Client.Communication.ServiceSettings.Stage = stage;
         PlayerLoop.Reset();
@@ -345,6 +346,18 @@ public class MatchTests : IDisposable
     }
 
     /// <summary>
+    /// A skill's data package with its bullet, which the content server would send.
+    /// </summary>
+    private static void SkillPackage(string skill)
+    {
+        var package = PlayerLoop.CreatePrefab(skill).AddComponent<SkillDataPackage>();
+        package.bullets = new[] { PlayerLoop.CreatePrefab(skill + "Bullet").AddComponent<BulletEffect>() };
+        package.morphs = package.effects = new Transform[0];
+        package.stacks = new StackEffect[0];
+        DataPackageManager.instance.SkillDict[skill] = package;
+    }
+
+    /// <summary>
     /// A blank mark a boost shows on its target.
     /// </summary>
     private static BoostVisual BoostMark(string name)
@@ -413,6 +426,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void SkillButtonsLevelUpAndCastTheSkillOnTheSelectedEnemy()
     {
+        SkillPackage("SwordStrike");
         Hero hero = StartMatch(GameMode.ConquestPoint, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
         var enemy = (Hero)EntityManager.instance.GetEntity(80);
         enemy.FixedPosition = new Vector3(-10, 0, 5);
@@ -421,6 +435,8 @@ public class MatchTests : IDisposable
         Tap(enemy.Position);
         Skill strike = hero.GetSkill(0);
         float mana = hero.Mana;
+        float struck = 0;
+        enemy.Controller.onHandleHit += (dmg, attacker, skill) => struck += skill == strike ? dmg : 0;
 
         Assert.True(dfInputManager.ClickControl(HUDSkills.instance.skillItems[0].plus));
         RunFrames(3);
@@ -432,6 +448,8 @@ public class MatchTests : IDisposable
         Assert.Same(strike, hero.LastCastedSkill);
         Assert.False(strike.IsActivable);
         Assert.InRange(hero.Mana, mana - 40, mana - 35);
+        // The skill's effect at level 1.
+        Assert.Equal(60, struck);
     }
 
     [Fact]
@@ -595,6 +613,27 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
+    public void BeginnerButtonStartsTheTutorialMatchLoading()
+    {
+        // The start program's maps, and the first-run menu with its beginner button.
+        new Host.Settings(Host.Settings.DefaultFile).Apply(MapManager.instance);
+        managers.AddComponent<TutorialManager>();
+        UITutorial tutorial = Control<UITutorial>(managers);
+        tutorial.beginnerButton.Click += tutorial.OnTutorialClick;
+        // The menus' state, which the tutorial match leaves.
+        GameStateManager.Current = GameStates.instance.GetGameStateItem(GameStateType.MainMenu);
+        PlayerLoop.RunFrame();
+
+        Assert.True(dfInputManager.ClickControl(tutorial.beginnerButton));
+        RunFrames(3);
+
+        Assert.Equal(GameStateType.LoadingGame, GameStateManager.Current.Type);
+        Assert.Equal("Arena CP", GUIManager.instance.SelectedMap);
+        Assert.Equal(InitDataManager.instance.Heroes[10].entityName, NetworkManager.instance.LocalPlayer.CharacterName);
+        Assert.Equal(new[] { "Eithne", "Filippa", "Iorveth", "Operator", "Zoltan" }, BotManager.instance.GetBotsInRoom().Select(bot => bot.CharacterName).OrderBy(name => name));
+    }
+
+    [Fact]
     public void LoadingLoadsTheMapAndSpawnsTheRoomShownOnTheLoadingScreen()
     {
         // What the lobby hands on: the map chosen and the room's roster.
@@ -621,10 +660,14 @@ public class MatchTests : IDisposable
     [Fact]
     public void PotionFromTheChestIsUsedOnceAndCoolsDown()
     {
+        SkillPackage("HealingPotion");
         Hero hero = StartMatch(GameMode.ConquestPoint);
         var potion = (Assets._Inventory.New.Item)hero.ConsumableInventory.GetSlotByItemId(new Assets._Common.Id("GreenHealingPotionNormal")).Item;
         int used = 0;
         hero.onItemUsed += (user, item) => used++;
+        float healed = 0;
+        hero.Controller.onHandleSupport += (heal, supporter, skill) => healed += skill == potion.ActiveSkill ? heal : 0;
+        hero.LostLife = 300;
 
         InputManager.Controller.UseConsumable(0);
         RunFrames(5);
@@ -634,6 +677,7 @@ public class MatchTests : IDisposable
         Assert.Equal(1, used);
         Assert.Same(potion.ActiveSkill, hero.LastCastedSkill);
         Assert.False(potion.CanBeUsed(hero.ConsumableInventory));
+        Assert.Equal(150, healed);
     }
 
     [Fact]

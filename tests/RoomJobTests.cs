@@ -269,7 +269,7 @@ public class RoomJobTests : IDisposable
         warrior.ItemSlots.Add(new ItemSlot { BindedItem = new Item { DefId = "WarriorArmor" } });
         for (int i = 0; i < 3; i++)
             warrior.SkillUpgrades.Add(new SkillUpgrade { Values = new[] { 1, 2, 3 } });
-        data.OutGameHeroes.Add(new Assets._OutGame.Hero { HeroDefId = "Warrior", HeroDataBaseValues = warrior });
+        data.OutGameHeroes.Single(hero => hero.HeroDefId == "Warrior").HeroDataBaseValues = warrior;
 
         // The match host opens the room and runs its lobby; the players join it on the west team.
         HeadlessMasterClient.IsRunning = true;

@@ -79,7 +79,8 @@ namespace Backend
 
         /// <summary>
         /// Stores the match; the first update with a winner settles it: each registered player's
-        /// totals, character, experience, reagents and rank, and a reward to fetch.
+        /// totals, character, experience, reagents and rank, and a reward to fetch (its chest not
+        /// rolled).
         /// </summary>
         private static object UpdateMatch(Call call)
         {
@@ -174,7 +175,7 @@ namespace Backend
             call.Store.List("Rewards").Add(new JsonObject
             {
                 ["MatchId"] = match["MatchId"].GetValue<long>(), ["UserId"] = userId, ["Experience"] = experience, ["SpoilsOfWar"] = spoils,
-                ["IsTeam"] = isTeam, ["Rank"] = rank, ["WinInRow"] = run
+                ["MysteriousChestRolled"] = new JsonObject { ["IsRolled"] = false }, ["IsTeam"] = isTeam, ["Rank"] = rank, ["WinInRow"] = run
             });
         }
 

@@ -101,7 +101,8 @@ namespace Backend
         /// <summary>
         /// Counts the day's login: the day after the last one continues the run of consecutive
         /// logins, a later day starts it again, and each new day grants the daily reward of that
-        /// day of the run (the last one from then on), in each reagent kind.
+        /// day of the run (the last one from then on), in each reagent kind. Only the answer of the
+        /// login that granted it says so (NewRewardGranted).
         /// </summary>
         private static object InitialGetUserProfile(Call call)
         {
@@ -113,7 +114,6 @@ namespace Backend
             }
             DateTime today = DateTime.UtcNow.Date;
             DateTime last = BackendStore.ParseDate(profile["LastLoginDay"]).Date;
-            profile["NewRewardGranted"] = last != today;
             if (last != today)
             {
                 profile["ConsecutiveLogins"] = last == today.AddDays(-1) ? BackendStore.Number(profile, "ConsecutiveLogins") + 1 : 1;
@@ -121,7 +121,9 @@ namespace Backend
                 JsonArray rewards = (JsonArray)call.Store.Data["Settings"]["DailyRewardReagents"];
                 call.Store.AddEachReagent(userId, rewards[Math.Min(rewards.Count, BackendStore.Number(profile, "ConsecutiveLogins")) - 1].GetValue<int>());
             }
-            return call.Store.FullProfile(userId);
+            JsonObject answer = call.Store.FullProfile(userId);
+            answer["NewRewardGranted"] = last != today;
+            return answer;
         }
 
         private static object FindByPrefix(Call call)

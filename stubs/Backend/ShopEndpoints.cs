@@ -1,6 +1,6 @@
-// Stand-in for the game's backend server (not the real one): shopping/Shopping/*. Products bought
-// for reagents are really paid and given; a store purchase cannot be verified here, so it is
-// recorded as a failed payment (this stand-in answers unpaid).
+// Stand-in for the game's backend server (not the real one): shopping/Shopping/*. Products with a
+// reagent price bought for reagents are really paid and given; a store purchase cannot be verified
+// here, so it is recorded as a failed payment (this stand-in answers unpaid).
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -22,8 +22,8 @@ namespace Backend
             {
                 JsonObject inventory = c.Store.Inventory(c.Int("userId"));
                 if (inventory == null || BackendStore.Number(inventory, "PagesCount") >= c.Store.Setting("MaxPages", 5)) return null;
-                string id = "inventory_page_" + (BackendStore.Number(inventory, "PagesCount") + 1);
-                return c.Str("store") == "GooglePlayStore" ? id + "_android" : id;
+                JsonObject page = c.Store.Objects("Prices").FirstOrDefault(p => BackendStore.Text(p, "ProductType") == "InventoryPage");
+                return page == null ? null : BackendStore.Text(page, "GameId");
             });
             server.Register(S + "IsPurchasePossible", c => (int)Check(c, c.Int("userId"), c.Str("productDefId"), c.Str("productType")));
             server.Register(S + "PurchaseProductForReagents", PurchaseForReagents);
@@ -87,15 +87,16 @@ namespace Backend
         }
 
         /// <summary>
-        /// The price is paid in each reagent kind, then the product is given: a character, an item
-        /// (a skin, or a random pick among the random item definitions), a page or reagents.
+        /// Only a product with a reagent price is sold for reagents. The price is paid in each
+        /// reagent kind, then the product is given: a character, an item (a skin, or a random pick
+        /// among the random item definitions) or a page.
         /// </summary>
         private static object PurchaseForReagents(Call call)
         {
             int userId = call.Int("userId");
             string gameId = call.Str("gameItemId");
             string productType = call.Str("productType");
-            if (Check(call, userId, gameId, productType) != StartPurchaseMessage.START_TRANSACTION_SUCCESS)
+            if (Check(call, userId, gameId, productType) != StartPurchaseMessage.START_TRANSACTION_SUCCESS || Price(call, gameId)["ReagentsPrice"] == null)
             {
                 return false;
             }
@@ -122,9 +123,6 @@ namespace Backend
                     return true;
                 case "InventoryPage":
                     BackendStore.Add(call.Store.Inventory(userId), "PagesCount", 1);
-                    return true;
-                case "Reagents":
-                    call.Store.AddEachReagent(userId, BackendStore.Number(Price(call, gameId), "Quantity"));
                     return true;
                 case "RandomItem":
                     var pool = call.Store.Objects("RandomItemDefs").ToList();

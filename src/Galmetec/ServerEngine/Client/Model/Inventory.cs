@@ -13,7 +13,8 @@ namespace Galmetec.ServerEngine.Client.Model
     public class Inventory
     {
         /// <summary>
-        /// Raised with the items and the overflow items when a refresh asked to notify.
+        /// Raised with the items and the overflow items when a refresh asked to notify and when a
+        /// page is added.
         /// </summary>
         public static Action<List<Item>, List<Item>> OnUserItemsRecieve = delegate { };
 
@@ -143,6 +144,7 @@ namespace Galmetec.ServerEngine.Client.Model
         {
             Pages.Add(new EquipmentPage(Pages.Count));
             PagesCount = Pages.Count;
+            OnUserItemsRecieve(Items, OverflowItems);
         }
 
         /// <summary>

@@ -19,6 +19,8 @@ namespace Host
             bool headless = Array.IndexOf(args, "--headless") >= 0;
             if (Environment.GetEnvironmentVariable("PLAYER_DATA_DIR") == null)
                 Environment.SetEnvironmentVariable("PLAYER_DATA_DIR", Path.Combine(AppContext.BaseDirectory, "PlayerData"));
+            // The build's own data (its resources) stays beside it, wherever the player data goes.
+            Application.dataPath = Path.Combine(AppContext.BaseDirectory, "Data");
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; Application.Quit(); };
 
             using (Startup.Begin(new Settings(Settings.DefaultFile), headless))

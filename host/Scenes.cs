@@ -5,6 +5,7 @@
 // data come from the settings file; references between the scenes' objects are set here.
 using System;
 using System.Collections.Generic;
+using _GUI._Daikon.Menu;
 using _GUI._Daikon.Popup;
 using Assets._Debug;
 using Assets._Manager;
@@ -19,14 +20,21 @@ namespace Host
     {
         public static void Register(Settings settings, bool headless)
         {
-            GameObject buildInfo = PlayerLoop.CreatePrefab("BuildInfo");
-            settings.Apply(buildInfo.AddComponent<BuildInfo>());
-            Resources.Register("BuildInfo", buildInfo);
-
+            RegisterResources(settings);
             PlayerLoop.RegisterScene(LoadSceneController.logoScene, () => new GameObject("LegalityCheck").AddComponent<LegalityCheck>());
             PlayerLoop.RegisterScene(LoadSceneController.updaterScene, () => Updater(settings));
             PlayerLoop.RegisterScene("goToMain", () => settings.Apply(new GameObject("GoToMain").AddComponent<LoadNextSceneInTime>()));
             PlayerLoop.RegisterScene("main", () => Main(settings, headless));
+        }
+
+        // The prefabs the scenes load from the resources: the build's info, and the arrow a skill is
+        // drawn with (blank art).
+        public static void RegisterResources(Settings settings)
+        {
+            GameObject buildInfo = PlayerLoop.CreatePrefab("BuildInfo");
+            settings.Apply(buildInfo.AddComponent<BuildInfo>());
+            Resources.Register("BuildInfo", buildInfo);
+            Resources.Register("DrawingArrow", PlayerLoop.CreatePrefab("DrawingArrow"));
         }
 
         static T Add<T>(Settings settings, string name = null) where T : Component
@@ -46,6 +54,15 @@ namespace Host
             dfButton button = settings.Apply(Child<dfButton>(parent, name));
             button.gameObject.AddComponent<ControlNavigation>();
             return button;
+        }
+
+        // A blank mark a boost shows on its target.
+        static BoostVisual BoostMark(string name)
+        {
+            BoostVisual mark = PlayerLoop.CreatePrefab(name).AddComponent<BoostVisual>();
+            mark.partToVisualDeactivate = new GameObject("Part");
+            mark.partToVisualDeactivate.transform.parent = mark.transform;
+            return mark;
         }
 
         static void Updater(Settings settings)
@@ -80,7 +97,33 @@ namespace Host
             Add<QualityManager>(settings);
         }
 
-        static void Main(Settings settings, bool headless)
+        // A prefab or object whose art is not here: its renderer draws nothing.
+        public static GameObject Blank(GameObject mark)
+        {
+            mark.AddComponent<MeshRenderer>().material = new Material((Shader)null);
+            return mark;
+        }
+
+        // The managers a unit's spawn reaches: the data packages, the entities, their effects (blank
+        // art), the skills and the shops.
+        public static void EntityManagers(Settings settings)
+        {
+            Add<DataLoader>(settings);
+            Add<DataPackageManager>(settings);
+            Add<EntityManager>(settings);
+            EffectManager effects = Add<EffectManager>(settings);
+            effects.levelUpPrefab = PlayerLoop.CreatePrefab("LevelUp").AddComponent<SimpleEffect>();
+            effects.armorCrushPrefab = BoostMark("ArmorCrush");
+            effects.mResistCrushPrefab = BoostMark("MResistCrush");
+            effects.bloodPrefab = PlayerLoop.CreatePrefab("Blood");
+            effects.goldPrefab = PlayerLoop.CreatePrefab("Gold");
+            effects.inGameEffects = new[] { new Material((Shader)null) };
+            effects.distortionCameraPrefab = PlayerLoop.CreatePrefab("Distortion").AddComponent<Camera>();
+            Add<SkillManager>(settings).skillPrefab = PlayerLoop.CreatePrefab("Skill").AddComponent<Skill>();
+            Add<ShopManager>(settings);
+        }
+
+        public static void Main(Settings settings, bool headless)
         {
             DontDestroyGUI gui = Add<DontDestroyGUI>(settings, "GUI");
             gui.gameObject.AddComponent<dfGUIManager>();
@@ -93,8 +136,6 @@ namespace Host
             Add<LogCatcher>(settings);
             Add<DebugConsole>(settings);
             Add<DebugManager>(settings);
-            Add<DataLoader>(settings);
-            Add<DataPackageManager>(settings);
             Add<InitDataManager>(settings);
             Add<ServiceManager>(settings);
             Add<PlayerManager>(settings);
@@ -120,6 +161,23 @@ namespace Host
             Add<NotificationManager>(settings);
             Add<AdManager>(settings);
             Add<VibrationManager>(settings);
+            Add<Crashlytics>(settings);
+            Add<BattleLogger>(settings);
+            Add<TextureManager>(settings);
+            Add<QuestManager>(settings);
+            Add<BundleManager>(settings);
+            Add<PoolForEnTities>(settings);
+            Add<SpawnManager>(settings);
+            EntityManagers(settings);
+            SelectionManager selection = Add<SelectionManager>(settings);
+            selection.selectionAllyPrefab = Blank(PlayerLoop.CreatePrefab("Ally")).transform;
+            selection.selectionEnemyPrefab = Blank(PlayerLoop.CreatePrefab("Enemy")).transform;
+            selection.selectionInactivePrefab = Blank(PlayerLoop.CreatePrefab("Inactive")).transform;
+            Add<SilhouetteController>(settings).outlineMaterial = new Material((Shader)null);
+            Add<DrawSkillCatcher>(settings);
+            PingTargetManager ping = Add<PingTargetManager>(settings);
+            ping.arrowPrefab = PlayerLoop.CreatePrefab("PingArrow").transform;
+            ping.pingMinimapPrefab = Blank(PlayerLoop.CreatePrefab("PingMark")).transform;
 
             GameStates states = Add<GameStates>(settings);
             List<GameStateItem> items = new List<GameStateItem>();
@@ -132,6 +190,8 @@ namespace Host
                 }
             states.stateItems = items.ToArray();
             Add<GameStateManager>(settings);
+            Add<UIMenuManager>(settings);
+            Add<TutorialManager>(settings);
 
             // GameManager.Start enters the state machine, so it starts after the managers it uses.
             Add<GameManager>(settings);

@@ -1098,6 +1098,7 @@ public class ConsoleCommands : MonoBehaviour
         if (args.Length == 1) return "You need second argument <level>";
 
         int level = int.Parse(args[1]);
+        ServiceManager.instance.SetHeroesLevels(ChangedUsersLevels, level);
 
         return "Set " + level;
     }
@@ -1108,9 +1109,9 @@ public class ConsoleCommands : MonoBehaviour
     }
 
     /// <summary>
-    /// With no argument, lists every category. Otherwise it returns the first EquipmentItemType
-    /// whose lower-cased name contains the argument, so "wea" matches any type containing "wea".
-    /// With no match it returns None.
+    /// With no argument, lists every category. Otherwise it adds the logged-in user the items of
+    /// the first EquipmentItemType whose lower-cased name contains the argument, so "wea" matches
+    /// any type containing "wea", and returns it. With no match it returns None.
     /// </summary>
     public static object AddDBItems(string[] args)
     {
@@ -1131,6 +1132,7 @@ public class ConsoleCommands : MonoBehaviour
                 break;
             }
         }
+        ServiceManager.instance.AddItemsFromCategory(ServiceManager.User.UserId, category, OnItemsFromCategoryAddCallback);
 
         return category.ToString();
     }

@@ -167,7 +167,7 @@ public class RoomLobbyLogic
 		}
 		if (HeadlessMasterClient.TestBots)
 		{
-			StartLoadGame();
+			Singleton<NetworkManager>.instance.StartCoroutine(StartGameAfterTime(0));
 		}
 
 		if (Singleton<NetworkManager>.instance.isMultiplayer)

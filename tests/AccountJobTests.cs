@@ -701,7 +701,8 @@ public class BackendAdminTests : AccountScene
 {
     // Backend administration (job 42): the init data goes to the backend as its current setup
     // data; the out-game items it lacks are added to its catalogue (those it has are left); the
-    // player's heroes are set to a level.
+    // console's SetDBHeroesLevels sets the player's heroes to a level and AddDBItems gives the
+    // player the items of a category.
     [Fact]
     public void InitDataItemsAndHeroLevelsGoToTheBackend()
     {
@@ -719,7 +720,9 @@ public class BackendAdminTests : AccountScene
         Assert.Equal(2, BackendStore.Number(boots, "SizeX"));
         Assert.Equal("Common", BackendStore.Text(Stored(store => store.ItemDef("sword_iron")), "Rarity"));
 
-        ServiceManager.instance.SetHeroesLevels(null, 5);
+        Assert.Equal("Set 5", ConsoleCommands.SetDBHeroesLevels(new[] { "SetDBHeroesLevels", "5" }));
         GuiScene.RunUntil(() => BackendStore.Number(Stored(store => store.Character(1, "Knight")), "Level") == 5);
+        Assert.Equal("Boots", ConsoleCommands.AddDBItems(new[] { "AddDBItems", "boo" }));
+        GuiScene.RunUntil(() => Stored(store => store.Inventory(1))["Items"].AsArray().Any(i => BackendStore.Text(i, "DefId") == "boots_swift"));
     }
 }

@@ -8,8 +8,8 @@ using Xunit;
 /// <summary>
 /// A report sent from the console of the started program (the start program hands typed lines to
 /// DebugConsole.Execute): ReportSender posts the title, the device description, the build version
-/// and the log to the bug tracker, here a server of the test's own that the tracker's host name
-/// points at.
+/// and the log (reportBattleLog: the battle log) to the bug tracker, here a server of the test's own
+/// that the tracker's host name points at.
 /// </summary>
 public class ConsoleReportTests : IDisposable
 {
@@ -48,6 +48,12 @@ public class ConsoleReportTests : IDisposable
             Assert.Contains("\nQuality: ", description);
             Assert.StartsWith("8#start.0", FormServer.Field(body, "version"));
             Assert.Contains("Init data loaded", FormServer.Field(body, "file_log"));
+
+            // The battle log comes from the main scene's battle logger.
+            Assert.Equal("Reported", DebugConsole.Execute("reportBattleLog"));
+            GuiScene.RunUntil(() => tracker.Posts.Count > 1);
+            Assert.StartsWith("BattleLog ", FormServer.Field(tracker.Posts[1].Value, "title"));
+            Assert.StartsWith("Manual BattleLog\n", FormServer.Field(tracker.Posts[1].Value, "description"));
         }
     }
 }

@@ -20,23 +20,20 @@ public class EntityMasterControllerTests : IDisposable
     {
         PlayerLoop.Reset();
         PlayerLoop.fixedStep = 0.05f;
+        // The build's info and the updater scene's language manager, the start program's main scene
+        // and the map's minimap and jungle.
+        var managers = new GameObject("Managers");
+        managers.AddComponent<BuildInfo>();
+        managers.AddComponent<LanguageManager>();
+        GuiScene.MainScene();
         foreach (DebugOption option in new[] { DebugOption.attack, DebugOption.path, DebugOption.search, DebugOption.qtree })
             DebugManager.options[option] = true;
         // No minimap pawns: the scene's pawn particle systems are art (DebugManager.Start may have turned them on).
         DebugManager.options[DebugOption.minimap] = false;
-
-        var managers = new GameObject("Managers");
-        managers.AddComponent<BuildInfo>();
-        managers.AddComponent<PlayerManager>();
-        managers.AddComponent<NetworkManager>().IsSoloMode = true;
-        managers.AddComponent<GameStateManager>();
+        NetworkManager.instance.IsSoloMode = true;
         GameStateManager.Current = new GameStateItem { Type = GameStateType.PlayingGame };
-        managers.AddComponent<MapManager>();
-        // The match clock only; its Start would enter the game's state machine.
-        managers.AddComponent<Assets.game.GameManager>().enabled = false;
-        GuiScene.EntityManagers(managers);
         GuiScene.Minimap();
-        managers.AddComponent<JungleManager>();
+        new GameObject("JungleManager").AddComponent<JungleManager>();
         PlayerLoop.RunFrame();
     }
 
@@ -66,12 +63,11 @@ public class EntityMasterControllerTests : IDisposable
     private static Hero SpawnBot(Vector3 spawnPoint)
     {
         InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
-        var botManager = GameObject.Find("Managers").AddComponent<BotManager>();
         GuiScene.HeroPrefab();
         GuiScene.HeroSpawn(Team.West, spawnPoint);
         PlayerLoop.RunFrame();
 
-        botManager.SpawnBotHero(new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.West, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        BotManager.instance.SpawnBotHero(new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.West, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
         return (Hero)Singleton<EntityManager>.instance.GetEntity(80);
     }
 

@@ -1,11 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using _GUI._Daikon.Common;
+using _GUI._Daikon.Core;
+using _GUI._Daikon.Layout;
+using _GUI._Daikon.Menu.RoomLobby;
 using _GUI._Daikon.Popup;
+using _GUI._Daikon.Screen;
 using Assets._Client;
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
@@ -15,10 +21,11 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// What the jobs' tests build of the scenes and layouts: controls as a layout would hold them,
-/// the state machine's states each on its own child object, the audio manager, the managers, minimap
-/// and hero prefab a unit's spawn reaches, and a content server on loopback that serves the files a
-/// test writes, with the outside host names the code downloads from pointed at it.
+/// What the jobs' tests build of the scenes and layouts: controls as a layout would hold them (the
+/// loading screen, the menu layout's lobby), the state machine's states each on its own child
+/// object, the audio manager, the start program's main scene, the minimap and hero prefab a unit's
+/// spawn reaches, and a content server on loopback that serves the files a test writes, with the
+/// outside host names the code downloads from pointed at it.
 /// </summary>
 internal static class GuiScene
 {
@@ -75,6 +82,74 @@ internal static class GuiScene
         return button;
     }
 
+    /// <summary>
+    /// A GUI element of the layout, holding the df controls its fields name.
+    /// </summary>
+    internal static T Control<T>(Component parent, Action<T> setup = null) where T : Component
+    {
+        return Control<T>(parent.gameObject, setup);
+    }
+
+    internal static T Control<T>(GameObject parent, Action<T> setup = null) where T : Component
+    {
+        var element = new GameObject(typeof(T).Name);
+        element.SetActive(false);
+        element.transform.parent = parent.transform;
+        element.AddComponent<dfPanel>();
+        T component = Fill(element.AddComponent<T>());
+        if (setup != null)
+            setup(component);
+        element.SetActive(true);
+        return component;
+    }
+
+    internal static T Fill<T>(T component) where T : Component
+    {
+        foreach (var field in typeof(T).GetFields())
+            if (typeof(dfControl).IsAssignableFrom(field.FieldType) && field.GetValue(component) == null)
+            {
+                var control = new GameObject(field.Name);
+                control.transform.parent = component.transform;
+                field.SetValue(component, control.AddComponent(field.FieldType));
+            }
+        return component;
+    }
+
+    // The common layout's loading screen, with three player slots a team, in the GUI's container.
+    internal static UILoadingScreen LoadingScreen()
+    {
+        var loading = Control<UILoadingScreen>(GUIManager.instance.guiContainer);
+        loading.gameLoadingScreen43 = Control<UIGameLoadingScreen>(loading);
+        loading.gameLoadingScreen169 = Control<UIGameLoadingScreen>(loading);
+        foreach (var screen in new[] { loading.gameLoadingScreen43, loading.gameLoadingScreen169 })
+        {
+            screen.westTeamSlots = Enumerable.Range(0, 3).Select(i => Control<UILoadingScreenPlayerSlot>(screen)).ToList();
+            screen.eastTeamSlots = Enumerable.Range(0, 3).Select(i => Control<UILoadingScreenPlayerSlot>(screen)).ToList();
+        }
+        return loading;
+    }
+
+    // The menu layout with its room lobby, and what the lobby's lists are built from.
+    internal static void MenuLayout()
+    {
+        var menus = new GameObject("iPad3_LayoutMenu");
+        menus.transform.parent = GUIManager.instance.guiContainer;
+        menus.AddComponent<dfGUIManager>();
+        menus.AddComponent<dfInputManager>();
+        var layout = menus.AddComponent<UIMenuLayout>();
+        var lobby = Control<UIRoomLobby>(menus);
+        var atlas = new GameObject("Atlas").AddComponent<dfAtlas>();
+        lobby.playerListItemWestPrefab = lobby.playerListItemEastPrefab = PlayerLoop.CreatePrefab("Player");
+        lobby.playerListItemWestPrefab.AddComponent<dfButton>();
+        Control<PlayerLobbyListItemDaikon>(lobby.playerListItemWestPrefab).labelPlayerName.Atlas = atlas;
+        lobby.championItemListPrefab = PlayerLoop.CreatePrefab("Champion");
+        lobby.championItemListPrefab.AddComponent<dfButton>();
+        Fill(lobby.championItemListPrefab.AddComponent<UIRoomLobbyChampionCard>());
+        lobby.startButton.Click += lobby.OnStartButton;
+        layout.menuItems = new[] { new UIMenuItem { Type = UIMenuType.RoomLobby, Menu = lobby } };
+        LayoutManager.instance.currentMenuLayout = layout;
+    }
+
     internal static GameStates States(params Type[] states)
     {
         var items = new List<GameStateItem>();
@@ -116,21 +191,21 @@ internal static class GuiScene
         typeof(InitDataManager).GetField("dataLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
     }
 
-    // The managers a unit's spawn reaches, on the main scene's managers: the shipped init data, the
-    // data packages, the entities and their effects, the skills and the shop.
-    internal static EffectManager EntityManagers(GameObject managers)
+    // The start program's main scene, loaded as the updater loads it, its managers starting with
+    // the shipped init data; GameManager does not start, as its start would enter the game's state
+    // machine.
+    internal static void MainScene()
     {
-        managers.AddComponent<LanguageManager>();
-        managers.AddComponent<InitDataManager>().LoadDataFromJson();
-        managers.AddComponent<DataLoader>();
-        managers.AddComponent<DataPackageManager>();
-        managers.AddComponent<EntityManager>().prefabs = new Entity[0];
-        EffectManager effects = managers.AddComponent<EffectManager>();
-        effects.bloodPrefab = PlayerLoop.CreatePrefab("Blood");
-        effects.goldPrefab = PlayerLoop.CreatePrefab("Gold");
-        managers.AddComponent<SkillManager>().skillPrefab = PlayerLoop.CreatePrefab("Skill").AddComponent<Skill>();
-        managers.AddComponent<ShopManager>();
-        return effects;
+        Settings settings = new Settings(Settings.DefaultFile);
+        Scenes.RegisterResources(settings);
+        PlayerLoop.RegisterScene("main", () =>
+        {
+            Scenes.Main(settings, false);
+            GameObject.Find("InitDataManager").GetComponent<InitDataManager>().LoadDataFromJson();
+            GameObject.Find("GameManager").GetComponent<Assets.game.GameManager>().enabled = false;
+        });
+        Application.LoadLevel("main");
+        PlayerLoop.RunFrame();
     }
 
     // The map's minimap, whose extent the entities' quadtree takes, and the map's pathfinding. The

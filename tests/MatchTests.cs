@@ -28,9 +28,11 @@ using _GUI._Daikon.Menu.RoomLobby;
 using _GUI._Daikon.Screen;
 using UnityEngine;
 using Xunit;
+using static GuiScene;
+using static Host.Scenes;
 
 /// <summary>
-/// Offline matches against bots. The main scene's managers, and the map's scene as its bundle
+/// Offline matches against bots. The start program's main scene, and the map's scene as its bundle
 /// would load it (ground, camera, input, shop, chest, spawn points and what a test adds). Offline
 /// play goes from the play menu through the lobby into loading, which loads the map and spawns the
 /// room; in a started match the player's taps, skill, shop, consumable, teleport and ping buttons
@@ -53,70 +55,38 @@ public class MatchTests : IDisposable
     {
         PlayerLoop.Reset();
         PlayerLoop.fixedStep = 0.05f;
+        Resources.Register("ExplosionRange", Blank(PlayerLoop.CreatePrefab("ExplosionRange")));
+
+        // The updater scene's managers, then the start program's main scene.
+        managers = new GameObject("Managers");
+        managers.AddComponent<BuildInfo>();
+        managers.AddComponent<LanguageManager>();
+        managers.AddComponent<QualityManager>();
+        GuiScene.MainScene();
         // The options DebugManager.Start sets on; no minimap pawns, which are art.
         foreach (DebugOption option in new[] { DebugOption.attack, DebugOption.path, DebugOption.search, DebugOption.qtree, DebugOption.bots })
             DebugManager.options[option] = true;
         DebugManager.options[DebugOption.minimap] = false;
-        Resources.Register("DrawingArrow", PlayerLoop.CreatePrefab("DrawingArrow"));
-        Resources.Register("ExplosionRange", Blank(PlayerLoop.CreatePrefab("ExplosionRange")));
-
-        managers = new GameObject("Managers");
-        managers.AddComponent<BuildInfo>();
-        managers.AddComponent<QualityManager>();
-        managers.AddComponent<PlayerManager>();
-        managers.AddComponent<NetworkManager>().IsSoloMode = true;
-        GameStates states = GuiScene.States(typeof(MainMenuState), typeof(RoomLobbyState), typeof(LoadingGameState), typeof(PlayingGameState), typeof(AfterGameState), typeof(LoadingMenuState));
+        NetworkManager.instance.IsSoloMode = true;
+        // No tutorials: their popups are the layouts' art.
+        UnityEngine.Object.DestroyImmediate(TutorialManager.instance);
         // The loading state, as it leaves the match to start.
-        GameStateManager.Current = states.GetGameStateItem(GameStateType.LoadingGame);
-        managers.AddComponent<QuestManager>();
-        managers.AddComponent<BundleManager>();
-        managers.AddComponent<MapManager>().maps = new[] { new Map { mapName = "3x3_arena_pvp", mapSceneName = "3x3_arena_pvp", mapType = MapType.Map3x3, gameMode = GameMode.ConquestPoint } };
-        managers.AddComponent<GameManager>().enabled = false;
-        GuiScene.Audio();
-        EffectManager effects = GuiScene.EntityManagers(managers);
-        effects.levelUpPrefab = PlayerLoop.CreatePrefab("LevelUp").AddComponent<SimpleEffect>();
-        effects.armorCrushPrefab = BoostMark("ArmorCrush");
-        effects.mResistCrushPrefab = BoostMark("MResistCrush");
-        effects.inGameEffects = new[] { new Material((Shader)null) };
-        effects.distortionCameraPrefab = PlayerLoop.CreatePrefab("Distortion").AddComponent<Camera>();
-        managers.AddComponent<TextureManager>();
-        // No behaviour trees: the bots' come with the game's data.
-        managers.AddComponent<BotManager>().modesAI = new CustomReactsInMode[0];
-        var selection = managers.AddComponent<SelectionManager>();
-        selection.selectionAllyPrefab = Blank(PlayerLoop.CreatePrefab("Ally")).transform;
-        selection.selectionEnemyPrefab = Blank(PlayerLoop.CreatePrefab("Enemy")).transform;
-        selection.selectionInactivePrefab = Blank(PlayerLoop.CreatePrefab("Inactive")).transform;
-        managers.AddComponent<SilhouetteController>().outlineMaterial = new Material((Shader)null);
-        managers.AddComponent<DrawSkillCatcher>();
-        var ping = managers.AddComponent<PingTargetManager>();
-        ping.arrowPrefab = PlayerLoop.CreatePrefab("PingArrow").transform;
-        ping.pingMinimapPrefab = Blank(PlayerLoop.CreatePrefab("PingMark")).transform;
-        var guiCamera = new GameObject("GUI Camera");
-        guiCamera.transform.parent = managers.transform;
+        GameStateManager.Current = GameStates.instance.GetGameStateItem(GameStateType.LoadingGame);
+        MapManager.instance.maps = new[] { new Map { mapName = "3x3_arena_pvp", mapSceneName = "3x3_arena_pvp", mapType = MapType.Map3x3, gameMode = GameMode.ConquestPoint } };
         // The GUI's camera looks at the GUI, far from the map.
-        guiCamera.transform.position = new Vector3(0, -1000, 0);
-        managers.AddComponent<GUIManager>().guiCamera = guiCamera.AddComponent<Camera>();
-        managers.AddComponent<LayoutManager>().layoutParameters = new[] { new LayoutManager.LayoutParameters { type = LayoutType.iPad3, resolutionX = 2048, resolutionY = 1536 } };
-        managers.AddComponent<UIMenuManager>();
-        managers.AddComponent<AvatarManager>();
-        managers.AddComponent<dfLanguageManager>();
-        managers.AddComponent<DontDestroyGUI>();
-        managers.AddComponent<dfGUIManager>().RenderCamera = guiCamera.camera;
-        managers.AddComponent<dfInputManager>();
-        managers.AddComponent<UICommonLayout>();
-        managers.AddComponent<ServiceManager>();
+        GUIManager.instance.guiCamera.transform.position = new Vector3(0, -1000, 0);
+        // The common layout, as its scene holds it: the loading screen, the popup and the bug
+        // report screen.
+        var common = new GameObject("iPad3_LayoutCommon");
+        common.transform.parent = GUIManager.instance.guiContainer;
+        common.AddComponent<dfGUIManager>().RenderCamera = GUIManager.instance.guiCamera;
+        common.AddComponent<dfInputManager>();
+        LayoutManager.instance.currentCommonLayout = common.AddComponent<UICommonLayout>();
         var report = new GameObject("ReportBug");
         report.AddComponent<dfPanel>().IsVisible = false;
         report.AddComponent<UIReportBugScreen>();
-        var loading = Control<UILoadingScreen>(managers.transform);
-        loading.gameLoadingScreen43 = Control<UIGameLoadingScreen>(loading);
-        loading.gameLoadingScreen169 = Control<UIGameLoadingScreen>(loading);
-        foreach (var screen in new[] { loading.gameLoadingScreen43, loading.gameLoadingScreen169 })
-        {
-            screen.westTeamSlots = Enumerable.Range(0, 3).Select(i => Control<UILoadingScreenPlayerSlot>(screen)).ToList();
-            screen.eastTeamSlots = Enumerable.Range(0, 3).Select(i => Control<UILoadingScreenPlayerSlot>(screen)).ToList();
-        }
-        Control<UIPopup>(managers.transform);
+        LoadingScreen();
+        Control<UIPopup>(common);
         // The heroes' prefab, the local input dispatcher on a child as the player's hero takes it.
         Hero hero = GuiScene.HeroPrefab();
         var click = new GameObject("Click");
@@ -226,10 +196,7 @@ public class MatchTests : IDisposable
     /// </summary>
     private static UIOfflinePlay PlayMenu()
     {
-        var menus = new GameObject("iPad3_LayoutMenu");
-        menus.AddComponent<dfGUIManager>();
-        menus.AddComponent<dfInputManager>();
-        var layout = menus.AddComponent<UIMenuLayout>();
+        MenuLayout();
         // The play menu and its pages stay as the layout left them (their own start long over).
         var play = new GameObject("PlayMenu");
         play.SetActive(false);
@@ -242,18 +209,6 @@ public class MatchTests : IDisposable
         offline.MapsContainer = new GameObject("Maps").AddComponent<UIMapManager>();
         offline.MapsContainer.transform.parent = page.transform;
         offline.MapsContainer.mapRoller = offline.MapsContainer.gameObject.AddComponent<dfMapsMenuRoller>();
-
-        var lobby = Control<UIRoomLobby>(menus);
-        var atlas = new GameObject("Atlas").AddComponent<dfAtlas>();
-        lobby.playerListItemWestPrefab = lobby.playerListItemEastPrefab = PlayerLoop.CreatePrefab("Player");
-        lobby.playerListItemWestPrefab.AddComponent<dfButton>();
-        Control<PlayerLobbyListItemDaikon>(lobby.playerListItemWestPrefab).labelPlayerName.Atlas = atlas;
-        lobby.championItemListPrefab = PlayerLoop.CreatePrefab("Champion");
-        lobby.championItemListPrefab.AddComponent<dfButton>();
-        Fill(lobby.championItemListPrefab.AddComponent<UIRoomLobbyChampionCard>());
-        lobby.startButton.Click += lobby.OnStartButton;
-        layout.menuItems = new[] { new UIMenuItem { Type = UIMenuType.RoomLobby, Menu = lobby } };
-        LayoutManager.instance.currentMenuLayout = layout;
         return offline;
     }
 
@@ -299,39 +254,6 @@ public class MatchTests : IDisposable
     }
 
     /// <summary>
-    /// A GUI element of the layout, holding the df controls its fields name.
-    /// </summary>
-    private static T Control<T>(Component parent, Action<T> setup = null) where T : Component
-    {
-        return Control<T>(parent.gameObject, setup);
-    }
-
-    private static T Control<T>(GameObject parent, Action<T> setup = null) where T : Component
-    {
-        var element = new GameObject(typeof(T).Name);
-        element.SetActive(false);
-        element.transform.parent = parent.transform;
-        element.AddComponent<dfPanel>();
-        T component = Fill(element.AddComponent<T>());
-        if (setup != null)
-            setup(component);
-        element.SetActive(true);
-        return component;
-    }
-
-    private static T Fill<T>(T component) where T : Component
-    {
-        foreach (var field in typeof(T).GetFields())
-            if (typeof(dfControl).IsAssignableFrom(field.FieldType) && field.GetValue(component) == null)
-            {
-                var control = new GameObject(field.Name);
-                control.transform.parent = component.transform;
-                field.SetValue(component, control.AddComponent(field.FieldType));
-            }
-        return component;
-    }
-
-    /// <summary>
     /// A skill's button on the HUD, its plus wired as the layout wires it.
     /// </summary>
     private static SkillHUDItem SkillButton(HUDSkills skills)
@@ -342,26 +264,6 @@ public class MatchTests : IDisposable
         item.plusParticles.transform.parent = item.transform;
         item.plus.Click += skills.OnPlusButtonClick;
         return item;
-    }
-
-    /// <summary>
-    /// A blank mark a boost shows on its target.
-    /// </summary>
-    private static BoostVisual BoostMark(string name)
-    {
-        var mark = PlayerLoop.CreatePrefab(name).AddComponent<BoostVisual>();
-        mark.partToVisualDeactivate = new GameObject("Part");
-        mark.partToVisualDeactivate.transform.parent = mark.transform;
-        return mark;
-    }
-
-    /// <summary>
-    /// A blank mark (its art is not here).
-    /// </summary>
-    private static GameObject Blank(GameObject mark)
-    {
-        mark.AddComponent<MeshRenderer>().material = new Material((Shader)null);
-        return mark;
     }
 
     /// <summary>

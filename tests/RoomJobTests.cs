@@ -12,6 +12,7 @@ using Galmetec.ServerEngine.Client.Model;
 using Assets.maps;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Lite;
+using Host;
 using MatchmakingClient;
 using QuickgameData;
 using UnityEngine;
@@ -466,7 +467,8 @@ public class RoomJobTests : IDisposable
     private static Hero SpawnHero(PlayerInfo player)
     {
         Assets._Debug.DebugManager.options[Assets._Debug.DebugOption.minimap] = false;
-        GuiScene.EntityManagers(new GameObject("Managers"));
+        LoadInitData(new GameObject("InitData"));
+        Scenes.EntityManagers(new Settings(Settings.DefaultFile));
         InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
         GuiScene.Minimap();
         GuiScene.HeroPrefab();

@@ -1,24 +1,37 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Galmetec.ServerEngine.Client.Communication;
 using Host;
+using QuickgameData;
 using UnityEngine;
 using Xunit;
 
 // The start program's scenes and stand-in servers, run in-process.
 public class StartTests : IDisposable
 {
+    // What the game logs once its console is there, each line after its type.
+    private readonly List<string> log = new List<string>();
+
     public StartTests()
     {
+        LogCatcher.onAnyLog += Logged;
         PlayerLoop.Reset();
         // What a fresh process has: no init data loaded yet, no room found by the matchmaking.
         GuiScene.ForgetInitData();
         RoomLobbyLogic.RoomData = null;
     }
 
+    private void Logged(string text, string stack, LogType type)
+    {
+        log.Add(type + ": " + text);
+    }
+
     public void Dispose()
     {
+        LogCatcher.onAnyLog -= Logged;
         PlayerLoop.Reset();
-        HeadlessMasterClient.IsRunning = false;
+        HeadlessMasterClient.IsRunning = HeadlessMasterClient.TestBots = false;
         // The addresses the messages file injected name servers that are gone now.
         ServiceSettings.InjectedUrl = null;
         NetworkManager.InjectedMatchmakingAdress = string.Empty;
@@ -40,18 +53,45 @@ public class StartTests : IDisposable
         }
     }
 
-    // The unattended match host opens its room on the room server and enters its lobby as the room's
-    // master.
+    // The console's testmap starts a solo match on the test map: loading begins, and the map's load
+    // stops at its bundle, which the content server's file list lacks. The loading screen is the
+    // common layout's, which only the engine's asset bundles hold, so the test adds it.
+    [Fact]
+    public void TestMapTypedIntoTheConsoleStartsLoadingTheTestMap()
+    {
+        using (Startup.Begin(new Settings(Settings.DefaultFile), false))
+        {
+            GuiScene.RunUntil(() => GameStateManager.Current != null && InitDataManager.instance.DataLoaded, 60);
+            GuiScene.LoadingScreen();
+            PlayerLoop.RunFrame();
+
+            Assert.Equal("Test solo Map", DebugConsole.Execute("testmap"));
+            Assert.Equal(GameStateType.LoadingGame, GameStateManager.Current.Type);
+            Assert.Contains("Log: Loading map: 3x3_arena_test Game Mode: Classic", log);
+            Assert.Contains("Error: No dependencies for arena", log);
+            Assert.DoesNotContain(log, line => line.StartsWith("Exception"));
+        }
+    }
+
+    // The unattended match host with test bots opens its room on the room server as master, enters
+    // its lobby and, once that has entered, starts loading the match with its room marked in game;
+    // nothing it runs throws. The lobby and the loading screen are the layouts', which only the
+    // engine's asset bundles hold, so the test adds them once the main scene is loaded.
     [Fact]
     public void HeadlessHostOpensItsRoomOnTheRoomServer()
     {
+        HeadlessMasterClient.TestBots = true;
         using (Startup.Begin(new Settings(Settings.DefaultFile), true))
         {
-            GuiScene.RunUntil(() => GameStateManager.Current != null && GameStateManager.Current.Type == GameStateType.RoomLobby, 60);
+            GuiScene.RunUntil(() => GameStateManager.Current != null, 60);
+            GuiScene.MenuLayout();
+            GuiScene.LoadingScreen();
+            GuiScene.RunUntil(() => log.Any(line => line.StartsWith("Exception")) || GameStateManager.Current.Type == GameStateType.LoadingGame, 60);
 
-            Assert.Equal(GameStateType.RoomLobby, GameStateManager.Current.Type);
+            Assert.DoesNotContain(log, line => line.StartsWith("Exception"));
             Assert.True(NetworkManager.instance.lobby.IsInRoom);
             Assert.True(NetworkManager.IsMultiplayerGameMaster);
+            Assert.Equal(RoomState.InGame, NetworkManager.instance.photonInstance.currentPhotonRoom.CustomProperties["RoomState"]);
         }
     }
 }

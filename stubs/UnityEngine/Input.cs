@@ -71,7 +71,7 @@ namespace UnityEngine {
 		public static string deviceModel { get; set; } = "PC";
 		public static string deviceName { get; set; } = Environment.MachineName;
 		public static DeviceType deviceType { get; set; } = DeviceType.Desktop;
-		public static string deviceUniqueIdentifier { get; set; } = Environment.MachineName.GetHashCode().ToString("x8");
+		public static string deviceUniqueIdentifier { get; set; } = Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName))).ToLowerInvariant();
 		public static string operatingSystem { get; set; } = System.Runtime.InteropServices.RuntimeInformation.OSDescription;
 		public static int processorCount { get; set; } = Environment.ProcessorCount;
 		public static int systemMemorySize { get; set; } = (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));

@@ -106,7 +106,7 @@ namespace Host
 
         // The managers a unit's spawn reaches: the data packages, the entities, their effects (blank
         // art), the skills and the shops.
-        public static void EntityManagers(Settings settings)
+        static void EntityManagers(Settings settings)
         {
             Add<DataLoader>(settings);
             Add<DataPackageManager>(settings);
@@ -164,6 +164,7 @@ namespace Host
             Add<Crashlytics>(settings);
             Add<BattleLogger>(settings);
             Add<TextureManager>(settings);
+            Add<UIColors>(settings);
             Add<QuestManager>(settings);
             Add<BundleManager>(settings);
             Add<PoolForEnTities>(settings);

@@ -19,38 +19,22 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// What the main scene gives the account jobs: the updater's stage, the init data, the service,
-/// social and store managers, the state machine and the GUI object the menu layout sits on; the
+/// The account jobs in the start program's main scene, its state machine in the given state; the
 /// backend stand-in runs on a free loopback port and the service settings point at it.
 /// </summary>
 public abstract class AccountScene : IDisposable
 {
     protected readonly BackendServer backend;
 
-    protected AccountScene(params Type[] states)
+    protected AccountScene(GameStateType state = GameStateType.MainMenu)
     {
         PlayerLoop.Reset();
         GalmetecPrefs.DeleteAll();
         backend = new BackendServer(BackendStore.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")), 0);
         backend.Start();
         ServiceSettings.InjectedUrl = backend.Url;
-
-        new GameObject("BuildInfo").AddComponent<BuildInfo>().version = "1.0";
-        GuiScene.Updater();
-        new GameObject("LanguageManager").AddComponent<LanguageManager>();
-        new GameObject("InitDataManager").AddComponent<InitDataManager>().LoadDataFromJson();
-
-        // The state machine in the first state given (the main menu when none is).
-        GameStateManager.Current = GuiScene.States(states.Length == 0 ? new[] { typeof(MainMenuState) } : states).stateItems[0];
-
-        new GameObject("GUIManager").AddComponent<GUIManager>();
-        new GameObject("QualityManager").AddComponent<QualityManager>();
-        new GameObject("PlayerManager").AddComponent<PlayerManager>();
-        new GameObject("NetworkManager").AddComponent<NetworkManager>();
-        new GameObject("SocialManager").AddComponent<SocialManager>();
-        new GameObject("ServiceManager").AddComponent<ServiceManager>();
-        new GameObject("AchievementManager").AddComponent<AchievementManager>();
-        new GameObject("InAppPurchaseManager").AddComponent<InAppPurchaseManager>();
+        GuiScene.MainScene();
+        GameStateManager.Current = GameStates.instance.GetGameStateItem(state);
     }
 
     public virtual void Dispose()
@@ -161,26 +145,23 @@ public abstract class AccountScene : IDisposable
     }
 
     /// <summary>
-    /// The GUI object the menu layout sits on, with its GUI and input managers and the given menus;
-    /// the common layout's popup, on its own; the menu and layout managers.
+    /// The menu layout on the main scene's GUI object, with its input manager and the given menus;
+    /// the common layout's popup, on its own.
     /// </summary>
     protected static void Gui(params UIMenuItem[] menus)
     {
-        GameObject gui = new GameObject("GUI");
-        gui.AddComponent<DontDestroyGUI>();
-        gui.AddComponent<dfGUIManager>();
+        GameObject gui = DontDestroyGUI.instance.gameObject;
         gui.AddComponent<dfInputManager>();
         GameObject common = new GameObject("CommonLayout");
         common.AddComponent<dfGUIManager>();
         common.AddComponent<dfInputManager>();
         GuiScene.Popup().transform.parent = common.transform;
-        gui.AddComponent<UIMenuLayout>().menuItems = menus;
+        LayoutManager.instance.currentMenuLayout = gui.AddComponent<UIMenuLayout>();
+        LayoutManager.instance.currentMenuLayout.menuItems = menus;
         foreach (UIMenuItem menu in menus)
         {
             menu.Menu.transform.parent = gui.transform;
         }
-        new GameObject("UIMenuManager").AddComponent<UIMenuManager>();
-        new GameObject("LayoutManager").AddComponent<LayoutManager>();
     }
 
     /// <summary>
@@ -198,9 +179,8 @@ public class PlayerNameTests : AccountScene
 {
     private readonly UILogin login;
 
-    public PlayerNameTests() : base(typeof(LoginState), typeof(ConnectingDBState), typeof(TutorialState))
+    public PlayerNameTests() : base(GameStateType.Login)
     {
-        GuiScene.Audio();
         login = Control<UILogin>(null, "Login", menu =>
         {
             menu.GameStateType = GameStateType.Login;
@@ -262,7 +242,7 @@ public class PlayerNameTests : AccountScene
 [Collection("Backend")]
 public class OfflineProfileTests : AccountScene
 {
-    public OfflineProfileTests() : base(typeof(LoadingMenuState))
+    public OfflineProfileTests() : base(GameStateType.LoadingMenu)
     {
         Gui();
         Control<_GUI._Daikon.Screen.UILoadingScreen>(null, "LoadingScreen", screen => screen.preloader = GuiScene.Child<dfSprite>(screen, "Preloader"));
@@ -325,10 +305,6 @@ public class OfflineProfileTests : AccountScene
 [Collection("Backend")]
 public class DailyRewardTests : AccountScene
 {
-    public DailyRewardTests() : base(typeof(MainMenuState))
-    {
-    }
-
     // The daily reward (job 7): the second day in a row the backend grants that day's reward, and
     // the main menu shows the reward row with the second day marked and the reagents before the
     // reward; it shows once, not again after the main menu's next profile refresh.
@@ -341,12 +317,7 @@ public class DailyRewardTests : AccountScene
         }
         LogIn("device-alice");
         Gui();
-        GuiScene.Audio();
-        new GameObject("NotificationManager").AddComponent<NotificationManager>();
         new GameObject("DailyRewardParent").AddComponent<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardParent>();
-        // The header shows the refreshed profile with the main scene's avatars and textures.
-        new GameObject("TextureManager").AddComponent<TextureManager>();
-        new GameObject("AvatarManager").AddComponent<AvatarManager>().AllAvailableAvatars = new List<AvatarModel>();
         Control<UIHeader>(null, "Header", header => Fill(header));
         GameObject item = PlayerLoop.CreatePrefab("DailyRewardItem");
         item.AddComponent<dfPanel>();
@@ -510,6 +481,7 @@ public class ShopTests : AccountScene
             GuiScene.Child<dfLabel>(buy.PayGame);
             Fill(buy);
         });
+        PlayerLoop.RunFrame();
         GuiScene.RunUntil(() => InAppPurchaseManager.instance.IsReagentPricesDownloaded && InAppPurchaseManager.instance.nextPageProductId != string.Empty);
 
         page.Init();
@@ -580,7 +552,6 @@ public class HeroMenuTests : AccountScene
     public void HeroListShowsTheHeroesOfTheData()
     {
         LogIn("device-alice");
-        new GameObject("TextureManager").AddComponent<TextureManager>();
         GameObject item = PlayerLoop.CreatePrefab("Character");
         item.AddComponent<dfPanel>();
         Fill(item.AddComponent<ProfileCharacterListItem>());
@@ -604,8 +575,6 @@ public class HeroMenuTests : AccountScene
     {
         LogIn("device-alice");
         Assets._OutGame.Hero knight = InitDataManager.instance.OutGameHeroes.Single(hero => hero.HeroDefId == "Knight");
-        new GameObject("UIColors").AddComponent<UIColors>();
-        new GameObject("TextureManager").AddComponent<TextureManager>();
         new GameObject("Drag").AddComponent<dfPanel>().gameObject.AddComponent<InventoryCommonDrag>();
         GameObject icon = PlayerLoop.CreatePrefab("Item");
         icon.AddComponent<dfTextureSprite>();
@@ -704,8 +673,7 @@ public class ProficiencyTests : AccountScene
         }
         Assert.Equal(10, knight.HeroDataBaseValues.Proficiencies.Single(p => p.Type == "Item").Points);
         knight.InsertProficiencyPoint("Skill");
-        GuiScene.RunUntil(() => storedPoints("Skill") == 2);
-        Assert.Equal(10, storedPoints("Item"));
+        GuiScene.RunUntil(() => storedPoints("Skill") == 2 && storedPoints("Item") == 10);
 
         knight.SkillUpgrades[0].Values[1] = 3;
         object saved = null;
@@ -768,10 +736,8 @@ public class AvatarTests : AccountScene
     public void ChosenAvatarIsKeptOnTheBackendAndAfterARefresh()
     {
         LogIn("device-alice");
-        var avatars = new GameObject("AvatarManager").AddComponent<AvatarManager>();
-        avatars.AllAvailableAvatars = new List<AvatarModel>();
+        AvatarManager avatars = AvatarManager.instance;
         avatars.syncAvatarChangeDelay = 0;
-        PlayerLoop.RunFrame();
         Assert.Equal("default", avatars.CurrentAvatar.AvatarId);
 
         avatars.CurrentAvatar = avatars.GetAvatarByName("s1_bronze");
@@ -807,10 +773,6 @@ public class MatchRewardTests : AccountScene
         Assert.Equal(2, reward.WinInRow);
 
         // The summary menu and its reward dialog, as the game layout holds them.
-        GuiScene.Audio();
-        new GameObject("TextureManager").AddComponent<TextureManager>();
-        new GameObject("AvatarManager").AddComponent<AvatarManager>().AllAvailableAvatars = new List<AvatarModel>();
-        PlayerLoop.RunFrame();
         Assets._GUI._Daikon.Popup.UIRewardDialog dialog = null;
         var summary = Control<Assets._GUI._Daikon.Menu.Summary.UISummary>(null, "Summary", menu =>
         {
@@ -853,7 +815,6 @@ public class WatchAdTests : AccountScene
         LogIn("device-alice");
         ServiceManager.lastFinishedMatchID = FinishedMatch(1, true, 0);
         int before = StoredReagent(1, "Aether");
-        new GameObject("AdManager").AddComponent<AdManager>();
         UIWatchAdDialog dialog = Control<UIWatchAdDialog>(null, "WatchAd", ad =>
         {
             ad.AdButton = GuiScene.Child<dfButton>(ad, "Ad");

@@ -1,4 +1,3 @@
-using MFramework;
 using UnityEngine;
 using Xunit;
 
@@ -16,8 +15,8 @@ public class AudioTests
     [Fact]
     public void PlayedEventTakesItsCategoryAndEndsWithItsClip()
     {
-        new GameObject("QualityManager").AddComponent<QualityManager>();
-        AudioManager manager = GuiScene.Audio();
+        GuiScene.MainScene();
+        AudioManager manager = AudioManager.instance;
 
         AudioEvent click = ScriptableObject.CreateInstance<AudioEvent>();
         click.m_AudioClip = new AudioClip { length = 0.3f };

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets._Debug;
-using Assets._Manager;
 using UnityEngine;
 using Xunit;
 
@@ -19,15 +17,9 @@ public class ConsoleJobTests : IDisposable
     public ConsoleJobTests()
     {
         PlayerLoop.Reset();
-        PlayerLoop.fixedStep = 0.1f;
+        PlayerLoop.fixedStep = 0.5f;
         PlayerLoop.hosts["issues.example"] = tracker.Url;
-        var debug = new GameObject("Debug");
-        debug.AddComponent<BuildInfo>().version = "8";
-        debug.AddComponent<DebugConsole>();
-        debug.AddComponent<PlayerManager>();
-        debug.AddComponent<DebugManager>();
-        new GameObject("FileUploader").AddComponent<FileUploader>();
-        PlayerLoop.RunFrame();
+        GuiScene.MainScene();
         // The console hands on the engine's log.
         DebugConsole.logHandleEvent += Logged;
     }
@@ -65,7 +57,7 @@ public class ConsoleJobTests : IDisposable
         Assert.StartsWith("ObjectBenchmark:", results);
         foreach (string measured in new[] { "Managers", "Audio", "Main Camera", "FileUploader" })
             Assert.Contains("\n" + measured + ";", results);
-        Assert.DoesNotContain("\nDebug;", results);
+        Assert.DoesNotContain("\nDebugConsole;", results);
         Assert.True(managers.activeSelf && audio.activeSelf);
         Assert.Contains("Bug sending result: {\"result\":true}", log);
     }

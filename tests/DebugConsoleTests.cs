@@ -1,5 +1,3 @@
-using Assets._Debug;
-using Assets._Manager;
 using UnityEngine;
 using Xunit;
 
@@ -12,12 +10,8 @@ public class DebugConsoleTests
     public void TypedLinesRunTheirHandlersAndUnknownWordsAreReported()
     {
         PlayerLoop.Reset();
-        var debug = new GameObject("Debug");
-        debug.AddComponent<BuildInfo>();
-        debug.AddComponent<DebugConsole>();
-        debug.AddComponent<PlayerManager>();
-        debug.AddComponent<NetworkManager>().isMultiplayer = false;
-        debug.AddComponent<DebugManager>().Start();
+        GuiScene.MainScene();
+        NetworkManager.instance.isMultiplayer = false;
 
         string info = DebugConsole.Execute("info").ToString();
         Assert.StartsWith("is multiplayer: False", info);

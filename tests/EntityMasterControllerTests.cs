@@ -20,11 +20,8 @@ public class EntityMasterControllerTests : IDisposable
     {
         PlayerLoop.Reset();
         PlayerLoop.fixedStep = 0.05f;
-        // The build's info and the updater scene's language manager, the start program's main scene
-        // and the map's minimap and jungle.
-        var managers = new GameObject("Managers");
-        managers.AddComponent<BuildInfo>();
-        managers.AddComponent<LanguageManager>();
+        // The updater scene's managers and the start program's main scene, then the map's minimap
+        // and jungle.
         GuiScene.MainScene();
         foreach (DebugOption option in new[] { DebugOption.attack, DebugOption.path, DebugOption.search, DebugOption.qtree })
             DebugManager.options[option] = true;

@@ -16,36 +16,25 @@ using Assets._Client;
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
 using Host;
-using MFramework;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// What the jobs' tests build of the scenes and layouts: controls as a layout would hold them (the
-/// loading screen, the menu layout's lobby), the state machine's states each on its own child
-/// object, the audio manager, the start program's main scene, the minimap and hero prefab a unit's
-/// spawn reaches, and a content server on loopback that serves the files a test writes, with the
-/// outside host names the code downloads from pointed at it.
+/// loading screen, the menu layout's lobby), the updater scene's managers and the start program's
+/// main scene, the minimap and hero prefab a unit's spawn reaches, and a content server on loopback
+/// that serves the files a test writes, with the outside host names the code downloads from pointed
+/// at it.
 /// </summary>
 internal static class GuiScene
 {
+    private static readonly Settings settings = new Settings(Settings.DefaultFile);
+
     internal static T Child<T>(Component parent, string name = null) where T : Component
     {
         var child = new GameObject(name ?? typeof(T).Name);
         child.transform.parent = parent.transform;
         return child.AddComponent<T>();
-    }
-
-    // The updater as the main scene finds it, its own start long over.
-    internal static UpdateManager Updater()
-    {
-        var holder = new GameObject("UpdateManager");
-        holder.SetActive(false);
-        UpdateManager updater = holder.AddComponent<UpdateManager>();
-        updater.guiContainers = new List<GameObject>();
-        updater.enabled = false;
-        holder.SetActive(true);
-        return updater;
     }
 
     // The common layout's popup and its dialog, which every menu and state shows its messages in.
@@ -150,54 +139,30 @@ internal static class GuiScene
         LayoutManager.instance.currentMenuLayout = layout;
     }
 
-    internal static GameStates States(params Type[] states)
-    {
-        var items = new List<GameStateItem>();
-        GameStates machine = new GameObject("GameStates").AddComponent<GameStates>();
-        foreach (Type state in states)
-        {
-            var type = (GameStateType)Enum.Parse(typeof(GameStateType), state.Name.Replace("State", string.Empty));
-            var holder = new GameObject(state.Name);
-            holder.transform.parent = machine.transform;
-            items.Add(new GameStateItem { Type = type, State = (GameState)holder.AddComponent(state) });
-        }
-        machine.stateItems = items.ToArray();
-        new GameObject("GameStateManager").AddComponent<GameStateManager>();
-        return machine;
-    }
-
-    // The audio manager with its channels, the menus' and the match's sounds played through it.
-    internal static AudioManager Audio()
-    {
-        var audio = new GameObject("AudioManager");
-        audio.SetActive(false);
-        AudioManager sound = audio.AddComponent<AudioManager>();
-        sound.emitterGUI = Child<AudioEmitter>(sound, "GUI");
-        sound.emitterMusic = Child<AudioEmitter>(sound, "Music");
-        sound.emitterSounds = Child<AudioEmitter>(sound, "Sounds");
-        sound.emitterAnnouncer = Child<AudioEmitter>(sound, "Announcer");
-        sound.categoryGUI = ScriptableObject.CreateInstance<AudioCategory>();
-        sound.categoryMusic = ScriptableObject.CreateInstance<AudioCategory>();
-        sound.categorySounds = ScriptableObject.CreateInstance<AudioCategory>();
-        sound.categoryVoiceovers = ScriptableObject.CreateInstance<AudioCategory>();
-        sound.categoryAnnouncer = ScriptableObject.CreateInstance<AudioCategory>();
-        audio.SetActive(true);
-        return sound;
-    }
-
     // What a fresh process has: no init data loaded yet.
     internal static void ForgetInitData()
     {
         typeof(InitDataManager).GetField("dataLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
     }
 
-    // The start program's main scene, loaded as the updater loads it, its managers starting with
-    // the shipped init data; GameManager does not start, as its start would enter the game's state
-    // machine.
-    internal static void MainScene()
+    // The updater scene's managers as the main scene finds them (the build's info the licence gate
+    // made from the resources, the languages, the downloader, the quality, and the updater, its own
+    // start long over), then the start program's main scene, loaded as the updater loads it, its
+    // managers starting with the shipped init data; GameManager does not start, as its start would
+    // enter the game's state machine.
+    internal static UpdateManager MainScene()
     {
-        Settings settings = new Settings(Settings.DefaultFile);
         Scenes.RegisterResources(settings);
+        UnityEngine.Object.Instantiate(Resources.Load("BuildInfo"));
+        new GameObject("LanguageManager").AddComponent<LanguageManager>();
+        new GameObject("FileDownloader").AddComponent<FileDownloader>();
+        new GameObject("QualityManager").AddComponent<QualityManager>();
+        var holder = new GameObject("UpdateManager");
+        holder.SetActive(false);
+        UpdateManager updater = holder.AddComponent<UpdateManager>();
+        updater.guiContainers = new List<GameObject>();
+        updater.enabled = false;
+        holder.SetActive(true);
         PlayerLoop.RegisterScene("main", () =>
         {
             Scenes.Main(settings, false);
@@ -206,6 +171,7 @@ internal static class GuiScene
         });
         Application.LoadLevel("main");
         PlayerLoop.RunFrame();
+        return updater;
     }
 
     // The map's minimap, whose extent the entities' quadtree takes, and the map's pathfinding. The

@@ -2,7 +2,6 @@ using _GUI._Daikon.Core;
 using _GUI._Daikon.Layout;
 using _GUI._Daikon.Menu;
 using _GUI._Daikon.Screen;
-using Assets.game;
 using UnityEngine;
 using Xunit;
 
@@ -17,16 +16,13 @@ public class LoginFlowTests : AccountScene
 {
     private readonly UITutorial tutorial;
 
-    public LoginFlowTests() : base(typeof(LoadingMenuState), typeof(LoginState), typeof(ConnectingDBState), typeof(TutorialState))
+    public LoginFlowTests() : base(GameStateType.LoadingMenu)
     {
         PlayerPrefs.DeleteKey("TutorialShown");
-        GuiScene.Audio();
         // The heroes' lobby packages are held in the asset bundles, so no hero is marked used in
         // game and the loading menu has none to wait for.
         foreach (HeroInitValues hero in InitDataManager.instance.Heroes)
             hero.isUsedInGame = false;
-        new GameObject("DataPackageManager").AddComponent<DataPackageManager>();
-        new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
         UILogin login = Control<UILogin>(null, "Login", menu =>
         {
             menu.panelMobile = GuiScene.Child<dfPanel>(menu, "PanelMobile");

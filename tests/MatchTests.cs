@@ -49,7 +49,6 @@ public class MatchTests : IDisposable
     private const string MapScene = "hi/arena/3x3_arena_pvp.unity3d";
     private readonly bool[] options = (bool[])DebugManager.DebugOptions.options.Clone();
     private readonly Stage stage = Galmetec.ServerEngine.Client.Communication.ServiceSettings.Stage;
-    private readonly GameObject managers;
     private BackendServer backend;
     private CaptureTheFlagQuest flags;
 
@@ -64,14 +63,8 @@ public class MatchTests : IDisposable
         PlayerLoop.fixedStep = 0.05f;
         Resources.Register("ExplosionRange", Blank(PlayerLoop.CreatePrefab("ExplosionRange")));
 
-        // The updater scene's managers, then the start program's main scene.
-        managers = new GameObject("Managers");
-        managers.AddComponent<BuildInfo>();
-        managers.AddComponent<LanguageManager>();
-        managers.AddComponent<QualityManager>();
-        // The updater as the main scene finds it, its lists done.
-        GuiScene.Updater().AllCachedBundles.Add(MapScene);
-        GuiScene.MainScene();
+        // The updater scene's managers, the updater's lists done, then the start program's main scene.
+        GuiScene.MainScene().AllCachedBundles.Add(MapScene);
         // The options DebugManager.Start sets on; no minimap pawns, which are art.
         foreach (DebugOption option in new[] { DebugOption.attack, DebugOption.path, DebugOption.search, DebugOption.qtree, DebugOption.bots })
             DebugManager.options[option] = true;
@@ -547,8 +540,7 @@ public class MatchTests : IDisposable
     {
         // The start program's maps, and the first-run menu with its beginner button.
         new Host.Settings(Host.Settings.DefaultFile).Apply(MapManager.instance);
-        managers.AddComponent<TutorialManager>();
-        UITutorial tutorial = Control<UITutorial>(managers);
+        UITutorial tutorial = Control<UITutorial>(new GameObject("TutorialManager").AddComponent<TutorialManager>());
         tutorial.beginnerButton.Click += tutorial.OnTutorialClick;
         // The menus' state, which the tutorial match leaves.
         GameStateManager.Current = GameStates.instance.GetGameStateItem(GameStateType.MainMenu);

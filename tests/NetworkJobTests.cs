@@ -22,39 +22,31 @@ using Xunit;
 /// The network jobs that run through NetworkManager: the match host's room the matchmaking stand-in
 /// found is joined on the Photon master of this machine, and the replay the match host records under
 /// the match id the backend gave it is uploaded to the content server and downloaded back. The scene
-/// holds what the start scene gives these managers.
+/// is the start program's main scene.
 /// </summary>
 public class NetworkJobTests : IDisposable
 {
     private readonly NetworkManager network;
-    private readonly BuildInfo build;
 
     public NetworkJobTests()
     {
         PlayerLoop.Reset();
-        build = new GameObject("BuildInfo").AddComponent<BuildInfo>();
-        build.version = "1.0";
-        build.branch = "default8";
-        // The state machine as the main scene holds it; the menus (the play menu among them) are up.
-        GameStateManager.Current = GuiScene.States(typeof(MainMenuState), typeof(PlayingGameState)).stateItems[0];
-        // The match clock; its Start would enter the Initializing state, whose menus this scene lacks.
-        new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-        new GameObject("GUIManager").AddComponent<GUIManager>();
-        // The audio the playing state starts, and the quality its emitter pool is sized by.
-        new GameObject("QualityManager").AddComponent<QualityManager>();
-        GuiScene.Audio();
+        // The main scene, its menus (the play menu among them) up.
+        GuiScene.MainScene();
+        GameStateManager.Current = GameStates.instance.GetGameStateItem(GameStateType.MainMenu);
+        // The map's camera, which the match's start reaches.
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.AddComponent<Camera>();
         camera.AddComponent<AudioListener>();
-        var maps = new GameObject("MapManager").AddComponent<MapManager>();
-        maps.maps = new[] { new Map { mapName = "3x3_arena", mapType = MapType.Map3x3 } };
-        network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        camera.AddComponent<CameraController>();
+        MapManager.instance.maps = new[] { new Map { mapName = "3x3_arena", mapType = MapType.Map3x3 } };
+        network = NetworkManager.instance;
     }
 
     public void Dispose()
     {
         PlayerLoop.Reset();
-        NetworkManager.InjectedMatchmakingAdress = string.Empty;
+        QuickGameClient.serverAddress = null;
         ServiceSettings.InjectedUrl = null;
         HeadlessMasterClient.IsRunning = false;
     }
@@ -65,13 +57,13 @@ public class NetworkJobTests : IDisposable
         using (var server = new MatchmakingServer(new MatchmakingSettings { Port = 0, PhotonAddress = "localhost:5057" }))
         {
             server.Start();
-            NetworkManager.InjectedMatchmakingAdress = server.Address;
-            // The game server's headless master, a process of its own, has opened its room, named by
-            // the room server, with only itself in it.
+            QuickGameClient.serverAddress = server.Address;
+            // The game server's headless master, a process of its own, has opened its room of the
+            // game's branch, named by the room server, with only itself in it.
             var host = new PhotonGame { MasterServerAddress = "localhost:5057", AutoJoinLobby = false };
             host.Connect();
             GuiScene.RunUntil(() => { host.loadBalancingPeer.Service(); return host.State == Assets._Network.Photon.LoadbalancingApi.ClientState.Authenticated; });
-            host.OpCreateRoom(null, true, true, 11, new Hashtable { { "Branch", build.branch } }, new[] { "Branch" });
+            host.OpCreateRoom(null, true, true, 11, new Hashtable { { "Branch", "default8" } }, new[] { "Branch" });
             host.loadBalancingPeer.Service();
 
             RoomData found = null;
@@ -111,14 +103,8 @@ public class NetworkJobTests : IDisposable
     public void MatchHostRecordsTheReplayUnderTheMatchIdAndTheContentServerServesItBack()
     {
         HeadlessMasterClient.IsRunning = true;
-        new GameObject("FileUploader").AddComponent<FileUploader>();
-        new GameObject("BotManager").AddComponent<BotManager>();
-        new GameObject("PlayerManager").AddComponent<Assets._Manager.PlayerManager>();
-        new GameObject("EntityManager").AddComponent<EntityManager>().prefabs = new Assets._Controllable.BasicEntity.Entity[0];
-        // The backend the match host reports its matches to (the service takes the updater's stage),
-        // and the content server the replays are uploaded to and downloaded from.
-        GuiScene.Updater();
-        new GameObject("ServiceManager").AddComponent<ServiceManager>();
+        // The backend the match host reports its matches to, and the content server the replays are
+        // uploaded to and downloaded from.
         using var backend = new BackendServer(BackendStore.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")), 0);
         using ContentServer content = GuiScene.Content(new Dictionary<string, string>());
         backend.Start();
@@ -167,7 +153,7 @@ public class NetworkJobTests : IDisposable
 
         // The console's "replay <id>" downloads it by the match's id.
         ReplayDeSerializer replay = ReplayDeSerializer.GetReplayDeSerializer(string.Empty, matchId.ToString());
-        Assert.Equal(build.FullVersion, replay.FullVersion);
+        Assert.Equal(BuildInfo.instance.FullVersion, replay.FullVersion);
         Assert.Equal(MapType.Map3x3, replay.MapType);
         Assert.Equal("3x3_arena", replay.MapAsset);
         Assert.Equal(Team.None, replay.WinnerTeam);

@@ -17,17 +17,13 @@ public class ReportBugTests : IDisposable
     public ReportBugTests()
     {
         PlayerLoop.Reset();
-        new GameObject("BuildInfo").AddComponent<BuildInfo>().version = "1.0";
-        new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        GuiScene.MainScene();
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.AddComponent<Camera>();
-        // The common layout, which the layout manager takes from the GUI object the main scene holds.
-        var gui = new GameObject("GUI");
+        // The common layout on the GUI object the main scene holds.
+        GameObject gui = DontDestroyGUI.instance.gameObject;
         gui.AddComponent<dfInputManager>().RenderCamera = camera.camera;
-        gui.AddComponent<DontDestroyGUI>();
-        common = gui.AddComponent<UICommonLayout>();
-        new GameObject("LayoutManager").AddComponent<LayoutManager>();
-        new GameObject("GUIManager").AddComponent<GUIManager>();
+        common = LayoutManager.instance.currentCommonLayout = gui.AddComponent<UICommonLayout>();
 
         var screen = new GameObject("ReportBug");
         screen.AddComponent<dfPanel>();

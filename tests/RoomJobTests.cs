@@ -12,7 +12,6 @@ using Galmetec.ServerEngine.Client.Model;
 using Assets.maps;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Lite;
-using Host;
 using MatchmakingClient;
 using QuickgameData;
 using UnityEngine;
@@ -26,8 +25,8 @@ using LoadBalancingClient = Assets._Network.Photon.LoadbalancingApi.LoadBalancin
 /// the host. The others run in processes of their own: here they are LoadBalancing clients of the
 /// game's Player (Remote), pumped by the test, that keep the events they get; where a job needs a
 /// player's own calls, the player is the game's PhotonGame and the call runs with it (AsPlayer).
-/// The scene holds the state machine from the main menu to the loading of a match, the popup the
-/// connecting state shows and the maps of the menus.
+/// The scene is the start program's main scene in its main menu, with the popup the connecting
+/// state shows and the maps of the menus.
 /// </summary>
 public class RoomJobTests : IDisposable
 {
@@ -44,19 +43,11 @@ public class RoomJobTests : IDisposable
         RoomLobbyLogic.RoomData = null;
         HeadlessMasterClient.IsRunning = HeadlessMasterClient.TestBots = false;
         NetworkManager.isOfflineMode = false;
-        var build = new GameObject("BuildInfo").AddComponent<BuildInfo>();
-        build.version = "1.0";
-        build.branch = "default8";
-        GameStateManager.Current = GuiScene.States(typeof(MainMenuState), typeof(ConnectingRoomState), typeof(RoomLobbyState), typeof(LoadingGameState)).stateItems[0];
-        new GameObject("GUIManager").AddComponent<GUIManager>();
-        new GameObject("PlayerManager").AddComponent<Assets._Manager.PlayerManager>();
-        // The match clock; its Start would enter the Initializing state, whose menus this scene lacks.
-        new GameObject("GameManager").AddComponent<Assets.game.GameManager>().enabled = false;
-        new GameObject("BotManager").AddComponent<BotManager>();
+        GuiScene.MainScene();
+        GameStateManager.Current = GameStates.instance.GetGameStateItem(GameStateType.MainMenu);
         GuiScene.Popup();
-        var maps = new GameObject("MapManager").AddComponent<MapManager>();
-        maps.maps = new[] { new Map { mapName = "3x3_arena", mapType = MapType.Map3x3 } };
-        network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        MapManager.instance.maps = new[] { new Map { mapName = "3x3_arena", mapType = MapType.Map3x3 } };
+        network = NetworkManager.instance;
         network.MasterServerAdress = master;
         PlayerLoop.RunFrame();
     }
@@ -74,17 +65,6 @@ public class RoomJobTests : IDisposable
         PlayerPrefs.DeleteKey(PrefsKeys.Servers);
         PlayerPrefs.DeleteKey("TestBotsData");
         QuickGameClient.serverAddress = null;
-    }
-
-    /// <summary>
-    /// The shipped init data, as InitDataManager reads it from its local file.
-    /// </summary>
-    private static InitDataManager LoadInitData(GameObject managers)
-    {
-        managers.AddComponent<Assets._Manager.LanguageManager>();
-        var data = managers.AddComponent<InitDataManager>();
-        data.LoadDataFromJson();
-        return data;
     }
 
     /// <summary>
@@ -264,7 +244,7 @@ public class RoomJobTests : IDisposable
     public void PlayersInTheLobbySeeEachOthersSlotChampionAndSkin()
     {
         // The init data, and the player's champion with the armor (its skin) the profile binds.
-        InitDataManager data = LoadInitData(new GameObject("InitData"));
+        InitDataManager data = InitDataManager.instance;
         data.OutGameInventoryItems.Add(new EquipmentItem { DefId = "WarriorArmor", ItemType = EquipmentItemType.Armor, SkinName = "WarriorSkin2" });
         var warrior = new HeroUserData { DefId = "Warrior" };
         warrior.ItemSlots.Add(new ItemSlot { BindedItem = new Item { DefId = "WarriorArmor" } });
@@ -421,7 +401,6 @@ public class RoomJobTests : IDisposable
     [Fact]
     public void CheatTypedByAPlayerGoesToTheMasterClient()
     {
-        new GameObject("DebugManager").AddComponent<Assets._Debug.DebugManager>();
         Remote host = Host("match");
         Remote ally = Join("ally", "match", Team.West);
         network.JoinRoom("match");
@@ -442,7 +421,6 @@ public class RoomJobTests : IDisposable
     [Fact]
     public void MasterRunsAPlayersCheatOnItsHeroAndAnswers()
     {
-        new GameObject("DebugManager").AddComponent<Assets._Debug.DebugManager>();
         HeadlessMasterClient.IsRunning = true;
         network.CreateRoom("match", MapManager.instance.maps[0], RoomTag.PVP, false, DraftType.AllPick);
         RunUntil(() => network.lobby.IsInRoom);
@@ -461,14 +439,11 @@ public class RoomJobTests : IDisposable
     }
 
     /// <summary>
-    /// The hero the match host spawns for a player, with the init data and the managers a spawn
-    /// reaches.
+    /// The hero the match host spawns for a player, on the map's minimap.
     /// </summary>
     private static Hero SpawnHero(PlayerInfo player)
     {
         Assets._Debug.DebugManager.options[Assets._Debug.DebugOption.minimap] = false;
-        LoadInitData(new GameObject("InitData"));
-        Scenes.EntityManagers(new Settings(Settings.DefaultFile));
         InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
         GuiScene.Minimap();
         GuiScene.HeroPrefab();
@@ -483,8 +458,6 @@ public class RoomJobTests : IDisposable
     [Fact]
     public void ServerCommandsSelectTheLanOrANamedSetOfServers()
     {
-        new GameObject("DebugManager").AddComponent<Assets._Debug.DebugManager>();
-        PlayerLoop.RunFrame();
         var errors = new List<Errors>();
         network.DisconnectCallback += errors.Add;
 
@@ -506,8 +479,6 @@ public class RoomJobTests : IDisposable
     [Fact]
     public void MmSendsTheDevRoomSizeToTheMatchmakingServer()
     {
-        new GameObject("DebugManager").AddComponent<Assets._Debug.DebugManager>();
-        PlayerLoop.RunFrame();
         using (var server = new Matchmaking.MatchmakingServer(new Matchmaking.MatchmakingSettings { Port = 0, PhotonAddress = master }))
         {
             server.Start();
@@ -538,8 +509,6 @@ public class RoomJobTests : IDisposable
     [Fact]
     public void TestBotsScreenOpensWithTheSavedSetupsAndKeepsThem()
     {
-        LoadInitData(new GameObject("InitData"));
-        PlayerLoop.RunFrame();
         const string setups = "3x3_arena,Warrior,0.50,Sorceress,1.00,Warrior,0.25,Sorceress,0.75,Warrior,0.10,Sorceress,0.90,\r\n"
             + "3x3_arena,Sorceress,0.00,Warrior,0.00,Sorceress,0.00,Warrior,1.00,Sorceress,1.00,Warrior,1.00,";
         PlayerPrefs.SetString("TestBotsData", setups);

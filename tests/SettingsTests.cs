@@ -5,7 +5,6 @@ using System.Text;
 using _GUI._Daikon.Menu;
 using _GUI._Daikon.Popup;
 using Assets._Manager;
-using Assets.game;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -38,20 +37,11 @@ public class SettingsTests : IDisposable
             { "moba/gamedata/languages8/DE.csv", german.ToString() },
         });
 
-        new GameObject("BuildInfo").AddComponent<BuildInfo>().version = "8";
-        new GameObject("FileDownloader").AddComponent<FileDownloader>();
-        new GameObject("LanguageManager").AddComponent<LanguageManager>().LoadLanguages = true;
-        new GameObject("InitDataManager").AddComponent<InitDataManager>().LoadDataFromJson();
-        new GameObject("QualityManager").AddComponent<QualityManager>();
-        new GameObject("PlayerManager").AddComponent<PlayerManager>();
-        new GameObject("GameManager").AddComponent<GameManager>().enabled = false;
-        new GameObject("VibrationManager").AddComponent<VibrationManager>();
-        new GameObject("AdManager").AddComponent<AdManager>();
-        GuiScene.Audio();
-        gui = new GameObject("GUI").AddComponent<dfLanguageManager>();
+        GuiScene.MainScene();
+        gui = DontDestroyGUI.instance.GetComponent<dfLanguageManager>();
         popup = GuiScene.Popup();
-        GuiScene.States();
         // The language the updater loads at the start.
+        LanguageManager.instance.LoadLanguages = true;
         LanguageManager.instance.LoadLangauge(false, dfLanguageCode.EN);
         GuiScene.RunUntil(() => LanguageManager.instance.availableLanguages.Count == 3 && gui.CurrentLanguage == dfLanguageCode.EN);
     }

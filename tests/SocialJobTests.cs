@@ -11,7 +11,7 @@ using Xunit;
 /// <summary>
 /// The jobs that reach outside services the stand-ins refuse: the friends' chat server, whose
 /// library's licence check refuses every key, and the social networks, where no one can sign in.
-/// The tests show how the game takes each refusal.
+/// The tests show how the game takes each refusal in the start program's main scene.
 /// </summary>
 public class SocialJobTests : IDisposable
 {
@@ -19,6 +19,7 @@ public class SocialJobTests : IDisposable
     {
         PlayerLoop.Reset();
         PlayerLoop.fixedStep = 0.1f;
+        GuiScene.MainScene();
     }
 
     public void Dispose()
@@ -39,12 +40,6 @@ public class SocialJobTests : IDisposable
     [Fact]
     public void FriendsClientRefusedByTheChatLicenceStaysOfflineAndRefusesInvites()
     {
-        var managers = new GameObject("Managers");
-        managers.AddComponent<BuildInfo>();
-        managers.AddComponent<GameStateManager>();
-        managers.AddComponent<PlayerManager>();
-        managers.AddComponent<NetworkManager>();
-        PlayerLoop.RunFrame();
         ServiceManager.User = new User { UserId = 7 };
         PlayerAccount.PlayerName = "me";
         PlayerAccount.Login();
@@ -70,7 +65,8 @@ public class SocialJobTests : IDisposable
     }
 
     /// <summary>
-    /// The share popup as the menu layout holds it, and the dialog the social manager answers in.
+    /// The share popup as the menu layout holds it, and the dialog the main scene's social manager
+    /// answers in.
     /// </summary>
     private static UIShareDialog ShareScene()
     {
@@ -84,7 +80,6 @@ public class SocialJobTests : IDisposable
         share.DismissButton = GuiScene.Child<dfButton>(share.Buttons, "DismissButton");
         share.ScreenshotSprite = GuiScene.Child<dfTextureSprite>(share, "Screenshot");
         gui.SetActive(true);
-        new GameObject("SocialManager").AddComponent<SocialManager>();
         PlayerLoop.RunFrame();
         return share;
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using _GUI._Daikon.Menu;
 using _GUI._Daikon.Popup;
 using Galmetec.ServerEngine.Client.Communication;
 using Host;
@@ -40,19 +39,14 @@ public class UpdaterTests : IDisposable
         XmppClient.InjectedServerAdress = string.Empty;
     }
 
-    // The updater with its messages file on the content server, and the main menu state (current)
-    // whose check shows them in the common layout's popup.
+    // The updater with its messages file on the content server, and the main scene's main menu
+    // state (current) whose check shows them in the common layout's popup.
     private MainMenuState MainMenu(string messages)
     {
         content = GuiScene.Content(new Dictionary<string, string> { { "moba/gamedata/messagesAndroid", messages } });
-        new GameObject("BuildInfo").AddComponent<BuildInfo>().version = "8";
-        new GameObject("FileDownloader").AddComponent<FileDownloader>();
-        GuiScene.Updater();
-        new GameObject("GUIManager").AddComponent<GUIManager>();
-        new GameObject("UIMenuManager").AddComponent<UIMenuManager>();
+        GuiScene.MainScene();
         popup = GuiScene.Popup();
-        GameStates states = GuiScene.States(typeof(MainMenuState));
-        GameStateManager.Current = states.stateItems[0];
+        GameStateManager.Current = GameStates.instance.GetGameStateItem(GameStateType.MainMenu);
         return MainMenuState.instance;
     }
 

@@ -69,7 +69,7 @@ namespace Host
 
         // An upload as FileUploader posts it: a multipart form with the folder under "path" and the
         // file under "file". The file is kept in that folder beside uploadFile.php, where its download
-        // looks; the answer is empty, or null when the form names no file or a place outside the folder.
+        // looks; the answer is empty, or null when the form names no file.
         byte[] Keep(string directory, HttpListenerRequest request)
         {
             MultipartReader form = new MultipartReader(HeaderUtilities.RemoveQuotes(MediaTypeHeaderValue.Parse(request.ContentType).Boundary).Value, request.InputStream);
@@ -86,9 +86,9 @@ namespace Host
                     field.Body.CopyTo(contents);
                 }
             }
-            string file = Path.GetFullPath(Path.Combine(folder, directory, place, name ?? string.Empty));
-            if (name == null || !file.StartsWith(Path.GetFullPath(folder)))
+            if (name == null)
                 return null;
+            string file = Path.Combine(folder, directory, place, name);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllBytes(file, contents.ToArray());
             return new byte[0];

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading;
 using _GUI._Daikon.Core;
@@ -121,26 +120,6 @@ public abstract class AccountScene : IDisposable
         T script = control.AddComponent<T>();
         fields(script);
         control.SetActive(true);
-        return script;
-    }
-
-    /// <summary>
-    /// The script's controls and objects as its layout holds them: each control, engine component
-    /// or object (a panel) its fields name and that is not set yet is a child of its own.
-    /// </summary>
-    protected static T Fill<T>(T script) where T : Component
-    {
-        foreach (FieldInfo field in script.GetType().GetFields())
-        {
-            Type type = field.FieldType == typeof(GameObject) ? typeof(dfPanel) : field.FieldType;
-            if (field.IsStatic || field.GetValue(script) != null || type.IsAbstract || !typeof(Component).IsAssignableFrom(type)
-                || !typeof(dfControl).IsAssignableFrom(type) && type.Assembly != typeof(Component).Assembly)
-                continue;
-            GameObject child = new GameObject(field.Name);
-            child.transform.parent = script.transform;
-            Component part = type == typeof(Transform) ? child.transform : child.AddComponent(type);
-            field.SetValue(script, field.FieldType == typeof(GameObject) ? (object)child : part);
-        }
         return script;
     }
 
@@ -318,7 +297,7 @@ public class DailyRewardTests : AccountScene
         LogIn("device-alice");
         Gui();
         new GameObject("DailyRewardParent").AddComponent<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardParent>();
-        Control<UIHeader>(null, "Header", header => Fill(header));
+        Control<UIHeader>(null, "Header", header => GuiScene.Fill(header));
         GameObject item = PlayerLoop.CreatePrefab("DailyRewardItem");
         item.AddComponent<dfPanel>();
         var row = item.AddComponent<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardItem>();
@@ -471,7 +450,7 @@ public class ShopTests : AccountScene
     {
         LogIn("device-alice");
         Gui();
-        Control<UIHeader>(null, "Header", header => Fill(header));
+        Control<UIHeader>(null, "Header", header => GuiScene.Fill(header));
         var page = Control<Assets._GUI._Daikon.Menu.Shop.Page.PageBuyInventory>(null, "InventoryPage", buy =>
         {
             // Each price button shows its price on a label.
@@ -479,7 +458,7 @@ public class ShopTests : AccountScene
             buy.PayGame = GuiScene.Child<dfButton>(buy, "PayGame");
             GuiScene.Child<dfLabel>(buy.PayCash);
             GuiScene.Child<dfLabel>(buy.PayGame);
-            Fill(buy);
+            GuiScene.Fill(buy);
         });
         PlayerLoop.RunFrame();
         GuiScene.RunUntil(() => InAppPurchaseManager.instance.IsReagentPricesDownloaded && InAppPurchaseManager.instance.nextPageProductId != string.Empty);
@@ -554,12 +533,12 @@ public class HeroMenuTests : AccountScene
         LogIn("device-alice");
         GameObject item = PlayerLoop.CreatePrefab("Character");
         item.AddComponent<dfPanel>();
-        Fill(item.AddComponent<ProfileCharacterListItem>());
+        GuiScene.Fill(item.AddComponent<ProfileCharacterListItem>());
         var profile = Control<_GUI._Daikon.Menu.Profile.UIProfileMenu>(null, "Profile", menu =>
         {
             menu.profileCharacterListItem = item;
             menu.placeholderChars = new List<string>();
-            Fill(menu);
+            GuiScene.Fill(menu);
         });
 
         profile.GetAllHeroes();
@@ -579,7 +558,7 @@ public class HeroMenuTests : AccountScene
         GameObject icon = PlayerLoop.CreatePrefab("Item");
         icon.AddComponent<dfTextureSprite>();
         icon.AddComponent<dfPropertyBinding>();
-        Fill(icon.AddComponent<Assets._OutGame.InventoryDragableItem>()).TintMaterial = new Material((Shader)null);
+        GuiScene.Fill(icon.AddComponent<Assets._OutGame.InventoryDragableItem>()).TintMaterial = new Material((Shader)null);
         // The character menu the page sits in and the page's tooltip, their own start (which needs
         // the rest of the layout) left out.
         var equipment = Control<Assets._OutGame.EquipmentMenu>(null, "Equipment", menu =>
@@ -589,13 +568,13 @@ public class HeroMenuTests : AccountScene
             menu.CharacterMenu = Control<_GUI._Daikon.Menu.Profile.UICharacterMenu>(menu, "Character", character => character.enabled = false);
             menu.CraftingMenu = Control<Assets._OutGame.CraftingMenu>(menu, "Crafting", crafting => { });
             menu.InventoryItemTooltip = Control<InventoryItemTooltip>(menu, "Tooltip", tooltip => tooltip.enabled = false);
-            Fill(menu);
+            GuiScene.Fill(menu);
         });
         var proficiencies = Control<Assets._OutGame.ProficienciesMenu>(null, "Proficiencies", menu =>
         {
-            menu.proficiencyItem = Fill(GuiScene.Child<ProficiencyItem>(menu, "Items"));
-            menu.proficiencySkillItem = Fill(GuiScene.Child<ProficiencyItem>(menu, "Skills"));
-            Fill(menu);
+            menu.proficiencyItem = GuiScene.Fill(GuiScene.Child<ProficiencyItem>(menu, "Items"));
+            menu.proficiencySkillItem = GuiScene.Fill(GuiScene.Child<ProficiencyItem>(menu, "Skills"));
+            GuiScene.Fill(menu);
         });
         PlayerLoop.RunFrame();
 
@@ -780,13 +759,13 @@ public class MatchRewardTests : AccountScene
             {
                 rewards.Summary = menu;
                 rewards.RewardCutMaskSupport = GuiScene.Child<GUICutMaskSupport>(rewards);
-                Fill(rewards);
+                GuiScene.Fill(rewards);
                 // The counters and bars fill with their tweens.
                 foreach (dfControl counter in new dfControl[] { rewards.ExperienceLabel, rewards.CashLabel, rewards.AccountLevelProgressBar, rewards.CharacterLevelProgressBar, rewards.RankLevelProgressBar })
                     counter.gameObject.AddComponent<dfTweenFloat>();
                 rewards.claimButton.gameObject.AddComponent<ControlNavigation>();
             });
-            Fill(menu);
+            GuiScene.Fill(menu);
         });
         summary.ShowRewardDialog(reward);
         Assert.True(dialog.IsVisible);

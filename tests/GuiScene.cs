@@ -92,16 +92,24 @@ internal static class GuiScene
         return component;
     }
 
-    internal static T Fill<T>(T component) where T : Component
+    /// <summary>
+    /// The script's controls and objects as its layout holds them: each control, engine component
+    /// or object (a panel) its fields name and that is not set yet is a child of its own.
+    /// </summary>
+    internal static T Fill<T>(T script) where T : Component
     {
-        foreach (var field in typeof(T).GetFields())
-            if (typeof(dfControl).IsAssignableFrom(field.FieldType) && field.GetValue(component) == null)
-            {
-                var control = new GameObject(field.Name);
-                control.transform.parent = component.transform;
-                field.SetValue(component, control.AddComponent(field.FieldType));
-            }
-        return component;
+        foreach (FieldInfo field in script.GetType().GetFields())
+        {
+            Type type = field.FieldType == typeof(GameObject) ? typeof(dfPanel) : field.FieldType;
+            if (field.IsStatic || field.GetValue(script) != null || type.IsAbstract || !typeof(Component).IsAssignableFrom(type)
+                || !typeof(dfControl).IsAssignableFrom(type) && type.Assembly != typeof(Component).Assembly)
+                continue;
+            GameObject child = new GameObject(field.Name);
+            child.transform.parent = script.transform;
+            Component part = type == typeof(Transform) ? child.transform : child.AddComponent(type);
+            field.SetValue(script, field.FieldType == typeof(GameObject) ? (object)child : part);
+        }
+        return script;
     }
 
     // The common layout's loading screen, with three player slots a team, in the GUI's container.

@@ -5,6 +5,11 @@
 // data come from the settings file; references between the scenes' objects are set here.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using _GUI._Daikon.Common;
+using _GUI._Daikon.Layout;
+using _GUI._Daikon.Screen;
 using _GUI._Daikon.Menu;
 using _GUI._Daikon.Popup;
 using Assets._Debug;
@@ -25,6 +30,15 @@ namespace Host
             PlayerLoop.RegisterScene(LoadSceneController.updaterScene, () => Updater(settings));
             PlayerLoop.RegisterScene("goToMain", () => settings.Apply(new GameObject("GoToMain").AddComponent<LoadNextSceneInTime>()));
             PlayerLoop.RegisterScene("main", () => Main(settings, headless));
+            // The common layout scenes. The unattended host's start loads none: it goes to its room
+            // without the menus' loading, and the common layout's load, once done, would take it to
+            // LoadingMenu (InitializingState's callback).
+            foreach (LayoutType type in Enum.GetValues(typeof(LayoutType)))
+            {
+                string common = type + "_LayoutCommon";
+                if (!headless)
+                    PlayerLoop.RegisterScene(common, () => CommonLayout(settings, common));
+            }
         }
 
         // The prefabs the scenes load from the resources: the build's info, and the arrow a skill is
@@ -83,7 +97,16 @@ namespace Host
             updater.labelIncompatible.SetActive(false);
 
             // The updater's popup, which UpdateManager shows before the layouts are loaded.
-            UIPopup popup = Child<dfPanel>(gui, "Popup").gameObject.AddComponent<UIPopup>();
+            Popup(settings, gui);
+
+            Add<LanguageManager>(settings);
+            Add<FileDownloader>(settings);
+            Add<QualityManager>(settings);
+        }
+
+        static UIPopup Popup(Settings settings, Component parent)
+        {
+            UIPopup popup = Child<dfPanel>(parent, "Popup").gameObject.AddComponent<UIPopup>();
             popup.Dialog = Child<dfPanel>(popup, "Dialog").gameObject.AddComponent<UIDialog>();
             popup.Dialog.textMessage = Child<dfLabel>(popup.Dialog, "Message");
             popup.Dialog.buttonLeft = Button(settings, popup.Dialog, "ButtonLeft");
@@ -91,10 +114,65 @@ namespace Host
             popup.Dialog.buttonRight = Button(settings, popup.Dialog, "ButtonRight");
             popup.Dialog.FullScreenBackground = Child<dfPanel>(popup, "FullScreenBackground");
             popup.Dialog.preloader = Child<dfSprite>(popup.Dialog, "Preloader").gameObject;
+            return popup;
+        }
 
-            Add<LanguageManager>(settings);
-            Add<FileDownloader>(settings);
-            Add<QualityManager>(settings);
+        // The script's controls and objects as its layout holds them, blank: each control, engine
+        // component or object (a panel) its fields name and that is not set yet is a child of its own.
+        public static T Fill<T>(T script) where T : Component
+        {
+            foreach (FieldInfo field in script.GetType().GetFields())
+            {
+                Type type = field.FieldType == typeof(GameObject) ? typeof(dfPanel) : field.FieldType;
+                if (field.IsStatic || field.GetValue(script) != null || type.IsAbstract || !typeof(Component).IsAssignableFrom(type)
+                    || !typeof(dfControl).IsAssignableFrom(type) && type.Assembly != typeof(Component).Assembly)
+                    continue;
+                GameObject child = new GameObject(field.Name);
+                child.transform.parent = script.transform;
+                Component part = type == typeof(Transform) ? child.transform : child.AddComponent(type);
+                field.SetValue(script, field.FieldType == typeof(GameObject) ? (object)child : part);
+            }
+            return script;
+        }
+
+        // A GUI element of a layout on a panel of its own, filled, awake once its setup is done.
+        public static T Control<T>(GameObject parent, Action<T> setup = null) where T : Component
+        {
+            GameObject element = new GameObject(typeof(T).Name);
+            element.SetActive(false);
+            element.transform.parent = parent.transform;
+            element.AddComponent<dfPanel>();
+            T component = Fill(element.AddComponent<T>());
+            if (setup != null)
+                setup(component);
+            element.SetActive(true);
+            return component;
+        }
+
+        // The GUI layout scenes LayoutManager loads from the asset bundles hold the GUI's art, which
+        // is not here: the common one is a blank placeholder with what the states reach in it, the
+        // popup and the loading screen with three player slots a team.
+        public static UICommonLayout CommonLayout(Settings settings, string name)
+        {
+            GameObject root = new GameObject(name);
+            root.SetActive(false);
+            root.AddComponent<dfGUIManager>().RenderCamera = GUIManager.instance.guiCamera;
+            root.AddComponent<dfInputManager>();
+            UICommonLayout layout = root.AddComponent<UICommonLayout>();
+            layout.popup = Popup(settings, layout);
+            layout.dialog = layout.popup.Dialog;
+            Action<UIGameLoadingScreen> slots = screen =>
+            {
+                screen.westTeamSlots = Enumerable.Range(0, 3).Select(i => Control<UILoadingScreenPlayerSlot>(screen.gameObject)).ToList();
+                screen.eastTeamSlots = Enumerable.Range(0, 3).Select(i => Control<UILoadingScreenPlayerSlot>(screen.gameObject)).ToList();
+            };
+            Control<UILoadingScreen>(root, loading =>
+            {
+                loading.gameLoadingScreen43 = Control(loading.gameObject, slots);
+                loading.gameLoadingScreen169 = Control(loading.gameObject, slots);
+            });
+            root.SetActive(true);
+            return layout;
         }
 
         // A prefab or object whose art is not here: its renderer draws nothing.

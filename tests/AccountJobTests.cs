@@ -14,6 +14,7 @@ using Assets._Others.Tools;
 using Backend;
 using Galmetec.ServerEngine.Client.Communication;
 using Galmetec.ServerEngine.Client.Model;
+using Host;
 using UnityEngine;
 using Xunit;
 
@@ -297,7 +298,7 @@ public class DailyRewardTests : AccountScene
         LogIn("device-alice");
         Gui();
         new GameObject("DailyRewardParent").AddComponent<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardParent>();
-        Control<UIHeader>(null, "Header", header => GuiScene.Fill(header));
+        Control<UIHeader>(null, "Header", header => Scenes.Fill(header));
         GameObject item = PlayerLoop.CreatePrefab("DailyRewardItem");
         item.AddComponent<dfPanel>();
         var row = item.AddComponent<Assets._GUI._Daikon.Menu.DailyReward.DailyRewardItem>();
@@ -450,7 +451,7 @@ public class ShopTests : AccountScene
     {
         LogIn("device-alice");
         Gui();
-        Control<UIHeader>(null, "Header", header => GuiScene.Fill(header));
+        Control<UIHeader>(null, "Header", header => Scenes.Fill(header));
         var page = Control<Assets._GUI._Daikon.Menu.Shop.Page.PageBuyInventory>(null, "InventoryPage", buy =>
         {
             // Each price button shows its price on a label.
@@ -458,7 +459,7 @@ public class ShopTests : AccountScene
             buy.PayGame = GuiScene.Child<dfButton>(buy, "PayGame");
             GuiScene.Child<dfLabel>(buy.PayCash);
             GuiScene.Child<dfLabel>(buy.PayGame);
-            GuiScene.Fill(buy);
+            Scenes.Fill(buy);
         });
         PlayerLoop.RunFrame();
         GuiScene.RunUntil(() => InAppPurchaseManager.instance.IsReagentPricesDownloaded && InAppPurchaseManager.instance.nextPageProductId != string.Empty);
@@ -533,12 +534,12 @@ public class HeroMenuTests : AccountScene
         LogIn("device-alice");
         GameObject item = PlayerLoop.CreatePrefab("Character");
         item.AddComponent<dfPanel>();
-        GuiScene.Fill(item.AddComponent<ProfileCharacterListItem>());
+        Scenes.Fill(item.AddComponent<ProfileCharacterListItem>());
         var profile = Control<_GUI._Daikon.Menu.Profile.UIProfileMenu>(null, "Profile", menu =>
         {
             menu.profileCharacterListItem = item;
             menu.placeholderChars = new List<string>();
-            GuiScene.Fill(menu);
+            Scenes.Fill(menu);
         });
 
         profile.GetAllHeroes();
@@ -558,7 +559,7 @@ public class HeroMenuTests : AccountScene
         GameObject icon = PlayerLoop.CreatePrefab("Item");
         icon.AddComponent<dfTextureSprite>();
         icon.AddComponent<dfPropertyBinding>();
-        GuiScene.Fill(icon.AddComponent<Assets._OutGame.InventoryDragableItem>()).TintMaterial = new Material((Shader)null);
+        Scenes.Fill(icon.AddComponent<Assets._OutGame.InventoryDragableItem>()).TintMaterial = new Material((Shader)null);
         // The character menu the page sits in and the page's tooltip, their own start (which needs
         // the rest of the layout) left out.
         var equipment = Control<Assets._OutGame.EquipmentMenu>(null, "Equipment", menu =>
@@ -568,13 +569,13 @@ public class HeroMenuTests : AccountScene
             menu.CharacterMenu = Control<_GUI._Daikon.Menu.Profile.UICharacterMenu>(menu, "Character", character => character.enabled = false);
             menu.CraftingMenu = Control<Assets._OutGame.CraftingMenu>(menu, "Crafting", crafting => { });
             menu.InventoryItemTooltip = Control<InventoryItemTooltip>(menu, "Tooltip", tooltip => tooltip.enabled = false);
-            GuiScene.Fill(menu);
+            Scenes.Fill(menu);
         });
         var proficiencies = Control<Assets._OutGame.ProficienciesMenu>(null, "Proficiencies", menu =>
         {
-            menu.proficiencyItem = GuiScene.Fill(GuiScene.Child<ProficiencyItem>(menu, "Items"));
-            menu.proficiencySkillItem = GuiScene.Fill(GuiScene.Child<ProficiencyItem>(menu, "Skills"));
-            GuiScene.Fill(menu);
+            menu.proficiencyItem = Scenes.Fill(GuiScene.Child<ProficiencyItem>(menu, "Items"));
+            menu.proficiencySkillItem = Scenes.Fill(GuiScene.Child<ProficiencyItem>(menu, "Skills"));
+            Scenes.Fill(menu);
         });
         PlayerLoop.RunFrame();
 
@@ -759,13 +760,13 @@ public class MatchRewardTests : AccountScene
             {
                 rewards.Summary = menu;
                 rewards.RewardCutMaskSupport = GuiScene.Child<GUICutMaskSupport>(rewards);
-                GuiScene.Fill(rewards);
+                Scenes.Fill(rewards);
                 // The counters and bars fill with their tweens.
                 foreach (dfControl counter in new dfControl[] { rewards.ExperienceLabel, rewards.CashLabel, rewards.AccountLevelProgressBar, rewards.CharacterLevelProgressBar, rewards.RankLevelProgressBar })
                     counter.gameObject.AddComponent<dfTweenFloat>();
                 rewards.claimButton.gameObject.AddComponent<ControlNavigation>();
             });
-            GuiScene.Fill(menu);
+            Scenes.Fill(menu);
         });
         summary.ShowRewardDialog(reward);
         Assert.True(dialog.IsVisible);

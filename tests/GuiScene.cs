@@ -28,7 +28,7 @@ using Xunit;
 /// </summary>
 internal static class GuiScene
 {
-    private static readonly Settings settings = new Settings(Settings.DefaultFile);
+    internal static readonly Settings settings = new Settings(Settings.DefaultFile);
 
     internal static T Child<T>(Component parent, string name = null) where T : Component
     {
@@ -76,54 +76,7 @@ internal static class GuiScene
     /// </summary>
     internal static T Control<T>(Component parent, Action<T> setup = null) where T : Component
     {
-        return Control<T>(parent.gameObject, setup);
-    }
-
-    internal static T Control<T>(GameObject parent, Action<T> setup = null) where T : Component
-    {
-        var element = new GameObject(typeof(T).Name);
-        element.SetActive(false);
-        element.transform.parent = parent.transform;
-        element.AddComponent<dfPanel>();
-        T component = Fill(element.AddComponent<T>());
-        if (setup != null)
-            setup(component);
-        element.SetActive(true);
-        return component;
-    }
-
-    /// <summary>
-    /// The script's controls and objects as its layout holds them: each control, engine component
-    /// or object (a panel) its fields name and that is not set yet is a child of its own.
-    /// </summary>
-    internal static T Fill<T>(T script) where T : Component
-    {
-        foreach (FieldInfo field in script.GetType().GetFields())
-        {
-            Type type = field.FieldType == typeof(GameObject) ? typeof(dfPanel) : field.FieldType;
-            if (field.IsStatic || field.GetValue(script) != null || type.IsAbstract || !typeof(Component).IsAssignableFrom(type)
-                || !typeof(dfControl).IsAssignableFrom(type) && type.Assembly != typeof(Component).Assembly)
-                continue;
-            GameObject child = new GameObject(field.Name);
-            child.transform.parent = script.transform;
-            Component part = type == typeof(Transform) ? child.transform : child.AddComponent(type);
-            field.SetValue(script, field.FieldType == typeof(GameObject) ? (object)child : part);
-        }
-        return script;
-    }
-
-    // The common layout's loading screen, with three player slots a team, in the GUI's container.
-    internal static UILoadingScreen LoadingScreen()
-    {
-        var loading = Control<UILoadingScreen>(GUIManager.instance.guiContainer);
-        loading.gameLoadingScreen43 = Control<UIGameLoadingScreen>(loading);
-        loading.gameLoadingScreen169 = Control<UIGameLoadingScreen>(loading);
-        foreach (var screen in new[] { loading.gameLoadingScreen43, loading.gameLoadingScreen169 })
-        {
-            screen.westTeamSlots = Enumerable.Range(0, 3).Select(i => Control<UILoadingScreenPlayerSlot>(screen)).ToList();
-            screen.eastTeamSlots = Enumerable.Range(0, 3).Select(i => Control<UILoadingScreenPlayerSlot>(screen)).ToList();
-        }
-        return loading;
+        return Scenes.Control(parent.gameObject, setup);
     }
 
     // The menu layout with its room lobby, and what the lobby's lists are built from.
@@ -134,14 +87,14 @@ internal static class GuiScene
         menus.AddComponent<dfGUIManager>();
         menus.AddComponent<dfInputManager>();
         var layout = menus.AddComponent<UIMenuLayout>();
-        var lobby = Control<UIRoomLobby>(menus);
+        var lobby = Scenes.Control<UIRoomLobby>(menus);
         var atlas = new GameObject("Atlas").AddComponent<dfAtlas>();
         lobby.playerListItemWestPrefab = lobby.playerListItemEastPrefab = PlayerLoop.CreatePrefab("Player");
         lobby.playerListItemWestPrefab.AddComponent<dfButton>();
-        Control<PlayerLobbyListItemDaikon>(lobby.playerListItemWestPrefab).labelPlayerName.Atlas = atlas;
+        Scenes.Control<PlayerLobbyListItemDaikon>(lobby.playerListItemWestPrefab).labelPlayerName.Atlas = atlas;
         lobby.championItemListPrefab = PlayerLoop.CreatePrefab("Champion");
         lobby.championItemListPrefab.AddComponent<dfButton>();
-        Fill(lobby.championItemListPrefab.AddComponent<UIRoomLobbyChampionCard>());
+        Scenes.Fill(lobby.championItemListPrefab.AddComponent<UIRoomLobbyChampionCard>());
         lobby.startButton.Click += lobby.OnStartButton;
         layout.menuItems = new[] { new UIMenuItem { Type = UIMenuType.RoomLobby, Menu = lobby } };
         LayoutManager.instance.currentMenuLayout = layout;

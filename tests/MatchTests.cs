@@ -77,18 +77,12 @@ public class MatchTests : IDisposable
         MapManager.instance.maps = new[] { new Map { mapName = "3x3_arena_pvp", mapSceneName = "3x3_arena_pvp", mapType = MapType.Map3x3, gameMode = GameMode.ConquestPoint } };
         // The GUI's camera looks at the GUI, far from the map.
         GUIManager.instance.guiCamera.transform.position = new Vector3(0, -1000, 0);
-        // The common layout, as its scene holds it: the loading screen, the popup and the bug
-        // report screen.
-        var common = new GameObject("iPad3_LayoutCommon");
-        common.transform.parent = GUIManager.instance.guiContainer;
-        common.AddComponent<dfGUIManager>().RenderCamera = GUIManager.instance.guiCamera;
-        common.AddComponent<dfInputManager>();
-        LayoutManager.instance.currentCommonLayout = common.AddComponent<UICommonLayout>();
+        // The start's common layout, with its loading screen and popup, and the bug report screen.
+        LayoutManager.instance.currentCommonLayout = CommonLayout(settings, "iPad3_LayoutCommon");
+        LayoutManager.instance.currentCommonLayout.transform.parent = GUIManager.instance.guiContainer;
         var report = new GameObject("ReportBug");
         report.AddComponent<dfPanel>().IsVisible = false;
         report.AddComponent<UIReportBugScreen>();
-        LoadingScreen();
-        Control<UIPopup>(common);
         // The heroes' prefab, the local input dispatcher on a child as the player's hero takes it.
         Hero hero = GuiScene.HeroPrefab();
         var click = new GameObject("Click");

@@ -53,17 +53,15 @@ public class StartTests : IDisposable
         }
     }
 
-    // The console's testmap starts a solo match on the test map: loading begins, and the map's load
-    // stops at its bundle, which the content server's file list lacks. The loading screen is the
-    // common layout's, which only the engine's asset bundles hold, so the test adds it.
+    // Once the start has loaded the common layout and waits for the menu layout, the console's
+    // testmap starts a solo match on the test map: loading begins on the common layout's loading
+    // screen, and the map's load stops at its bundle, which the content server's file list lacks.
     [Fact]
     public void TestMapTypedIntoTheConsoleStartsLoadingTheTestMap()
     {
         using (Startup.Begin(new Settings(Settings.DefaultFile), false))
         {
-            GuiScene.RunUntil(() => GameStateManager.Current != null && InitDataManager.instance.DataLoaded, 60);
-            GuiScene.LoadingScreen();
-            PlayerLoop.RunFrame();
+            GuiScene.RunUntil(() => GameStateManager.Current != null && GameStateManager.Current.Type == GameStateType.LoadingMenu && InitDataManager.instance.DataLoaded, 60);
 
             Assert.Equal("Test solo Map", DebugConsole.Execute("testmap"));
             Assert.Equal(GameStateType.LoadingGame, GameStateManager.Current.Type);
@@ -75,8 +73,8 @@ public class StartTests : IDisposable
 
     // The unattended match host with test bots opens its room on the room server as master, enters
     // its lobby and, once that has entered, starts loading the match with its room marked in game;
-    // nothing it runs throws. The lobby and the loading screen are the layouts', which only the
-    // engine's asset bundles hold, so the test adds them once the main scene is loaded.
+    // nothing it runs throws. Its start loads no layout, so the test adds the menu layout's lobby
+    // and the start's common layout, under a name of its own, once the main scene is loaded.
     [Fact]
     public void HeadlessHostOpensItsRoomOnTheRoomServer()
     {
@@ -85,7 +83,7 @@ public class StartTests : IDisposable
         {
             GuiScene.RunUntil(() => GameStateManager.Current != null, 60);
             GuiScene.MenuLayout();
-            GuiScene.LoadingScreen();
+            Scenes.CommonLayout(GuiScene.settings, "Common");
             GuiScene.RunUntil(() => log.Any(line => line.StartsWith("Exception")) || GameStateManager.Current.Type == GameStateType.LoadingGame, 60);
 
             Assert.DoesNotContain(log, line => line.StartsWith("Exception"));

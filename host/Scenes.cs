@@ -104,6 +104,7 @@ namespace Host
             Add<QualityManager>(settings);
         }
 
+        // A popup with its dialog, as the updater scene and the common layout hold one.
         static UIPopup Popup(Settings settings, Component parent)
         {
             UIPopup popup = Child<dfPanel>(parent, "Popup").gameObject.AddComponent<UIPopup>();

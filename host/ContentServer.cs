@@ -72,26 +72,37 @@ namespace Host
         // looks; the answer is empty, or null when the form names no file.
         byte[] Keep(string directory, HttpListenerRequest request)
         {
-            MultipartReader form = new MultipartReader(HeaderUtilities.RemoveQuotes(MediaTypeHeaderValue.Parse(request.ContentType).Boundary).Value, request.InputStream);
             string place = string.Empty, name = null;
-            MemoryStream contents = new MemoryStream();
-            for (MultipartSection field; (field = form.ReadNextSectionAsync().Result) != null; )
+            byte[] contents = null;
+            ReadForm(request, (field, fileName, body) =>
             {
-                ContentDispositionHeaderValue disposition = field.GetContentDispositionHeader();
-                if (disposition.Name == "path")
-                    place = field.ReadAsStringAsync().Result;
-                else if (disposition.Name == "file")
+                if (field == "path")
+                    place = Encoding.UTF8.GetString(body);
+                else if (field == "file")
                 {
-                    name = disposition.FileName.Value;
-                    field.Body.CopyTo(contents);
+                    name = fileName;
+                    contents = body;
                 }
-            }
+            });
             if (name == null)
                 return null;
             string file = Path.Combine(folder, directory, place, name);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllBytes(file, contents.ToArray());
+            File.WriteAllBytes(file, contents);
             return new byte[0];
+        }
+
+        // Hands on each part of a multipart form: its name, its file name (null for a field) and its bytes.
+        public static void ReadForm(HttpListenerRequest request, Action<string, string, byte[]> part)
+        {
+            MultipartReader form = new MultipartReader(HeaderUtilities.RemoveQuotes(MediaTypeHeaderValue.Parse(request.ContentType).Boundary).Value, request.InputStream);
+            for (MultipartSection section; (section = form.ReadNextSectionAsync().Result) != null; )
+            {
+                ContentDispositionHeaderValue disposition = section.GetContentDispositionHeader();
+                MemoryStream body = new MemoryStream();
+                section.Body.CopyTo(body);
+                part(disposition.Name.Value, disposition.FileName.Value, body.ToArray());
+            }
         }
 
         static string Pack(string text)

@@ -1,8 +1,8 @@
 // What the start program sets up around the game before the first frame: the stand-in servers on
-// loopback (content, backend, matchmaking), the outside host names the code downloads from pointed at
-// the content server (through WWW, and as the proxy of the game's other HTTP requests), the fixed
-// matchmaking and Photon addresses the code names pointed at their stand-ins, the start scenes
-// registered and the first one loading.
+// loopback (content, backend, matchmaking, bug tracker), the outside host names the code downloads
+// from pointed at the content server (through WWW, and as the proxy of the game's other HTTP
+// requests), the bug trackers' at the tracker, the fixed matchmaking and Photon addresses the code
+// names pointed at their stand-ins, the start scenes registered and the first one loading.
 using System;
 using System.IO;
 using System.Net;
@@ -16,6 +16,7 @@ namespace Host
     public sealed class Startup : IDisposable
     {
         public ContentServer Content { get; private set; }
+        public TrackerServer Tracker { get; private set; }
         BackendServer backend;
         MatchmakingServer matchmaking;
 
@@ -39,6 +40,10 @@ namespace Host
                 startup.Content.Publish(published.Key, Path.Combine(folder, (string)published.Value));
             startup.Content.Start();
             PointHosts(settings, "content", startup.Content.Url);
+            var tracker = settings.Server("tracker");
+            startup.Tracker = new TrackerServer(Path.Combine(folder, (string)tracker["folder"]), (int)tracker["port"]);
+            startup.Tracker.Start();
+            PointHosts(settings, "tracker", startup.Tracker.Url);
             PointHosts(settings, "matchmaking", startup.matchmaking.Address);
             PointHosts(settings, "photon", photon);
             // The game's own HTTP requests (the backend client's, a replay's download) for a host that is
@@ -62,6 +67,7 @@ namespace Host
         public void Dispose()
         {
             Content.Dispose();
+            Tracker.Dispose();
             matchmaking.Dispose();
             backend.Dispose();
         }

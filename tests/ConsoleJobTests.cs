@@ -1,23 +1,26 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Host;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// Console jobs the debug manager joins at its start: the benchmarks, run with what the main scene
-/// holds for them. The bug tracker the benchmark posts its results to is a server of the test's own
-/// on loopback.
+/// holds for them. The bug tracker the benchmark posts its results to is the start's stand-in, on
+/// loopback.
 /// </summary>
 public class ConsoleJobTests : IDisposable
 {
-    private readonly FormServer tracker = new FormServer("{\"result\":true}");
+    private readonly TrackerServer tracker = new TrackerServer(Path.Combine(AppContext.BaseDirectory, "TestIssues"), 0);
     private readonly List<string> log = new List<string>();
 
     public ConsoleJobTests()
     {
         PlayerLoop.Reset();
         PlayerLoop.fixedStep = 0.5f;
+        tracker.Start();
         PlayerLoop.hosts["issues.example"] = tracker.Url;
         GuiScene.MainScene();
         // The console hands on the engine's log.
@@ -50,10 +53,8 @@ public class ConsoleJobTests : IDisposable
         Assert.Equal("RunBenchmark", DebugConsole.Execute("ObjectBenchmark"));
         GuiScene.RunUntil(() => log.Any(line => line.StartsWith("Bug sending")), 30);
 
-        string body = tracker.Posts.Single().Value;
-        Assert.Equal("/api/issue/add", tracker.Posts[0].Key);
-        Assert.StartsWith("ObjBenchamrk ", FormServer.Field(body, "title"));
-        string results = FormServer.Field(body, "file_log");
+        Assert.StartsWith("ObjBenchamrk ", GuiScene.Part(tracker.Issues.Single(), "title"));
+        string results = GuiScene.Part(tracker.Issues[0], "file_log");
         Assert.StartsWith("ObjectBenchmark:", results);
         foreach (string measured in new[] { "Managers", "Audio", "Main Camera", "FileUploader" })
             Assert.Contains("\n" + measured + ";", results);

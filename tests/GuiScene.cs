@@ -1,17 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Net;
 using System.Reflection;
-using System.Text;
 using System.Threading;
-using _GUI._Daikon.Common;
 using _GUI._Daikon.Core;
 using _GUI._Daikon.Layout;
 using _GUI._Daikon.Menu.RoomLobby;
 using _GUI._Daikon.Popup;
-using _GUI._Daikon.Screen;
 using Assets._Client;
 using Assets._Controllable.BasicEntity;
 using Assets._Manager;
@@ -21,10 +16,10 @@ using Xunit;
 
 /// <summary>
 /// What the jobs' tests build of the scenes and layouts: controls as a layout would hold them (the
-/// loading screen, the menu layout's lobby), the updater scene's managers and the start program's
-/// main scene, the minimap and hero prefab a unit's spawn reaches, and a content server on loopback
-/// that serves the files a test writes, with the outside host names the code downloads from pointed
-/// at it.
+/// popup, the menu layout's lobby), the updater scene's managers and the start program's main scene,
+/// the minimap and hero prefab a unit's spawn reaches, a content server on loopback that serves the
+/// files a test writes, with the outside host names the code downloads from pointed at it, and the
+/// parts of an issue the bug tracker kept.
 /// </summary>
 internal static class GuiScene
 {
@@ -195,6 +190,12 @@ internal static class GuiScene
         return server;
     }
 
+    // A part of an issue the bug tracker kept, as text.
+    internal static string Part(string issue, string name)
+    {
+        return File.ReadAllText(Path.Combine(issue, name));
+    }
+
     internal static void RunUntil(Func<bool> done, int seconds = 10)
     {
         DateTime deadline = DateTime.UtcNow.AddSeconds(seconds);
@@ -204,45 +205,5 @@ internal static class GuiScene
             Thread.Sleep(5);
         }
         Assert.True(done(), "timed out");
-    }
-}
-
-/// <summary>
-/// A web server on loopback standing in for an outside host the code posts forms to (the bug
-/// tracker): it keeps each request's path and body and answers with a fixed reply.
-/// </summary>
-internal sealed class FormServer : Backend.LoopbackHttpServer
-{
-    private readonly string reply;
-    public readonly List<KeyValuePair<string, string>> Posts = new List<KeyValuePair<string, string>>();
-
-    internal FormServer(string reply) : base(0)
-    {
-        this.reply = reply;
-        Start();
-    }
-
-    protected override void Answer(HttpListenerContext context)
-    {
-        using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-        {
-            string body = reader.ReadToEnd();
-            lock (Posts)
-                Posts.Add(new KeyValuePair<string, string>(context.Request.Url.AbsolutePath, body));
-        }
-        byte[] answer = Encoding.UTF8.GetBytes(reply);
-        context.Response.OutputStream.Write(answer, 0, answer.Length);
-        context.Response.Close();
-    }
-
-    // The text of a field of the multipart form a request posted.
-    internal static string Field(string body, string name)
-    {
-        string start = "name=\"" + name + "\"";
-        int at = body.IndexOf(start, StringComparison.Ordinal);
-        if (at < 0)
-            return null;
-        at = body.IndexOf("\r\n\r\n", at, StringComparison.Ordinal) + 4;
-        return body.Substring(at, body.IndexOf("\r\n--", at, StringComparison.Ordinal) - at);
     }
 }

@@ -10,8 +10,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Text;
-using Microsoft.AspNetCore.WebUtilities;
-using Microsoft.Net.Http.Headers;
 
 namespace Host
 {
@@ -90,19 +88,6 @@ namespace Host
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllBytes(file, contents);
             return new byte[0];
-        }
-
-        // Hands on each part of a multipart form: its name, its file name (null for a field) and its bytes.
-        public static void ReadForm(HttpListenerRequest request, Action<string, string, byte[]> part)
-        {
-            MultipartReader form = new MultipartReader(HeaderUtilities.RemoveQuotes(MediaTypeHeaderValue.Parse(request.ContentType).Boundary).Value, request.InputStream);
-            for (MultipartSection section; (section = form.ReadNextSectionAsync().Result) != null; )
-            {
-                ContentDispositionHeaderValue disposition = section.GetContentDispositionHeader();
-                MemoryStream body = new MemoryStream();
-                section.Body.CopyTo(body);
-                part(disposition.Name.Value, disposition.FileName.Value, body.ToArray());
-            }
         }
 
         static string Pack(string text)

@@ -30,15 +30,15 @@ namespace Host
             PlayerLoop.RegisterScene(LoadSceneController.updaterScene, () => Updater(settings));
             PlayerLoop.RegisterScene("goToMain", () => settings.Apply(new GameObject("GoToMain").AddComponent<LoadNextSceneInTime>()));
             PlayerLoop.RegisterScene("main", () => Main(settings, headless));
-            // The common layout scenes. The unattended host's start loads none: it goes to its room
+            // The common layout scenes. The unattended host's start has none: it goes to its room
             // without the menus' loading, and the common layout's load, once done, would take it to
             // LoadingMenu (InitializingState's callback).
-            foreach (LayoutType type in Enum.GetValues(typeof(LayoutType)))
-            {
-                string common = type + "_LayoutCommon";
-                if (!headless)
+            if (!headless)
+                foreach (LayoutType type in Enum.GetValues(typeof(LayoutType)))
+                {
+                    string common = type + "_LayoutCommon";
                     PlayerLoop.RegisterScene(common, () => CommonLayout(settings, common));
-            }
+                }
         }
 
         // The prefabs the scenes load from the resources: the build's info, and the arrow a skill is

@@ -9,6 +9,7 @@ using System.Net;
 using System.Net.Http;
 using Backend;
 using Matchmaking;
+using Tracker;
 using UnityEngine;
 
 namespace Host

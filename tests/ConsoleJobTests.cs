@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Host;
+using Tracker;
 using UnityEngine;
 using Xunit;
 

@@ -1,9 +1,13 @@
 // Part of the stand-in servers (not a real server): an HTTP listener on loopback that answers each
-// request on its own task. BackendServer and the start program's content server derive from it.
+// request on its own task. BackendServer, the bug tracker and the start program's content server
+// derive from it.
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.WebUtilities;
+using Microsoft.Net.Http.Headers;
 
 namespace Backend
 {
@@ -46,6 +50,20 @@ namespace Backend
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             return port;
+        }
+
+        // Hands on each part of a multipart form (read with ASP.NET Core's MultipartReader): its name,
+        // its file name (null for a field) and its bytes.
+        protected static void ReadForm(HttpListenerRequest request, Action<string, string, byte[]> part)
+        {
+            MultipartReader form = new MultipartReader(HeaderUtilities.RemoveQuotes(MediaTypeHeaderValue.Parse(request.ContentType).Boundary).Value, request.InputStream);
+            for (MultipartSection section; (section = form.ReadNextSectionAsync().Result) != null; )
+            {
+                ContentDispositionHeaderValue disposition = section.GetContentDispositionHeader();
+                MemoryStream body = new MemoryStream();
+                section.Body.CopyTo(body);
+                part(disposition.Name.Value, disposition.FileName.Value, body.ToArray());
+            }
         }
 
         private async Task AcceptLoop()

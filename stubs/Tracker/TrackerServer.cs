@@ -8,7 +8,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 
-namespace Host
+namespace Tracker
 {
     public sealed class TrackerServer : Backend.LoopbackHttpServer
     {
@@ -32,7 +32,7 @@ namespace Host
                     return;
                 }
                 Dictionary<string, byte[]> parts = new Dictionary<string, byte[]>();
-                ContentServer.ReadForm(context.Request, (name, file, body) => parts[name] = body);
+                ReadForm(context.Request, (name, file, body) => parts[name] = body);
                 bool kept = parts.ContainsKey("title");
                 if (kept)
                     lock (Issues)

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Galmetec.ServerEngine.Client.Communication;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -15,17 +14,13 @@ public class ConsoleReportTests : IDisposable
 {
     public ConsoleReportTests()
     {
-        PlayerLoop.Reset();
-        GuiScene.ForgetInitData();
-        RoomLobbyLogic.RoomData = null;
+        GuiScene.FreshProcess();
     }
 
     public void Dispose()
     {
         PlayerLoop.Reset();
-        ServiceSettings.InjectedUrl = null;
-        NetworkManager.InjectedMatchmakingAdress = string.Empty;
-        XmppClient.InjectedServerAdress = string.Empty;
+        GuiScene.ForgetInjectedServers();
     }
 
     [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Galmetec.ServerEngine.Client.Communication;
 using Host;
 using MatchmakingClient;
 using QuickgameData;
@@ -17,9 +16,7 @@ public class ConsoleServerTests : IDisposable
 {
     public ConsoleServerTests()
     {
-        PlayerLoop.Reset();
-        GuiScene.ForgetInitData();
-        RoomLobbyLogic.RoomData = null;
+        GuiScene.FreshProcess();
     }
 
     public void Dispose()
@@ -28,9 +25,7 @@ public class ConsoleServerTests : IDisposable
         // The started game saved the prefs; the next test's start reads them again.
         PlayerPrefs.DeleteKey(PrefsKeys.Servers);
         PlayerPrefs.Save();
-        ServiceSettings.InjectedUrl = null;
-        NetworkManager.InjectedMatchmakingAdress = string.Empty;
-        XmppClient.InjectedServerAdress = string.Empty;
+        GuiScene.ForgetInjectedServers();
     }
 
     [Fact]

@@ -95,6 +95,24 @@ internal static class GuiScene
         LayoutManager.instance.currentMenuLayout = layout;
     }
 
+    // What a fresh process has before the start program runs: no init data loaded yet, no room
+    // found by the matchmaking.
+    internal static void FreshProcess()
+    {
+        PlayerLoop.Reset();
+        ForgetInitData();
+        RoomLobbyLogic.RoomData = null;
+    }
+
+    // The addresses a started program's messages file injected name servers that are gone once it
+    // ends.
+    internal static void ForgetInjectedServers()
+    {
+        Galmetec.ServerEngine.Client.Communication.ServiceSettings.InjectedUrl = null;
+        NetworkManager.InjectedMatchmakingAdress = string.Empty;
+        XmppClient.InjectedServerAdress = string.Empty;
+    }
+
     // What a fresh process has: no init data loaded yet.
     internal static void ForgetInitData()
     {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Galmetec.ServerEngine.Client.Communication;
 using Host;
 using QuickgameData;
 using UnityEngine;
@@ -16,10 +15,7 @@ public class StartTests : IDisposable
     public StartTests()
     {
         LogCatcher.onAnyLog += Logged;
-        PlayerLoop.Reset();
-        // What a fresh process has: no init data loaded yet, no room found by the matchmaking.
-        GuiScene.ForgetInitData();
-        RoomLobbyLogic.RoomData = null;
+        GuiScene.FreshProcess();
     }
 
     private void Logged(string text, string stack, LogType type)
@@ -32,10 +28,7 @@ public class StartTests : IDisposable
         LogCatcher.onAnyLog -= Logged;
         PlayerLoop.Reset();
         HeadlessMasterClient.IsRunning = HeadlessMasterClient.TestBots = false;
-        // The addresses the messages file injected name servers that are gone now.
-        ServiceSettings.InjectedUrl = null;
-        NetworkManager.InjectedMatchmakingAdress = string.Empty;
-        XmppClient.InjectedServerAdress = string.Empty;
+        GuiScene.ForgetInjectedServers();
     }
 
     // Through the licence gate and the updater into the main scene, whose state machine enters its

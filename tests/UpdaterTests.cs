@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using _GUI._Daikon.Popup;
-using Galmetec.ServerEngine.Client.Communication;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -34,9 +33,7 @@ public class UpdaterTests : IDisposable
         serverGameVersion.SetValue(null, -1);
         NetworkManager.isOfflineMode = ServiceManager.ServiceCrash = false;
         ServiceManager.User = null;
-        ServiceSettings.InjectedUrl = null;
-        NetworkManager.InjectedMatchmakingAdress = string.Empty;
-        XmppClient.InjectedServerAdress = string.Empty;
+        GuiScene.ForgetInjectedServers();
     }
 
     // The updater with its messages file on the content server, and the main scene's main menu

@@ -29,6 +29,7 @@ public class ServiceManager : PersistentSingleton<ServiceManager>
     private UserMatchesService _userMatchesService;
     private JsonArchiveService _jsonArchiveService;
     private MatchService _matchService;
+    private HeadlessMatchService _headlessMatchService;
     private InventoryService _inventoryService;
     private ShoppingService _shoppingService;
     private CharacterRotationService _characterRotationService;
@@ -80,6 +81,7 @@ public class ServiceManager : PersistentSingleton<ServiceManager>
         _jsonArchiveService = new JsonArchiveService();
         _userMatchesService = new UserMatchesService();
         _matchService = new MatchService();
+        _headlessMatchService = new HeadlessMatchService();
         _serviceCallbackManager = gameObject.AddComponent<ServiceCallbackManager>();
         _inventoryService = new InventoryService();
         _shoppingService = new ShoppingService();
@@ -921,7 +923,8 @@ public class ServiceManager : PersistentSingleton<ServiceManager>
 
         Assets._Client.IPlayer localPlayer = Assets._Manager.PlayerManager.instance.InputPlayer;
 
-        if (localPlayer.UserDBID <= 0)
+        // The match host signs in as no user; it records its room's match for the players.
+        if (localPlayer.UserDBID <= 0 && !HeadlessMasterClient.IsRunning)
         {
             return;
         }
@@ -936,7 +939,7 @@ public class ServiceManager : PersistentSingleton<ServiceManager>
             stats.Add(stat);
         }
 
-        Assets.maps.Map currentMap = Assets.maps.MapManager.instance.GetMap(GUIManager.instance.SelectedMap);
+        Assets.maps.Map currentMap = Assets.maps.MapManager.instance.GetMap(HeadlessMasterClient.IsRunning ? NetworkManager.instance.CurrentRoom.mapName : GUIManager.instance.SelectedMap);
 
         Match match = new Match
         {
@@ -946,13 +949,13 @@ public class ServiceManager : PersistentSingleton<ServiceManager>
             Map = currentMap.mapSceneName,
             GameMode = (byte)currentMap.gameMode,
             UserStats = stats,
-            Region = "offline",
+            Region = HeadlessMasterClient.IsRunning ? HeadlessMasterClient.region : "offline",
             BotsDifficulty = (int)BotManager.instance.CurrentBotsDifficulty
         };
 
         // currentMatch stays null until the server returns. If the match ends before then,
         // EndCurrentMatch skips reporting.
-        Optimal(() => StartPracticeMatch(match), (m, t) =>
+        Optimal(() => HeadlessMasterClient.IsRunning ? new Assets._Manager.Service.HeadlessServiceManager(_headlessMatchService).ServiceMatchStart(match) : StartPracticeMatch(match), (m, t) =>
         {
             currentMatch = m as Match;
             // In a room, its MatchID is where the players, spectators and replays read the match's id.
@@ -996,7 +999,7 @@ public class ServiceManager : PersistentSingleton<ServiceManager>
 
             try
             {
-                Match res = _matchService.UpdateMatch(match);
+                Match res = HeadlessMasterClient.IsRunning ? _headlessMatchService.UpdateMatch(match) : _matchService.UpdateMatch(match);
                 if (res != null)
                 {
                     return res;
@@ -1025,7 +1028,7 @@ public class ServiceManager : PersistentSingleton<ServiceManager>
 
             // Spectators, unregistered players and matches that never started still finish the
             // game, but nothing is reported.
-            if (localPlayer.UserDBID <= 0 || localPlayer.IsSpectator || currentMatch == null)
+            if ((localPlayer.UserDBID <= 0 && !HeadlessMasterClient.IsRunning) || localPlayer.IsSpectator || currentMatch == null)
             {
                 if (currentMatch == null)
                 {

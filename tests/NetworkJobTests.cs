@@ -114,8 +114,6 @@ public class NetworkJobTests : IDisposable
         PlayerLoop.RunFrame();
         network.CreateRoom("replayRoom", MapManager.instance.maps[0], RoomTag.Faceted, false, DraftType.AllPick);
         GuiScene.RunUntil(() => network.lobby.IsInRoom);
-        // The host is signed in as a registered user, whose matches the backend records.
-        network.LocalPlayer.UserDBID = 1;
 
         var player = new RosterCatcher { MasterServerAddress = "localhost:5056", AutoJoinLobby = false };
         player.LocalPlayer.Name = "player";
@@ -130,9 +128,9 @@ public class NetworkJobTests : IDisposable
         GuiScene.RunUntil(() => { player.loadBalancingPeer.Service(); return player.Roster != null; });
         Assert.Equal("player", player.Roster.Single().Name);
 
-        // The loading state has the game master start the match, on the selected map, with the
-        // backend; the id it gives is the room's match id, which the players and spectators see.
-        GUIManager.instance.SelectedMap = "3x3_arena";
+        // The loading state has the game master, signed in as nobody, start the match on the room's
+        // map with the backend; the id it gives is the room's match id, which the players and
+        // spectators see.
         ServiceManager.instance.StartMatch();
         GuiScene.RunUntil(() => { player.loadBalancingPeer.Service(); return new Room(player.currentPhotonRoom).matchID > 0; });
         long matchId = ServiceManager.instance.currentMatch.MatchId;

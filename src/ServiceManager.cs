@@ -949,7 +949,7 @@ public class ServiceManager : PersistentSingleton<ServiceManager>
             Map = currentMap.mapSceneName,
             GameMode = (byte)currentMap.gameMode,
             UserStats = stats,
-            Region = HeadlessMasterClient.IsRunning ? HeadlessMasterClient.region : "offline",
+            Region = "offline",
             BotsDifficulty = (int)BotManager.instance.CurrentBotsDifficulty
         };
 

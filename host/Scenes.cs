@@ -220,6 +220,8 @@ namespace Host
             Add<PlayerManager>(settings);
             NetworkManager network = Add<NetworkManager>(settings);
             network.MasterServerAdress = (string)settings.Server("photon")["master"];
+            // The chat client: it connects once the player's name is set.
+            Add<XmppClient>(settings);
             Add<SocialManager>(settings);
             Add<InAppPurchaseManager>(settings);
             AudioManager audio = Add<AudioManager>(settings);

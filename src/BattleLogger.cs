@@ -116,12 +116,21 @@ public class BattleLogger : Singleton<BattleLogger> {
 	}
 
 #region initiation
+	private void Start() {
+		AddGameManagerEvents();
+		DebugConsole.RegisterCommand("clearBattleLog", CommandCallback, "Clears the battle log");
+	}
 	private void AddGameManagerEvents() {
 		GameManager.instance.onGameStartEvent += OnGameStart;
 		GameManager.instance.onGameEndEvent += OnGameEnd;
 		GameManager.instance.onGameQuit += OnGameEnd;
 	}
 	protected override void OnDestroy() {
+		if(GameManager.instance) {
+			GameManager.instance.onGameStartEvent -= OnGameStart;
+			GameManager.instance.onGameEndEvent -= OnGameEnd;
+			GameManager.instance.onGameQuit -= OnGameEnd;
+		}
 		base.OnDestroy();
 	}
 #endregion
@@ -136,12 +145,41 @@ public class BattleLogger : Singleton<BattleLogger> {
         RemoveEventHandler();
     }
     
+    /// <summary>
+    /// Tracks the match's heroes and the skills the settings name, and listens to the entities the
+    /// match holds at its start.
+    /// </summary>
     private void AddEventHandlers()
     {
+        b_logSkills = new HashSet<string>(b_logSkillsSerialize);
+        b_logHeroes.Clear();
+        foreach (Entity hero in EntityManager.instance.GetEntitiesOfType(EType.Hero))
+        {
+            b_logHeroes.Add(hero.Id);
+            hero.AddBoostLogger(this);
+        }
+        foreach (Entity entity in EntityManager.instance.GetAllEntities())
+        {
+            entity.onRecieveHit += Log_Hit;
+            entity.onRecieveSupport += Log_Support;
+            entity.onRespawn += Log_HeroSpawn;
+            entity.onDeath += Log_HeroDeath;
+            entity.onLevelUp += Log_HeroLevelUp;
+        }
+        EntityManager.instance.NotifyAboutDeathCallback += Log_HeroKilled;
     }
     
     private void RemoveEventHandler()
     {
+        foreach (Entity entity in EntityManager.instance.GetAllEntities())
+        {
+            entity.onRecieveHit -= Log_Hit;
+            entity.onRecieveSupport -= Log_Support;
+            entity.onRespawn -= Log_HeroSpawn;
+            entity.onDeath -= Log_HeroDeath;
+            entity.onLevelUp -= Log_HeroLevelUp;
+        }
+        EntityManager.instance.NotifyAboutDeathCallback -= Log_HeroKilled;
     }
     
 	private void Log_Hit(IEntityControllable sender, float damage, IAttackerControllable attacker, Skill skill) {
@@ -320,6 +358,11 @@ public class BattleLogger : Singleton<BattleLogger> {
 
 #region log formatting
 	void LogMessage(string log) {
+		if(!b_printLog) return;
+		log = string.Format(logConstructionFormat, GetTime(), log);
+		LogHistory.Add(log);
+		if(HudBattleLog != null)
+			HudBattleLog.AddMessage(log);
 	}
 	
 	/// <summary>

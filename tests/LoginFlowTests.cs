@@ -29,7 +29,8 @@ public class LoginFlowTests : AccountScene
             menu.textFieldUsernameMobile = GuiScene.Child<dfTextbox>(menu.panelMobile, "Username");
             menu.buttonOK = GuiScene.Child<dfButton>(menu.panelMobile, "ButtonOK");
         });
-        tutorial = Control<UITutorial>(null, "Tutorial", menu => { });
+        // Hidden, as the layout's menus are until a state brings them in.
+        tutorial = Control<UITutorial>(null, "Tutorial", menu => menu.GetComponent<dfPanel>().IsVisible = false);
         Gui(new UIMenuItem { Type = UIMenuType.Login, Menu = login }, new UIMenuItem { Type = UIMenuType.Tutorial, Menu = tutorial });
         Control<UILoadingScreen>(null, "LoadingScreen", screen => screen.preloader = GuiScene.Child<dfSprite>(screen, "Preloader"));
         // The loading menu's state, whose menu layout is loading.
@@ -48,7 +49,8 @@ public class LoginFlowTests : AccountScene
     // A player's first login on a device the backend knows, from the loading menu as the layout
     // manager reports the menu layout created: the account's profile, inventory and rotation are
     // downloaded, and a level-1 account that has not seen the tutorial goes on to the tutorial
-    // state, which brings in the tutorial menu.
+    // state, which brings in the tutorial menu. The main scene's chat client, once the name is set,
+    // connects as the player and the licence check refuses it.
     [Fact]
     public void KnownDeviceLogsInAndALevelOnePlayerIsShownTheTutorialMenu()
     {
@@ -62,5 +64,7 @@ public class LoginFlowTests : AccountScene
         Assert.Equal(1, ServiceManager.OutGameUserProfile.AccountLevel);
         Assert.True(ServiceManager.OutGameUserProfile.Inventory.IsInited);
         Assert.NotNull(ServiceManager.CurrentRotation);
+        Assert.Equal("Bob", PersistentSingleton<XmppClient>.instance.UserName);
+        Assert.False(PersistentSingleton<XmppClient>.instance.IsConnected);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Assets._Client;
 using Assets._Controllable.BasicEntity;
 using Assets._Debug;
@@ -352,8 +353,11 @@ public class MatchTests : IDisposable
         Tap(enemy.Position);
         Skill strike = hero.GetSkill(0);
         float mana = hero.Mana;
-        float struck = 0;
-        enemy.Controller.onHandleHit += (dmg, attacker, skill) => struck += skill == strike ? dmg : 0;
+        // The life the skill's hits take: the target's life as a hit reaches it, less its life once
+        // the hit is handled.
+        float life = 0, lost = 0;
+        enemy.onRecieveHit += (target, hit, attacker, skill) => life = enemy.Life;
+        enemy.Controller.onHandleHit += (dmg, attacker, skill) => lost += skill == strike ? life - enemy.Life : 0;
 
         Assert.True(dfInputManager.ClickControl(HUDSkills.instance.skillItems[0].plus));
         RunFrames(3);
@@ -365,8 +369,28 @@ public class MatchTests : IDisposable
         Assert.Same(strike, hero.LastCastedSkill);
         Assert.False(strike.IsActivable);
         Assert.InRange(hero.Mana, mana - 40, mana - 35);
-        // The skill's effect at level 1.
-        Assert.Equal(60, struck);
+        // The skill's effect at level 1, 60, less the target's magic resistance of 15%.
+        Assert.Equal(51, lost, 3);
+    }
+
+    // The main scene's battle logger logs the match from its start, each line timed: a hero's hit
+    // with the life it takes, a hero's death and its killer.
+    [Fact]
+    public void BattleLogRecordsTheHeroesHitsAndKills()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        var enemy = (Hero)EntityManager.instance.GetEntity(80);
+        Assert.Equal("cleared", DebugConsole.Execute("clearBattleLog"));
+
+        enemy.Controller.HandleHit(100, hero, null);
+        string hit = string.Format(" (Warrior) hits Bot (Warrior) for {0:F0} damage ({1:F0} -> {2:F0}).", enemy.MaxLife - enemy.Life, enemy.MaxLife, enemy.Life);
+        enemy.Controller.HandleHit(10000, hero, null);
+
+        string[] log = BattleLogger.LogHistory.Select(line => Regex.Replace(line, @"\[/?color[^\]]*\]", "")).ToArray();
+        Assert.All(log, line => Assert.Matches(@"^\[\d\d:\d\d\.\d{3}\] ", line));
+        Assert.EndsWith(hit, log[0]);
+        Assert.Contains(log, line => line.EndsWith(" Bot (Warrior) killed by  (Warrior)."));
+        Assert.Contains(log, line => line.EndsWith(" Bot (Warrior) died."));
     }
 
     [Fact]
@@ -476,7 +500,7 @@ public class MatchTests : IDisposable
         var enemy = (Hero)EntityManager.instance.GetEntity(80);
         var frags = QuestManager.instance.GetQuest<DeathMatchQuest>();
 
-        enemy.Controller.HandleHit(10000, hero, null);
+        enemy.Controller.HandleHit(10000, hero, null); Console.WriteLine("AFTERKILL " + GameStateManager.Current.Type + " " + hero.State + " " + GameManager.instance.Winner);
         RunFrames(2);
         // No towers stand on the map, so a kill is worth two.
         Assert.Equal(2, frags.WestTeamKillPointsCount);
@@ -484,7 +508,7 @@ public class MatchTests : IDisposable
 
         // The bot respawns, and falls again.
         RunFrames(120);
-        enemy.Controller.HandleHit(10000, hero, null);
+        enemy.Controller.HandleHit(10000, hero, null); Console.WriteLine("AFTERKILL " + GameStateManager.Current.Type + " " + hero.State + " " + GameManager.instance.Winner);
         RunFrames(2);
         Assert.Equal(Team.West, GameManager.instance.Winner);
         Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
@@ -743,7 +767,7 @@ public class MatchTests : IDisposable
         // One kill more ends it.
         tickets.EastTicketsCount = 2;
 
-        enemy.Controller.HandleHit(10000, hero, null);
+        enemy.Controller.HandleHit(10000, hero, null); Console.WriteLine("AFTERKILL " + GameStateManager.Current.Type + " " + hero.State + " " + GameManager.instance.Winner);
 
         Assert.Equal(Team.West, GameManager.instance.Winner);
         Assert.Equal(1, PlayerManager.CachedLocalPlayerTeam.Single().Kills);

@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Linq;
+using Tracker;
 using _GUI._Daikon.Layout;
 using _GUI._Daikon.Screen;
 using UnityEngine;
@@ -6,17 +9,20 @@ using Xunit;
 
 /// <summary>
 /// The bug report as the HUD's button opens it: the screen takes the layouts' input, captures the
-/// screen under its strokes, and sending the form posts the report (the bug tracker is not on this
-/// machine) and closes the screen, which gives the input back.
+/// screen under its strokes, and sending the form posts the report to the bug tracker (the start's
+/// stand-in, on loopback) and closes the screen, which gives the input back.
 /// </summary>
 public class ReportBugTests : IDisposable
 {
     private readonly UIReportBugScreen report;
     private readonly UICommonLayout common;
+    private readonly TrackerServer tracker = new TrackerServer(Path.Combine(AppContext.BaseDirectory, "TestIssues"), 0);
 
     public ReportBugTests()
     {
         PlayerLoop.Reset();
+        tracker.Start();
+        PlayerLoop.hosts["bugtracker.example"] = tracker.Url;
         GuiScene.MainScene();
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.AddComponent<Camera>();
@@ -48,10 +54,11 @@ public class ReportBugTests : IDisposable
     {
         Time.timeScale = 1;
         PlayerLoop.Reset();
+        tracker.Dispose();
     }
 
     [Fact]
-    public void ReportScreenCapturesTheScreenAndClosesOnceTheReportIsSent()
+    public void ReportScreenCapturesTheScreenAndClosesOnceTheTrackerKeptTheReport()
     {
         report.Show();
         GuiScene.RunUntil(() => report.screenshot.Texture != null && report.buttonAddText.IsVisible);
@@ -63,10 +70,16 @@ public class ReportBugTests : IDisposable
         report.OnAddTextClick(null, null);
         Assert.Equal("Bug #", report.textFieldTitle.Text);
         report.textFieldTitle.Text = "Bug #1";
+        string log = LogCatcher.fullLog.ToString();
         report.OnSendClick(null, null);
         GuiScene.RunUntil(() => !report.IsVisible);
         Assert.False(report.IsVisible);
         Assert.True(common.dfInputManager.UseMouse);
         Assert.Contains("Before: Bug #1", LogCatcher.fullLog.ToString());
+
+        string issue = tracker.Issues.Single();
+        Assert.Equal("Bug #1", GuiScene.Part(issue, "title"));
+        Assert.Equal(((Texture2D)report.screenshot.Texture).EncodeToJPG(), File.ReadAllBytes(Path.Combine(issue, "file_screen")));
+        Assert.StartsWith(log, GuiScene.Part(issue, "file_log"));
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Host;
+using _GUI._Daikon.Popup;
 using QuickgameData;
 using UnityEngine;
 using Xunit;
@@ -46,15 +47,18 @@ public class StartTests : IDisposable
         }
     }
 
-    // Once the start has loaded the common layout and waits for the menu layout, the console's
-    // testmap starts a solo match on the test map: loading begins on the common layout's loading
-    // screen, and the map's load stops at its bundle, which the content server's file list lacks.
+    // Once the start has loaded the common layout and waits for the menu layout, the updater's GUI
+    // is gone and the popup is the common layout's. The console's testmap then starts a solo match
+    // on the test map: loading begins on the common layout's loading screen, and the map's load
+    // stops at its bundle, which the content server's file list lacks.
     [Fact]
     public void TestMapTypedIntoTheConsoleStartsLoadingTheTestMap()
     {
         using (Startup.Begin(new Settings(Settings.DefaultFile), false))
         {
             GuiScene.RunUntil(() => GameStateManager.Current != null && GameStateManager.Current.Type == GameStateType.LoadingMenu && InitDataManager.instance.DataLoaded, 60);
+            Assert.Null(DontDestroyUpdaterGUI.instance);
+            Assert.Same(LayoutManager.instance.currentCommonLayout.popup, UIPopup.instance);
 
             Assert.Equal("Test solo Map", DebugConsole.Execute("testmap"));
             Assert.Equal(GameStateType.LoadingGame, GameStateManager.Current.Type);

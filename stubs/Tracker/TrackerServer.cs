@@ -1,7 +1,7 @@
 // Stand-in for the bug tracker the game's reports go to (not the real one): an issue posted to
 // api/issue/add, a multipart form of fields (title, description, version) and files (the log, the
 // screenshot), is kept in a folder of its own, a file for each part, and the answer tells whether it
-// was kept, as the reports read it: an issue needs a title.
+// was kept, as the reports read it: an issue needs a title that is not empty.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,7 +33,7 @@ namespace Tracker
                 }
                 Dictionary<string, byte[]> parts = new Dictionary<string, byte[]>();
                 ReadForm(context.Request, (name, file, body) => parts[name] = body);
-                bool kept = parts.ContainsKey("title");
+                bool kept = parts.ContainsKey("title") && parts["title"].Length > 0;
                 if (kept)
                     lock (Issues)
                     {

@@ -204,8 +204,8 @@ namespace _GUI._Daikon.Popup
         /// </summary>
         protected override void Awake()
         {
-            // Last popup to wake becomes the static instance; OnDestroy clears it so callers do
-            // not reach a destroyed object.
+            // Last popup to wake becomes the static instance; OnDestroy clears it, when it is this
+            // one, so callers do not reach a destroyed object.
             instance = this;
          
             popups = CreatePopups();
@@ -216,7 +216,8 @@ namespace _GUI._Daikon.Popup
 
         void OnDestroy()
         {
-            instance = null;
+            if (instance == this)
+                instance = null;
         }
 
 

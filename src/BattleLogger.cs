@@ -118,7 +118,7 @@ public class BattleLogger : Singleton<BattleLogger> {
 #region initiation
 	private void Start() {
 		AddGameManagerEvents();
-		DebugConsole.RegisterCommand("clearBattleLog", CommandCallback, "Clears the battle log");
+		DebugConsole.RegisterCommand("clearBattleLog", CommandCallback);
 	}
 	private void AddGameManagerEvents() {
 		GameManager.instance.onGameStartEvent += OnGameStart;

@@ -500,7 +500,7 @@ public class MatchTests : IDisposable
         var enemy = (Hero)EntityManager.instance.GetEntity(80);
         var frags = QuestManager.instance.GetQuest<DeathMatchQuest>();
 
-        enemy.Controller.HandleHit(10000, hero, null); Console.WriteLine("AFTERKILL " + GameStateManager.Current.Type + " " + hero.State + " " + GameManager.instance.Winner);
+        enemy.Controller.HandleHit(10000, hero, null);
         RunFrames(2);
         // No towers stand on the map, so a kill is worth two.
         Assert.Equal(2, frags.WestTeamKillPointsCount);
@@ -508,7 +508,7 @@ public class MatchTests : IDisposable
 
         // The bot respawns, and falls again.
         RunFrames(120);
-        enemy.Controller.HandleHit(10000, hero, null); Console.WriteLine("AFTERKILL " + GameStateManager.Current.Type + " " + hero.State + " " + GameManager.instance.Winner);
+        enemy.Controller.HandleHit(10000, hero, null);
         RunFrames(2);
         Assert.Equal(Team.West, GameManager.instance.Winner);
         Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);
@@ -767,7 +767,7 @@ public class MatchTests : IDisposable
         // One kill more ends it.
         tickets.EastTicketsCount = 2;
 
-        enemy.Controller.HandleHit(10000, hero, null); Console.WriteLine("AFTERKILL " + GameStateManager.Current.Type + " " + hero.State + " " + GameManager.instance.Winner);
+        enemy.Controller.HandleHit(10000, hero, null);
 
         Assert.Equal(Team.West, GameManager.instance.Winner);
         Assert.Equal(1, PlayerManager.CachedLocalPlayerTeam.Single().Kills);

@@ -8,6 +8,7 @@ using System.Threading;
 using _GUI._Daikon.Core;
 using _GUI._Daikon.Layout;
 using _GUI._Daikon.Menu;
+using _GUI._Daikon.Menu.Profile;
 using _GUI._Daikon.Popup;
 using Assets._Manager;
 using Assets._Others.Tools;
@@ -445,10 +446,15 @@ public class ShopTests : AccountScene
     }
 
     // Buying an inventory page (job 9): the shop's page asks the backend for the next page's
-    // product, pays its reagent price and, once the profile holds the new page, says so.
+    // product, pays its reagent price and, once the profile holds the new page, says so. The last
+    // page the backend gives is the last the page offers.
     [Fact]
     public void InventoryPageBoughtForReagentsIsAdded()
     {
+        lock (backend.Store)
+        {
+            backend.Store.Inventory(1)["PagesCount"] = 19;
+        }
         LogIn("device-alice");
         Gui();
         Control<UIHeader>(null, "Header", header => Scenes.Fill(header));
@@ -470,9 +476,11 @@ public class ShopTests : AccountScene
         UIDialog.instance.buttonRight.DoClick();
         GuiScene.RunUntil(() => UIDialog.instance.textMessage.Text == LanguageManager.GetLocalizedString(LocalizationKey.SHOP_TRANSACTION_SUCCESS));
 
-        Assert.Equal(3, ServiceManager.OutGameUserProfile.Inventory.PagesCount);
-        Assert.Equal(3, BackendStore.Number(Stored(store => store.Inventory(1)), "PagesCount"));
+        Assert.Equal(20, ServiceManager.OutGameUserProfile.Inventory.PagesCount);
+        Assert.Equal(20, BackendStore.Number(Stored(store => store.Inventory(1)), "PagesCount"));
         Assert.Equal(130, StoredReagent(1, "Aether"));
+        Assert.True(page.MaxLimit.IsVisible);
+        Assert.False(page.PayGame.IsVisible);
     }
 
     // Restoring purchases (job 9): with no purchase in the store nothing is sent and the restore
@@ -527,6 +535,20 @@ public class HeroRotationTests : AccountScene
 [Collection("Backend")]
 public class HeroMenuTests : AccountScene
 {
+    private ContentServer content;
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        if (content != null)
+        {
+            content.Dispose();
+        }
+        // No language for the next tests.
+        new GameObject("GUI").AddComponent<dfLanguageManager>().LoadLanguage(dfLanguageCode.None, string.Empty);
+        PlayerLoop.Reset();
+    }
+
     // The hero list: the profile menu lists each hero of the data.
     [Fact]
     public void HeroListShowsTheHeroesOfTheData()
@@ -535,7 +557,7 @@ public class HeroMenuTests : AccountScene
         GameObject item = PlayerLoop.CreatePrefab("Character");
         item.AddComponent<dfPanel>();
         Scenes.Fill(item.AddComponent<ProfileCharacterListItem>());
-        var profile = Control<_GUI._Daikon.Menu.Profile.UIProfileMenu>(null, "Profile", menu =>
+        var profile = Control<UIProfileMenu>(null, "Profile", menu =>
         {
             menu.profileCharacterListItem = item;
             menu.placeholderChars = new List<string>();
@@ -547,47 +569,174 @@ public class HeroMenuTests : AccountScene
         Assert.Equal(InitDataManager.instance.Heroes.Select(hero => hero.entityName), profile.ProfileCharacterListItems.Select(hero => hero.name));
     }
 
-    // The hero's equipment and proficiency pages (jobs 11 and 12) open on an owned hero: the
-    // equipment page with the inventory's first page, the proficiency page with the hero's points
-    // and the tiers they reach.
-    [Fact]
-    public void EquipmentAndProficiencyPagesOpenOnTheHero()
+    /// <summary>
+    /// The player shows the heroes of a role in the hero list (the profile menu) and taps one, which
+    /// opens the character menu on him. The hero list, the character menu with its pages and the
+    /// hero's preview are as the menu layout holds them; the shipped language is loaded from the
+    /// content server as the updater loads it at the start, the init data's texts taken from it.
+    /// </summary>
+    private UICharacterMenu Tap(Func<FilterPanel, dfCheckbox> role, string hero)
     {
-        LogIn("device-alice");
-        Assets._OutGame.Hero knight = InitDataManager.instance.OutGameHeroes.Single(hero => hero.HeroDefId == "Knight");
+        content = new ContentServer(Path.Combine(AppContext.BaseDirectory, "content"), 0);
+        content.Start();
+        PlayerLoop.hosts["devserver.example"] = content.Url;
+        LanguageManager.instance.LoadLanguages = true;
+        LanguageManager.instance.LoadLangauge(false, dfLanguageCode.EN);
+        GuiScene.RunUntil(() => DontDestroyGUI.instance.GetComponent<dfLanguageManager>().CurrentLanguage == dfLanguageCode.EN);
+        InitDataManager.instance.LoadLocalizationData();
+        // No tutorials: their popups are the layouts' art.
+        UnityEngine.Object.DestroyImmediate(TutorialManager.instance);
+
+        var preview = new GameObject("Preview");
+        preview.SetActive(false);
+        OutGameCharacterPreview stage = Scenes.Fill(preview.AddComponent<OutGameCharacterPreview>());
+        stage.CurrentCharacterGameObjects = new List<GameObject>();
+        stage.neutralHeroView = stage.magicHeroView = stage.rangeHeroView = stage.meleeHeroView = new UICharacterViewSettings();
+        stage.DustStorm.gameObject.AddComponent<ParticleSystemRenderer>();
+        preview.SetActive(true);
         new GameObject("Drag").AddComponent<dfPanel>().gameObject.AddComponent<InventoryCommonDrag>();
         GameObject icon = PlayerLoop.CreatePrefab("Item");
         icon.AddComponent<dfTextureSprite>();
         icon.AddComponent<dfPropertyBinding>();
         Scenes.Fill(icon.AddComponent<Assets._OutGame.InventoryDragableItem>()).TintMaterial = new Material((Shader)null);
-        // The character menu the page sits in and the page's tooltip, their own start (which needs
-        // the rest of the layout) left out.
-        var equipment = Control<Assets._OutGame.EquipmentMenu>(null, "Equipment", menu =>
+        Func<Component, int, List<dfLabel>> labels = (parent, count) => Enumerable.Range(0, count).Select(i => GuiScene.Child<dfLabel>(parent)).ToList();
+        var character = Control<UICharacterMenu>(DontDestroyGUI.instance, "Character", menu =>
         {
-            menu.InventoryItemPrefab = icon;
-            menu.Slots = new List<Assets._OutGame.EquipmentSlot>();
-            menu.CharacterMenu = Control<_GUI._Daikon.Menu.Profile.UICharacterMenu>(menu, "Character", character => character.enabled = false);
-            menu.CraftingMenu = Control<Assets._OutGame.CraftingMenu>(menu, "Crafting", crafting => { });
-            menu.InventoryItemTooltip = Control<InventoryItemTooltip>(menu, "Tooltip", tooltip => tooltip.enabled = false);
             Scenes.Fill(menu);
+            menu.characterStats = new List<CharacterStatsItem>();
+            menu.magicHeroView = new UICharacterViewSettings { gradientColor = Color.blue };
+            menu.rangeHeroView = new UICharacterViewSettings { gradientColor = Color.green };
+            menu.meleeHeroView = new UICharacterViewSettings { gradientColor = Color.red };
+            menu.skillsPanel = Control<Assets._OutGame.SkillsMenu>(menu, "Skills", skills =>
+            {
+                Scenes.Fill(skills);
+                skills.skillsSplices = Enumerable.Range(0, 4).Select(i => Scenes.Fill(GuiScene.Child<dfButton>(skills).gameObject.AddComponent<Assets._OutGame.SkillSplice>())).ToList();
+                skills.skillsCustomizationDescriptions = labels(skills, 3);
+                skills.skillCustomization1ContainerValues = labels(skills, 5);
+                skills.skillCustomization2ContainerValues = labels(skills, 5);
+                skills.skillCustomization3ContainerValues = labels(skills, 5);
+                skills.skillSliders = Enumerable.Range(0, 3).Select(i => GuiScene.Child<dfSlider>(skills)).ToList();
+                skills.skillBarCovers = skills.padlocks = skills.wolfHeadsSliders = skills.skillHighlights = new List<dfControl>();
+            });
+            menu.equipmentPanel = Control<Assets._OutGame.EquipmentMenu>(menu, "Equipment", equipment =>
+            {
+                equipment.InventoryItemPrefab = icon;
+                equipment.Slots = new List<Assets._OutGame.EquipmentSlot>();
+                equipment.CharacterMenu = menu;
+                equipment.CraftingMenu = Control<Assets._OutGame.CraftingMenu>(equipment, "Crafting", crafting => { });
+                equipment.InventoryItemTooltip = Control<InventoryItemTooltip>(equipment, "Tooltip", tooltip => tooltip.enabled = false);
+                Scenes.Fill(equipment);
+            });
+            menu.mutuationPanel = Control<UICharacterMenuPage>(menu, "Mutation", page => { });
+            menu.proficienciesPanel = Control<Assets._OutGame.ProficienciesMenu>(menu, "Proficiencies", proficiencies =>
+            {
+                proficiencies.proficiencyItem = Scenes.Fill(GuiScene.Child<ProficiencyItem>(proficiencies, "Items"));
+                proficiencies.proficiencySkillItem = Scenes.Fill(GuiScene.Child<ProficiencyItem>(proficiencies, "Skills"));
+                proficiencies.tooltipItem = Control<ProficiencyTooltip>(proficiencies, "ItemTip", tip => { });
+                proficiencies.tooltipSkill = Control<ProficiencyTooltip>(proficiencies, "SkillTip", tip => { });
+                Scenes.Fill(proficiencies);
+            });
+            menu.filterPanel = Control<CharacterFilterPanel>(menu, "Pages", pages =>
+            {
+                Scenes.Fill(pages);
+                pages.equipmentMenu = menu.equipmentPanel;
+            });
         });
-        var proficiencies = Control<Assets._OutGame.ProficienciesMenu>(null, "Proficiencies", menu =>
+
+        GameObject item = PlayerLoop.CreatePrefab("Character");
+        item.AddComponent<dfPanel>();
+        Scenes.Fill(item.AddComponent<ProfileCharacterListItem>());
+        var profile = Control<UIProfileMenu>(null, "Profile", menu =>
         {
-            menu.proficiencyItem = Scenes.Fill(GuiScene.Child<ProficiencyItem>(menu, "Items"));
-            menu.proficiencySkillItem = Scenes.Fill(GuiScene.Child<ProficiencyItem>(menu, "Skills"));
+            menu.profileCharacterListItem = item;
+            menu.placeholderChars = new List<string>();
+            menu.onCharacterClickMenu = character;
             Scenes.Fill(menu);
+            menu.filterPanel = Control<FilterPanel>(menu, "Roles", roles => Scenes.Fill(roles));
+            // The page turner's own start (its page art) left out.
+            menu.PagesChanger = Scenes.Fill(GuiScene.Child<PageChanger>(menu));
+            menu.PagesChanger.enabled = false;
+            menu.PagesChanger.ProfileMenu = menu;
         });
         PlayerLoop.RunFrame();
+        profile.Show();
+        Assert.True(dfInputManager.ClickControl(role(profile.filterPanel)));
+        Assert.True(dfInputManager.ClickControl(profile.ProfileCharacterListItems.Single(item => item.name == hero).characterButton));
+        return character;
+    }
 
-        equipment.InitWithHeroInitValues(knight);
-        equipment.Show();
-        proficiencies.InitWithHeroInitValues(knight);
-        proficiencies.Show();
+    // A tab of the character menu's pages, a radio group: the tab pressed is checked, the others not.
+    private static void Tab(UICharacterMenu menu, Func<CharacterFilterPanel, dfCheckbox> tab)
+    {
+        foreach (dfCheckbox each in new[] { menu.filterPanel.leftFilter, menu.filterPanel.middleFilter, menu.filterPanel.rightFilter })
+        {
+            each.IsChecked = each == tab(menu.filterPanel);
+        }
+    }
 
+    // The character menu (jobs 11 and 12): the player shows the melee heroes of the hero list and
+    // taps her Knight; the character menu opens on him with the proficiency page, then shows the
+    // skills page with the first skill's customizations, the equipment page with the inventory's
+    // first page and the proficiency page with the hero's points and the tiers they reach.
+    [Fact]
+    public void HeroListOpensTheCharacterMenuAndItsPages()
+    {
+        LogIn("device-alice");
+        UICharacterMenu character = Tap(roles => roles.rightFilter, "Knight");
+        Assert.True(character.IsVisible);
+        Assert.True(character.proficienciesPanel.IsVisible);
+
+        Tab(character, tabs => tabs.leftFilter);
+        var skills = character.skillsPanel;
+        Assert.True(skills.IsVisible);
+        Assert.Equal(new[] { "DAMAGE", "COOLDOWN", "RANGE" }, skills.skillsCustomizationDescriptions.Select(label => label.Text));
+        Assert.Equal("-10%", skills.skillCustomization1ContainerValues[0].Text);
+
+        Tab(character, tabs => tabs.rightFilter);
+        var equipment = character.equipmentPanel;
+        Assert.True(equipment.IsVisible);
         Assert.Equal(new[] { "item-2", "item-3" }, equipment.InventoryDragableItems.Select(i => i.item.Id));
+
+        Tab(character, tabs => tabs.middleFilter);
+        var proficiencies = (Assets._OutGame.ProficienciesMenu)character.proficienciesPanel;
+        Assert.True(proficiencies.IsVisible);
         Assert.Equal(2, proficiencies.proficiencyItem.itemLevel);
         Assert.Equal(1, proficiencies.proficiencySkillItem.itemLevel);
         Assert.Equal("0", proficiencies.proficiencyPointsLabel.Text);
+    }
+
+    // A caster is a magic hero: the player buys the Mage for reagents, shows the casters of the
+    // hero list and taps him; the character menu opens in the magic heroes' colours.
+    [Fact]
+    public void CasterOpensAsAMagicHero()
+    {
+        LogIn("device-alice");
+        object bought = null;
+        ServiceManager.instance.GetForReagents("Mage", ProductType.Hero, (obj, task) => bought = obj);
+        GuiScene.RunUntil(() => bought != null);
+        ServiceManager.OutGameUserProfile.RefreshHeroes();
+        GuiScene.RunUntil(() => ServiceManager.OutGameUserProfile.OwnsHero("Mage"));
+
+        UICharacterMenu character = Tap(roles => roles.leftFilter, "Mage");
+        Assert.Equal((Color32)character.magicHeroView.gradientColor, character.GradientTexture.Color);
+    }
+
+    // A random item bought in the shop (job 9) is a belt the shop's inventory refresh brings, and
+    // it shows on the equipment page of the character menu.
+    [Fact]
+    public void RandomItemBoughtInTheShopShowsOnTheEquipmentPage()
+    {
+        LogIn("device-alice");
+        object bought = null;
+        ServiceManager.instance.GetForReagents("boots_swift", ProductType.RandomItem, (obj, task) => bought = obj);
+        GuiScene.RunUntil(() => bought != null);
+        ServiceManager.OutGameUserProfile.Inventory.RefreshInventory(false, true);
+        GuiScene.RunUntil(() => ServiceManager.OutGameUserProfile.Inventory.Items.Count == 3);
+
+        UICharacterMenu character = Tap(roles => roles.rightFilter, "Knight");
+        Tab(character, tabs => tabs.rightFilter);
+        Assets._OutGame.InventoryDragableItem random = character.equipmentPanel.InventoryDragableItems.Single(i => i.item.DefId == "amulet_random");
+        Assert.Equal(EquipmentItemType.Belt, random.item.ItemType);
     }
 }
 
@@ -733,10 +882,35 @@ public class AvatarTests : AccountScene
 [Collection("Backend")]
 public class MatchRewardTests : AccountScene
 {
+    /// <summary>
+    /// The summary menu and its reward dialog, as the game layout holds them, showing the reward.
+    /// </summary>
+    private static Assets._GUI._Daikon.Popup.UIRewardDialog ShowReward(Reward reward)
+    {
+        Assets._GUI._Daikon.Popup.UIRewardDialog dialog = null;
+        var summary = Control<Assets._GUI._Daikon.Menu.Summary.UISummary>(null, "Summary", menu =>
+        {
+            menu.RewardDialog = dialog = Control<Assets._GUI._Daikon.Popup.UIRewardDialog>(menu, "Reward", rewards =>
+            {
+                rewards.Summary = menu;
+                rewards.RewardCutMaskSupport = GuiScene.Child<GUICutMaskSupport>(rewards);
+                Scenes.Fill(rewards);
+                // The counters and bars fill with their tweens.
+                foreach (dfControl counter in new dfControl[] { rewards.ExperienceLabel, rewards.CashLabel, rewards.AccountLevelProgressBar, rewards.CharacterLevelProgressBar, rewards.RankLevelProgressBar })
+                    counter.gameObject.AddComponent<dfTweenFloat>();
+                rewards.claimButton.gameObject.AddComponent<ControlNavigation>();
+                rewards.PlunderItemTexture.Material = rewards.MysteriousChestItemTexture.Material = new Material((Shader)null);
+            });
+            Scenes.Fill(menu);
+        });
+        summary.ShowRewardDialog(reward);
+        return dialog;
+    }
+
     // Match rewards (job 28): the summary asks for the reward of the match just finished; it holds
-    // the experience and the spoils the backend gave, and the summary's reward dialog shows it
-    // (with no chest rolled); the next profile shows the reward. With no logged-in user there is
-    // nothing to ask and the answer is empty at once.
+    // the experience and the spoils the backend gave, and the summary's reward dialog shows it (no
+    // plunder or chest rolled this time); the next profile shows the reward. With no logged-in
+    // user there is nothing to ask and the answer is empty at once.
     [Fact]
     public void SummaryGetsTheRewardOfTheFinishedMatch()
     {
@@ -752,23 +926,7 @@ public class MatchRewardTests : AccountScene
         Assert.Equal(6, reward.SpoilsOfWar.Count);
         Assert.Equal(2, reward.WinInRow);
 
-        // The summary menu and its reward dialog, as the game layout holds them.
-        Assets._GUI._Daikon.Popup.UIRewardDialog dialog = null;
-        var summary = Control<Assets._GUI._Daikon.Menu.Summary.UISummary>(null, "Summary", menu =>
-        {
-            menu.RewardDialog = dialog = Control<Assets._GUI._Daikon.Popup.UIRewardDialog>(menu, "Reward", rewards =>
-            {
-                rewards.Summary = menu;
-                rewards.RewardCutMaskSupport = GuiScene.Child<GUICutMaskSupport>(rewards);
-                Scenes.Fill(rewards);
-                // The counters and bars fill with their tweens.
-                foreach (dfControl counter in new dfControl[] { rewards.ExperienceLabel, rewards.CashLabel, rewards.AccountLevelProgressBar, rewards.CharacterLevelProgressBar, rewards.RankLevelProgressBar })
-                    counter.gameObject.AddComponent<dfTweenFloat>();
-                rewards.claimButton.gameObject.AddComponent<ControlNavigation>();
-            });
-            Scenes.Fill(menu);
-        });
-        summary.ShowRewardDialog(reward);
+        Assets._GUI._Daikon.Popup.UIRewardDialog dialog = ShowReward(reward);
         Assert.True(dialog.IsVisible);
         Assert.True(dialog.RewardRecieved);
 
@@ -780,6 +938,45 @@ public class MatchRewardTests : AccountScene
         bool answered = false;
         ServiceManager.instance.GetAfterMatchRewards(ServiceManager.lastFinishedMatchID, (obj, task) => answered = obj == null);
         Assert.True(answered);
+    }
+
+    // Plunder and the mysterious chest (job 28): with the backend's chances of both made certain,
+    // the won match's reward holds an item of each, put in the inventory; the reward dialog shows
+    // both to reveal, a tap reveals each, and each is salvaged, which takes it from the inventory.
+    [Fact]
+    public void PlunderAndChestAreRevealedAndSalvaged()
+    {
+        lock (backend.Store)
+        {
+            backend.Store.Data["Settings"]["PlunderChance"] = 100;
+            backend.Store.Data["Settings"]["MysteriousChestChance"] = 100;
+        }
+        LogIn("device-alice");
+        Gui();
+        ServiceManager.lastFinishedMatchID = FinishedMatch(1, true, 2);
+        Reward reward = null;
+        ServiceManager.instance.GetAfterMatchRewards(ServiceManager.lastFinishedMatchID, (obj, task) => reward = (Reward)obj);
+        GuiScene.RunUntil(() => reward != null);
+        Item[] loot = { reward.Plunder, reward.MysteriousChestRolled.ItemRolled };
+        Assert.True(reward.MysteriousChestRolled.IsRolled);
+        Assert.All(loot, item => Assert.Contains(Stored(store => store.Inventory(1))["Items"].AsArray(), i => BackendStore.Text(i, "Id") == item.Id));
+
+        Assets._GUI._Daikon.Popup.UIRewardDialog dialog = ShowReward(reward);
+        // The dialog's start hands its salvage buttons their taps.
+        PlayerLoop.RunFrame();
+        Assert.True(dfInputManager.ClickControl(dialog.PlunderTapToRevealPanel));
+        Assert.True(dfInputManager.ClickControl(dialog.MysteriousChestTapToRevealPanel));
+        Assert.True(dialog.PlunderItemPanel.IsVisible);
+        Assert.True(dialog.MysteriousChestPanel.IsVisible);
+
+        // The salvage notice was dismissed for good ("don't show again") in an earlier session.
+        GalmetecPrefs.SetInt(PrefsKeys.ArmorSalvagePopup, 1, ContainerType.Prefs);
+        GalmetecPrefs.Save();
+        Assert.True(dfInputManager.ClickControl(dialog.PlunderSalvageButton));
+        Assert.True(dfInputManager.ClickControl(dialog.MysteriousChestSalvageButton));
+        // The chest's weapon is salvaged once the player says yes: the salvage dialog's OK.
+        UIDialog.instance.buttonRight.DoClick();
+        GuiScene.RunUntil(() => !Stored(store => store.Inventory(1))["Items"].AsArray().Any(i => loot.Any(item => item.Id == BackendStore.Text(i, "Id"))));
     }
 }
 

@@ -672,6 +672,25 @@ public class MatchTests : IDisposable
         }
     }
 
+    // Leather armour bought in the shop raises its hero's armour: a basic hit on him takes some of
+    // its damage, less than without the armour.
+    [Fact]
+    public void LeatherArmourReducesTheHitsOnItsHero()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        var enemy = (Hero)EntityManager.instance.GetEntity(80);
+        var armour = (IItem)PersistentSingleton<InitDataManager>.instance.GetItemById(new Assets._Common.Id("LeatherArmor"));
+        hero.Wallet.Cash += armour.Price;
+        float armor = hero.Armor;
+        PlayerManager.InputDispatcher.BuyItem(armour.Id, UnityEngine.Object.FindObjectOfType<VendorEntity>());
+        RunFrames(5);
+        Assert.True(hero.Armor > armor);
+
+        float lost = hero.LostLife;
+        hero.Controller.HandleHit(100, enemy, null);
+        Assert.InRange(hero.LostLife - lost, 1f, 100 * (1 - armor) - 1);
+    }
+
     [Fact]
     public void KilledFlagCarrierDropsTheFlag()
     {

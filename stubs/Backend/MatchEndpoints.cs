@@ -79,8 +79,8 @@ namespace Backend
 
         /// <summary>
         /// Stores the match; the first update with a winner settles it: each registered player's
-        /// totals, character, experience, reagents and rank, and a reward to fetch (its chest not
-        /// rolled).
+        /// totals, character, experience, reagents and rank, and a reward to fetch (with the plunder
+        /// and the mysterious chest a win may roll).
         /// </summary>
         private static object UpdateMatch(Call call)
         {
@@ -172,11 +172,30 @@ namespace Backend
 
             JsonArray spoils = call.Store.AddEachReagent(userId, win ? 20 : 10);
             BackendStore.Add(profile, "TotalCrownsEarned", (win ? 20 : 10) * BackendStore.ReagentTypes.Length);
+            JsonObject plunder = win ? Loot(call, userId, "PlunderChance") : null;
+            JsonObject chest = win ? Loot(call, userId, "MysteriousChestChance") : null;
             call.Store.List("Rewards").Add(new JsonObject
             {
-                ["MatchId"] = match["MatchId"].GetValue<long>(), ["UserId"] = userId, ["Experience"] = experience, ["SpoilsOfWar"] = spoils,
-                ["MysteriousChestRolled"] = new JsonObject { ["IsRolled"] = false }, ["IsTeam"] = isTeam, ["Rank"] = rank, ["WinInRow"] = run
+                ["MatchId"] = match["MatchId"].GetValue<long>(), ["UserId"] = userId, ["Experience"] = experience, ["SpoilsOfWar"] = spoils, ["Plunder"] = plunder,
+                ["MysteriousChestRolled"] = new JsonObject { ["IsRolled"] = chest != null, ["ItemRolled"] = chest }, ["IsTeam"] = isTeam, ["Rank"] = rank, ["WinInRow"] = run
             });
+        }
+
+        /// <summary>
+        /// Rolls the chance (in percent, a setting) of a loot; one rolled is an item drawn from the
+        /// item definitions but the heroes' skins, put in the inventory or its overflow. Null when
+        /// nothing is rolled.
+        /// </summary>
+        private static JsonObject Loot(Call call, int userId, string chance)
+        {
+            var pool = call.Store.Objects("ItemDefs").Where(d => d["GameCharId"] == null).ToList();
+            if (pool.Count == 0 || call.Store.Roll(100) >= call.Store.Setting(chance, 0))
+            {
+                return null;
+            }
+            JsonObject item = call.Store.NewItem(BackendStore.Text(pool[call.Store.Roll(pool.Count)], "GameId"));
+            call.Store.PlaceItem(userId, item, true);
+            return (JsonObject)item.DeepClone();
         }
 
         /// <summary>

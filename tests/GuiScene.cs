@@ -105,10 +105,11 @@ internal static class GuiScene
     }
 
     // The addresses a started program's messages file injected name servers that are gone once it
-    // ends.
+    // ends, and so is the backend's session its last login was given.
     internal static void ForgetInjectedServers()
     {
         Galmetec.ServerEngine.Client.Communication.ServiceSettings.InjectedUrl = null;
+        Galmetec.ServerEngine.Client.Communication.CommunicationManager.SessionToken = null;
         NetworkManager.InjectedMatchmakingAdress = string.Empty;
         XmppClient.InjectedServerAdress = string.Empty;
     }

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets._Network.Photon;
+using Assets._Network.Photon.LoadbalancingApi;
+using Assets._Others.Tools;
+using Galmetec.ServerEngine.Client.Service;
 using Host;
 using QuickgameData;
 using UnityEngine;
@@ -83,6 +87,39 @@ public class StartTests : IDisposable
             Assert.True(NetworkManager.instance.lobby.IsInRoom);
             Assert.True(NetworkManager.IsMultiplayerGameMaster);
             Assert.Equal(RoomState.InGame, NetworkManager.instance.photonInstance.currentPhotonRoom.CustomProperties["RoomState"]);
+        }
+    }
+
+    // Alice, signed in on the start's backend, joins the match host's room and is ready; the host
+    // fills the empty seats with bots, logs each in on the backend and starts the match there, so
+    // the backend's record holds Alice once, and no bot under her id, Bob's or no id at all.
+    [Fact]
+    public void HeadlessHostRecordsItsBotsUnderAccountsOfTheirOwn()
+    {
+        // A fresh install: no bot's account id kept from an earlier match.
+        GalmetecPrefs.DeleteAll();
+        using (Startup.Begin(new Settings(Settings.DefaultFile), true))
+        {
+            GuiScene.RunUntil(() => GameStateManager.Current != null, 60);
+            GuiScene.MenuLayout();
+            Scenes.CommonLayout(GuiScene.settings, "Common");
+            GuiScene.RunUntil(() => GameStateManager.Current.Type == GameStateType.RoomLobby && NetworkManager.instance.lobby.IsInRoom, 60);
+
+            // Alice's game, which takes her user id from her login.
+            var alice = new PhotonGame { MasterServerAddress = NetworkManager.instance.MasterServerAdress, AutoJoinLobby = false };
+            alice.LocalPlayer.UserDBID = new UserService().Login("alice", "alice-secret").UserId;
+            alice.Connect();
+            GuiScene.RunUntil(() => { alice.loadBalancingPeer.Service(); return alice.State == ClientState.Authenticated; });
+            alice.OpJoinRoom(NetworkManager.instance.CurrentRoom.idName);
+            GuiScene.RunUntil(() => { alice.loadBalancingPeer.Service(); return alice.State == ClientState.Joined; });
+            alice.LocalPlayer.IsReady = true;
+            GuiScene.RunUntil(() => { alice.loadBalancingPeer.Service(); return ServiceManager.instance.currentMatch != null; }, 30);
+
+            List<int> ids = ServiceManager.instance.currentMatch.UserStats.Select(stat => stat.UserId).ToList();
+            Assert.Equal(6, ids.Count);
+            Assert.Single(ids, 1);
+            Assert.DoesNotContain(2, ids);
+            Assert.All(ids, id => Assert.True(id > 0));
         }
     }
 }

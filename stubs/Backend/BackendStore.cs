@@ -29,6 +29,17 @@ namespace Backend
                     Data[list] = new JsonArray();
                 }
             }
+            // The bots' accounts the match host logs its bots in with (BotManager.GetDataBaseName:
+            // the prefix, the hero, the level as two digits), made in the same order on every start,
+            // so an id the host keeps for a bot's login stays its own.
+            JsonObject bots = Data["BotAccounts"] as JsonObject;
+            foreach (JsonNode hero in bots == null ? new JsonArray() : (JsonArray)bots["Heroes"])
+            {
+                for (int level = 0; level < Number(bots, "Levels"); level++)
+                {
+                    List("Users").Add(new JsonObject { ["UserId"] = (int)NextId("LastUserId"), ["Login"] = Text(bots, "Prefix") + hero + level.ToString("00"), ["Password"] = Text(bots, "Password"), ["UserStatus"] = "active" });
+                }
+            }
         }
 
         public JsonObject Data { get; private set; }

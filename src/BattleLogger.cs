@@ -126,11 +126,6 @@ public class BattleLogger : Singleton<BattleLogger> {
 		GameManager.instance.onGameQuit += OnGameEnd;
 	}
 	protected override void OnDestroy() {
-		if(GameManager.instance) {
-			GameManager.instance.onGameStartEvent -= OnGameStart;
-			GameManager.instance.onGameEndEvent -= OnGameEnd;
-			GameManager.instance.onGameQuit -= OnGameEnd;
-		}
 		base.OnDestroy();
 	}
 #endregion

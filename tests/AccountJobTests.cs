@@ -549,20 +549,27 @@ public class HeroMenuTests : AccountScene
         PlayerLoop.Reset();
     }
 
+    // The hero list, the profile menu as the menu layout holds it, with the rest of its layout.
+    private UIProfileMenu HeroList(Action<UIProfileMenu> layout)
+    {
+        GameObject item = PlayerLoop.CreatePrefab("Character");
+        item.AddComponent<dfPanel>();
+        Scenes.Fill(item.AddComponent<ProfileCharacterListItem>());
+        return Control<UIProfileMenu>(null, "Profile", menu =>
+        {
+            menu.profileCharacterListItem = item;
+            menu.placeholderChars = new List<string>();
+            Scenes.Fill(menu);
+            layout(menu);
+        });
+    }
+
     // The hero list: the profile menu lists each hero of the data.
     [Fact]
     public void HeroListShowsTheHeroesOfTheData()
     {
         LogIn("device-alice");
-        GameObject item = PlayerLoop.CreatePrefab("Character");
-        item.AddComponent<dfPanel>();
-        Scenes.Fill(item.AddComponent<ProfileCharacterListItem>());
-        var profile = Control<UIProfileMenu>(null, "Profile", menu =>
-        {
-            menu.profileCharacterListItem = item;
-            menu.placeholderChars = new List<string>();
-            Scenes.Fill(menu);
-        });
+        var profile = HeroList(menu => { });
 
         profile.GetAllHeroes();
 
@@ -643,15 +650,9 @@ public class HeroMenuTests : AccountScene
             });
         });
 
-        GameObject item = PlayerLoop.CreatePrefab("Character");
-        item.AddComponent<dfPanel>();
-        Scenes.Fill(item.AddComponent<ProfileCharacterListItem>());
-        var profile = Control<UIProfileMenu>(null, "Profile", menu =>
+        var profile = HeroList(menu =>
         {
-            menu.profileCharacterListItem = item;
-            menu.placeholderChars = new List<string>();
             menu.onCharacterClickMenu = character;
-            Scenes.Fill(menu);
             menu.filterPanel = Control<FilterPanel>(menu, "Roles", roles => Scenes.Fill(roles));
             // The page turner's own start (its page art) left out.
             menu.PagesChanger = Scenes.Fill(GuiScene.Child<PageChanger>(menu));

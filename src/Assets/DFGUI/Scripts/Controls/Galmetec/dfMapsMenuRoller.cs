@@ -98,9 +98,9 @@ namespace Assets.DFGUI.Scripts.Controls.Galmetec
                 if (ScrollPanel.ScrollMomentum.y != 0)
                     return;
 
-                // Picks the button whose Y is closest to twice buttonMiddle, not to buttonMiddle
-                // itself; with buttonMiddle 170 that is the one nearest Y 340.
-                dfButton newSelectedButton = MapButtons.OrderBy( a => Math.Abs(a.RelativePosition.y - 2 * buttonMiddle) ).ToList().First();
+                // Picks the button whose Y is closest to buttonMiddle; with buttonMiddle 170 that
+                // is the one nearest Y 170.
+                dfButton newSelectedButton = MapButtons.OrderBy( a => Math.Abs(a.RelativePosition.y - buttonMiddle) ).ToList().First();
                 if (newSelectedButton == null)
                     return;
 

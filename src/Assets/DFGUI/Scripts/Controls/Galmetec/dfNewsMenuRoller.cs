@@ -126,6 +126,11 @@ namespace Assets.DFGUI.Scripts.Controls.Galmetec
             {
                 return;
             }
+            //Use the own scroll panel if the reference is empty
+            if (ScrollPanel == null)
+            {
+                ScrollPanel = GetComponent<dfScrollPanel>();
+            }
             // This runs before the lists below are gathered, so the instances it adds are already
             // among the children and buttons read next.
             CreateTestPrefabs();

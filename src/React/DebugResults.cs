@@ -15,7 +15,9 @@ namespace React
         public override void Init(Reactor r)
         {
             base.Init(r);
-            this.entity = r.GetComponent<Entity>() ?? r.GetComponentInParent<Entity>();
+            this.entity = r.GetComponent<Entity>();
+            if (this.entity == null)
+                this.entity = r.GetComponentInParent<Entity>();
         }
 
         public override IEnumerator<NodeResult> NodeTask()

@@ -16,7 +16,9 @@ namespace Assets._Animations.CustomAnimationControllers
             base.Start();
             // The Hero may sit on this object or on a parent, so the lookup falls back to the
             // parent when the own component is missing.
-            Hero = GetComponent<Hero>() ?? GetComponentInParent<Hero>();
+            Hero = GetComponent<Hero>();
+            if (Hero == null)
+                Hero = GetComponentInParent<Hero>();
             // Subscribing happens before the first speed push so a speed change fired right after
             // Start is not lost.
             AttachToEntityEvents();

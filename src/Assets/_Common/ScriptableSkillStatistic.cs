@@ -363,7 +363,7 @@ namespace Assets._Common
                     {
                          // Values must hold a plain number in this branch, because it is parsed
                          // directly rather than evaluated as a formula.
-                         float rawValue = float.Parse(Values);
+                         float rawValue = float.Parse(Values, System.Globalization.CultureInfo.InvariantCulture);
                          float finalValue = GetCustomizedValue(rawValue, customizations, customizationValues);
                          if (isPercentage)
                          {
@@ -484,7 +484,7 @@ namespace Assets._Common
                 // The value we use is inside Values, so we need to evaluate it first.
                 interpretationData = new AbilityCalculator.InterpretationData(new AbilityCalculator.DescriptionStatsData()
                 {
-                    Level = Math.Max(interpretationData.skill.Level, 1)
+                    Level = interpretationData != null ? Math.Max(interpretationData.skill.Level, 1) : 1
                 });
 
                 float value = 0;

@@ -218,7 +218,7 @@ namespace Assets._Controllable.BasicEntity
           // Only the latest bullet is tracked; a newer shot replaces the reference before the
           // earlier bullet hits.
           lastSimpleBullet = EffectManager.ShotBullet(SimpleAttackBullet, entityTarget.Trans, this, Damage, null);
-          lastSimpleBullet.onHit += OnSimpleBulletHit;
+          lastSimpleBullet.onHit += new SimpleBulletHitRelay(this, lastSimpleBullet).Hit;
           if (OnAutoAttackRelease != null) OnAutoAttackRelease(this, entityTarget);
           if (onAttackFired != null)
             onAttackFired(this);
@@ -253,16 +253,31 @@ namespace Assets._Controllable.BasicEntity
     }
 
     /// <summary>
-    /// Unsubscribes from and clears the tracked bullet after the first hit, so each bullet reports
-    /// one hit.
+    /// Reports a simple bullet hit; each bullet's relay unsubscribes itself after the first hit, so
+    /// each bullet reports one hit.
     /// </summary>
     private void OnSimpleBulletHit(IEntityControllable victim)
     {
       if (onSimpleBulletHit != null) onSimpleBulletHit(victim);
-      // This unsubscribes the latest bullet, which may not be the one that hit if a newer shot has
-      // been fired.
-      lastSimpleBullet.onHit -= OnSimpleBulletHit;
-      lastSimpleBullet = null;
+    }
+
+    private sealed class SimpleBulletHitRelay
+    {
+      private readonly Attacker owner;
+      private readonly BulletEffect bullet;
+
+      public SimpleBulletHitRelay(Attacker owner, BulletEffect bullet)
+      {
+        this.owner = owner;
+        this.bullet = bullet;
+      }
+
+      public void Hit(IEntityControllable victim)
+      {
+        owner.OnSimpleBulletHit(victim);
+        bullet.onHit -= Hit;
+        if (owner.lastSimpleBullet == bullet) owner.lastSimpleBullet = null;
+      }
     }
 
     public virtual void RotateTowardsNow(Vector3 vector3)

@@ -247,9 +247,12 @@ public abstract class Entity : MonoBehaviour, IEntityControllable, IEntityPoolab
 
 		this.UpdateRendering();
 
-		// Scale is applied to boundingSize here and not undone. Calling Initialize again on a
-		// pooled entity multiplies it again.
-		this.boundingSize = this.boundingSize * Mathf.Max(this.trans.localScale.x, this.trans.localScale.z);
+		// Scale is applied to boundingSize on the first Initialize only, so a pooled entity keeps
+		// the same size when it is initialized again.
+		if (!this.Inited)
+		{
+			this.boundingSize = this.boundingSize * Mathf.Max(this.trans.localScale.x, this.trans.localScale.z);
+		}
 
 		// Minions and workers start with a rect at the origin; all other types start at their
 		// current position. Either way the rect is corrected on the first UpdateQTree.
@@ -482,7 +485,7 @@ public abstract class Entity : MonoBehaviour, IEntityControllable, IEntityPoolab
 			this.mainRenderer = this.renderer;
 			if (this.mainRenderer == null && this.renderers.Length > 0)
 			{
-				if (this.renderers[0].name.Contains("hadow"))
+				if (this.renderers[0].name.Contains("hadow") && this.renderers.Length > 1)
 				{
 					this.mainRenderer = this.renderers[1];
 				}
@@ -2131,7 +2134,10 @@ public abstract class Entity : MonoBehaviour, IEntityControllable, IEntityPoolab
 
 	public void FireOnDeath()
 	{
-		this.onDeath(this);
+		if (this.onDeath != null)
+		{
+			this.onDeath(this);
+		}
 	}
 
 	public bool IsSender

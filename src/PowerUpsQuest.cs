@@ -106,12 +106,12 @@ public class PowerUpsQuest : Quest
 
     int ActivatorCompare(EntityActivator x, EntityActivator y)
     {
-        return x.name.CompareTo(y.name);
+        return string.CompareOrdinal(x.name, y.name);
     }
 
     int ActivatorPlacesCompare(Transform x, Transform y)
     {
-        return x.name.CompareTo(y.name);
+        return string.CompareOrdinal(x.name, y.name);
     }
 
     IEnumerator ActivatorCoroutine()

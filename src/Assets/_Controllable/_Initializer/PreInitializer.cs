@@ -186,7 +186,7 @@ namespace Assets._Controllable._Initializer
 		{
 			if (o.name.Equals(o1.name))
 				return Vector3Compare(((Entity) o).Position, ((Entity) o1).Position);
-			return o.name.CompareTo(o1.name);
+			return string.CompareOrdinal(o.name, o1.name);
 		}
 
 		/// <summary>

@@ -92,8 +92,8 @@ namespace Assets._Controller.Executor
                     if(vendor == null)
                     {
                         DebugManager.LogError("Buy Item, vendor == NULL, id: " + vendorId +
-                                              "type: " + vendorEntity.EntityType);
-
+                                              "type: " + (vendorEntity == null ? "none" : vendorEntity.EntityType.ToString()));
+                        return;
                     }
 
                     controller.BuyItem(new Id(itemIdString), vendor);

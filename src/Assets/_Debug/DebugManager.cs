@@ -465,13 +465,11 @@ namespace Assets._Debug {
         }
         static object ChangeOption(string[] args, bool newValue, HeroMasterController controller) {
             // With no controller, the command was typed locally: it is forwarded first (to the
-            // master, or run locally with the hero's controller). Offline, that forwarded run has
-            // already applied it, so return to avoid applying it twice.
+            // master, or run locally with the hero's controller when it is a HeroMasterController).
+            // The global (controller-less) options are then applied here.
             if (!controller) {
-                RemoteCommand(args);
-
-                if (!Singleton<NetworkManager>.instance.isMultiplayer) {
-                    return string.Empty;
+                if (Singleton<NetworkManager>.instance.isMultiplayer || (Singleton<PlayerManager>.instance.LocalHero != null && Singleton<PlayerManager>.instance.LocalHero.Controller is HeroMasterController)) {
+                    RemoteCommand(args);
                 }
             }
 
@@ -701,7 +699,13 @@ namespace Assets._Debug {
                     builder.Append(trace.ToString());
                 }
 
-                LogToFile(builder.ToString(), type);
+                try {
+                    LogToFile(builder.ToString(), type);
+                } catch (IOException) {
+                    // The file could not be written; this message is dropped and the loop goes on.
+                } catch (UnauthorizedAccessException) {
+                    // The directory or file is not writable; this message is dropped.
+                }
             }
         }
         

@@ -382,9 +382,9 @@ namespace Assets._GUI.HUD.Shop {
                             ColorizeSlot();
                         }
                     }
-                    // Unbuyable unlocks the slot and buyable locks it, which is the reverse of
-                    // IsUnabledToBuyYet below.
-                    IsLocked = !_isUnabledToBuy;
+                    // Unbuyable locks the slot and buyable unlocks it, as IsUnabledToBuyYet
+                    // below does.
+                    IsLocked = _isUnabledToBuy;
                 }
             }
         }

@@ -112,7 +112,7 @@ namespace Assets._GUI._Daikon.Menu.Account
             // The match map is looked up first by scene name, then by map name; if no map-button
             // entry matches, the "Random" entry's picture is used.
             var map = MapManager.instance.GetMapFromScene(mapName) ?? MapManager.instance.GetMap(mapName);
-            var mapPrefab = UIMapManager.instance.AvailableMaps.Find(obj => obj.MapName == map.mapName);
+            var mapPrefab = UIMapManager.instance.AvailableMaps.Find(obj => map != null && obj.MapName == map.mapName);
             if (mapPrefab == null)
             {
                 mapPrefab = UIMapManager.instance.AvailableMaps.Find(obj => obj.MapName == "Random");
@@ -124,7 +124,7 @@ namespace Assets._GUI._Daikon.Menu.Account
             }
             else
             {
-                Debug.LogError("Unknown Map: " + map.mapName);
+                Debug.LogError("Unknown Map: " + (map != null ? map.mapName : mapName));
             }
         }
     }

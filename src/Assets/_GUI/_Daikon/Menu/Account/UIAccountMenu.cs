@@ -181,19 +181,18 @@ namespace Assets._GUI._Daikon.Menu.Account
             // A negative rank (unranked) is replaced by MinRank + 1 before taking the smaller of
             // solo and team rank.
             int displayableRank = Mathf.Min(userProfile.Rank < 0 ? UserProfile.MinRank + 1 : userProfile.Rank, userProfile.TeamRank < 0 ? UserProfile.MinRank + 1 : userProfile.TeamRank);
-            // The text shows userProfile.Rank, not displayableRank; displayableRank only chooses
-            // between showing "?" and showing the rank.
-            Rank.Text = displayableRank < UserProfile.MaxRank || displayableRank > UserProfile.MinRank ? "?" : userProfile.Rank.ToString();
+            // The text shows displayableRank, or "?" when it is outside the valid rank range.
+            Rank.Text = displayableRank < UserProfile.MaxRank || displayableRank > UserProfile.MinRank ? "?" : displayableRank.ToString();
             Rank.PerformLayout();
         }
 
         private IEnumerator InitStats(UserProfile userProfile)
         {
             _isInitializingStats = true;
-            // Read before lastStatsUserID is overwritten below: a reset id (-1, set in Show when
-            // the language changes) or a first build means the stat names must be re-localized as
-            // well as the values.
-            bool localizationHasCanged = lastStatsUserID < 0 || statsItems == null;
+            // Read before lastStatsUserID is overwritten below: a different or reset id (-1, set in
+            // Show when the language changes) or a first build means the stat names must be
+            // relabelled as well as the values.
+            bool localizationHasCanged = lastStatsUserID != userProfile.UserId || statsItems == null;
             if (lastStatsUserID == userProfile.UserId)
             {
                 yield break;
@@ -240,11 +239,12 @@ namespace Assets._GUI._Daikon.Menu.Account
             InitStat(LocalizationKey.ACCOUNT_STATS_TOTAL_CROWNS_EARNED, localizationHasCanged, ref index, userProfile.TotalCrownsEarned);
             InitStat(LocalizationKey.ACCOUNT_STATS_TOTAL_CROWNS_SPENT, localizationHasCanged, ref index, userProfile.TotalCrownsSpent);
             InitStatMapPlayed(stats.GamesPlayedOnMap, ref index, localizationHasCanged);
-            // Last() throws if mostPlayedChampions is empty. InitMostPlayedChamps reverses the top
-            // picks, so the last element is the most-picked hero.
-            string characterClass = mostPlayedChampions.Last().style.ToString();
-            InitStat(LocalizationKey.ACCOUNT_STATS_FAVORITE_CLASS, localizationHasCanged, ref index, LanguageManager.GetLocalizedString(characterClass) ?? characterClass);
-            InitStat(LocalizationKey.ACCOUNT_STATS_FAVORITE_CHARACTER, localizationHasCanged, ref index, mostPlayedChampions.Last().LocalizedEntityName);
+            // With no played heroes the favorite rows stay blank. InitMostPlayedChamps reverses the
+            // top picks, so the last element is the most-picked hero.
+            bool hasFavorite = mostPlayedChampions.Count > 0;
+            string characterClass = hasFavorite ? mostPlayedChampions.Last().style.ToString() : string.Empty;
+            InitStat(LocalizationKey.ACCOUNT_STATS_FAVORITE_CLASS, localizationHasCanged, ref index, hasFavorite ? (LanguageManager.GetLocalizedString(characterClass) ?? characterClass) : string.Empty);
+            InitStat(LocalizationKey.ACCOUNT_STATS_FAVORITE_CHARACTER, localizationHasCanged, ref index, hasFavorite ? mostPlayedChampions.Last().LocalizedEntityName : string.Empty);
 
             foreach (var character in userProfile.Characters)
             {
@@ -761,6 +761,7 @@ namespace Assets._GUI._Daikon.Menu.Account
             // Results are dropped if another tab opened while the download was running.
             if (SummaryPanel.IsVisible || CollectionsPanel.IsVisible || AvatarPanel.IsVisible)
             {
+                Preloader.Hide();
                 return;
             }
             if (cachedMatches != null)
@@ -769,6 +770,7 @@ namespace Assets._GUI._Daikon.Menu.Account
                 if (userId == lastMatchesUserID)
                 {
                     MatchHistoryPanel.Show();
+                    Preloader.Hide();
                     return;
                 }
 
@@ -944,8 +946,11 @@ namespace Assets._GUI._Daikon.Menu.Account
 
         private void SetCurrentAvatar(UserProfile userProfile)
         {
-            // Runs only once for the lifetime of this menu; later profiles do not change these
-            // textures here.
+            FriendLevelLabel.Text = userProfile.AccountLevel.ToString();
+            FriendAvatar.Texture = Singleton<AvatarManager>.instance.GetAvatarByName(userProfile.Avatar).Texture;
+            FriendAvatar.ZOrder = Singleton<AvatarManager>.instance.IsDefault(userProfile.Avatar) ? 2 : 1;
+            // The player avatar is set only once for the lifetime of this menu; later profiles
+            // update only the friend avatar and level here.
             if (_avatarInitialized)
             {
                 return;
@@ -954,9 +959,6 @@ namespace Assets._GUI._Daikon.Menu.Account
             PlayerAvatar.Texture = Singleton<AvatarManager>.instance.GetAvatarByName(userProfile.Avatar).Texture;
             // Default avatars are drawn at ZOrder 2 instead of 1.
             PlayerAvatar.ZOrder = Singleton<AvatarManager>.instance.IsDefault(userProfile.Avatar) ? 2 : 1;
-            FriendLevelLabel.Text = userProfile.AccountLevel.ToString();
-            FriendAvatar.Texture = Singleton<AvatarManager>.instance.GetAvatarByName(userProfile.Avatar).Texture;
-            FriendAvatar.ZOrder = Singleton<AvatarManager>.instance.IsDefault(userProfile.Avatar) ? 2 : 1;
         }
 
         private void SetLocalUserCurrentAvatar()

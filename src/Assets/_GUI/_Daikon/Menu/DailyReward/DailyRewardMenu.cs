@@ -71,9 +71,12 @@ namespace Assets._GUI._Daikon.Menu.DailyReward
 
         void ConnectToCommonSkin()
         {
-            // This throws if no DailyRewardParent is in the scene, because the null check in Start
-            // runs only after this call.
-            dailyParent = FindObjectOfType<DailyRewardParent>().transform;
+            // With no DailyRewardParent in the scene the menu keeps its current parent, and the
+            // null check in Start then skips base.Start.
+            DailyRewardParent daily = FindObjectOfType<DailyRewardParent>();
+            if (daily == null)
+                return;
+            dailyParent = daily.transform;
 
             gameObject.transform.parent = dailyParent;
 

@@ -16,6 +16,7 @@ namespace Assets._GUI._Daikon.Menu.News
         {
             Sprite.Texture = texture;
             NewsTitle.Text = newsTitle;
+            NewsDescription.Text = newsDescription;
             transform.localScale = new Vector3(1, 1, 1);
             this.URL = URL;
         }

@@ -71,7 +71,7 @@ namespace Assets._GUI._Daikon.Menu.Shop.Page
             if (CurrentProduct.Size.x != CurrentProduct.Size.y)
             {
                 if (CurrentProduct.Size.x > CurrentProduct.Size.y)
-                    ItemTextureSprite.Size = new Vector2(maxItemSize, maxItemSize * sideRatio);
+                    ItemTextureSprite.Size = new Vector2(maxItemSize, maxItemSize / sideRatio);
                 else
                     ItemTextureSprite.Size = new Vector2(maxItemSize * sideRatio, maxItemSize);
             }

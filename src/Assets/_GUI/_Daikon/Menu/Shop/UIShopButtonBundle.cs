@@ -56,11 +56,11 @@ namespace Assets._GUI._Daikon.Menu.Shop
             if (Icon.Texture != null)
             {
                 // Ratio is width divided by height. Example: a 200x100 texture gives 2, so the
-                // size becomes 150 by 300.
+                // size becomes 150 by 75.
                 float ratio = (float)Icon.Texture.width / (float)Icon.Texture.height;
                 if (Icon.Texture.height != Icon.Texture.width)
                 { if (Icon.Texture.width > Icon.Texture.height)
-                        Icon.Size = new Vector2(maxItemSize, maxItemSize * ratio);
+                        Icon.Size = new Vector2(maxItemSize, maxItemSize / ratio);
                     else
                         Icon.Size = new Vector2(maxItemSize * ratio, maxItemSize);
                 }

@@ -210,9 +210,6 @@ namespace Assets._GUI._Daikon.Popup
         {
             base.Start();
 
-            PlunderSalvageButton.Click += SalvagePlunder;
-            MysteriousChestSalvageButton.Click += SalvageMysteriousChest;
-
             PersistentSingleton<ServiceManager>.instance.AfterSessionErrorOnReconnectClick += this.HideOnReconnectPress;
         }
 
@@ -364,6 +361,11 @@ namespace Assets._GUI._Daikon.Popup
 
             _lastReward = reward;
             RewardRecieved = true;
+
+            PlunderSalvageButton.Click -= SalvagePlunder;
+            PlunderSalvageButton.Click += SalvagePlunder;
+            MysteriousChestSalvageButton.Click -= SalvageMysteriousChest;
+            MysteriousChestSalvageButton.Click += SalvageMysteriousChest;
 
             // Order matters here. The effects are sized to the current bar values and the spark
             // caps are captured before the tweens start in StartProgressAnimation.
@@ -758,11 +760,6 @@ namespace Assets._GUI._Daikon.Popup
             // A plunder without a DefId is treated the same as no plunder at all.
             if (plunder != null && plunder.DefId != null)
             {
-                if(plunder.ItemType == EquipmentItemType.Armor || plunder.ItemType == EquipmentItemType.Weapon)
-                {
-                     MysteriousChestSalvageButton.Hide();
-                }
-
                 InventoryItemTooltip.SetItemName(plunder, PlunderItemName);
                 InventoryItemTooltip.SetItemDescription(plunder, PlunderItemDescription);
 
@@ -834,14 +831,13 @@ namespace Assets._GUI._Daikon.Popup
         public void Close()
         {
             dfTweenFloat progressBarTween = CharacterLevelProgressBar.GetComponent<dfTweenFloat>();
-            progressBarTween.TweenCompleted += OnCharacterLevelTweenCompleted;
+            progressBarTween.TweenCompleted -= OnCharacterLevelTweenCompleted;
 
             _plunderItem = null;
             _mysteriousChestItem = null;
 
-            // Start subscribes these salvage handlers only once, so after they are removed here,
-            // later shows have no click handlers for salvage. The pad input in Update still calls
-            // the salvage methods directly.
+            // Show subscribes these salvage handlers again for every non-null reward. The pad
+            // input in Update calls the salvage methods directly.
             PlunderSalvageButton.Click -= SalvagePlunder;
             MysteriousChestSalvageButton.Click -= SalvageMysteriousChest;
 

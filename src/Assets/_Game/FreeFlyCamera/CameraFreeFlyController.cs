@@ -90,7 +90,7 @@ namespace Assets._Game.FreeFlyCamera
             camController.enabled = false;
             camController.transform.parent = transform;
             camController.transform.localPosition = Vector3.zero;
-            camController.transform.localScale = Vector3.zero;
+            camController.transform.localScale = Vector3.one;
             camController.transform.localRotation = Quaternion.identity;
         }
         

@@ -48,6 +48,9 @@ namespace Assets._Inventory.New
 
         protected List<Skill> PassiveSkills { get; set; }
 
+        [System.NonSerialized]
+        private IAttackerControllable pendingRespawnBuyer;
+
         #endregion
 
         #region Methods
@@ -73,6 +76,7 @@ namespace Assets._Inventory.New
             {
                 // A dead buyer gets passive skills on respawn, so they do not act while the buyer
                 // is dead.
+                pendingRespawnBuyer = buyer;
                 buyer.LocalEntity.onRespawn += CreatePassiveSkillsOnRespawn;
             }
         }
@@ -82,6 +86,7 @@ namespace Assets._Inventory.New
             // Unsubscribes first so the skills are created once per acquisition, not on every
             // later respawn.
             entity.LocalEntity.onRespawn -= CreatePassiveSkillsOnRespawn;
+            pendingRespawnBuyer = null;
 
             // Only heroes receive the deferred passives; other entity types get nothing.
             if (entity.EntityType == EType.Hero)
@@ -107,6 +112,12 @@ namespace Assets._Inventory.New
 
         public virtual void Terminate()
         {
+            if (pendingRespawnBuyer != null)
+            {
+                pendingRespawnBuyer.LocalEntity.onRespawn -= CreatePassiveSkillsOnRespawn;
+                pendingRespawnBuyer = null;
+            }
+
             // Terminating before initializing destroys nothing, since the list starts empty.
             foreach (Skill passiveSkill in PassiveSkills)
             {

@@ -116,9 +116,9 @@ namespace Assets._Inventory.New
             _slots[index1] = _slots[index2];
             // The Ids are reassigned after the move, so each slot takes the index of the position
             // it now occupies.
-            _slots[index1].Id = index2;
+            _slots[index1].Id = index1;
             _slots[index2] = slot;
-            _slots[index2].Id = index1;
+            _slots[index2].Id = index2;
 
             return true;
         }
@@ -247,9 +247,8 @@ namespace Assets._Inventory.New
         {
             if (!IsValidSlotId(slotId))
                 return;
-            // Looks up the first slot holding this slot's item id, which may be an earlier slot
-            // with the same item.
-            var item = GetItem(GetSlot(slotId).ItemId);
+            // Takes the item held by this slot itself.
+            var item = GetSlot(slotId).Item;
             if (item == null)
                 return;
 

@@ -174,8 +174,8 @@ namespace Assets._Inventory.New
 
 
         /// <summary>
-        /// Setting this rebuilds only the category lists and leaves _slots unchanged, so later id
-        /// lookups and stat rebuilds still use the old slots.
+        /// Setting this rebuilds the category lists and the combined slot list from the given
+        /// slots, so later id lookups and stat rebuilds use the new slots.
         /// </summary>
         public override List<ISlot<IBaseItem>> Slots
         {
@@ -202,6 +202,11 @@ namespace Assets._Inventory.New
                         slot =>
                             ((ItemSlot) slot).ShopCategory == ShopCategory.Talisman &&
                             slot.AcceptableItemType == ItemType.Item));
+
+                _slots = new List<ISlot<IBaseItem>>();
+                _slots.AddRange(WeaponSlots);
+                _slots.AddRange(GarmentSlots);
+                _slots.AddRange(TalismanSlots);
             }
         }
 

@@ -19,12 +19,11 @@ namespace Assets._Manager
 
         #region Static values
         /// <summary>
-        /// Medium and Hard share the same value, so setting Hard yields 0.5, which the getter reads
-        /// back as Hard; a value set via Medium also reads back as Hard.
+        /// Raw values for each level; each value also serves as the lower threshold of its level.
         /// </summary>
         public const float Easy = 0.25f;
         public const float Medium = 0.5f;
-        public const float Hard = 0.5f;
+        public const float Hard = 0.75f;
         #endregion
 
         public float Difficulty
@@ -37,8 +36,8 @@ namespace Assets._Manager
         {
             get
             {
-                // Thresholds: below 0.5 is Easy, anything from 0.5 up is Hard, so Medium is never
-                // returned while Medium equals Hard.
+                // Thresholds: below Medium is Easy, from Medium up to Hard is Medium, and
+                // anything from Hard up is Hard.
                 if (Difficulty < Medium)
                 {
                     return DiffLvl.Easy;
@@ -78,7 +77,7 @@ namespace Assets._Manager
 
         void Start()
         {
-            // Defaults to 0.5 at startup, which the level getter reports as Hard.
+            // Defaults to 0.5 at startup, which the level getter reports as Medium.
             Difficulty = Medium;
             DebugConsole.RegisterRemoteCommand("difficulty", ChangeDifficultyFromConsole);
         }

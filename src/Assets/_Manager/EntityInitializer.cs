@@ -67,8 +67,10 @@ namespace Assets._Manager
                 return null;// Temp: some statistic towers were not registered
 
             // NewEntity returns null on a missing initializer or a null from the initializer (e.g.
-            // unknown drop prefab); the following lines then dereference it.
+            // unknown drop prefab); creation then stops and returns null.
             Entity newEntity = NewEntity(eType, netSide, position, rotation, prefab, data);
+            if (newEntity == null)
+                return null;
             var controller = GetController(newEntity, netSide);
 
             // Spawn point is set before Initialize so initialization can see it.

@@ -117,8 +117,10 @@ namespace Assets._Manager
 			MonsterInitValues initVals;
 			string baseName = ((Monster) newEntity).baseName;
 
-			// Returns null for an unknown baseName; monsterInitVals is still null until the import
-			// has run.
+			// Returns null for an unknown baseName; a monster created before the delayed import has
+			// run imports the values here.
+			if (monsterInitVals == null)
+				ImportMonsterInitVals();
 			if (!(monsterInitVals.TryGetValue(baseName, out initVals)))
 			{
 				Debug.LogWarning("Unable to find init data for: " + baseName);

@@ -529,9 +529,8 @@ namespace Assets._Manager
             Statistics activeMutagenStats = new Statistics();
             List<Assets._Mutagens.New.Mutagen> mutagens = ActiveMutagenSlotTree.GetActiveMutagensList();
 
-            // The loop starts at index 1, so the first mutagen in the active list adds nothing to
-            // the total.
-            for (int i = 1; i < mutagens.Count; ++i)
+            // Every mutagen in the active list adds its statistics to the total.
+            for (int i = 0; i < mutagens.Count; ++i)
             {
                 activeMutagenStats = Statistics.SumStats(mutagens[i].Statistics, activeMutagenStats, false);
             }

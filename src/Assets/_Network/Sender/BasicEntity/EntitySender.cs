@@ -121,8 +121,8 @@ namespace Assets._Network.Sender.BasicEntity
         private void OnActionPerformed(Hashtable data)
         {
             // Keys run 0, 1, 2 in queue order. The byte key wraps after 256 actions, and Add
-            // throws on the repeated key. The same dictionary is queued each time, so later
-            // actions appear in it.
+            // throws on the repeated key. Until the reliable table is sent, the same dictionary
+            // is queued each time, so later actions appear in it.
             actionsToSend.Add((byte)actionsToSend.Count, data);
             OnPropertyChanged(EntityProperty.Actions, actionsToSend, true);
         }
@@ -188,6 +188,8 @@ namespace Assets._Network.Sender.BasicEntity
             if (modifiedReliable.Count != 0 && NetworkManager.instance.ShouldPrepareReliablePacket)
             {
                 NetworkManager.instance.AddPropertiesToPacket(entity.Id, modifiedReliable, true);
+                actionsToSend = new Dictionary<byte, object>();
+                modifiedReliable.Remove((byte)EntityProperty.Actions);
                 ResetReliableModified();
             }
             if (modified.Count != 0 && NetworkManager.instance.ShouldPrepareUnreliablePacket)
@@ -283,6 +285,8 @@ namespace Assets._Network.Sender.BasicEntity
         {
             var m = NetworkManager.instance;
             m.AddPropertiesToPacket(entity.Id, modifiedReliable, true);
+            actionsToSend = new Dictionary<byte, object>();
+            modifiedReliable.Remove((byte)EntityProperty.Actions);
             ResetReliableModified();
             m.AddPropertiesToPacket(entity.Id, modified, false);
             m.SendPackets();

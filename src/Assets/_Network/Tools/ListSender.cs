@@ -31,8 +31,6 @@ namespace Assets._Network.Tools
 
         public void Clear()
         {
-            modified.Clear();
-
             // Every slot held before clearing is reported as null.
             foreach (var pair in list.internalDictionary)
             {

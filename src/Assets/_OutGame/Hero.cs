@@ -283,8 +283,23 @@ namespace Assets._OutGame
                         return false;
                     }
 
+                    Item tempItem = EquippedItems.FirstOrDefault(itemik2 => itemik2.Type == itemik.Type);
+                    if (tempItem != null)
+                    {
+                        //remove previous item
+                        EquippedItems.Remove(tempItem);
+                        tempItem.PageNo = itemik.PageNo;
+                        tempItem.Position = itemik.Position;
+                    }
+
                     EquippedItems.Add(itemik);
                     ServiceManager.OutGameUserProfile.Inventory.RemoveItem(itemik);
+
+                    if (tempItem != null)
+                    {
+                        ServiceManager.OutGameUserProfile.Inventory.Items.Add(tempItem);
+                        ServiceManager.OutGameUserProfile.Inventory.Pages[tempItem.PageNo].AddItem(tempItem);
+                    }
                 }
 
                 // Slots are matched by type, so a new item of a type replaces the slot's previous

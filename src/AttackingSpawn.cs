@@ -42,7 +42,7 @@ public class AttackingSpawn : Attacker, IAttackerControllable, IEntityControllab
         // pushCollider is that same object.
         if (team == NetworkManager.instance.PlayerTeam)
         {
-            if (pushCollider == null || pushCollider.name != this.clickableObject.name)
+            if (pushCollider == null || clickableObject == null || pushCollider.name != this.clickableObject.name)
             {
                 if (clickableObject)
                     clickableObject.transform.localScale = new Vector3(0, 0, 0);

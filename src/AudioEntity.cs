@@ -102,7 +102,7 @@ public class AudioEntity : MonoBehaviour, IAudioEntity
                 isLocalEntity = Singleton<PlayerManager>.instance.LocalHero != null && e.Id == Singleton<PlayerManager>.instance.LocalHero.Id;
                 break;
             case EType.Spawn:
-                isLocalEntity = Singleton<PlayerManager>.instance.LocalHero != null && ((ISpawnControllable)e).SpawnOwner.Id == Singleton<PlayerManager>.instance.LocalHero.Id;
+                isLocalEntity = Singleton<PlayerManager>.instance.LocalHero != null && ((ISpawnControllable)e).SpawnOwner != null && ((ISpawnControllable)e).SpawnOwner.Id == Singleton<PlayerManager>.instance.LocalHero.Id;
                 break;
 			// Conquest points are always voiced for the local player.
 			case EType.ConquestPoint:
@@ -148,7 +148,7 @@ public class AudioEntity : MonoBehaviour, IAudioEntity
 
     public void PlayCommand()
     {
-        if (!isLocalEntity || isPlayingVoiceOver)
+        if (!isLocalEntity || isPlayingVoiceOver || commandEvents.Length == 0)
             return;
 
         AudioEvent ae = commandEvents[hero == null ? 0 : hero.Stance % commandEvents.Length];
@@ -157,7 +157,7 @@ public class AudioEntity : MonoBehaviour, IAudioEntity
 
     public void PlayTeleport()
     {
-        if (!isLocalEntity)
+        if (!isLocalEntity || teleportEvents.Length == 0)
             return;
 
         AudioEvent ae = teleportEvents[hero == null ? 0 : hero.Stance % teleportEvents.Length];

@@ -143,7 +143,7 @@ namespace _GUI._Daikon.HUD {
 
             // Damage numbers appear when received damage is globally enabled, or when the attacker
             // is the local hero or a spawn it owns.
-            if (HUDManager.HUDShowRecievedDamage || (attacker.Id == PlayerManager.instance.LocalHero.Id) || (attacker.EntityType == EType.Spawn && attacker.Cast<ISpawnControllable>().SpawnOwner.Id == PlayerManager.instance.LocalHero.Id)) {
+            if (HUDManager.HUDShowRecievedDamage || (attacker.Id == PlayerManager.instance.LocalHero.Id) || (attacker.EntityType == EType.Spawn && attacker.Cast<ISpawnControllable>().SpawnOwner != null && attacker.Cast<ISpawnControllable>().SpawnOwner.Id == PlayerManager.instance.LocalHero.Id)) {
                 ShowEntityHealth(victim.LocalEntity, Convert.ToInt32(damage));
             }
         }

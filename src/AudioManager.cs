@@ -249,8 +249,8 @@ public class AudioManager : Singleton<AudioManager>
     private bool uSpeakIsPlaying;
     private float uSpeakChangeVolumeFactor = .25f;
     /// <summary>
-    /// Repeated calls with the same state return early, which keeps the multiply and divide paired:
-    /// 0.25 on start, then 1 / 0.25 = 4 on stop restores the volume.
+    /// Repeated calls with the same state return early: 0.25 of the stored setting on start, then
+    /// the stored setting itself on stop restores the volume.
     /// </summary>
     public void USpeakPlayingState(bool isPlaying)
     {
@@ -260,12 +260,19 @@ public class AudioManager : Singleton<AudioManager>
 
         float f = uSpeakChangeVolumeFactor;
         if (!isPlaying)
-            f = 1 / f;
+            f = 1f;
 
-        // Scales the emitter's current volume rather than the stored setting, so a volume change
-        // made while voice chat plays is scaled back up by 4 when it ends.
-        emitterMusic.SetVolumeScalar(emitterMusic.audio.volume * f);
-        emitterSounds.SetVolumeScalar(emitterSounds.audio.volume * f);
+        // Scales the stored setting, so a volume change made while voice chat plays ends at
+        // the stored setting when it ends.
+        emitterMusic.SetVolumeScalar(volumeMusic * f);
+        emitterSounds.SetVolumeScalar(volumeSounds * f);
+        if (!isPlaying)
+        {
+            categoryMusic.SetVolumeScalar(volumeMusic);
+            categorySounds.SetVolumeScalar(volumeSounds);
+            categoryVoiceovers.SetVolumeScalar(volumeVoiceovers);
+            categoryAnnouncer.SetVolumeScalar(volumeAnnouncer);
+        }
     }
 
     #region Emission Control

@@ -483,12 +483,13 @@ public class BotManager : Singleton<BotManager>
         for (int i = 0; i < count; i++)
         {
             // This draws without replacement. Once the pool is empty, Range(0, 0) returns 0, which
-            // triggers the branch below and reuses an earlier queued hero chosen by i modulo the
-            // queue length.
+            // triggers the branch below and reuses an earlier queued hero, if there is one, chosen
+            // by i modulo the queue length.
             int rndIndex = UnityEngine.Random.Range(0, availableHeroes.Keys.Count);
             if (rndIndex >= nameByIndex.Count)
             {
                 Debug.LogWarning("Not enough available heroes");
+                if (botsToSpawn.Count == 0) break;
                 botsToSpawn.Enqueue(botsToSpawn.ElementAt(i % botsToSpawn.Count));
                 continue;
             }

@@ -273,15 +273,16 @@ public class BulletEffect : IPoolableEffect
             maxRange *= 2f;
         }
         targetOffset = Vector3.zero;
+        entityTarget = null;
         flownRange = 0f;
         // Distance is measured on the XZ plane only, because the arc in Update tracks horizontal
         // progress against this value.
         expectedFlownRange = new Vector2(targetPosition.x - attacker.Position.x, targetPosition.z - attacker.Position.z).magnitude;
-        // Estimated arrival time assumes the current frame's deltaTime holds for the whole flight;
-        // it matches the per-frame step in Update, where speed * deltaTime * 50 is the distance
-        // moved per frame. Example: distance 20, speed 0.2, deltaTime 0.02 gives a step of 0.2 per
-        // frame; 20 / 0.2 is 100, and that quotient is added to Time.time as the arrival estimate.
-        expectedTimeReach = Time.time + expectedFlownRange / (speed * Time.deltaTime * 50f);
+        // Estimated arrival time matches the per-frame step in Update, where speed * deltaTime * 50
+        // is the distance moved per frame, so speed * 50 is the distance moved per second.
+        // Example: distance 20 and speed 0.2 give 10 per second; 20 / 10 is 2 seconds, and that
+        // quotient is added to Time.time as the arrival estimate.
+        expectedTimeReach = Time.time + expectedFlownRange / (speed * 50f);
         
         if (chainyEffectAnim != null)
         {
@@ -425,7 +426,7 @@ public class BulletEffect : IPoolableEffect
         }
         flownRange = 0f;
         expectedFlownRange = (target.position - attacker.Position).magnitude;
-        expectedTimeReach = Time.time + expectedFlownRange / (speed * Time.deltaTime * 50f);
+        expectedTimeReach = Time.time + expectedFlownRange / (speed * 50f);
         if (chainyEffectAnim != null)
         {
             createdAnim = EffectManager.CreateFxEffect(chainyEffectAnim.transform).GetComponent<ChainyAnim>();
@@ -783,7 +784,8 @@ public class BulletEffect : IPoolableEffect
         isExploded = true;
         // The leftover part is kept after a normal end. When destroyPartToLeaveOnRupt is set and
         // the attacker was interrupted, it is dropped.
-        if (!destroyPartToLeaveOnRupt || !CheckForRupt())
+        bool leavePart = !destroyPartToLeaveOnRupt || !CheckForRupt();
+        if (leavePart)
         {
             LeavePartBeforeDestroy();
         }
@@ -804,7 +806,7 @@ public class BulletEffect : IPoolableEffect
         }
         // While a leftover part is alive the object is only hidden. The pool release happens in
         // OnLeavePartBeforeDestroy after the part times out.
-        if ((bool)partToLeaveBeforeDestroy && !IsSending)
+        if ((bool)partToLeaveBeforeDestroy && !IsSending && leavePart)
         {
             base.gameObject.SetActive(false);
         }
@@ -838,8 +840,8 @@ public class BulletEffect : IPoolableEffect
                 partToLeaveBeforeDestroy.gameObject.SetActive(true);
             }
             partToLeaveDeactivate.enabled = true;
-            // The handler is added on every use and never removed here, so a reused bullet may
-            // collect several subscriptions.
+            // Any earlier subscription is removed first, so a reused bullet holds only one.
+            partToLeaveDeactivate.onDeactivate -= OnLeavePartBeforeDestroy;
             partToLeaveDeactivate.onDeactivate += OnLeavePartBeforeDestroy;
             if (vfxControlData != null && vfxControlData.vfxController != null)
             {

@@ -453,9 +453,8 @@ public class CameraController : Singleton<CameraController>
 
 		if(enabledSmoothLookAt) {
             
-            // This reads the loading screen instance with no null check, unlike the height easing
-            // above.
-            if (_GUI._Daikon.Screen.UILoadingScreen.instance.IsVisible == false)
+            // Like the height easing above, a missing loading screen snaps straight to the target.
+            if (_GUI._Daikon.Screen.UILoadingScreen.instance != null && _GUI._Daikon.Screen.UILoadingScreen.instance.IsVisible == false)
             {
                 Vector3 distance = smoothTargetPoint - transContainer.position;
                 // Easing stops once the container reaches the target exactly on X and Z.

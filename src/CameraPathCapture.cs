@@ -52,6 +52,7 @@ public class CameraPathCapture : MonoBehaviour
         // The height map goes to shaders as a 256x256 texture, with world origin and size and min
         // height and range so shaders can map heights back.
         heightMap = HeightMap.SaveMapToTexture(256, 256, TextureFormat.RGB24, false);
+        Shader.SetGlobalTexture("_HeightMap", heightMap);
         Shader.SetGlobalVector("_HeightMapPosParams", new Vector4(HeightMap.LeftBot.x, HeightMap.LeftBot.y, HeightMap.MapSize.x, HeightMap.MapSize.y));
         Shader.SetGlobalVector("_HeightMapMinRangeY", new Vector4(HeightMap.MinH, HeightMap.MaxH - HeightMap.MinH, 0, 0));
         

@@ -78,7 +78,7 @@ public class ChannelingHUDItem : MonoBehaviour
 		{
             if (ProgressBar.Value > 0)
 			{
-                ProgressBar.Value = (1 - ((Time.time - (_starTime + _forcedProgress)) / this._channelingTime));
+                ProgressBar.Value = (1 - ((Time.time - _starTime + _forcedProgress) / this._channelingTime));
                 this.TimeLabel.Text = Mathf.CeilToInt(_starTime + _channelingTime - _forcedProgress - Time.time).ToString();
                 return;
             }
@@ -92,9 +92,9 @@ public class ChannelingHUDItem : MonoBehaviour
 			// Once the bar reaches its end value it is reset, stops updating and the panel hides.
 			if (ProgressBar.Value < 1)
 			{
-				// Progress is (now - start - forceProgress) / channelingTime. With 4 s, 1 s
+				// Progress is (now - start + forceProgress) / channelingTime. With 4 s, 1 s
 				// elapsed and no forced progress, that gives 0.25.
-				ProgressBar.Value = (Time.time - (_starTime + _forcedProgress)) / this._channelingTime;
+				ProgressBar.Value = (Time.time - _starTime + _forcedProgress) / this._channelingTime;
                 this.TimeLabel.Text = Mathf.CeilToInt(_starTime + _channelingTime - _forcedProgress - Time.time).ToString();
                 return;
             }

@@ -10,9 +10,9 @@ public class Character_jump : MonoBehaviour
 	{
 		
 		transform.Translate(Vector3.forward * moveSpeed * Time.deltaTime);
-		// The sine is applied per frame without deltaTime, up to ±1 unit. howHigh sets the
+		// The sine is scaled by deltaTime, up to ±1 unit per second. howHigh sets the
 		// frequency.
-		transform.Translate(Vector3.up * Mathf.Sin(howHigh * Time.time * 10f));
+		transform.Translate(Vector3.up * Mathf.Sin(howHigh * Time.time * 10f) * Time.deltaTime);
 	
 	}
 }

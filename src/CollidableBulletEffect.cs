@@ -155,7 +155,7 @@ public class CollidableBulletEffect : BulletEffect
 		}
 		if (skill == null)
 			return;
-		if (skill.AdditionalBullets > 0)
+		if (skill.AdditionalBullets > 0 && fakeCopies != null)
 		{
 			// The step is scaled by 50 to match the base movement. At infinite speed the copies
 			// are left where they are.

@@ -191,7 +191,7 @@ public class ComponentBenchmark : MonoBehaviour
 
         foreach (ObjectBenchData bench in benches)
         {
-            lastBenchmarkData += bench.go.name + ";";
+            lastBenchmarkData += (bench.go ? bench.go.name : "Unknown") + ";";
             // Baseline frame ms minus the average frame ms with the behaviours off. Example:
             // basicTime 0.020 with 100 frames summing to 1.5 s gives 20 - 15 = 5 ms. ECostTime
             // does the same against the delta time of the frame doing the save.

@@ -925,7 +925,7 @@ public class ConsoleCommands : MonoBehaviour
 	}
 
     /// <summary>
-    /// Quits, then launches the same process's StartInfo again.
+    /// Quits, then launches the same process's executable again.
     /// </summary>
     public static object Restart(string[] args)
     {
@@ -934,7 +934,7 @@ public class ConsoleCommands : MonoBehaviour
 
         Application.Quit();
 
-        Process.Start(proc.StartInfo);
+        Process.Start(proc.MainModule.FileName);
 
         return "Restarting...";
     }

@@ -130,7 +130,7 @@ public class DistortionController : Singleton<DistortionController> {
                         break;
                     }
                 }
-                for (; i > 0; i--) {
+                for (i--; i > 0; i--) {
                     if (iMap[i, newZ] != -1) {
                         top = iMap[i, newZ];
                         break;

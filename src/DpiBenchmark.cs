@@ -69,7 +69,7 @@ public class DpiBenchmark : MonoBehaviour {
 			}
 		}
 		var entityControllers = FindObjectsOfType<IEntityController>();
-		foreach (var entityController in inputControllers) {
+		foreach (var entityController in entityControllers) {
 			if (entityController != null) {
 				entityController.enabled = false;
 			}
@@ -159,11 +159,12 @@ public class DpiBenchmark : MonoBehaviour {
 						lastBenchmarkData += "NULL Bench\n";
 						continue;
 					}
-					lastBenchmarkData += bench.dpi + ";" + bench.sWidth + ";" + bench.sHeight + ";" + bench.framerate + ";";
+					lastBenchmarkData += bench.dpi + ";" + bench.sWidth + ";" + bench.sHeight + ";";
 					// Baseline frame time minus this step's mean, in ms; a positive value means
 					// this step is faster.
 					lastBenchmarkData += (basicTime * 1000 - (bench.timeSum * 1000) / bench.frames) + ";";
 					lastBenchmarkData += (Time.deltaTime * 1000 - (bench.timeSum * 1000) / bench.frames) + ";";
+					lastBenchmarkData += bench.framerate + ";";
 				lastBenchmarkData += "\n";
 				}
 			}

@@ -352,7 +352,7 @@ public class EntityManager : Singleton<EntityManager> {
     public Entity GetEnemyBaseOrCommander(IEntityControllable selfEntity){
         // Only the first registered Base, or failing that Commander, is returned; a Base always
         // wins over a Commander.
-        if(enemiesOfType.ContainsKey(selfEntity.EntityTeam) && enemiesOfType[selfEntity.EntityTeam].ContainsKey(EType.Base)) {
+        if(enemiesOfType.ContainsKey(selfEntity.EntityTeam) && enemiesOfType[selfEntity.EntityTeam].ContainsKey(EType.Base) && enemiesOfType[selfEntity.EntityTeam][EType.Base].Count > 0) {
             return enemiesOfType[selfEntity.EntityTeam][EType.Base][0] as Assets._Controllable.Base.Base;
         } else if(enemiesOfType.ContainsKey(selfEntity.EntityTeam) && enemiesOfType[selfEntity.EntityTeam].ContainsKey(EType.Commander))
             return enemiesOfType[selfEntity.EntityTeam][EType.Commander][0] as Commander;
@@ -361,7 +361,7 @@ public class EntityManager : Singleton<EntityManager> {
     
     public Entity GetBaseOrCommander(IEntityControllable selfEntity){
         Team team = selfEntity.EntityTeam;
-        if(entitiesOfType.ContainsKey(team) && entitiesOfType[team].ContainsKey(EType.Base)) 
+        if(entitiesOfType.ContainsKey(team) && entitiesOfType[team].ContainsKey(EType.Base) && entitiesOfType[team][EType.Base].Count > 0) 
             return entitiesOfType[team][EType.Base][0] as Assets._Controllable.Base.Base;
         else if(entitiesOfType.ContainsKey(team) && entitiesOfType[team].ContainsKey(EType.Commander))
             return entitiesOfType[team][EType.Commander][0] as Commander;

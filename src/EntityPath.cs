@@ -598,7 +598,7 @@ public class EntityPath
         }
         catch (Exception ex)
         {
-            Debug.LogError(MyMeshNode.GetType() + " " + recastGraph.GetType() + " " + ex);
+            Debug.LogError((MyMeshNode == null ? "null" : MyMeshNode.GetType().ToString()) + " " + (recastGraph == null ? "null" : recastGraph.GetType().ToString()) + " " + ex);
         }
     }
 

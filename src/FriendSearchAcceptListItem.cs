@@ -188,6 +188,8 @@ public class FriendSearchAcceptListItem : MonoBehaviour
         // Each branch only shows controls, so everything is hidden first; InviteButton is enabled
         // again only in the addable branch.
         HideButtonIcons();
+        HideStatusIcons();
+        HideStatus();
 
         if (_userIsInvited && _friendContact == null)
         {

@@ -54,9 +54,8 @@ public class GeraltAnimationEvents : HeroAnimationEvents
 				silverSwordPSheath = this.transform.Find("Root/pelvis/torso/torso2/sheath/Geralt_silver_sword/particlesSheath").transform;														
 			}	
 
-			// Find returns null when the node is absent, and reading .transform on it then throws,
-			// landing in the catch and disabling the component.
-			CutVFX = this.transform.Find("VFX_Geralt_WotS_cuts(Clone)").transform;
+			// Find returns null when the node is absent, so the cut effects are then skipped.
+			CutVFX = this.transform.Find("VFX_Geralt_WotS_cuts(Clone)");
 			if(CutVFX)
 			{
 				at1Trans = this.transform.Find("VFX_Geralt_WotS_cuts(Clone)/cut1").GetComponentsInChildren<ParticleSystem>();

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Scales from zero up to a random target scale, holds it, then shrinks back to zero. Phases use
-/// Time.time, the seconds since the game started.
+/// the seconds elapsed since Awake.
 /// </summary>
 public class GrowAndShrinkInTimeNoRot : MonoBehaviour
 {
@@ -21,10 +21,12 @@ public class GrowAndShrinkInTimeNoRot : MonoBehaviour
 	protected float shrinkTime;
 	protected Vector3 endScale;
 	protected Vector3 startScale;
+	private float spawnTime;
 
 	private void Awake()
 	{
 		startScale = Vector3.zero;
+		spawnTime = Time.time;
 		transform.localScale = new Vector3(Random.Range(minAmountX, maxAmountX), Random.Range(minAmountY, maxAmountY), Random.Range(minAmountZ, maxAmountZ));
 		endScale = transform.localScale;
 		
@@ -36,13 +38,14 @@ public class GrowAndShrinkInTimeNoRot : MonoBehaviour
 	
 	private void Update()
 	{
-		if (Time.time <= growTime)
+		float elapsed = Time.time - spawnTime;
+		if (elapsed <= growTime)
 		{
-			transform.localScale = Vector3.Lerp(startScale, endScale, Time.time / growTime);
+			transform.localScale = Vector3.Lerp(startScale, endScale, elapsed / growTime);
 		}
-		else if (Time.time >= shrinkTime)
+		else if (elapsed >= shrinkTime)
 		{
-			transform.localScale = Vector3.Lerp(endScale, startScale, (Time.time - shrinkTime) / (lifeTime - shrinkTime));
+			transform.localScale = Vector3.Lerp(endScale, startScale, (elapsed - shrinkTime) / (lifeTime - shrinkTime));
 		}
 		else
 		{

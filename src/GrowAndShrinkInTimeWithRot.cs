@@ -25,9 +25,11 @@ public class GrowAndShrinkInTimeWithRot : MonoBehaviour
 	protected Vector3 startScale;
 	protected Vector3 endRot;
 	protected Vector3 startRot;
+	private float startTime;
 	
 	private void Start()
 	{
+		startTime = Time.time;
 		startScale = Vector3.zero;
 		startRot = Vector3.zero;
 		transform.localScale = new Vector3(Random.Range(minAmountX, maxAmountX), Random.Range(minAmountY, maxAmountY), Random.Range(minAmountZ, maxAmountZ));
@@ -46,17 +48,18 @@ public class GrowAndShrinkInTimeWithRot : MonoBehaviour
 	
 	private void Update()
 	{
-		if (Time.time <= growTime)
+		float elapsed = Time.time - startTime;
+		if (elapsed <= growTime)
 		{
-			transform.localScale = Vector3.Lerp(startScale, endScale, Time.time / growTime);
+			transform.localScale = Vector3.Lerp(startScale, endScale, elapsed / growTime);
 			// Only the Y component of endRot is non-zero, so this interpolates a twist around Y
 			// alone.
-			transform.localEulerAngles = Vector3.Lerp(startRot, endRot, Time.time / growTime);
+			transform.localEulerAngles = Vector3.Lerp(startRot, endRot, elapsed / growTime);
 		}
-		else if (Time.time >= shrinkTime)
+		else if (elapsed >= shrinkTime)
 		{
-			transform.localScale = Vector3.Lerp(endScale, startScale, (Time.time - shrinkTime) / (lifeTime - shrinkTime));
-			transform.localEulerAngles = Vector3.Lerp(endRot, startRot, (Time.time - shrinkTime) / (lifeTime - shrinkTime));
+			transform.localScale = Vector3.Lerp(endScale, startScale, (elapsed - shrinkTime) / (lifeTime - shrinkTime));
+			transform.localEulerAngles = Vector3.Lerp(endRot, startRot, (elapsed - shrinkTime) / (lifeTime - shrinkTime));
 		}
 		else
 		{

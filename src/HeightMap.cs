@@ -72,6 +72,10 @@ public class HeightMap {
 		
 		int idX = (int)((x - leftBot.x) / step);
 		int idZ = (int)((z - leftBot.y) / step);
+		if (idX < 0 || idZ < 0 || idX >= tabWidth || idZ >= tabHeight)
+		{
+			return 0;
+		}
 		
 		return heightMap[idX, idZ];
 	}

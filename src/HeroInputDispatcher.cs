@@ -469,9 +469,8 @@ public abstract class HeroInputDispatcher : MonoBehaviour, IHeroInputDispatcher
         data[(byte)2] = Codes.CommandAction.AttackNextTargetInDirection;
         data[(byte)12] = targetType;
         var vec = new Vector3(targetX, 0, targetY) - hero.Position;
-        // Atan only covers -90° to 90°, so opposite directions give the same angle, and vec.x of 0
-        // divides by zero and gives ±90 or NaN.
-        var targetAngle = (float)(System.Math.Atan(vec.z / vec.x) * 180f / System.Math.PI);
+        // Atan2 covers -180° to 180°, so every side of the hero gives its own angle.
+        var targetAngle = (float)(System.Math.Atan2(vec.z, vec.x) * 180f / System.Math.PI);
         data[(byte)21] = targetAngle;
         SendCommand(data);
     }

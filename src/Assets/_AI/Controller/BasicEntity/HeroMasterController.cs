@@ -191,7 +191,7 @@ public class HeroMasterController : MoverMasterController
 
     /// <summary>
     /// Attacks the nearest other enemy of that type in sight; with an angle (that of the
-    /// dispatcher, atan(dz / dx) in degrees), the one whose side of the hero is nearest to it.
+    /// dispatcher, atan2(dz, dx) in degrees), the one whose side of the hero is nearest to it.
     /// </summary>
     public void AttackNextTarget(EType targetType, float objectiveAngle = float.NaN)
     {
@@ -216,7 +216,7 @@ public class HeroMasterController : MoverMasterController
             }
             else
             {
-                float angle = Mathf.Atan(toEnemy.z / toEnemy.x) * Mathf.Rad2Deg;
+                float angle = (float)System.Math.Atan2(toEnemy.z, toEnemy.x) * Mathf.Rad2Deg;
                 score = Mathf.Abs(Mathf.DeltaAngle(angle, objectiveAngle));
                 if (score > 45)
                     continue;

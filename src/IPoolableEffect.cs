@@ -12,7 +12,7 @@ public class IPoolableEffect : MonoBehaviour {
 	protected List<IPoolableEffect> childs;
 
     protected ParticleSystem[] particles; // This holds all particles used by this effects and its childs.
-    protected float maxTrailTime; // This holds longest time a trail in this effect and its childs exists
+    protected float maxTrailTime = -1f; // This holds longest time a trail in this effect and its childs exists
 
 	[HideInInspector]
 	internal bool wasActiveOnAwake;

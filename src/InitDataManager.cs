@@ -566,8 +566,10 @@ public class InitDataManager : PersistentSingleton<InitDataManager>
         if (!File.Exists(InitDataJsonFileName))
             return;
         string json = string.Empty;
-        StreamReader reader = new StreamReader(InitDataJsonFileName);
-        json = reader.ReadToEnd();
+        using (StreamReader reader = new StreamReader(InitDataJsonFileName))
+        {
+            json = reader.ReadToEnd();
+        }
         LoadDataModelsContainer(json, true, LoadInitDataType.LocalJson);
         RefreshJsonData();
         if (PersistentSingleton<LanguageManager>.instance.LoadLanguages)

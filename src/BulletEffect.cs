@@ -913,7 +913,7 @@ public class BulletEffect : IPoolableEffect
     public void SetAfterKillPrefab(Assets._Controllable.BasicEntity.IEntityControllable victim)
     {
         MainRenderer mainRendererComponent = victim.LocalEntity.MainRendererComponent;
-        if (mainRendererComponent != null && mainRendererComponent.afterKillTarget != null && entityTarget.CurrentMorphEffect == null)
+        if (mainRendererComponent != null && mainRendererComponent.afterKillTarget != null && victim.CurrentMorphEffect == null)
         {
             EffectManager.CreateFxEffect(afterKillPrefab, mainRendererComponent.afterKillTarget, mainRendererComponent.afterKillTarget.position, trans.rotation);
         }

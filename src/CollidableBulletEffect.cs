@@ -217,7 +217,7 @@ public class CollidableBulletEffect : BulletEffect
 					}
 					StartAfterHitEffect(e.Position);
 
-					if (e.Life < 1 && afterKillPrefab != null && entityTarget.CurrentMorphEffect == null)
+					if (e.Life < 1 && afterKillPrefab != null && e.CurrentMorphEffect == null)
 					{
 						SetAfterKillPrefab(e);
 					}
@@ -351,7 +351,7 @@ public class CollidableBulletEffect : BulletEffect
 						}
 						StartAfterHitEffect(currObj.Position);
 
-						if (currObj.Life < 1 && afterKillPrefab != null && entityTarget.CurrentMorphEffect == null)
+						if (currObj.Life < 1 && afterKillPrefab != null && currObj.CurrentMorphEffect == null)
 						{
 							SetAfterKillPrefab(currObj);
 						}

@@ -155,7 +155,7 @@ public class JoinBulletEffect : BulletEffect
 						}
 						StartAfterHitEffect(e.Position);
 
-						if (e.Life < 1 && afterKillPrefab != null && entityTarget.CurrentMorphEffect == null)
+						if (e.Life < 1 && afterKillPrefab != null && e.CurrentMorphEffect == null)
 						{
 							SetAfterKillPrefab(e);
 						}

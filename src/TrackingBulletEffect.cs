@@ -173,7 +173,7 @@ public class TrackingBulletEffect : BulletEffect
                         StartAfterHitEffect(entity.Position);
 						
 
-						if (entity.Life < 1 && afterKillPrefab != null && entityTarget.CurrentMorphEffect == null)
+						if (entity.Life < 1 && afterKillPrefab != null && entity.CurrentMorphEffect == null)
 							SetAfterKillPrefab(entity);
 					}
 					else if(!missAlly) 

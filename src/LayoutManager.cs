@@ -38,6 +38,8 @@ public class LayoutManager : PersistentSingleton<LayoutManager> {
 	
 	int loadinProgress = 0;
 	
+	bool loadingAllLayouts = false;
+	
 	LayoutState CurrentLayoutState;
 
 	private void Start ()
@@ -206,7 +208,7 @@ public class LayoutManager : PersistentSingleton<LayoutManager> {
 	IEnumerator LoadAssets_Coroutine (LayoutState state, LayoutType type, OnLayoutCreatedEvent onLayoutCreatedEvent)
 	{
 		// Counts overlapping loads. It is lowered only after the callback has run.
-		loadinProgress++;
+		bool loadAll = ++loadinProgress == 1;
 		string layoutBundleName = GetLayoutFileName (state, type);
 		string layoutName = SceneLoader.TakeSceneNameFromPath (layoutBundleName);
 		
@@ -227,12 +229,16 @@ public class LayoutManager : PersistentSingleton<LayoutManager> {
 		
 		Resources.UnloadUnusedAssets ();
 		
-		// Only the first of overlapping loads fetches every layout bundle; later ones rely on
-		// those bundles already being loaded.
-		if (loadinProgress == 1)
+		// Only the first of overlapping loads, or one left alone after the yield (one started from
+		// the previous load's callback), fetches every layout bundle; later ones wait for it.
+		if (loadAll || loadinProgress == 1)
 		{
+			loadingAllLayouts = true;
 			yield return StartCoroutine (LoadAllLayouts (type));
+			loadingAllLayouts = false;
 		}
+		while (loadingAllLayouts)
+			yield return 0;
 		yield return 0;
 		
 		Singleton<DataLoader>.instance.LoadLevelAdditive (layoutBundleName);

@@ -154,7 +154,7 @@ public class LightManager : Singleton<LightManager> {
             foreach (PointLightEffect pl in pointLights) {
                 if (
                     (pl.visibilityCheckRenderer != null && !pl.visibilityCheckRenderer.isVisible) &&
-                    (forceLightShow != pl) && !pl.gameObject.activeSelf) {
+                    (forceLightShow != pl) || !pl.gameObject.activeSelf) {
                     continue;
                 }
                 curSqrDistance = (r.bounds.center - pl.trans.position).sqrMagnitude;

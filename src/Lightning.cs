@@ -46,14 +46,10 @@ public class Lightning : IPoolableEffect
 
     void Update()
     {
-        if (nextUpTime < Time.time)
+        // With no target the update is skipped without pushing the next update time forward, so
+        // it is retried every frame; the lifetime check below still runs.
+        if (nextUpTime < Time.time && target != null)
         {
-            if (target == null)
-            {
-                // With no target the update is skipped without pushing the next update time
-                // forward, so it is retried every frame.
-                return;
-            }
             nextUpTime = Time.time + updateInterval;
 
             if (lookAtTarget) 

@@ -76,7 +76,7 @@ public class MeshEditor : MonoBehaviour
         }
         var meshIndices = mesh.triangles;
         for(int i = 0 ; i < meshIndices.Length; i+=3){
-            meshString.Append(string.Format("f {0}/1 {1}/1 {2}/1\n", meshIndices[i] + baseVertexIndex, meshIndices[i+1] + baseVertexIndex, meshIndices[i+2] + baseVertexIndex));
+            meshString.Append(string.Format("f {0}/1 {1}/1 {2}/1\n", meshIndices[i] + baseVertexIndex, meshIndices[i+2] + baseVertexIndex, meshIndices[i+1] + baseVertexIndex));
         }
         string str = meshString.ToString();
 

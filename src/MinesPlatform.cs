@@ -243,6 +243,8 @@ public class MinesPlatform : MonoBehaviour
 			// The position snaps back at once, and the rise is shown only through the shader's
 			// _Progress.
 			trans.position = startPos;
+			if (additionalTransformToFall != null)
+				additionalTransformToFall.position = additionalStartPos;
 		}
 		else if(state == PlatformState.Active)
 		{

@@ -51,7 +51,7 @@ public class MinimapEffectDrawer : MonoBehaviour
 
                     if (isActive != e.effectGo.activeSelf) e.effectGo.SetActive(isActive);
 
-                    if (isActive)
+                    if (isActive && e.target != null)
                     {
                         Vector3 targetPos = e.target.position;
                         // The marker height follows the minimap plane, not the target, with the

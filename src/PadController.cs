@@ -73,6 +73,7 @@ public class PadController : InputController {
 
    public void OnDisable() {
       StopAllCoroutines();
+      isConstantAttackStarted = false;
    }
 
    protected override void Awake() {
@@ -91,7 +92,7 @@ public class PadController : InputController {
       }
 
       mPadName = Input.GetJoystickNames();
-      mActivePadCount = mPadName.Length;
+      mActivePadCount = Mathf.Min( mPadName.Length, mMAXCONTROLLERS );
       for ( int i = 0; i < mActivePadCount; i++ ) {
          Debug.Log( "Detected joystick: " + mPadName[i] );
       }
@@ -139,7 +140,7 @@ public class PadController : InputController {
       }
 
       mPadName = Input.GetJoystickNames();
-      mActivePadCount = mPadName.Length;
+      mActivePadCount = Mathf.Min( mPadName.Length, mMAXCONTROLLERS );
       for ( int i = 0; i < mActivePadCount; i++ ) {
          // Only the first name is matched case-insensitively; the others need an exact-case
          // substring. A name matching none of these branches leaves its slot unread, so it keeps
@@ -402,20 +403,23 @@ public class PadController : InputController {
       if (Hero != null) {
          if (!DrawSkillCatcher.instance.IsDrawingSkill) {
             // While a single attack's cooldown runs, X input is ignored. A fresh press starts a
-            // single attack; holding X starts the delayed constant attack, which is restarted
-            // every frame so it only fires once the button is released or the frame flow settles.
+            // single attack; holding X starts the delayed constant attack once per hold, and
+            // releasing X cancels it.
             if (!isSingleAttack) {
                if (isPressed(i, ControllerButtons.BUTX)) {
+                  isConstantAttackStarted = false;
                   StopCoroutine("PerformSingleAttack");
                   StartCoroutine("PerformSingleAttack");
                } else if (isDown(i, ControllerButtons.BUTX)) {
-                  // Restarting every frame while X is held resets the 0.5 s wait each time, so the
-                  // constant attack only runs its body if a frame passes without this restart.
-                  StopCoroutine("PerformConstantAttack");
-                  StartCoroutine("PerformConstantAttack");
+                  // Started only once while X is held, so the 0.5 s wait can run to completion.
+                  if (!isConstantAttackStarted) {
+                     isConstantAttackStarted = true;
+                     StartCoroutine("PerformConstantAttack");
+                  }
                } else {
                   if (isReleased(i, ControllerButtons.BUTX)) {
                      StopCoroutine("PerformConstantAttack");
+                     isConstantAttackStarted = false;
                   }
                   isAttackPressed = false;
                }
@@ -1368,6 +1372,7 @@ public class PadController : InputController {
 
    bool isAttackPressed = false;
    bool isSingleAttack = false;
+   bool isConstantAttackStarted = false;
    bool debugPad = false;
 
    void OnDrawGizmosSelected() {

@@ -66,7 +66,7 @@ public class PadJoystick : Joystick
         {
             SetType(JoystickType.Cast);
         }
-        else if (PlayerManager.instance.LocalHero != null && PlayerManager.instance.LocalHero.AttackTarget != null)
+        else if (!DrawSkillCatcher.instance.IsDrawingCurveSkillStarted && PlayerManager.instance.LocalHero != null && PlayerManager.instance.LocalHero.AttackTarget != null)
         {
             if (Type != JoystickType.Attack)
             {

@@ -32,7 +32,8 @@ public class ParticlesAutoOptimize : MonoBehaviour
 				continue;
 			}
 			// The inspector emission rate is stored as the full-quality value before any scaling.
-			data.basicEmissionRate = data.particleSys.emissionRate;
+			if(data.particleSys != null)
+				data.basicEmissionRate = data.particleSys.emissionRate;
 		}
 	}	
 				

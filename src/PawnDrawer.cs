@@ -44,9 +44,9 @@ public class PawnDrawer : MonoBehaviour {
 	private float lastUpdate;
 
 	/// <summary>
-	/// Minion, hero and monster particles are pushed every 0.1 s. Base and vendor particles are
-	/// pushed at most once per second; that timer is checked inside the fast branch, so it is only
-	/// polled on 0.1 s ticks.
+	/// Minion, hero, monster and siege particles are pushed every 0.1 s. Base and vendor particles
+	/// are pushed at most once per second; that timer is checked inside the fast branch, so it is
+	/// only polled on 0.1 s ticks.
 	/// </summary>
 	private void Update() {
 		if (lastFastUpdate + 0.1f < Time.time) {
@@ -58,6 +58,8 @@ public class PawnDrawer : MonoBehaviour {
 				particleSystemHero.SetParticles(particlesHero, particlesHero.Length);
 			if (particlesMonster != null)
 				particleSystemMonster.SetParticles(particlesMonster, particlesMonster.Length);
+			if (particlesTower != null)
+				particleSystemTower.SetParticles(particlesTower, particlesTower.Length);
 
 			if (lastUpdate + 1f < Time.time) {
 				lastUpdate = Time.time;
@@ -183,7 +185,7 @@ public class PawnDrawer : MonoBehaviour {
 
 		switch (entity.EntityType) {
 			case EType.Hero:
-				if (particlesHero == null) {
+				if (particlesHero == null && !PlayerManager.IsEntityLocalHero(entity)) {
 					Debug.LogError("Null particlesHero!");
 					return;
 				}

@@ -205,7 +205,8 @@ public abstract class PointerController : InputController
             // Up and drag-stop are sent only for a tracked pointer, then it is cleared.
             this.currentPointers[pointerID] = null;
         }
-        if (pointerID == mainPointerId)
+        bool wasMainPointer = pointerID == mainPointerId;
+        if (wasMainPointer)
         {
             mainPointerId = 0;
             // The new main pointer is the lowest id still down, or 0 if none.
@@ -223,7 +224,7 @@ public abstract class PointerController : InputController
         // restart from there.
         for(int i = 0; i < Input.touches.Length; i++)
         {
-            if(Input.touches[i].fingerId == mainPointerId)
+            if(wasMainPointer && Input.touches[i].fingerId == mainPointerId)
             {
                 Vector2 pos = Input.touches[i].position;
                 
@@ -293,7 +294,7 @@ public abstract class PointerController : InputController
             // Sphere cast of radius 0.5 and length 1000 so small units are easy to tap; the hit
             // closest to the ray line wins.
             RaycastHit[] rayHits = Physics.SphereCastAll(ray, 0.5f, 1000, dontGet);
-            int bestRayHitId = (rayHits.Length > 0) ? 0 : -1;
+            int bestRayHitId = -1;
             float bestRayDistToRay = Mathf.Infinity;
             Entity bestEntity = null;
 

@@ -6,6 +6,7 @@ public class PointerSimulator : PersistentSingleton<PointerSimulator>
 	PointerEvent [] pointerEvents;
 	bool isPlaying = false;
 	float lastEventTime = 0f;
+	IEnumerator playingCoroutine;
 	
 	void Update ()
 	{
@@ -24,14 +25,16 @@ public class PointerSimulator : PersistentSingleton<PointerSimulator>
 	{
 		Load ();
 		isPlaying = true;
-		StartCoroutine(Playing_Coroutine());
+		playingCoroutine = Playing_Coroutine();
+		StartCoroutine(playingCoroutine);
 	}
 	
 	IEnumerator Playing_Coroutine ()
 	{
+		lastEventTime = 0f;
 		foreach (PointerEvent evt in pointerEvents) {
-			// The wait is the gap from the previous event. lastEventTime is never reset, so a
-			// second run waits against the last time of the first run.
+			// The wait is the gap from the previous event. lastEventTime is reset at the start
+			// of each run.
 			yield return new WaitForSeconds (evt.time - lastEventTime);
 			lastEventTime = evt.time;
 			Debug.Log (evt.ToString ());
@@ -50,14 +53,18 @@ public class PointerSimulator : PersistentSingleton<PointerSimulator>
 				break;
 				}
 		}
-		// StopPlaying only clears the flag, so stopping with P does not halt a coroutine that is
-		// still running.
+		// StopPlaying clears the flag and halts the running coroutine.
 		StopPlaying ();
 	}
 	
 	public void StopPlaying ()
 	{
 		isPlaying = false;
+		if (playingCoroutine != null)
+		{
+			StopCoroutine(playingCoroutine);
+			playingCoroutine = null;
+		}
 	}
 	public void Load ()
 	{

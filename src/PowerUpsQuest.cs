@@ -246,6 +246,8 @@ public class PowerUpsQuest : Quest
                 activator.Controller.Entity.FixedPosition = freePlace.position;
                 // The place now points at this activator. The previous one is forgotten here even
                 // if it is still registered in activatorToPlatform.
+                foreach (var staleKey in usedTransforms.Where(p => p.Value == activator && p.Key != freePlace).Select(p => p.Key).ToList())
+                    usedTransforms.Remove(staleKey);
                 usedTransforms[freePlace] = activator;
 				
 				if (minesQuest)

@@ -77,7 +77,8 @@ public class QuestManager : Singleton<QuestManager>
 
     public void SendQuestEvent(QuestEvent qEvent)
     {
-        // This throws if nothing has subscribed to onQuestEvent.
-        onQuestEvent(qEvent);
+        // Nothing is sent if no listener has subscribed to onQuestEvent.
+        if (onQuestEvent != null)
+            onQuestEvent(qEvent);
     }
 }

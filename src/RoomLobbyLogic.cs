@@ -245,7 +245,7 @@ public class RoomLobbyLogic
 
 	public static void ChooseCharacter(string id)
 	{
-		if (instance.DraftType == DraftType.AllRandom)
+		if (instance.DraftType == DraftType.AllRandom && !instance.isGameStarted)
 		{
 			return;
 		}

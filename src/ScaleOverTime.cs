@@ -13,6 +13,11 @@ public class ScaleOverTime : MonoBehaviour
 	protected float endTime;
 	private Vector3 localScale;
 	
+	void Awake()
+	{
+		localScale = transform.localScale;
+	}
+	
 	void Start()
 	{
 		startTime = Time.time;

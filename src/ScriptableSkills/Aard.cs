@@ -84,6 +84,7 @@ namespace ScriptableSkills
             // stun value.
             EntityBoost entityBoost = new EntityBoost(1, false, BoostType.Stunned, val + flyTime + customStun, hero, skillParent, string.Empty);
             target.Controller.HandleEntityBoost(entityBoost);
+            target.Controller.HandleEntityBoost(disarmBoost);
             
             target.Controller.HandleHit(dmg, hero, skillParent);
         }

@@ -162,6 +162,9 @@ namespace ScriptableSkills
 
 			var midP = (beg + pos) * 0.5f;
 
+			EffectManager.ReleaseOrDestroyGameObject(swordEffect);
+			swordEffect = null;
+
 			if (SkillHeroIsLocal) PersistentSingleton<GUIManager>.instance.GameLayout.ChannelingHUDItem.StopChanneling();
 		}
 

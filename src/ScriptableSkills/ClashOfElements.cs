@@ -32,8 +32,8 @@ namespace ScriptableSkills
             base.Initialize(commands, skillParent);
 
             dmgStr = commands[0];
-            // Ember damage is read from the same command as base damage.
-            emberDmgStr = commands[0];
+            // Ember damage is read from the command after base damage.
+            emberDmgStr = commands[1];
         }
 
         public override bool Activate(Vector3[] points)

@@ -130,7 +130,7 @@ namespace ScriptableSkills
 				{
 					continue;
 				}
-				float dmg = ScaleToAP(this.CalcStr(this.dmgStr));
+				float dmg = ScaleToAP(this.CalcStr(this.dmgStr) * customDmg);
 				// Half of the remaining shield life is added. Example: 60 life left adds 30
 				// damage.
 				if (this.lastShield.Life > 0f)

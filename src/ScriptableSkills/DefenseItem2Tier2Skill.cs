@@ -36,8 +36,8 @@ namespace ScriptableSkills
         public override void OnEnableSkill(Skill skill)
         {
             base.OnEnableSkill(skill);
-            // Starts the regeneration loop at once. The shield check runs a single time after 1
-            // second.
+            // Starts the regeneration loop at once. The shield check runs every second, starting
+            // after 1 second.
             RegenBoost();
             skillParent.RunFunAfterTime(UpdateManaShield, 1f);
         }
@@ -68,6 +68,7 @@ namespace ScriptableSkills
                     manaShield.Commands = new string[] { hero.Id.ToString() };
                 }
             }
+            skillParent.RunFunAfterTime(UpdateManaShield, 1f);
         }
         /// <summary>
         /// Called when the spawn is created. It registers the damage redirection and the hit

@@ -274,7 +274,7 @@ namespace ScriptableSkills
                 var dirMagn = dir.magnitude;
                 // Shortens the vector so the hero lands AttackRange short of the target; at a
                 // distance of 5 with AttackRange 2 the hero moves 3.
-                dir *= (dirMagn - hero.AttackRange) / dirMagn;
+                dir *= Mathf.Max(0f, (dirMagn - hero.AttackRange) / dirMagn);
                 hero.FixedPosition = hero.Position+ dir;
 
                 EffectManager.CreateFxEffect<Transform>(skillParent.FXEffects.At(UsedFX.Teleport), EffectManager.Transform, hero.FixedPosition);

@@ -102,7 +102,7 @@ namespace ScriptableSkills
 			var target = FindClosestEnemyInCircle(pos.ToVec2XZ(), skillParent.ExplosionRange);
 			// Stops 2 units short of the enemy on the side facing the hero, so the dash does not
 			// end inside it.
-			targetPos = target != null ? target.Position - ((hero.Position - target.Position).normalized)*2f : pos;
+			targetPos = target != null ? target.Position + ((hero.Position - target.Position).normalized)*2f : pos;
 
 			hero.Trans.LookAt(targetPos, Vector3.up);
 			hero.Controller.SlideToPosition(targetPos, dashTime);

@@ -263,9 +263,9 @@ namespace ScriptableSkills {
 		public Assets._Controllable.BasicEntity.Entity FindClosestEnemyInCircle(Vector2 pos, float range) {
 			var localEnemies = QTree.QuadTreeFinder.FindCircle(pos, range);
 			Assets._Controllable.BasicEntity.Entity nearestEnemy = null;
-			// The start value is range squared plus one, so any enemy inside the circle beats it.
+			// The start value is the largest float, so any enemy inside the circle beats it.
 			// Distances are taken from the hero's position, not from pos.
-			var minRange = range * range + 1;
+			var minRange = float.MaxValue;
 			foreach (var enemy in localEnemies) {
 				if (enemy.IsTargetable && enemy.EntityTeam != hero.EntityTeam) {
 					var sqrMag = (enemy.Position - hero.Position).sqrMagnitude;

@@ -38,6 +38,7 @@ namespace ScriptableSkills
         private EntityBoost bearASpeedBoost;
         private EntityBoost wolfRangeBoost;
         private EntityBoost wolfMSpeedBoost;
+        private EntityBoost bearMSpeedBoost;
 
         public override void Initialize(string[] commands, Skill skillParent)
         {
@@ -134,6 +135,7 @@ namespace ScriptableSkills
             wolfMSpeedBoost = new EntityBoost(CalcStr(wolfMSpeed) - hero.MoveSpeed, true, BoostType.MSpeed, 1000000, hero, skillParent, "Wolf", skillParent.NameHashCode + 7);
             bearRangeBoost = new EntityBoost(CalcStr(bearRange)-hero.AttackRange, true, BoostType.AttackRange, 1000000, hero, skillParent, "Bear", skillParent.NameHashCode+3);
             bearASpeedBoost = new EntityBoost(CalcStr(bearAttackSpeed)-hero.AttackSpeed, true, BoostType.ASpeed, 1000000, hero, skillParent, "Bear", skillParent.NameHashCode+4);
+            bearMSpeedBoost = new EntityBoost(CalcStr(bearMSpeed) - hero.MoveSpeed, true, BoostType.MSpeed, 1000000, hero, skillParent, "Bear", skillParent.NameHashCode+6);
 
             // UpdateStats must come after Stance is set, since it picks boosts by stance and exits
             // in human form.
@@ -190,7 +192,7 @@ namespace ScriptableSkills
                     new EntityBoost(CalcStr(bearHpBoost), true, BoostType.Life, 1000000, hero, skillParent, "Bear", skillParent.NameHashCode+1),
                     new EntityBoost(CalcStr(bearHpRengeBoost), true, BoostType.LifeRegen, 1000000, hero, skillParent, "Bear", skillParent.NameHashCode+2),
                     new EntityBoost(CalcStr(bearArmorBoost), true, BoostType.Armor, 1000000, hero, skillParent, "Bear", skillParent.NameHashCode+5),
-                    new EntityBoost(CalcStr(bearMSpeed) - hero.MoveSpeed, true, BoostType.MSpeed, 1000000, hero, skillParent, "Bear", skillParent.NameHashCode+6),
+                    bearMSpeedBoost,
                     bearASpeedBoost,
                     bearRangeBoost
                 };

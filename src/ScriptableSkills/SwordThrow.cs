@@ -121,6 +121,8 @@ namespace ScriptableSkills
                 // Slows the victim by half of its base move speed.
                 cripple.val = -victim.MoveSpeedBaseValue * 0.5f;
                 victim.Controller.HandleEntityBoost(cripple);
+                victim.Controller.HandleEntityBoost(bleed);
+                victim.Controller.HandleEntityBoost(armorReduce);
 
                 // Window for the pull-out follow-up; OnAutoAttack unsubscribes once it has passed.
                 checkEndTime = Time.time + 5;

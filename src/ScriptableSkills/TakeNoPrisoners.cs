@@ -104,7 +104,7 @@ namespace ScriptableSkills
             }
             else
             {
-                victim.Controller.HandleHit(hero.Damage - dmg, hero, skillParent, false);
+                victim.Controller.HandleHit(hero.Damage + dmg, hero, skillParent, false);
                 // The next strike is scheduled only when no execute happened.
                 skillParent.RunFunAfterTime(Hit, strikeInterval);
             }

@@ -37,6 +37,12 @@ namespace ScriptableSkills
             hero.Controller.onHandleHit += HandleHit;
         }
 
+        public override void OnSkillDestroy()
+        {
+            base.OnSkillDestroy();
+            hero.Controller.onHandleHit -= HandleHit;
+        }
+
         void HandleHit(float dmg, IAttackerControllable attacker, Skill skill)
         {
             // The cooldown starts only when a roll succeeds, so failed rolls can be retried on the

@@ -63,6 +63,7 @@ namespace ScriptableSkills
         public override void OnSkillDestroy()
         {
             base.OnSkillDestroy();
+            hero.Controller.onHandleHit -= ThornsOnHit;
             // The effect is destroyed together with the skill, if it still exists.
             if (thornsTrans != null)
                 GameObject.Destroy(thornsTrans.gameObject);

@@ -181,9 +181,8 @@ public class SelectionManager : Singleton<SelectionManager>
 		{
 			PersistentSingleton<GUIManager>.instance.GameLayout.HudTarget.Target = entity;
 		}
-		// Only buildings get a radius-based marker. Others get scale 0, so the marker starts at 0
-		// and never shrinks.
-		selectionObjectScale = selectionScale * ((!entity.IsBuilding) ? 0f : entity.Radius);
+		// Only buildings get a radius-based marker. Others use the base selection scale.
+		selectionObjectScale = selectionScale * ((!entity.IsBuilding) ? 1f : entity.Radius);
 		selectionObject.parent = entity.Trans;
 		selectionObject.rotation = Quaternion.identity;
 		selectionObject.localPosition = new Vector3(0f, 0.05f, 0f);

@@ -781,9 +781,8 @@ public class Skill : MonoBehaviour
             Debug.LogWarning("Wrong changeLevel factor");
             return;
         }
-        // At MaxLvl this returns even for factor -1, so the Level setter cannot lower a maxed
-        // skill and its while loop would never end.
-        if (lvl == MaxLvl)
+        // At MaxLvl only raising the level is refused; lowering a maxed skill still goes through.
+        if (lvl == MaxLvl && factor == 1)
             return;
         int prevLvl = lvl;
         lvl += (int)factor;

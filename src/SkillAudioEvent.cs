@@ -1,6 +1,7 @@
 using UnityEngine;
 
-public class SkillAudioEvent : MonoBehaviour {
+[System.Serializable]
+public class SkillAudioEvent {
 
     /// <summary>
     /// Pairs a skill event code with the audio event used for it.

@@ -20,6 +20,8 @@ public class SkillInitDataFinder : MonoBehaviour
 
     public List<SkillData> foundSkills;
 
+    private readonly HashSet<HeroInitValues> heroesInProgress = new HashSet<HeroInitValues>();
+
     #endregion Fields
 
 #region Methods
@@ -75,6 +77,11 @@ public class SkillInitDataFinder : MonoBehaviour
 
     private void UpdateSkillsForHero(HeroInitValues hero)
     {
+        if (!heroesInProgress.Add(hero))
+        {
+            return;
+        }
+
         FindSkill(hero.skill1);
         FindSkill(hero.skill2);
         FindSkill(hero.skill3);
@@ -103,6 +110,8 @@ public class SkillInitDataFinder : MonoBehaviour
         {
             FindSkill(skillName);
         }
+
+        heroesInProgress.Remove(hero);
     }
 
     private void UpdateSkill(string skillName)

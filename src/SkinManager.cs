@@ -84,12 +84,16 @@ public class SkinManager : Singleton<SkinManager>
         Transform newSkin = skin.transform;
         WeaponSkin weaponSkin = weapon ? weapon.GetComponent<WeaponSkin>() : null;
 
-        // An Entity target goes down the entity path; anything else is cast to GameObject and must
-        // have a callback at index 2.
+        // An Entity target goes down the entity path, a destroyed one only has the loaded objects
+        // destroyed; anything else is cast to GameObject and must have a callback at index 2.
         Entity ietity = info[0] as Entity;
         if (ietity)
         {
             LoadNewSkinIntoEntity(ietity, (string)info[1], newSkin, weaponSkin);
+        }
+        else if ((object)ietity != null)
+        {
+            LoadNewSkinToGameObject(null, (string)info[1], null, newSkin, weaponSkin);
         }
         else
         {
@@ -284,16 +288,21 @@ public class SkinManager : Singleton<SkinManager>
                             e.weaponTrail = go.GetComponent<WeaponTrail>();
                         }
 
-                        // Unlike the entity path, prefab is used without a null check, and only
-                        // the first child renderer is registered.
-                        Transform go2 = (Transform)GameObject.Instantiate(wpn.prefab, bone.position, bone.rotation);
-                        go2.localScale = Vector3.one;
-                        go2.parent = bone;
+                        // Unlike the entity path, only the first child renderer is registered.
+                        if (wpn.prefab != null)
+                        {
+                            Transform go2 = (Transform)GameObject.Instantiate(wpn.prefab, bone.position, bone.rotation);
+                            go2.localScale = Vector3.one;
+                            go2.parent = bone;
 
-                        Renderer rend = go2.gameObject.GetComponentInChildren<Renderer>();
+                            Renderer rend = go2.gameObject.GetComponentInChildren<Renderer>();
 
-                        e.otherImportant.Add(rend);
-                        e.shaderConfig.Add(new RendererShaderConfig(rend, rend.sharedMaterial.shader, wpn.dissolveShader));
+                            if (rend != null)
+                            {
+                                e.otherImportant.Add(rend);
+                                e.shaderConfig.Add(new RendererShaderConfig(rend, rend.sharedMaterial.shader, wpn.dissolveShader));
+                            }
+                        }
 
                         if (wpn.attackFX != null)
                         {

@@ -70,7 +70,7 @@ public class SkinnedMeshCombiner : MonoBehaviour
 		int vertexToMiss = 0;
 		foreach (SkinnedMeshRenderer smr in smra)
 		{
-			if (rendererToMiss != null && smr.name == rendererToMiss.name)
+			if (rendererToMiss != null && smr == rendererToMiss)
 			{
 				continue;
 			}
@@ -240,8 +240,6 @@ public class SkinnedMeshCombiner : MonoBehaviour
 		int pointSum = 0;
 		for (int i = 0; i < atlasUVs.Length; i++)
 		{
-			atlasUVs[i].x = Mathf.Lerp(rects[pointCounter].xMin, rects[pointCounter].xMax, uv[i].x);
-			atlasUVs[i].y = Mathf.Lerp(rects[pointCounter].yMin, rects[pointCounter].yMax, uv[i].y);
 			// Moves to the next rect after passing the running vertex total, so each mesh's UVs
 			// land in its own region.
 			if (i >= textureVertexCount[pointCounter] + pointSum)
@@ -249,6 +247,8 @@ public class SkinnedMeshCombiner : MonoBehaviour
 				pointSum += textureVertexCount[pointCounter];
 				pointCounter++;
 			}
+			atlasUVs[i].x = Mathf.Lerp(rects[pointCounter].xMin, rects[pointCounter].xMax, uv[i].x);
+			atlasUVs[i].y = Mathf.Lerp(rects[pointCounter].yMin, rects[pointCounter].yMax, uv[i].y);
 		}
 
 		Material[] mats = new Material[materials.Length];

@@ -149,11 +149,9 @@ public class SpawnManager : Singleton<SpawnManager> {
         if (eventList.ContainsKey(key) && eventList[key].ContainsKey(spawnName))
         {
             EventData ed = eventList[key][spawnName];
-            // The entry is removed only when its count reaches zero.
-            if (--ed.coroutineCount <= 0)
-            {
-                eventList[key].Remove(spawnName);
-            }
+            // The first timer to run out removes the entry, whatever its count.
+            ed.coroutineCount = 0;
+            eventList[key].Remove(spawnName);
         }
     }
 	

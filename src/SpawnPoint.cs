@@ -28,7 +28,7 @@ public class SpawnPoint : MonoBehaviour
         // identity matrix leaves them unchanged.
         var matrix = useWorldSpace ? Matrix4x4.identity : transform.localToWorldMatrix;
 
-        for (int i = 0; i < points.Length - 1; i++)
+        for (int i = 0; i < points.Length; i++)
             list.Add(matrix.MultiplyPoint3x4(points[i]));
 
         Singleton<EntityManager>.instance.spawn[team][type] = list;

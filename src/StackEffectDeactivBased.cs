@@ -63,8 +63,8 @@ public class StackEffectDeactivBased : StackEffect
 	public override void SetTarget(IEntityControllable target, string effectName)
 	{
 		// Unsubscribes before the base call replaces the target so the handler is not added twice.
-		if(target != null)
-			target.onDeath -= OnDeath;
+		if(this.target != null)
+			this.target.onDeath -= OnDeath;
 		
 		base.SetTarget(target, effectName);
 

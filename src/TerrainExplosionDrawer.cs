@@ -33,7 +33,7 @@ public class TerrainExplosionDrawer : MonoBehaviour {
          	Color c = material.color;
          	// Alpha falls linearly from 1 at spawn to 0 at lifeTime.
          	c.a = 1f - (Time.time - spawnTime) / lifeTime;
-           rend.material.SetColor("_Color", c);
+           if (rend != null) rend.material.SetColor("_Color", c);
      	}
 	}
 	

@@ -53,9 +53,9 @@ public class TextureManager : Singleton<TextureManager>
             Resources.UnloadAsset(texture.Value);
         }
 
-        // The set of bundle names is not cleared here, so a later UnloadTexturesFromIconsBundle
-        // throws KeyNotFoundException on the missing keys.
+        // The set of bundle names is cleared with the dictionary so the two stay in step.
         textures.Clear();
+        texturesLoadedFromBundleIcons.Clear();
     }
 
     public Texture2D GetTexture(string name)
@@ -141,6 +141,7 @@ public class TextureManager : Singleton<TextureManager>
         if (tex != null)
         {
             textures.Remove(tex.name);
+            texturesLoadedFromBundleIcons.Remove(tex.name);
             Resources.UnloadAsset(tex);
         }
     }

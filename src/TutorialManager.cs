@@ -119,9 +119,9 @@ public class TutorialManager : Singleton<TutorialManager>
     void InitTut(Type tutType, bool onGameStart)
     {
         string tutName = tutType.ToString();
-        // This is a substring test, so one type name contained in another finished name also
+        // The name is matched between ';' delimiters, so only an exact finished type name
         // counts as done.
-        if (tutorialDoneList.Contains(tutName))
+        if ((";" + tutorialDoneList).Contains(";" + tutName + ";"))
             return;
 
         Tutorial tutorial = (Tutorial) Activator.CreateInstance(tutType);
@@ -145,7 +145,7 @@ public class TutorialManager : Singleton<TutorialManager>
             // The list is re-read from PlayerPrefs first, so a ClearAndEnableTutorialMode reset in
             // memory is lost once a tutorial finishes with dontShowAgain.
             tutorialDoneList = PlayerPrefs.GetString(playerPrefName, ";");
-            if (!tutorialDoneList.Contains(tut.GetType().ToString()))
+            if (!(";" + tutorialDoneList).Contains(";" + tut.GetType().ToString() + ";"))
             {
                 tutorialDoneList += tut.GetType().ToString() + ";";
                 PlayerPrefs.SetString(playerPrefName, tutorialDoneList);
@@ -239,7 +239,7 @@ public class TutorialManager : Singleton<TutorialManager>
         {
             tut.ForceFinish();
 
-            if (!tutorialDoneList.Contains(tut.GetType().ToString()))
+            if (!(";" + tutorialDoneList).Contains(";" + tut.GetType().ToString() + ";"))
             {
                 tutorialDoneList += tut.GetType().ToString() + ";";
                 PlayerPrefs.SetString(playerPrefName, tutorialDoneList);

@@ -69,11 +69,12 @@ public class TutorialOnGameUnlock : Tutorial
 
 		// pokud je sekunda odemcena jiz drive, tak prekocime obsah a rovnou hide
 		IHeroControllable hero = PlayerManager.instance.LocalHero;
-		// If either of the first two skills already has a level, the step is skipped; only the
-		// popup is hidden and the finish cleanup does not run.
+		// If either of the first two skills already has a level, the step is skipped: the clicks
+		// blocked at unlock are freed and the tutorial finishes straight away.
 		if ((hero.GetSkill(0) != null && hero.GetSkill(0).Level > 0) || (hero.GetSkill(1) != null && hero.GetSkill(1).Level > 0))
 		{
-			HidePopup();
+			ClickableObject.BlockAllClicks = false;
+			OnTutorialFinish();
 			return;
 		}
 

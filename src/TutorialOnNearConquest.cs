@@ -58,6 +58,12 @@ public class TutorialOnNearConquest : Tutorial
             }
         }
 
+        if (closestCp == null)
+        {
+            OnTutorialFinish();
+            return;
+        }
+
         // The hero is stopped and the game slowed while the popup waits for a click.
         PlayerManager.instance.LocalHero.State = EntityState.Stay;
         SlowAction();
@@ -71,6 +77,7 @@ public class TutorialOnNearConquest : Tutorial
 
         CreateFxDiscOnConquestPoint(closestCp);
         AddDrawnings(TutorialSteps.TutorialStepEnum.NearConquest);
+        ShowPopupText();
 
         TerrainMap.onTerrainClick += CheckForClickInConquestPointRange;
     }

@@ -145,9 +145,10 @@ public class TutorialOnSkillUpgrade : Tutorial
 	{
 		InputManager.Controller.CurrentTargetSkill = null;
 		dfInputManager.AllowedForEventControls.Clear();
-		// If finish runs before ShowMessage, expPerSecTmp is still 0 and experience per second
-		// becomes 0.
-		InGameSettings.currentInstance.levelSettings.expPerSecond = expPerSecTmp;
+		// Restores experience per second only when ShowMessage saved a non-zero value.
+		if (expPerSecTmp != 0)
+			InGameSettings.currentInstance.levelSettings.expPerSecond = expPerSecTmp;
+		ClickableObject.BlockAllClicks = false;
 
 		HUDSkillTooltip.instance.onHide -= OnTooltipHide;
 		HUDSkillTooltip.instance.onShow -= OnTooltipShow;

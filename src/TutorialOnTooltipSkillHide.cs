@@ -63,9 +63,9 @@ public class TutorialOnTooltipSkillHide : Tutorial
         PlayerManager.instance.LocalHero.State = EntityState.Stay;
 
         ConquestPoint nearestConquest = null;
-        // Compared against squared distances, so only points within 100 units are found; with
-        // none, nearestConquest stays null and the next line throws.
-        float shortestRange = 10000f;
+        // Compared against squared distances; starts at the largest float so the nearest point is
+        // found at any distance.
+        float shortestRange = float.MaxValue;
 
         foreach (ConquestPoint conquest in ConquestPoint.instances)
         {

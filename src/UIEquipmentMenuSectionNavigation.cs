@@ -84,7 +84,7 @@ public class UIEquipmentMenuSectionNavigation : UISectionNavigation
             {
                 // When PutOffItem reports failure, the item goes back to the cell and page it came
                 // from, and that page is shown again.
-                if (!equipmentMenu.PutOffItem(_holdItem, currentPosition, currentPage - 1))
+                if (!equipmentMenu.PutOffItem(_holdItem, currentPosition, currentPage))
                 {
                     currentPosition = _holdItemPosition;
                     equipmentMenu.PutDraggableItemOnPage(_holdItem, _holdItemPage, _holdItemPosition);

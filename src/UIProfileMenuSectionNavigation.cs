@@ -44,7 +44,10 @@ public class UIProfileMenuSectionNavigation : UISectionNavigation
         // Falls back to the first visible portrait when nothing is selected or the selection was
         // hidden by a filter or page change.
         if (section.selectedChild == null || !section.selectedChild.GetComponent<dfControl>().IsVisible)
-            section.selectedChild = this.ProfileMenu.CharactersList.Controls.FirstOrDefault(a => a.GetComponent<dfControl>().IsVisible).GetComponent<UISectionControl>();
+        {
+            dfControl firstVisible = this.ProfileMenu.CharactersList.Controls.FirstOrDefault(a => a.IsVisible && a.GetComponent<UISectionControl>() != null);
+            section.selectedChild = firstVisible != null ? firstVisible.GetComponent<UISectionControl>() : null;
+        }
 
         var visibleCharacters = this.ProfileMenu.CharactersList.Controls.Where(a => a.IsVisible && a.GetComponent<UISectionControl>() != null);
 
@@ -196,7 +199,7 @@ public class UIProfileMenuSectionNavigation : UISectionNavigation
         // moves.
         yield return new WaitForEndOfFrame();
 
-        if (this.ProfileMenu.IsVisible)
+        if (this.ProfileMenu.IsVisible && ProfileMenu.CharactersList.GetComponent<UISection>().selectedChild != null)
             ProfileMenu.CharactersList.GetComponent<UISection>().selectedChild.Select();
     }
 

@@ -290,7 +290,10 @@ public class UIRankMenu : UIMenu
             {
                 currentHeroWinsIndex = outGameHeroesList.Count - 1;
             }
-            currentHeroWinsIndex = value;
+            else
+            {
+                currentHeroWinsIndex = value;
+            }
         }
     }
 

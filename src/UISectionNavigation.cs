@@ -227,6 +227,7 @@ public class UISectionNavigation : MonoBehaviour
         if (!InputController.ControlFocusUsed)
         {
             int currentSectionTemp = this.currentSection;
+            int sectionLeft = this.currentSection;
             if (this.CheckConditionalSwitching(currentSectionTemp, defaultButtonUsed))
             {
                 yield break;
@@ -243,9 +244,9 @@ public class UISectionNavigation : MonoBehaviour
                     InputController.ControlFocusUsed = true;
                     if (onMoveToPreviousSection != null)
                     {
-                        // Sends the control of the section just left, which is the next higher
-                        // index after the decrement.
-                        onMoveToPreviousSection(sections[currentSectionTemp + 1].selectedChild.Control);
+                        // Sends the control of the section just left; the Select above may already
+                        // have made the new section the current one.
+                        onMoveToPreviousSection(sections[sectionLeft].selectedChild.Control);
                     }
                     
                     this.currentSection = currentSectionTemp;

@@ -35,7 +35,8 @@ public class UIWaitForFriendActivity : _GUI._Daikon.Core.UIElement
 	public void Setup(MatchmakingFriend user)
 	{
 		ActiveControl.Hide();
-		RejectControl.Hide();
+		if (RejectControl != null)
+			RejectControl.Hide();
 
 		_username = user.Name;
 		PlayerName.Text = _username;

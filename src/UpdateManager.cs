@@ -479,6 +479,10 @@ public class UpdateManager : MonoBehaviour
     bool IsAssetCached(string fileName)
     {
         BundleVersionManager.AssetVersionData data = GetAssetVersionData(fileName);
+        if (data == null)
+        {
+            return true;
+        }
         string fullUrl = GetFullUrl(fileName, data);
         bool result = Caching.IsVersionCached(fullUrl, data.assetVersion);
         return result;

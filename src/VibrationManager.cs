@@ -39,7 +39,7 @@ public class VibrationManager:Singleton<VibrationManager>
     }
 
     /// <summary>
-    /// Each call may subscribe the handlers again; Refresh runs from every mode change and from
+    /// Each call keeps each handler subscribed at most once; Refresh runs from every mode change and from
     /// each unlock event.
     /// </summary>
     private void Refresh()
@@ -50,6 +50,7 @@ public class VibrationManager:Singleton<VibrationManager>
 
             if (vibrationMode != VibrationMode.None)
             {
+                localHero.onBoostReceive -= OnBoostReceive;
                 localHero.onBoostReceive += OnBoostReceive;
             }
             else
@@ -59,6 +60,7 @@ public class VibrationManager:Singleton<VibrationManager>
 
             if (vibrationMode == VibrationMode.StunAndHit)
             {
+                localHero.Controller.onHandleHit -= OnHandleHit;
                 localHero.Controller.onHandleHit += OnHandleHit;
             }
             else

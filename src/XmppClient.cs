@@ -255,8 +255,6 @@ public class XmppClient : PersistentSingleton<XmppClient>, IMessageClient
             return;
         }
         presenceManager.DenySubscriptionRequest(contact.JID);
-        invitations.Remove(contact.ID);
-        CallEvent(OnXmppBecomeFriendInvitationRemove, contact);
         AddInvitationFromOverflow(contact);
     }
 
@@ -316,6 +314,7 @@ public class XmppClient : PersistentSingleton<XmppClient>, IMessageClient
     private EventHandler<PresenceEventArgs> presenceUnavailableDelegate;
     private EventHandler<PresenceEventArgs> presenceDelagate;
     private Thread connectThread;
+    private IEnumerator workerCoroutine;
 
     private Queue<XmppEvent> xmppEvents = new Queue<XmppEvent>();
     private Dictionary<int, XmppContact> statusCache = new Dictionary<int, XmppContact>();
@@ -372,7 +371,8 @@ public class XmppClient : PersistentSingleton<XmppClient>, IMessageClient
 
         LoadTranslateCache();
         lastContactReceived = Time.time;
-        StartCoroutine(Worker());
+        workerCoroutine = Worker();
+        StartCoroutine(workerCoroutine);
     }
 
 	private void OnMatchMakingLobbyCancel(string byPlayer)
@@ -1361,7 +1361,11 @@ public class XmppClient : PersistentSingleton<XmppClient>, IMessageClient
     public void Clear()
     {
         Debug.Log("[XMPP] Cleared account");
-        StopCoroutine(Worker());
+        if (workerCoroutine != null)
+        {
+            StopCoroutine(workerCoroutine);
+            workerCoroutine = null;
+        }
         Close();
         ConnectedOnce = false;
         invitations.Clear();

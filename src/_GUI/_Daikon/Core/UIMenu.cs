@@ -254,7 +254,7 @@ namespace _GUI._Daikon.Core
                     {
                         if (menuButton.Menu != null && menuButton.Menu.Equals(menu))
                         {
-                            if (_uiSectionContainer)
+                            if (_uiSectionContainer && menuButton.transform.IsChildOf(menuButtonContainer.transform))
                             {
                                 _uiSectionContainer.selectedChild = menuButton.GetComponent<UISectionControl>();
                             }

@@ -96,7 +96,7 @@ namespace _GUI._Daikon.HUD
             for (int i = 0; i < slots.Count; i++)
             {
                 currentSlot = (ItemSlot)slots[i];
-                SetupItem(currentSlot.Item == null ? null : currentSlot);
+                SetupItem(currentSlot);
 				if (currentSlot.Item == null)
 					emptySlots++;
             }

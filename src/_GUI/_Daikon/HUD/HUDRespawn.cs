@@ -70,6 +70,7 @@ namespace _GUI._Daikon.HUD
         else
         {
           timeInSeconds--;  
+          newTimeInSeconds = -1;
         }
 
         IHeroControllable hero = PersistentSingleton<GUIManager>.instance.GameLayout.HudPlayer.SelectedHero;

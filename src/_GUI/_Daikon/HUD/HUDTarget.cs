@@ -76,9 +76,12 @@ namespace _GUI._Daikon.HUD
 	      }
 	      else
 	      {
-	        // Conquest points are stored as the target but the panel is never shown for them, so
-	        // it may still show the previous target.
-	        if (targetEntity.EntityType == EType.ConquestPoint) return;
+	        // Conquest points are stored as the target but the panel is hidden for them.
+	        if (targetEntity.EntityType == EType.ConquestPoint)
+	        {
+	          if (IsVisible) Hide();
+	          return;
+	        }
 	        Show();
 	        float value2;
 	        value2 = ((float)targetEntity.Life / (float)targetEntity.MaxLife);
@@ -107,6 +110,8 @@ namespace _GUI._Daikon.HUD
           killsLabel.IsVisible = true;
           deathsLabel.IsVisible = true;
           level.IsVisible = true;
+          ManaProgressBar.IsVisible = true;
+          manaText.IsVisible = true;
 
 	          kills = hero.Score.Kills;
 	          deaths = hero.Score.Deaths;
@@ -118,6 +123,8 @@ namespace _GUI._Daikon.HUD
             killsLabel.IsVisible = false;
             deathsLabel.IsVisible = false;
             level.IsVisible = false;
+            ManaProgressBar.IsVisible = false;
+            manaText.IsVisible = false;
           }
           
 

@@ -45,8 +45,8 @@ namespace _GUI._Daikon.Item
             sb.Length = 0;
             messageQueue = queue;
 
-            // Only hero entities get a text; for other types the label keeps whatever text it had
-            // from its last use.
+            // Only hero entities get a text; for other types the label is left empty.
+            messageLabel.Text = string.Empty;
             if(targetHero.EntityType == EType.Hero)
             {  
                 SetupHeroLabel(targetHero);

@@ -186,6 +186,7 @@ namespace _GUI._Daikon.Item
                 {
                     buttonActivated = false;
                     CoolDown = 0;
+                    CooldownCount = 0;
                 }
             }
 

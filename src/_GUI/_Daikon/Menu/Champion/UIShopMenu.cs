@@ -329,10 +329,11 @@ namespace _GUI._Daikon.Menu.Champion
 					{
                         OutGameCharacterPreview.instance.DisableCamera(false);
 						ChampionsVerticalRibbon.Show();
-						// Assumes a champion button is already selected; with
+						// The items page is filled only once a champion button is selected; with
 						// DontSelectHeroOnStart set and nothing chosen, CurrentChampionButton is
 						// null here.
-						PanelItems.ShowPageAndRibbons(CurrentChampionButton.hero);
+						if (CurrentChampionButton != null)
+							PanelItems.ShowPageAndRibbons(CurrentChampionButton.hero);
 					}
 					else
 					{

@@ -845,6 +845,14 @@ namespace _GUI._Daikon.Menu.Profile{
         /// </summary>
         private void ChangeCharacter(Hero hero) {
             isCharacterChangedFromCharacterMenu = true;
+            if (this.hero != null) {
+                this.hero.OnEquipemntItemAddRecieve -= OnEquipemntItemChange;
+                this.hero.OnEquipemntItemAddRecieve -= SetUpItemSlots;
+                this.hero.OnEquipemntItemAddSend -= SetUpEquippedItem;
+                this.hero.OnEquipmentItemRemoveRecieve -= SetUpItemSlots;
+                this.hero.OnEquipmentItemRemoveSend -= SetUpRemovedItem;
+                this.hero.OnEquipmentItemRemoveRecieve -= OnEquipemntItemChange;
+            }
             this.hero = hero;
 
             heroLevel.Text = hero.HeroDataBaseValues.Level.ToString();
@@ -866,6 +874,14 @@ namespace _GUI._Daikon.Menu.Profile{
 
             hero.OnEquipemntItemAddRecieve -= OnEquipemntItemChange;
             hero.OnEquipmentItemRemoveRecieve -= OnEquipemntItemChange;
+            hero.OnEquipemntItemAddRecieve -= SetUpItemSlots;
+            hero.OnEquipemntItemAddSend -= SetUpEquippedItem;
+            hero.OnEquipmentItemRemoveRecieve -= SetUpItemSlots;
+            hero.OnEquipmentItemRemoveSend -= SetUpRemovedItem;
+            hero.OnEquipemntItemAddRecieve += SetUpItemSlots;
+            hero.OnEquipemntItemAddSend += SetUpEquippedItem;
+            hero.OnEquipmentItemRemoveRecieve += SetUpItemSlots;
+            hero.OnEquipmentItemRemoveSend += SetUpRemovedItem;
             hero.OnEquipemntItemAddRecieve += OnEquipemntItemChange;
             hero.OnEquipmentItemRemoveRecieve += OnEquipemntItemChange;
             

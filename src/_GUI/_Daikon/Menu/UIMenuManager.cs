@@ -43,7 +43,7 @@ namespace _GUI._Daikon.Menu
         public static UIMenu GoToMenu(UIMenuType type)
         {
             //raise the entirely new signal
-            if (instance.onMenuChange != null)
+            if (instance.onMenuChange != null && Current != null)
             {
                 // This old and new menu signal fires before the layout check, so it fires even if
                 // no menu opens. It also needs Current to be set.

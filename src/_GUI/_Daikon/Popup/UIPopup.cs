@@ -268,22 +268,24 @@ namespace _GUI._Daikon.Popup
         }
 
         /// <summary>
-        /// Runs when the dialog closes; the list is cleared after the calls so each handler runs
-        /// once.
+        /// Runs when the dialog closes; the list is copied and cleared before the calls so each
+        /// handler runs once.
         /// </summary>
         private void HideDialogHandler()
         {
-            foreach (UIDialog.OnDialogHide hideHandler in hideDialogHandlers)
+            List<UIDialog.OnDialogHide> handlers = new List<UIDialog.OnDialogHide>(hideDialogHandlers);
+            hideDialogHandlers.Clear();
+
+            // hide whole popup
+            HideSelf();
+
+            foreach (UIDialog.OnDialogHide hideHandler in handlers)
             {
                 if (hideHandler != null)
                 {
                     hideHandler.Invoke();
                 }
             }
-            hideDialogHandlers.Clear();
-
-            // hide whole popup
-            HideSelf();
         }
 
         public override void Hide()

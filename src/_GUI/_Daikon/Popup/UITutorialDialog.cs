@@ -474,6 +474,7 @@ namespace _GUI._Daikon.Popup
 
             if (fadingOut)
             {
+                fadingOut = false;
                 if (tutorialCloseDelegate != null)
                 {
                     // The callback runs before Hide, while currentWindow is still set.

@@ -18,6 +18,8 @@ namespace _GUI._Daikon.Screen
 				
 				public static UIReportBugScreen instance = null;
 
+				private static bool resDivScaled = false;
+
 				/// <summary>
 				/// Keeps one surviving instance: a second copy destroys its own GameObject and
 				/// returns the existing one, otherwise this object survives scene loads.
@@ -48,10 +50,11 @@ namespace _GUI._Daikon.Screen
 						// InstanceCheck must run before the memory check, since a duplicate is
 						// destroyed there.
 						instance = InstanceCheck(instance);
-						// The divisors are static, so each instance reaching this line doubles
-						// them again; their ratio stays the same.
-						if(SystemInfo.systemMemorySize <= 512)
+						// The divisors are static, so they are doubled only once per run; their
+						// ratio stays the same.
+						if(!resDivScaled && SystemInfo.systemMemorySize <= 512)
 						{
+								resDivScaled = true;
 								SCREEN_RES_DIV *= 2;
 								CANVAS_RES_DIV *= 2;
 						}
@@ -99,12 +102,20 @@ namespace _GUI._Daikon.Screen
 
 				public void OnEnterFocusTitle(dfControl control, dfFocusEventArgs args)
 				{
-				    textFieldTitle.Text = String.Empty;
+				    if(canResetTitle)
+				    {
+				        textFieldTitle.Text = String.Empty;
+				        canResetTitle = false;
+				    }
 				}
 		
 				public void OnEnterFocusDescription(dfControl control, dfFocusEventArgs args)
 				{
-				    textFieldDescription.Text = string.Empty;
+				    if(canResetDescription)
+				    {
+				        textFieldDescription.Text = string.Empty;
+				        canResetDescription = false;
+				    }
 				}
 		
 				/// <summary>
@@ -386,9 +397,9 @@ namespace _GUI._Daikon.Screen
 				
 				    RenderTexture.active = screenshotSourceTexture;
 				
-				    // The capture texture is screenTextureSize.x on both sides, while ReadPixels
-				    // reads x by y.
-				    screenshotTexture = new Texture2D((int)screenTextureSize.x, (int)screenTextureSize.x, TextureFormat.RGB24, false);
+				    // The capture texture is screenTextureSize.x by screenTextureSize.y, matching
+				    // what ReadPixels reads.
+				    screenshotTexture = new Texture2D((int)screenTextureSize.x, (int)screenTextureSize.y, TextureFormat.RGB24, false);
 				    screenshotTexture.ReadPixels(new Rect(0, 0, (int)screenTextureSize.x, (int)screenTextureSize.y), 0, 0);
 				    screenshotTexture.Apply();
 				

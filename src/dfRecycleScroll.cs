@@ -132,7 +132,8 @@ public class dfRecycleScroll : MonoBehaviour
     {
         foreach (ItemElement x in this.items)
         {
-            this.BindData(x);
+            if (x._dataIndex < this.ItemData.Count)
+                this.BindData(x);
         }
     }
 
@@ -175,7 +176,8 @@ public class dfRecycleScroll : MonoBehaviour
     {
         this.ItemData.Clear();
         this.items.Clear();
-        this.dummy.Clear();
+        if (this.dummy != null)
+            this.dummy.Clear();
     }
     #endregion
 

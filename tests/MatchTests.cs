@@ -416,6 +416,21 @@ public class MatchTests : IDisposable
         Assert.True(sword.ItemBought);
     }
 
+    // A buy command naming a vendor that no entity is buys nothing, and the command is refused
+    // with an error.
+    [Fact]
+    public void BuyCommandForAnUnknownVendorBuysNothing()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint);
+        hero.Wallet.Cash += 200;
+        float cash = hero.Wallet.Cash;
+        var data = new ExitGames.Client.Photon.Hashtable { { (byte)0, hero.Id }, { (byte)1, 0 }, { (byte)2, (byte)Assets._Network.Codes.CommandAction.BuyItem }, { (byte)13, "sword" }, { (byte)16, 999 } };
+
+        Assets._Controller.Executor.HeroCommandExecutor.ExecuteCommands(data, NetworkManager.instance.LocalPlayer);
+
+        Assert.Equal(cash, hero.Wallet.Cash);
+    }
+
     [Fact]
     public void TeleportButtonBringsTheHeroBackToItsFountainUnlessAMoveCancelsIt()
     {

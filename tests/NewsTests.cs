@@ -76,4 +76,30 @@ public class NewsTests : IDisposable
         Assert.DoesNotContain(log, line => line.Contains("boardgame.example"));
         PlayerLoop.RunFrame();
     }
+
+    // A roller left without its content panel reference takes the scroll panel it sits on.
+    [Fact]
+    public void RollerWithoutAPanelReferenceFillsTheScrollPanelItSitsOn()
+    {
+        var menu = new GameObject("NewsMenu").AddComponent<dfPanel>();
+        dfScrollPanel panel = GuiScene.Child<dfScrollPanel>(menu, "Roller");
+        dfNewsMenuRoller roller = panel.gameObject.AddComponent<dfNewsMenuRoller>();
+        roller.ButtonsScrollPanel = GuiScene.Child<dfScrollPanel>(menu, "Buttons");
+        roller.DotButtonsScrollPanel = GuiScene.Child<dfScrollPanel>(menu, "Dots");
+        roller.GoLeftSprite = GuiScene.Child<dfSprite>(menu, "GoLeft");
+        roller.GoRightSprite = GuiScene.Child<dfSprite>(menu, "GoRight");
+        roller.NewsPrefab = Prefab<dfPanel>("NewsTab").AddComponent<NewsTab>();
+        roller.NewsPrefab.Sprite = GuiScene.Child<dfTextureSprite>(roller.NewsPrefab);
+        roller.NewsPrefab.NewsTitle = GuiScene.Child<dfLabel>(roller.NewsPrefab, "Title");
+        roller.NewsPrefab.NewsDescription = GuiScene.Child<dfLabel>(roller.NewsPrefab, "Description");
+        roller.NewsButtonPrefab = Prefab<dfButton>("NewsButton").AddComponent<NewsButton>();
+        roller.NewsButtonPrefab.NewsButtonName = GuiScene.Child<dfLabel>(roller.NewsButtonPrefab);
+        roller.NewsButtonPrefab.ButtonSprite = GuiScene.Child<dfTextureSprite>(roller.NewsButtonPrefab);
+        roller.NewsDotButtonPrefab = Prefab<dfButton>("NewsDot").GetComponent<dfButton>();
+        PlayerLoop.RunFrame();
+
+        Assert.Same(panel, roller.ScrollPanel);
+        Assert.Equal(3, roller.Panels.Count);
+        Assert.NotNull(roller.Panels[0].GetComponent<NewsTab>());
+    }
 }

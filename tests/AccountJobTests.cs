@@ -979,6 +979,36 @@ public class MatchRewardTests : AccountScene
         UIDialog.instance.buttonRight.DoClick();
         GuiScene.RunUntil(() => !Stored(store => store.Inventory(1))["Items"].AsArray().Any(i => loot.Any(item => item.Id == BackendStore.Text(i, "Id"))));
     }
+
+    // A later reward (job 28): once the dialog was closed, the next reward it shows is still
+    // salvaged by its button.
+    [Fact]
+    public void PlunderShownAfterTheDialogWasClosedIsSalvaged()
+    {
+        lock (backend.Store)
+        {
+            backend.Store.Data["Settings"]["PlunderChance"] = 100;
+        }
+        LogIn("device-alice");
+        Gui();
+        ServiceManager.lastFinishedMatchID = FinishedMatch(1, true, 2);
+        Reward reward = null;
+        ServiceManager.instance.GetAfterMatchRewards(ServiceManager.lastFinishedMatchID, (obj, task) => reward = (Reward)obj);
+        GuiScene.RunUntil(() => reward != null);
+
+        Assets._GUI._Daikon.Popup.UIRewardDialog dialog = ShowReward(reward);
+        PlayerLoop.RunFrame();
+        // Closing hides the tutorial popup and offers the watch-ad dialog, which the game layout holds.
+        GuiScene.Control<UITutorialPopup>(dialog, popup => popup.Dialog = GuiScene.Control<UITutorialDialog>(popup));
+        GuiScene.Control<UIWatchAdDialog>(dialog);
+        dialog.Close();
+        dialog.Show(reward);
+        Assert.True(dfInputManager.ClickControl(dialog.PlunderTapToRevealPanel));
+        GalmetecPrefs.SetInt(PrefsKeys.ArmorSalvagePopup, 1, ContainerType.Prefs);
+        GalmetecPrefs.Save();
+        Assert.True(dfInputManager.ClickControl(dialog.PlunderSalvageButton));
+        GuiScene.RunUntil(() => !Stored(store => store.Inventory(1))["Items"].AsArray().Any(i => BackendStore.Text(i, "Id") == reward.Plunder.Id));
+    }
 }
 
 [Collection("Backend")]

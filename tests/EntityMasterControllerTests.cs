@@ -130,6 +130,22 @@ public class EntityMasterControllerTests : IDisposable
         Assert.True(prey.Life < prey.MaxLife);
     }
 
+    // A monster's actions go to the other players with its reliable properties: over a match it
+    // performs more than 256, each send taking those queued since the last.
+    [Fact]
+    public void MonsterSendsMoreThan256ActionsOverAMatch()
+    {
+        Monster wolf = SpawnWolf(new Vector3(0, 0, 0), Team.East);
+        var sender = new Assets._Network.Sender.BasicEntity.EntitySender(wolf);
+
+        for (int i = 0; i < 300; i++)
+        {
+            sender.SendAction(new ExitGames.Client.Photon.Hashtable());
+            PlayerLoop.RunFrame();
+            sender.SendParameters();
+        }
+    }
+
     [Fact]
     public void BotHeroWhoKillsAMonsterIsPaidAndScores()
     {

@@ -57,6 +57,15 @@ public class EntityMasterControllerTests : IDisposable
         return wolf;
     }
 
+    // A bullet as its prefab holds it, with no arc.
+    private static T Bolt<T>() where T : BulletEffect
+    {
+        var bolt = PlayerLoop.CreatePrefab("Bolt").AddComponent<T>();
+        bolt.speed = 1;
+        bolt.realisticMoveEffect = new BulletEffect.RealisticMoveEffect();
+        return bolt;
+    }
+
     private static Hero SpawnBot(Vector3 spawnPoint)
     {
         InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
@@ -144,6 +153,59 @@ public class EntityMasterControllerTests : IDisposable
             PlayerLoop.RunFrame();
             sender.SendParameters();
         }
+    }
+
+    // A pooled bullet that hit a unit, fired again at a point, leaves that unit alone.
+    [Fact]
+    public void PooledBulletFiredAtAPointDoesNotHitItsEarlierTarget()
+    {
+        Monster hunter = SpawnWolf(new Vector3(10, 0, 0), Team.West);
+        Monster wolf = SpawnWolf(new Vector3(0, 0, 0), Team.East);
+        BulletEffect bolt = Bolt<BulletEffect>();
+        BulletEffect first = EffectManager.ShotBullet(bolt, wolf.Trans, hunter, 100, null);
+        RunFrames(10);
+        float life = wolf.Life;
+        Assert.True(life < wolf.MaxLife);
+
+        BulletEffect second = EffectManager.ShotBullet(bolt, new Vector3(10, 0, 10), hunter, 100, null);
+        RunFrames(10);
+
+        Assert.Same(first, second);
+        Assert.Equal(life, wolf.Life);
+    }
+
+    // A bullet that drops its leftover part as its shooter dies goes back to the pool all the same.
+    [Fact]
+    public void BulletWhoseShooterDiesInFlightGoesBackToThePool()
+    {
+        Monster hunter = SpawnWolf(new Vector3(10, 0, 0), Team.West);
+        Monster wolf = SpawnWolf(new Vector3(0, 0, 0), Team.East);
+        BulletEffect bolt = Bolt<BulletEffect>();
+        bolt.partToLeaveBeforeDestroy = new GameObject("Trail").transform;
+        bolt.partToLeaveBeforeDestroy.parent = bolt.transform;
+        bolt.destroyPartToLeaveOnRupt = true;
+        BulletEffect shot = EffectManager.ShotBullet(bolt, wolf.Trans, hunter, 100, null);
+
+        hunter.Controller.HandleHit(10000, wolf, null);
+        RunFrames(10);
+
+        Assert.True(wolf.Life < wolf.MaxLife);
+        Assert.True(shot.IsInPool);
+    }
+
+    // An area skill's bullet with additional bullets flies to its point and hits what stands there.
+    [Fact]
+    public void AreaSkillBulletWithAdditionalBulletsHitsAtItsPoint()
+    {
+        Monster hunter = SpawnWolf(new Vector3(10, 0, 0), Team.West);
+        Monster wolf = SpawnWolf(new Vector3(0, 0, 0), Team.East);
+        var skill = new GameObject("Blast").AddComponent<Skill>();
+        skill.Initialize(hunter, new SkillData { skillName = "Blast", type = SkillType.AreaTarget, additionalBullets = 2, range = 10, explosionRange = 2 });
+
+        EffectManager.ShotBullet(Bolt<CollidableBulletEffect>(), wolf.Position, hunter, 100, skill);
+        RunFrames(10);
+
+        Assert.True(wolf.Life < wolf.MaxLife);
     }
 
     [Fact]

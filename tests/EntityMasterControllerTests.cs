@@ -245,4 +245,37 @@ public class EntityMasterControllerTests : IDisposable
         Assert.Same(skill, bot.LastCastedSkill);
         Assert.False(skill.IsActivable);
     }
+
+    [Fact]
+    public void MaxedSkillLevelCanBeLoweredAgain()
+    {
+        Hero bot = SpawnBot(new Vector3(-10, 0, 0));
+        Skill skill = bot.GetSkill(0);
+        skill.Level = skill.MaxLvl;
+
+        // Off the test's thread, so a setter that never returns fails the test instead of hanging it.
+        var lowering = System.Threading.Tasks.Task.Run(() => skill.Level = 1);
+
+        Assert.True(lowering.Wait(5000), "lowering a maxed skill never returned");
+        Assert.Equal(1, skill.Level);
+    }
+
+    [Fact]
+    public void BotHeroSpawnsAtTheMapsOnlySpawnPoint()
+    {
+        InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
+        GuiScene.HeroPrefab();
+        var spawn = new GameObject("HeroSpawn").AddComponent<SpawnPoint>();
+        spawn.points = new[] { new Vector3(-10, 0, 0) };
+        spawn.team = Team.West;
+        spawn.type = EType.Hero;
+        spawn.useWorldSpace = true;
+        PlayerLoop.RunFrame();
+
+        BotManager.instance.SpawnBotHero(new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.West, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+
+        var bot = (Hero)Singleton<EntityManager>.instance.GetEntity(80);
+        Assert.NotNull(bot);
+        Assert.Equal(-10, bot.Position.x, 3);
+    }
 }

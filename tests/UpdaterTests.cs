@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using _GUI._Daikon.Popup;
@@ -128,5 +129,31 @@ public class UpdaterTests : IDisposable
         Assert.True(NetworkManager.isOfflineMode);
         Assert.True(ServiceManager.ServiceCrash);
         Assert.Contains(InitDataManager.instance.Heroes, hero => hero.entityName == "Warrior");
+    }
+
+    // A file the update list names but the version list lacks is not downloaded, and the start goes
+    // on into the main scene's state machine.
+    [Fact]
+    public void FileTheVersionListLacksIsSkippedAndTheStartGoesOn()
+    {
+        string shipped = Path.Combine(AppContext.BaseDirectory, "content");
+        string folder = Path.Combine(AppContext.BaseDirectory, "TestContent");
+        if (Directory.Exists(folder))
+            Directory.Delete(folder, true);
+        foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(folder, Path.GetRelativePath(shipped, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        foreach (string list in Directory.GetFiles(Path.Combine(folder, "moba/gamedata/8"), "filesToUpdate_*"))
+            File.AppendAllText(list, "Extra.unity3d\n");
+        var settings = new Settings(Settings.DefaultFile);
+        settings.Server("content")["folder"] = folder;
+        GuiScene.ForgetInitData();
+
+        using (Startup.Begin(settings, false))
+            GuiScene.RunUntil(() => GameStateManager.Current != null && InitDataManager.instance.DataLoaded, 60);
+        Assert.Equal(GameStateType.Initializing, GameStateManager.Current.Type);
     }
 }

@@ -208,6 +208,29 @@ public class EntityMasterControllerTests : IDisposable
         Assert.True(wolf.Life < wolf.MaxLife);
     }
 
+    // A beam aimed at a point, with no entity as its target, kills the monster in its way and leaves
+    // its after-kill effect on it.
+    [Fact]
+    public void BeamAimedAtAPointMarksTheMonsterItKills()
+    {
+        Hero bot = SpawnBot(new Vector3(-10, 0, 0));
+        Monster wolf = SpawnWolf(new Vector3(-8, 0, 0), Team.East);
+        wolf.MainRendererComponent.afterKillTarget = wolf.Trans;
+        Skill skill = bot.GetSkill(0);
+        skill.WorkTime = 1;
+        skill.ExplosionRange = 1;
+        var beam = PlayerLoop.CreatePrefab("Beam").AddComponent<JoinBulletEffect>();
+        beam.afterKillPrefab = PlayerLoop.CreatePrefab("Remains").transform;
+        beam.realisticMoveEffect = new BulletEffect.RealisticMoveEffect();
+        beam = (JoinBulletEffect)UnityEngine.Object.Instantiate(beam);
+
+        beam.Initialize(new Vector3(-8, 0, 0), bot, 10000, skill);
+        RunFrames(5);
+
+        Assert.Equal(EntityState.Dead, wolf.State);
+        Assert.NotNull(wolf.Trans.Find("Remains(Clone)"));
+    }
+
     [Fact]
     public void BotHeroWhoKillsAMonsterIsPaidAndScores()
     {

@@ -373,6 +373,26 @@ public class MatchTests : IDisposable
         Assert.Equal(51, lost, 3);
     }
 
+    // Attacking the next enemy towards a point left of the hero takes the enemy on that side, not
+    // the one on the other side whose direction is its opposite.
+    [Fact]
+    public void AttackTowardsAPointTakesTheEnemyOnThatSide()
+    {
+        Hero hero = StartMatch(GameMode.ConquestPoint,
+            new PlayerInfo { Name = "Right", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true },
+            new PlayerInfo { Name = "Left", CharacterName = "Warrior", Team = Team.East, HeroID = 81, SlotNumber = 1, HeroParams = new HeroParams(), IsBot = true });
+        var right = (Hero)EntityManager.instance.GetEntity(80);
+        var left = (Hero)EntityManager.instance.GetEntity(81);
+        right.FixedPosition = hero.Position + new Vector3(3, 0, -0.75f);
+        left.FixedPosition = hero.Position + new Vector3(-4, 0, 0.7f);
+        Vector3 point = hero.Position + new Vector3(-4, 0, 1);
+
+        ((HeroInputDispatcher)PlayerManager.InputDispatcher).AttackNextTarget(EType.Hero, point.x, point.z);
+        RunFrames(5);
+
+        Assert.Same(left, hero.AttackTarget);
+    }
+
     // The main scene's battle logger logs the match from its start, each line timed: a hero's hit
     // with the life it takes, a hero's death and its killer.
     [Fact]

@@ -155,7 +155,7 @@ public class CollidableBulletEffect : BulletEffect
 		}
 		if (skill == null)
 			return;
-		if (skill.AdditionalBullets > 0)
+		if (skill.AdditionalBullets > 0 && fakeCopies != null)
 		{
 			// The step is scaled by 50 to match the base movement. At infinite speed the copies
 			// are left where they are.
@@ -217,7 +217,7 @@ public class CollidableBulletEffect : BulletEffect
 					}
 					StartAfterHitEffect(e.Position);
 
-					if (e.Life < 1 && afterKillPrefab != null && entityTarget.CurrentMorphEffect == null)
+					if (e.Life < 1 && afterKillPrefab != null && e.CurrentMorphEffect == null)
 					{
 						SetAfterKillPrefab(e);
 					}
@@ -351,7 +351,7 @@ public class CollidableBulletEffect : BulletEffect
 						}
 						StartAfterHitEffect(currObj.Position);
 
-						if (currObj.Life < 1 && afterKillPrefab != null && entityTarget.CurrentMorphEffect == null)
+						if (currObj.Life < 1 && afterKillPrefab != null && currObj.CurrentMorphEffect == null)
 						{
 							SetAfterKillPrefab(currObj);
 						}

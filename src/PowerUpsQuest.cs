@@ -106,12 +106,12 @@ public class PowerUpsQuest : Quest
 
     int ActivatorCompare(EntityActivator x, EntityActivator y)
     {
-        return x.name.CompareTo(y.name);
+        return string.CompareOrdinal(x.name, y.name);
     }
 
     int ActivatorPlacesCompare(Transform x, Transform y)
     {
-        return x.name.CompareTo(y.name);
+        return string.CompareOrdinal(x.name, y.name);
     }
 
     IEnumerator ActivatorCoroutine()
@@ -246,6 +246,8 @@ public class PowerUpsQuest : Quest
                 activator.Controller.Entity.FixedPosition = freePlace.position;
                 // The place now points at this activator. The previous one is forgotten here even
                 // if it is still registered in activatorToPlatform.
+                foreach (var staleKey in usedTransforms.Where(p => p.Value == activator && p.Key != freePlace).Select(p => p.Key).ToList())
+                    usedTransforms.Remove(staleKey);
                 usedTransforms[freePlace] = activator;
 				
 				if (minesQuest)

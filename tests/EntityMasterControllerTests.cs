@@ -57,6 +57,15 @@ public class EntityMasterControllerTests : IDisposable
         return wolf;
     }
 
+    // A bullet as its prefab holds it, with no arc.
+    private static T Bolt<T>() where T : BulletEffect
+    {
+        var bolt = PlayerLoop.CreatePrefab("Bolt").AddComponent<T>();
+        bolt.speed = 1;
+        bolt.realisticMoveEffect = new BulletEffect.RealisticMoveEffect();
+        return bolt;
+    }
+
     private static Hero SpawnBot(Vector3 spawnPoint)
     {
         InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
@@ -130,6 +139,98 @@ public class EntityMasterControllerTests : IDisposable
         Assert.True(prey.Life < prey.MaxLife);
     }
 
+    // A monster's actions go to the other players with its reliable properties: over a match it
+    // performs more than 256, each send taking those queued since the last.
+    [Fact]
+    public void MonsterSendsMoreThan256ActionsOverAMatch()
+    {
+        Monster wolf = SpawnWolf(new Vector3(0, 0, 0), Team.East);
+        var sender = new Assets._Network.Sender.BasicEntity.EntitySender(wolf);
+
+        for (int i = 0; i < 300; i++)
+        {
+            sender.SendAction(new ExitGames.Client.Photon.Hashtable());
+            PlayerLoop.RunFrame();
+            sender.SendParameters();
+        }
+    }
+
+    // A pooled bullet that hit a unit, fired again at a point, leaves that unit alone.
+    [Fact]
+    public void PooledBulletFiredAtAPointDoesNotHitItsEarlierTarget()
+    {
+        Monster hunter = SpawnWolf(new Vector3(10, 0, 0), Team.West);
+        Monster wolf = SpawnWolf(new Vector3(0, 0, 0), Team.East);
+        BulletEffect bolt = Bolt<BulletEffect>();
+        BulletEffect first = EffectManager.ShotBullet(bolt, wolf.Trans, hunter, 100, null);
+        RunFrames(10);
+        float life = wolf.Life;
+        Assert.True(life < wolf.MaxLife);
+
+        BulletEffect second = EffectManager.ShotBullet(bolt, new Vector3(10, 0, 10), hunter, 100, null);
+        RunFrames(10);
+
+        Assert.Same(first, second);
+        Assert.Equal(life, wolf.Life);
+    }
+
+    // A bullet that drops its leftover part as its shooter dies goes back to the pool all the same.
+    [Fact]
+    public void BulletWhoseShooterDiesInFlightGoesBackToThePool()
+    {
+        Monster hunter = SpawnWolf(new Vector3(10, 0, 0), Team.West);
+        Monster wolf = SpawnWolf(new Vector3(0, 0, 0), Team.East);
+        BulletEffect bolt = Bolt<BulletEffect>();
+        bolt.partToLeaveBeforeDestroy = new GameObject("Trail").transform;
+        bolt.partToLeaveBeforeDestroy.parent = bolt.transform;
+        bolt.destroyPartToLeaveOnRupt = true;
+        BulletEffect shot = EffectManager.ShotBullet(bolt, wolf.Trans, hunter, 100, null);
+
+        hunter.Controller.HandleHit(10000, wolf, null);
+        RunFrames(10);
+
+        Assert.True(wolf.Life < wolf.MaxLife);
+        Assert.True(shot.IsInPool);
+    }
+
+    // An area skill's bullet with additional bullets flies to its point and hits what stands there.
+    [Fact]
+    public void AreaSkillBulletWithAdditionalBulletsHitsAtItsPoint()
+    {
+        Monster hunter = SpawnWolf(new Vector3(10, 0, 0), Team.West);
+        Monster wolf = SpawnWolf(new Vector3(0, 0, 0), Team.East);
+        var skill = new GameObject("Blast").AddComponent<Skill>();
+        skill.Initialize(hunter, new SkillData { skillName = "Blast", type = SkillType.AreaTarget, additionalBullets = 2, range = 10, explosionRange = 2 });
+
+        EffectManager.ShotBullet(Bolt<CollidableBulletEffect>(), wolf.Position, hunter, 100, skill);
+        RunFrames(10);
+
+        Assert.True(wolf.Life < wolf.MaxLife);
+    }
+
+    // A beam aimed at a point, with no entity as its target, kills the monster in its way and leaves
+    // its after-kill effect on it.
+    [Fact]
+    public void BeamAimedAtAPointMarksTheMonsterItKills()
+    {
+        Hero bot = SpawnBot(new Vector3(-10, 0, 0));
+        Monster wolf = SpawnWolf(new Vector3(-8, 0, 0), Team.East);
+        wolf.MainRendererComponent.afterKillTarget = wolf.Trans;
+        Skill skill = bot.GetSkill(0);
+        skill.WorkTime = 1;
+        skill.ExplosionRange = 1;
+        var beam = PlayerLoop.CreatePrefab("Beam").AddComponent<JoinBulletEffect>();
+        beam.afterKillPrefab = PlayerLoop.CreatePrefab("Remains").transform;
+        beam.realisticMoveEffect = new BulletEffect.RealisticMoveEffect();
+        beam = (JoinBulletEffect)UnityEngine.Object.Instantiate(beam);
+
+        beam.Initialize(new Vector3(-8, 0, 0), bot, 10000, skill);
+        RunFrames(5);
+
+        Assert.Equal(EntityState.Dead, wolf.State);
+        Assert.NotNull(wolf.Trans.Find("Remains(Clone)"));
+    }
+
     [Fact]
     public void BotHeroWhoKillsAMonsterIsPaidAndScores()
     {
@@ -166,5 +267,38 @@ public class EntityMasterControllerTests : IDisposable
         Assert.True(controller.heroAI.IsHeroControlledByAI);
         Assert.Same(skill, bot.LastCastedSkill);
         Assert.False(skill.IsActivable);
+    }
+
+    [Fact]
+    public void MaxedSkillLevelCanBeLoweredAgain()
+    {
+        Hero bot = SpawnBot(new Vector3(-10, 0, 0));
+        Skill skill = bot.GetSkill(0);
+        skill.Level = skill.MaxLvl;
+
+        // Off the test's thread, so a setter that never returns fails the test instead of hanging it.
+        var lowering = System.Threading.Tasks.Task.Run(() => skill.Level = 1);
+
+        Assert.True(lowering.Wait(5000), "lowering a maxed skill never returned");
+        Assert.Equal(1, skill.Level);
+    }
+
+    [Fact]
+    public void BotHeroSpawnsAtTheMapsOnlySpawnPoint()
+    {
+        InitDataManager.instance.InGameSettings.First(s => s.gameMode == GameMode.Classic).Setup();
+        GuiScene.HeroPrefab();
+        var spawn = new GameObject("HeroSpawn").AddComponent<SpawnPoint>();
+        spawn.points = new[] { new Vector3(-10, 0, 0) };
+        spawn.team = Team.West;
+        spawn.type = EType.Hero;
+        spawn.useWorldSpace = true;
+        PlayerLoop.RunFrame();
+
+        BotManager.instance.SpawnBotHero(new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.West, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+
+        var bot = (Hero)Singleton<EntityManager>.instance.GetEntity(80);
+        Assert.NotNull(bot);
+        Assert.Equal(-10, bot.Position.x, 3);
     }
 }

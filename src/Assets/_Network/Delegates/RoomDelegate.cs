@@ -5,6 +5,7 @@ namespace Assets._Network.Delegates
 {
     /// <summary>
     /// Delegates which listens to room methods like CreateRoom and JoinRoom
+    /// Shaped like System.EventHandler, so any sender-plus-EventArgs method can be attached here.
     /// </summary>
     public delegate void RoomDelegate(object oSender, EventArgs oEventArgs);
 

@@ -963,7 +963,7 @@ public class MatchRewardTests : AccountScene
         Assert.All(loot, item => Assert.Contains(Stored(store => store.Inventory(1))["Items"].AsArray(), i => BackendStore.Text(i, "Id") == item.Id));
 
         Assets._GUI._Daikon.Popup.UIRewardDialog dialog = ShowReward(reward);
-        // The dialog's start hands its salvage buttons their taps.
+        // The dialog's start runs before the taps (its Show has already handed the salvage buttons theirs).
         PlayerLoop.RunFrame();
         Assert.True(dfInputManager.ClickControl(dialog.PlunderTapToRevealPanel));
         Assert.True(dfInputManager.ClickControl(dialog.MysteriousChestTapToRevealPanel));

@@ -216,7 +216,7 @@ public class HeroMasterController : MoverMasterController
             }
             else
             {
-                float angle = (float)System.Math.Atan2(toEnemy.z, toEnemy.x) * Mathf.Rad2Deg;
+                float angle = Mathf.Atan2(toEnemy.z, toEnemy.x) * Mathf.Rad2Deg;
                 score = Mathf.Abs(Mathf.DeltaAngle(angle, objectiveAngle));
                 if (score > 45)
                     continue;

@@ -622,7 +622,7 @@ public class BulletEffect : IPoolableEffect
             {
                 // Area or line skills still explode at the end of their range. Other bullets that
                 // fly past the limit are released without a hit.
-                if ((bool)skill && (skill.TargetingType == Skill.TargetType.Pos || skill.TargetingType == Skill.TargetType.Line))
+                if (skill && (skill.TargetingType == Skill.TargetType.Pos || skill.TargetingType == Skill.TargetType.Line))
                 {
                     Explode();
                 }
@@ -647,11 +647,11 @@ public class BulletEffect : IPoolableEffect
             Vector3 position = target.position + targetOffset;
             // Basic attacks, and bullets with no skill, use the target's own forced hit effect
             // when it has one. Any explosion still held from an earlier use is released first.
-            if ((skill == null || ((bool)attacker.SimpleAttackBullet && originalPrefab.name == attacker.SimpleAttackBullet.name)) && entityTarget != null && entityTarget.forceHitEffect != null)
+            if ((skill == null || (attacker.SimpleAttackBullet && originalPrefab.name == attacker.SimpleAttackBullet.name)) && entityTarget != null && entityTarget.forceHitEffect != null)
             {
                 if (explosion)
                 {
-                    if ((bool)explosionPoolable)
+                    if (explosionPoolable)
                     {
                         explosionPoolable.Release();
                     }
@@ -668,9 +668,9 @@ public class BulletEffect : IPoolableEffect
                 explosion = EffectManager.CreateFxEffect(explosionPrefab, Singleton<EffectManager>.instance.trans, position, CalcExplosionRotation(), attacker.Id);
                 explosionPoolable = explosion.GetComponent<Autodestroy>();
             }
-            else if ((bool)explosion && explosionPrefab != null)
+            else if (explosion && explosionPrefab != null)
             {
-                if ((bool)explosionPoolable)
+                if (explosionPoolable)
                 {
                     explosionPoolable.Release();
                 }
@@ -682,7 +682,7 @@ public class BulletEffect : IPoolableEffect
                 explosionPoolable = explosion.GetComponent<Autodestroy>();
             }
 
-            if ((bool)explosion)
+            if (explosion)
             {
                 if (localParentExplosion)
                 {
@@ -698,7 +698,7 @@ public class BulletEffect : IPoolableEffect
                 TerrainExplosionDrawer terrainExplosionDrawer = (TerrainExplosionDrawer)UnityEngine.Object.Instantiate(terrainExplosionPref);
                 terrainExplosionDrawer.SetPosition(trans.position, skill.ExplosionRange);
             }
-            if ((bool)skill && !string.IsNullOrEmpty(skill.SpawnUnit))
+            if (skill && !string.IsNullOrEmpty(skill.SpawnUnit))
             {
                 Singleton<SpawnManager>.instance.CreateSpawn(skill, trans.position, string.Empty, null);
             }
@@ -789,12 +789,12 @@ public class BulletEffect : IPoolableEffect
         {
             LeavePartBeforeDestroy();
         }
-        if (skill == null || (attacker != null && (bool)attacker.SimpleAttackBullet && originalPrefab.name == attacker.SimpleAttackBullet.name))
+        if (skill == null || (attacker != null && attacker.SimpleAttackBullet && originalPrefab.name == attacker.SimpleAttackBullet.name))
         {
             if (explosion != null)
             {
                 Autodestroy component = explosion.GetComponent<Autodestroy>();
-                if ((bool)component)
+                if (component)
                 {
                     component.Release();
                 }
@@ -806,7 +806,7 @@ public class BulletEffect : IPoolableEffect
         }
         // While a leftover part is alive the object is only hidden. The pool release happens in
         // OnLeavePartBeforeDestroy after the part times out.
-        if ((bool)partToLeaveBeforeDestroy && !IsSending && leavePart)
+        if (partToLeaveBeforeDestroy && !IsSending && leavePart)
         {
             base.gameObject.SetActive(false);
         }
@@ -823,7 +823,7 @@ public class BulletEffect : IPoolableEffect
 
     public void LeavePartBeforeDestroy()
     {
-        if ((bool)partToLeaveBeforeDestroy && !IsSending)
+        if (partToLeaveBeforeDestroy && !IsSending)
         {
             if (Singleton<EffectManager>.instance == null)
             {
@@ -862,7 +862,7 @@ public class BulletEffect : IPoolableEffect
 
     public void StartAfterHitEffect(Vector3 pos)
     {
-        if ((bool)afterHitEffect && (bool)trans)
+        if (afterHitEffect && trans)
         {
             EffectManager.CreateFxEffect(afterHitEffect, Singleton<EffectManager>.instance.trans, pos, (!useExpectedEndRotForExpl) ? trans.rotation : expectedEndRotation);
         }
@@ -870,7 +870,7 @@ public class BulletEffect : IPoolableEffect
 
     public void StartAfterHitLocalHeroEffect(Vector3 pos)
     {
-        if ((bool)afterHitLocalHeroEffect)
+        if (afterHitLocalHeroEffect)
         {
             EffectManager.CreateFxEffect(afterHitLocalHeroEffect, Singleton<EffectManager>.instance.trans, pos, Quaternion.identity);
         }
@@ -951,7 +951,7 @@ public class BulletEffect : IPoolableEffect
 
     private void PrepareLightning()
     {
-        if ((bool)lightning)
+        if (lightning)
         {
             Lightning lightning = EffectManager.CreateFxEffect(this.lightning, Singleton<EffectManager>.instance.trans, trans.position, trans.rotation);
             lightning.SetTarget(target);

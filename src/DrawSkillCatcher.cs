@@ -80,7 +80,7 @@ public class DrawSkillCatcher : Singleton<DrawSkillCatcher>
 		{
 		case InputType.Touch:
 		case InputType.Mouse:
-			if ((bool)InputManager.PointerController)
+			if (InputManager.PointerController)
 			{
 				InputManager.PointerController.eventPointerUp -= OnPointerUp;
 				InputManager.PointerController.eventPointerDown -= OnPointerDown;

@@ -135,7 +135,7 @@ public class EntityVisual : MonoBehaviour
 		{
 			// Give the pawn a clear colour instead of removing it, so it keeps its id and OnEnable
 			// can show it again. Errors are logged so teardown order cannot stop the disable.
-			if ((bool)MinimapScreener.instance && (bool)MinimapScreener.instance.pawnDrawer && entity != null)
+			if (MinimapScreener.instance && MinimapScreener.instance.pawnDrawer && entity != null)
 			{
 				MinimapScreener.instance.pawnDrawer.SetPawnSettings(pawnId, entity, entity.Position, Color.clear);
 			}
@@ -286,7 +286,7 @@ public class EntityVisual : MonoBehaviour
 
 	protected virtual void OnRecieveHit(IEntityControllable ientity, float dmg, IAttackerControllable supporter, Skill skill)
 	{
-		if (!(skill != null))
+		if (skill == null)
 		{
 			return;
 		}
@@ -302,7 +302,7 @@ public class EntityVisual : MonoBehaviour
 
 	protected virtual void OnRecieveSupport(IEntityControllable ientity, float heal, IAttackerControllable supporter, Skill skill)
 	{
-		if (!(skill != null))
+		if (skill == null)
 		{
 			return;
 		}
@@ -407,7 +407,7 @@ public class EntityVisual : MonoBehaviour
 							obj.material.SetFloat("_Progress", value);
 						}
 					}
-					if ((bool)entity.MainRendererComponent.shadow)
+					if (entity.MainRendererComponent.shadow)
 					{
 						entity.MainRendererComponent.shadow.gameObject.SetActive(value: false);
 					}
@@ -432,7 +432,7 @@ public class EntityVisual : MonoBehaviour
 			// Hiding before showing makes every renderer pass through a hide and show to reset its
 			// state.
 			entity.MainRendererComponent.HideAllRenderers();
-			if ((bool)entity.MainRendererComponent.shadow)
+			if (entity.MainRendererComponent.shadow)
 			{
 				entity.MainRendererComponent.shadow.gameObject.SetActive(value: true);
 			}
@@ -515,14 +515,14 @@ public class EntityVisual : MonoBehaviour
 				{
 					a.a = 0f;
 				}
-				if ((bool)MinimapScreener.instance && (bool)MinimapScreener.instance.pawnDrawer)
+				if (MinimapScreener.instance && MinimapScreener.instance.pawnDrawer)
 				{
 					MinimapScreener.instance.pawnDrawer.SetPawnSettings(pawnId, entity, Trans.position, a);
 				}
 				return;
 			}
 		}
-		if ((bool)MinimapScreener.instance && (bool)MinimapScreener.instance.pawnDrawer)
+		if (MinimapScreener.instance && MinimapScreener.instance.pawnDrawer)
 		{
 			MinimapScreener.instance.pawnDrawer.SetPawnSettings(pawnId, entity, Trans.position, Color.clear);
 		}
@@ -540,7 +540,7 @@ public class EntityVisual : MonoBehaviour
 			{
 				return;
 			}
-			if ((bool)MinimapScreener.instance && (bool)MinimapScreener.instance.effectDrawer)
+			if (MinimapScreener.instance && MinimapScreener.instance.effectDrawer)
 			{
 				MinimapEffectDrawer.MinimapEffect minimapEffect = MinimapScreener.instance.effectDrawer.CreateMinimapEffect(prefab, Trans, lifeTime);
 				Renderer renderer = minimapEffect.effect.renderer;

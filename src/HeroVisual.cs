@@ -205,7 +205,7 @@ public class HeroVisual : MoverVisual
 
     protected void OnVoiceRecieve(IHeroControllable ihero)
     {
-        if ((bool)MinimapScreener.instance && (bool)MinimapScreener.instance.effectDrawer)
+        if (MinimapScreener.instance && MinimapScreener.instance.effectDrawer)
         {
             SetupMinimapEffect(MinimapScreener.instance.voiceSignEffect, 1);
         }

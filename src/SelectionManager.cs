@@ -47,7 +47,7 @@ public class SelectionManager : Singleton<SelectionManager>
 
 	protected override void OnDestroy()
 	{
-		if ((bool)Singleton<PlayerManager>.instance)
+		if (Singleton<PlayerManager>.instance)
 		{
 			Singleton<PlayerManager>.instance.onLocalHeroSet -= OnLocalHeroSet;
 		}

@@ -69,7 +69,7 @@ public class VendorEntity : Entity, IVendorEntityControllable
 	protected override void OnDestroy()
 	{
 		// The bool check skips unsubscribing if the game manager has already been destroyed.
-		if ((bool)Singleton<Assets.game.GameManager>.instance)
+		if (Singleton<Assets.game.GameManager>.instance)
 		{
 			Singleton<Assets.game.GameManager>.instance.onGameStartEvent -= AddCustomerListener;
 		}

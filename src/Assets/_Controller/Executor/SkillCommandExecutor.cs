@@ -56,7 +56,7 @@ namespace Assets._Controller.Executor
             {
                 // A null skill also ends up here, because reading its TargetingType throws inside
                 // the try.
-                Debug.LogError("Skill execute issue " + ((!(skill != null)) ? "<unkown>" : skill.SkillName) + ":\n" + exception);
+                Debug.LogError("Skill execute issue " + (skill == null ? "<unkown>" : skill.SkillName) + ":\n" + exception);
             }
             // This runs even after a failed parse or a missing target entity, so UseSkill gets
             // params that may be unfilled.

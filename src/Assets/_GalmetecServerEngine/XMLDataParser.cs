@@ -15,7 +15,7 @@ namespace Assets._GalmetecServerEngine
        /// </summary>
        public XMLDataParser(string data, LoadInitDataType loadDataType)
        {
-           InitDataManager.ModelsContainer = (ModelsContainer)JsonFXExtensions.ToObject<ModelsContainer>(data);
+           InitDataManager.ModelsContainer = JsonFXExtensions.ToObject<ModelsContainer>(data);
            Debug.Log("Init data loaded (" + loadDataType + ")");
        }
 

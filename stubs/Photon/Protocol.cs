@@ -226,8 +226,7 @@ namespace ExitGames.Client.Photon
         {
             long end = reader.BaseStream.Position;
             reader.BaseStream.Position = start;
-            var raw = new RawData { Bytes = reader.ReadBytes((int)(end - start)) };
-            return raw;
+            return new RawData { Bytes = reader.ReadBytes((int)(end - start)) };
         }
 
         private static CustomType FindCustomType(Type type)

@@ -30,7 +30,7 @@ namespace Matchmaking
         public string PhotonAddress = "localhost:5055";
         public int PlayersToStart = 2;
         public int TeamSize = 3;
-        public byte[] BotTags = { 3, 4, 5 };
+        public byte[] BotTags = { (byte)RoomTag.COOP_EASY, (byte)RoomTag.COOP_MEDIUM, (byte)RoomTag.COOP_HARD };
         public int ExtendWaitSeconds = 30;
     }
 

@@ -304,7 +304,7 @@ namespace ExitGames.Client.Photon
             }
             else
             {
-                switch ((ReceiverGroup)(byte)(Get(parameters, ParameterCode.ReceiverGroup) ?? (byte)0))
+                switch ((ReceiverGroup)(byte)(Get(parameters, ParameterCode.ReceiverGroup) ?? (byte)ReceiverGroup.Others))
                 {
                     case ReceiverGroup.All:
                         receivers = room.Actors.Values;
@@ -322,7 +322,7 @@ namespace ExitGames.Client.Photon
                 { ParameterCode.Data, Get(parameters, ParameterCode.Data) },
                 { ParameterCode.ActorNr, connection.ActorNr }
             });
-            if ((EventCaching)(byte)(Get(parameters, ParameterCode.Cache) ?? (byte)0) == EventCaching.ReplaceCache)
+            if ((EventCaching)(byte)(Get(parameters, ParameterCode.Cache) ?? (byte)EventCaching.DoNotCache) == EventCaching.ReplaceCache)
             {
                 room.Cache.RemoveAll(cached => cached.ActorNr == connection.ActorNr && cached.Code == code);
                 room.Cache.Add(new CachedEvent { ActorNr = connection.ActorNr, Code = code, Message = message });

@@ -26,7 +26,7 @@ namespace ExitGames.Client.Photon
 
         private static readonly Dictionary<Type, CustomType> customTypesByType = new Dictionary<Type, CustomType>();
         private static readonly Dictionary<byte, CustomType> customTypesByCode = new Dictionary<byte, CustomType>();
-        private static readonly Dictionary<Type, CustomType> customTypeOfValueType = new Dictionary<Type, CustomType>();
+        private static readonly Dictionary<Type, CustomType> foundCustomTypes = new Dictionary<Type, CustomType>();
 
         private class CustomType
         {
@@ -56,7 +56,7 @@ namespace ExitGames.Client.Photon
                 var customType = new CustomType { Type = type, Code = code, Serialize = serialize, Deserialize = deserialize };
                 customTypesByType[type] = customType;
                 customTypesByCode[code] = customType;
-                customTypeOfValueType.Clear();
+                foundCustomTypes.Clear();
                 return true;
             }
         }
@@ -234,7 +234,7 @@ namespace ExitGames.Client.Photon
             lock (customTypesByType)
             {
                 CustomType customType;
-                if (customTypeOfValueType.TryGetValue(type, out customType))
+                if (foundCustomTypes.TryGetValue(type, out customType))
                 {
                     return customType;
                 }
@@ -250,7 +250,7 @@ namespace ExitGames.Client.Photon
                         }
                     }
                 }
-                customTypeOfValueType[type] = customType;
+                foundCustomTypes[type] = customType;
                 return customType;
             }
         }

@@ -185,7 +185,7 @@ public class PlayerNameTests : AccountScene
         login.OnOK(login.buttonOK, null);
     }
 
-    // Choosing a name (job 4): OK sends the name, which the backend takes, and the new player goes
+    // Choosing a name: OK sends the name, which the backend takes, and the new player goes
     // on with the profile loaded to the tutorial.
     [Fact]
     public void NewPlayerChoosesANameAndGoesOnToTheTutorial()
@@ -231,7 +231,7 @@ public class OfflineProfileTests : AccountScene
         GameStateManager.Current.State.gameObject.SetActive(true);
     }
 
-    // Playing offline (job 5): a session online left the profile, inventory and rotation in the
+    // Playing offline: a session online left the profile, inventory and rotation in the
     // local files; the next start finds no servers, offers offline mode, and its OK takes the
     // player's data from those files.
     [Fact]
@@ -286,7 +286,7 @@ public class OfflineProfileTests : AccountScene
 [Collection("Backend")]
 public class DailyRewardTests : AccountScene
 {
-    // The daily reward (job 7): the second day in a row the backend grants that day's reward, and
+    // The daily reward: the second day in a row the backend grants that day's reward, and
     // the main menu shows the reward row with the second day marked and the reagents before the
     // reward; it shows once, not again after the main menu's next profile refresh.
     [Fact]
@@ -352,7 +352,7 @@ public class StorePurchaseTests : AccountScene
         message = text;
     }
 
-    // Buying with real money (job 8): the backend allows the purchase, the store refuses it (this
+    // Buying with real money: the backend allows the purchase, the store refuses it (this
     // machine pays nothing), the shop is told, and the backend gives nothing. A receipt the store
     // reports for the product (only this test's call makes one) is sent to the backend, which
     // cannot verify the payment: still nothing is given.
@@ -381,7 +381,7 @@ public class StorePurchaseTests : AccountScene
 [Collection("Backend")]
 public class ShopTests : AccountScene
 {
-    // Redeeming a code (job 9): the code typed on the redeem page goes to the backend, which gives
+    // Redeeming a code: the code typed on the redeem page goes to the backend, which gives
     // its reagents, hero and item; the page then refreshes reagents, heroes and items and says so.
     // The same code a second time is refused as used.
     [Fact]
@@ -412,7 +412,7 @@ public class ShopTests : AccountScene
         Assert.Equal(80, StoredReagent(2, "Aether"));
     }
 
-    // Buying for reagents (job 9): the shop's purchase takes the price from each reagent and gives
+    // Buying for reagents: the shop's purchase takes the price from each reagent and gives
     // the hero, which the next hero refresh shows; a price the player cannot pay gives nothing, and
     // a store product, which has no reagent price, is not sold for reagents.
     [Fact]
@@ -445,7 +445,7 @@ public class ShopTests : AccountScene
         Assert.Equal(10, StoredReagent(1, "Vitriol"));
     }
 
-    // Buying an inventory page (job 9): the shop's page asks the backend for the next page's
+    // Buying an inventory page: the shop's page asks the backend for the next page's
     // product, pays its reagent price and, once the profile holds the new page, says so. The last
     // page the backend gives is the last the page offers.
     [Fact]
@@ -483,7 +483,7 @@ public class ShopTests : AccountScene
         Assert.False(page.PayGame.IsVisible);
     }
 
-    // Restoring purchases (job 9): with no purchase in the store nothing is sent and the restore
+    // Restoring purchases: with no purchase in the store nothing is sent and the restore
     // ends at once; a purchase the store reports (only this test's call makes one) is sent, the
     // backend cannot verify it, and the restore ends as failed with nothing given.
     [Fact]
@@ -512,7 +512,7 @@ public class ShopTests : AccountScene
 [Collection("Backend")]
 public class HeroRotationTests : AccountScene
 {
-    // The free hero rotation (job 10): the login fetches this week's rotation, a few of the
+    // The free hero rotation: the login fetches this week's rotation, a few of the
     // backend's heroes; the heroes in it are free to pick, the others are not.
     [Fact]
     public void RotationOfTheWeekMarksItsHeroesFree()
@@ -675,7 +675,7 @@ public class HeroMenuTests : AccountScene
         }
     }
 
-    // The character menu (jobs 11 and 12): the player shows the melee heroes of the hero list and
+    // The character menu: the player shows the melee heroes of the hero list and
     // taps her Knight; the character menu opens on him with the proficiency page, then shows the
     // skills page with the first skill's customizations, the equipment page with the inventory's
     // first page and the proficiency page with the hero's points and the tiers they reach.
@@ -722,7 +722,7 @@ public class HeroMenuTests : AccountScene
         Assert.Equal((Color32)character.magicHeroView.gradientColor, character.GradientTexture.Color);
     }
 
-    // A random item bought in the shop (job 9) is a belt the shop's inventory refresh brings, and
+    // A random item bought in the shop is a belt the shop's inventory refresh brings, and
     // it shows on the equipment page of the character menu.
     [Fact]
     public void RandomItemBoughtInTheShopShowsOnTheEquipmentPage()
@@ -744,7 +744,7 @@ public class HeroMenuTests : AccountScene
 [Collection("Backend")]
 public class EquipmentTests : AccountScene
 {
-    // Equipment (job 11): the hero takes the armour from the inventory into its slot; a move
+    // Equipment: the hero takes the armour from the inventory into its slot; a move
     // saved while that bind waits is sent once the bind is answered; taking the armour off puts it
     // back on its page spot; a salvaged item goes and pays what the client's salvage table says.
     [Fact]
@@ -787,7 +787,7 @@ public class EquipmentTests : AccountScene
 [Collection("Backend")]
 public class ProficiencyTests : AccountScene
 {
-    // Proficiency points and skill upgrades (job 12): a point goes to the hero here and on the
+    // Proficiency points and skill upgrades: a point goes to the hero here and on the
     // backend, up to 10 a proficiency; the skill upgrades are saved; a reset gives back the points
     // and the upgrades on both sides.
     [Fact]
@@ -822,7 +822,7 @@ public class ProficiencyTests : AccountScene
 [Collection("Backend")]
 public class ProfileStatsTests : AccountScene
 {
-    // Profile statistics and match history (job 13): after a match the host recorded, the profile
+    // Profile statistics and match history: after a match the host recorded, the profile
     // refresh of the main menu brings the new totals but keeps the inventory the client holds,
     // and the account menu's history download lists the match; a friend's profile is read too.
     [Fact]
@@ -908,7 +908,7 @@ public class MatchRewardTests : AccountScene
         return dialog;
     }
 
-    // Match rewards (job 28): the summary asks for the reward of the match just finished; it holds
+    // Match rewards: the summary asks for the reward of the match just finished; it holds
     // the experience and the spoils the backend gave, and the summary's reward dialog shows it (no
     // plunder or chest rolled this time); the next profile shows the reward. With no logged-in
     // user there is nothing to ask and the answer is empty at once.
@@ -941,7 +941,7 @@ public class MatchRewardTests : AccountScene
         Assert.True(answered);
     }
 
-    // Plunder and the mysterious chest (job 28): with the backend's chances of both made certain,
+    // Plunder and the mysterious chest: with the backend's chances of both made certain,
     // the won match's reward holds an item of each, put in the inventory; the reward dialog shows
     // both to reveal, a tap reveals each, and each is salvaged, which takes it from the inventory.
     [Fact]
@@ -980,7 +980,7 @@ public class MatchRewardTests : AccountScene
         GuiScene.RunUntil(() => !Stored(store => store.Inventory(1))["Items"].AsArray().Any(i => loot.Any(item => item.Id == BackendStore.Text(i, "Id"))));
     }
 
-    // A later reward (job 28): once the dialog was closed, the next reward it shows is still
+    // A later reward: once the dialog was closed, the next reward it shows is still
     // salvaged by its button.
     [Fact]
     public void PlunderShownAfterTheDialogWasClosedIsSalvaged()
@@ -1014,7 +1014,7 @@ public class MatchRewardTests : AccountScene
 [Collection("Backend")]
 public class WatchAdTests : AccountScene
 {
-    // Watching an ad for bonus reagents (job 29): no ad is ever ready here, so the dialog is not
+    // Watching an ad for bonus reagents: no ad is ever ready here, so the dialog is not
     // offered; watching anyway fails, the dialog says so and no bonus is asked for, though the
     // finished match would allow one.
     [Fact]
@@ -1054,7 +1054,7 @@ public class WatchAdTests : AccountScene
 [Collection("Backend")]
 public class BackendAdminTests : AccountScene
 {
-    // Backend administration (job 42): the init data goes to the backend as its current setup
+    // Backend administration: the init data goes to the backend as its current setup
     // data; the out-game items it lacks are added to its catalogue (those it has are left); the
     // console's SetDBHeroesLevels sets the player's heroes to a level and AddDBItems gives the
     // player the items of a category.

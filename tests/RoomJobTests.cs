@@ -128,7 +128,7 @@ public class RoomJobTests : IDisposable
         return host;
     }
 
-    // Job 16: the create-game menu takes the first map and, pressed, puts the player into the
+    // The create-game menu takes the first map and, pressed, puts the player into the
     // empty room of a match host with the custom game's name, map and tag, then into its lobby.
     [Fact]
     public void CreateGameMenuTakesAnEmptyHostRoomForTheCustomGame()
@@ -166,7 +166,7 @@ public class RoomJobTests : IDisposable
         PlayerLoop.RunFrame();
     }
 
-    // Job 16: with no match host's room free, creating a game ends in "no servers available".
+    // With no match host's room free, creating a game ends in "no servers available".
     [Fact]
     public void CreateGameWithNoFreeHostRoomSaysNoServersAreAvailable()
     {
@@ -178,7 +178,7 @@ public class RoomJobTests : IDisposable
         Assert.False(network.lobby.IsInRoom);
     }
 
-    // Job 16: a custom game another player made in a host's room is listed by the join-game menu,
+    // A custom game another player made in a host's room is listed by the join-game menu,
     // which joins the one it selected and goes to its lobby.
     [Fact]
     public void JoinGameMenuListsACustomGameAndJoinsIt()
@@ -237,7 +237,7 @@ public class RoomJobTests : IDisposable
         return viewer.currentPhotonRoom == null ? null : viewer.currentPhotonRoom.GetPlayer(player.LocalPlayer.ID);
     }
 
-    // Job 18: in the lobby of a match host's room, two players take a slot, a champion and its
+    // In the lobby of a match host's room, two players take a slot, a champion and its
     // skin through RoomLobbyLogic; the host applies each choice to the player, and each player
     // sees the other's. A seat or a champion a teammate has taken is refused.
     [Fact]
@@ -302,7 +302,7 @@ public class RoomJobTests : IDisposable
         return player.Events.Where(e => e.Code == (byte)GameEvent.ChatMessage).Select(e => (Hashtable)e[Assets._Network.Photon.LoadbalancingApi.ParameterCode.Data]).ToList();
     }
 
-    // Job 25: a line typed with the console's msg goes to everyone in the match with the sender's
+    // A line typed with the console's msg goes to everyone in the match with the sender's
     // name; a line for the allies reaches only the sender's team.
     [Fact]
     public void ChatReachesTheRoomOrOnlyTheTeam()
@@ -335,7 +335,7 @@ public class RoomJobTests : IDisposable
         return host;
     }
 
-    // Job 27: the main menu's reconnect offer, accepted, takes the player back into the match it
+    // The main menu's reconnect offer, accepted, takes the player back into the match it
     // left, on the game server the prefs keep, where it takes back its hero and goes on to load
     // the match.
     [Fact]
@@ -361,7 +361,7 @@ public class RoomJobTests : IDisposable
         Assert.Equal(2, host.currentPhotonRoom.PlayersList.Count);
     }
 
-    // Job 27: when the match is over and its room gone, the reconnect ends in "game ended" and
+    // When the match is over and its room gone, the reconnect ends in "game ended" and
     // the reconnect data is dropped, so the offer does not come back.
     [Fact]
     public void ReconnectToAMatchThatIsOverSaysGameEndedAndForgetsIt()
@@ -377,7 +377,7 @@ public class RoomJobTests : IDisposable
         Assert.False(network.lobby.IsInRoom);
     }
 
-    // Job 35: the console's spectate finds the running match by its id in the lobby and joins it
+    // The console's spectate finds the running match by its id in the lobby and joins it
     // as a spectator, who watches from the west side and goes on to load the match.
     [Fact]
     public void SpectateJoinsTheRunningMatchOfTheIdAsASpectator()
@@ -395,7 +395,7 @@ public class RoomJobTests : IDisposable
         RunUntil(() => host.currentPhotonRoom.PlayersList.Last().IsSpectator);
     }
 
-    // Job 40, the player's side: a cheat typed into the console of a player in a match goes to
+    // A cheat, the player's side: one typed into the console of a player in a match goes to
     // the room's master client over Photon, with the typed words and the player's hero (none yet
     // here: -1).
     [Fact]
@@ -416,7 +416,7 @@ public class RoomJobTests : IDisposable
         Assert.DoesNotContain(ally.Events, e => e.Code == (byte)GameEvent.DebugCommands);
     }
 
-    // Job 40, the master's side: the match host runs a player's cheat against that player's
+    // A cheat, the master's side: the match host runs a player's cheat against that player's
     // hero, which it spawned, and answers the other clients with the console's reply.
     [Fact]
     public void MasterRunsAPlayersCheatOnItsHeroAndAnswers()
@@ -452,7 +452,7 @@ public class RoomJobTests : IDisposable
         return Assets._Manager.PlayerManager.instance.SpawnHeroForPlayer(player);
     }
 
-    // Job 43: the console's server commands. The LAN master is a fixed address on another machine:
+    // The console's server commands. The LAN master is a fixed address on another machine:
     // the room server stand-in never contacts it, so joining the lobby there fails as an
     // unreachable server does. SetServers keeps only a named set of servers, for the next start.
     [Fact]
@@ -475,7 +475,7 @@ public class RoomJobTests : IDisposable
         Assert.False(network.lobby.IsInLobby());
     }
 
-    // Job 43: mm sets the players a dev room starts with on the selected matchmaking server.
+    // The console's mm sets the players a dev room starts with on the selected matchmaking server.
     [Fact]
     public void MmSendsTheDevRoomSizeToTheMatchmakingServer()
     {
@@ -503,7 +503,7 @@ public class RoomJobTests : IDisposable
         }
     }
 
-    // Job 39: the console's testbots opens the bot-match screen with the match setups kept in
+    // The console's testbots opens the bot-match screen with the match setups kept in
     // the prefs, and keeps them there again when it closes. Its buttons are drawn with the
     // engine's immediate GUI, which no input reaches here, so the matches are not started.
     [Fact]

@@ -33,7 +33,7 @@ public class SocialJobTests : IDisposable
             Assets._Network.MatchmakingWithFriends.Instance.Dispose();
     }
 
-    // Job 14: the console's chat starts the friends' client of a logged-in player. The chat
+    // The console's chat starts the friends' client of a logged-in player. The chat
     // library refuses its licence, so the client never connects: it reports the disconnection
     // (the friends menus mark every friend offline) and tries again, and an invitation is
     // answered with NotConnected.
@@ -84,7 +84,7 @@ public class SocialJobTests : IDisposable
         return share;
     }
 
-    // Job 30: sharing a screenshot on Facebook. The popup shows the screenshot taken for it; the
+    // Sharing a screenshot on Facebook. The popup shows the screenshot taken for it; the
     // post needs a sign-in, which the network refuses, so the game shows "try again" and posts
     // nothing.
     [Fact]
@@ -105,7 +105,7 @@ public class SocialJobTests : IDisposable
         Assert.True(UIDialog.instance.buttonCenter.IsVisible);
     }
 
-    // Job 30: on Twitter the post waits for a sign-in that never comes; nothing is posted and no
+    // On Twitter the post waits for a sign-in that never comes; nothing is posted and no
     // dialog opens.
     [Fact]
     public void ScreenshotSharedOnTwitterWaitsForASignInThatNeverComes()

@@ -717,7 +717,7 @@ public class MatchTests : IDisposable
     {
         Hero hero = StartMatch(GameMode.ConquestPoint);
         var vendor = UnityEngine.Object.FindObjectOfType<VendorEntity>();
-        var sword = (IItem)LayoutManager.instance.currentGameLayout.HUDShop.GetComponentInChildren<HUDShopSlot>().Item;
+        var sword = LayoutManager.instance.currentGameLayout.HUDShop.GetComponentInChildren<HUDShopSlot>().Item;
         var greatSword = (IItem)PersistentSingleton<InitDataManager>.instance.GetItemById(sword.ChildrenIds[0]);
         hero.Wallet.Cash += 2000;
         float damage = hero.Damage;

@@ -515,7 +515,7 @@ public class MatchTests : IDisposable
             tickets.ticketCosts = new TicketCaptureQuest.TicketTeamCosts();
             tickets.conquestPoints = new[] { point };
         };
-        Hero hero = StartMatch(GameMode.ConquestPoint);
+        StartMatch(GameMode.ConquestPoint);
         var tickets = QuestManager.instance.GetQuest<TicketCaptureQuest>();
         Assert.Equal(6, tickets.EastTicketsCount);
 
@@ -553,7 +553,7 @@ public class MatchTests : IDisposable
     [Fact]
     public void WonMatchFinishesAndLeavesForTheMainScene()
     {
-        Hero hero = StartMatch(GameMode.Classic);
+        StartMatch(GameMode.Classic);
 
         GameManager.instance.ShowWinner(Team.West);
         Assert.Equal(GameStateType.AfterGame, GameStateManager.Current.Type);

@@ -46,13 +46,11 @@ public class NewsTests : IDisposable
         roller.DotButtonsScrollPanel = GuiScene.Child<dfScrollPanel>(menu, "Dots");
         roller.GoLeftSprite = GuiScene.Child<dfSprite>(menu, "GoLeft");
         roller.GoRightSprite = GuiScene.Child<dfSprite>(menu, "GoRight");
-        GameObject tab = Prefab<dfPanel>("NewsTab");
-        roller.NewsPrefab = tab.AddComponent<NewsTab>();
+        roller.NewsPrefab = Prefab<dfPanel>("NewsTab").AddComponent<NewsTab>();
         roller.NewsPrefab.Sprite = GuiScene.Child<dfTextureSprite>(roller.NewsPrefab);
         roller.NewsPrefab.NewsTitle = GuiScene.Child<dfLabel>(roller.NewsPrefab, "Title");
         roller.NewsPrefab.NewsDescription = GuiScene.Child<dfLabel>(roller.NewsPrefab, "Description");
-        GameObject button = Prefab<dfButton>("NewsButton");
-        roller.NewsButtonPrefab = button.AddComponent<NewsButton>();
+        roller.NewsButtonPrefab = Prefab<dfButton>("NewsButton").AddComponent<NewsButton>();
         roller.NewsButtonPrefab.NewsButtonName = GuiScene.Child<dfLabel>(roller.NewsButtonPrefab);
         roller.NewsButtonPrefab.ButtonSprite = GuiScene.Child<dfTextureSprite>(roller.NewsButtonPrefab);
         roller.NewsDotButtonPrefab = Prefab<dfButton>("NewsDot").GetComponent<dfButton>();

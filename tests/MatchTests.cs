@@ -8,6 +8,7 @@ using Assets._Client;
 using Assets._Controllable.BasicEntity;
 using Assets._Debug;
 using Assets._Manager;
+using Assets._Network.Codes;
 using Assets._Skins;
 using Assets._Controllable._Initializer;
 using Assets._GUI.HUD.Shop;
@@ -444,7 +445,7 @@ public class MatchTests : IDisposable
         Hero hero = StartMatch(GameMode.ConquestPoint);
         hero.Wallet.Cash += 200;
         float cash = hero.Wallet.Cash;
-        var data = new ExitGames.Client.Photon.Hashtable { { (byte)0, hero.Id }, { (byte)1, 0 }, { (byte)2, (byte)Assets._Network.Codes.CommandAction.BuyItem }, { (byte)13, "sword" }, { (byte)16, 999 } };
+        var data = new ExitGames.Client.Photon.Hashtable { { CommandProperty.ID, hero.Id }, { CommandProperty.Time, 0 }, { CommandProperty.Action, (byte)CommandAction.BuyItem }, { CommandProperty.ItemId, "sword" }, { CommandProperty.VendorId, 999 } };
 
         Assets._Controller.Executor.HeroCommandExecutor.ExecuteCommands(data, NetworkManager.instance.LocalPlayer);
 

@@ -429,7 +429,7 @@ public class RoomJobTests : IDisposable
 
         // What the player's DebugManager.RemoteCommand sends for "SetMoney 500" (see above).
         var cheat = new Hashtable { { (byte)DebugProperty.ID, 80 }, { (byte)DebugProperty.Action, DebugAction.Cheat }, { (byte)DebugProperty.Arguments, new[] { "SetMoney", "500" } } };
-        player.loadBalancingPeer.OpRaiseEvent((byte)GameEvent.DebugCommands, cheat, true, 2, EventCaching.DoNotCache, ReceiverGroup.MasterClient);
+        player.loadBalancingPeer.OpRaiseEvent((byte)GameEvent.DebugCommands, cheat, true, NetworkManager.Channel.Debug, EventCaching.DoNotCache, ReceiverGroup.MasterClient);
         RunUntil(() => player.Events.Any(e => e.Code == (byte)GameEvent.DebugCommands));
 
         Assert.Equal(500, hero.Wallet.Cash);

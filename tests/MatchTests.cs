@@ -741,14 +741,14 @@ public class MatchTests : IDisposable
         var enemy = (Hero)EntityManager.instance.GetEntity(80);
         var armour = (IItem)PersistentSingleton<InitDataManager>.instance.GetItemById(new Assets._Common.Id("LeatherArmor"));
         hero.Wallet.Cash += armour.Price;
-        float armor = hero.Armor;
+        float armorBefore = hero.Armor;
         PlayerManager.InputDispatcher.BuyItem(armour.Id, UnityEngine.Object.FindObjectOfType<VendorEntity>());
         RunFrames(5);
-        Assert.True(hero.Armor > armor);
+        Assert.True(hero.Armor > armorBefore);
 
         float lost = hero.LostLife;
         hero.Controller.HandleHit(100, enemy, null);
-        Assert.InRange(hero.LostLife - lost, 1f, 100 * (1 - armor) - 1);
+        Assert.InRange(hero.LostLife - lost, 1f, 100 * (1 - armorBefore) - 1);
     }
 
     [Fact]

@@ -82,7 +82,7 @@ public abstract class AccountScene : IDisposable
         DateTime started = DateTime.UtcNow.AddMinutes(-20);
         Match match = host.StartMatch(new Match
         {
-            StartedAt = started, Map = "3x3_arena", GameMode = 1, Region = "eu",
+            StartedAt = started, Map = "3x3_arena", GameMode = (byte)GameMode.Classic, Region = "eu",
             UserStats = { new UserMatchStat { UserId = userId, Character = "Knight", Team = "West" } }
         });
         match.FinishedAt = started.AddMinutes(15);

@@ -941,16 +941,14 @@ public class MatchRewardTests : AccountScene
         Assert.True(answered);
     }
 
-    // Plunder and the mysterious chest: with the backend's chances of both made certain,
-    // the won match's reward holds an item of each, put in the inventory; the reward dialog shows
-    // both to reveal, a tap reveals each, and each is salvaged, which takes it from the inventory.
-    [Fact]
-    public void PlunderAndChestAreRevealedAndSalvaged()
+    // The reward of alice's won match, with the menu layout in place and the backend's chances
+    // named made certain.
+    private Reward WonReward(params string[] certainChances)
     {
         lock (backend.Store)
         {
-            backend.Store.Data["Settings"]["PlunderChance"] = 100;
-            backend.Store.Data["Settings"]["MysteriousChestChance"] = 100;
+            foreach (string chance in certainChances)
+                backend.Store.Data["Settings"][chance] = 100;
         }
         LogIn("device-alice");
         Gui();
@@ -958,6 +956,16 @@ public class MatchRewardTests : AccountScene
         Reward reward = null;
         ServiceManager.instance.GetAfterMatchRewards(ServiceManager.lastFinishedMatchID, (obj, task) => reward = (Reward)obj);
         GuiScene.RunUntil(() => reward != null);
+        return reward;
+    }
+
+    // Plunder and the mysterious chest: with the backend's chances of both made certain,
+    // the won match's reward holds an item of each, put in the inventory; the reward dialog shows
+    // both to reveal, a tap reveals each, and each is salvaged, which takes it from the inventory.
+    [Fact]
+    public void PlunderAndChestAreRevealedAndSalvaged()
+    {
+        Reward reward = WonReward("PlunderChance", "MysteriousChestChance");
         Item[] loot = { reward.Plunder, reward.MysteriousChestRolled.ItemRolled };
         Assert.True(reward.MysteriousChestRolled.IsRolled);
         Assert.All(loot, item => Assert.Contains(Stored(store => store.Inventory(1))["Items"].AsArray(), i => BackendStore.Text(i, "Id") == item.Id));
@@ -985,16 +993,7 @@ public class MatchRewardTests : AccountScene
     [Fact]
     public void PlunderShownAfterTheDialogWasClosedIsSalvaged()
     {
-        lock (backend.Store)
-        {
-            backend.Store.Data["Settings"]["PlunderChance"] = 100;
-        }
-        LogIn("device-alice");
-        Gui();
-        ServiceManager.lastFinishedMatchID = FinishedMatch(1, true, 2);
-        Reward reward = null;
-        ServiceManager.instance.GetAfterMatchRewards(ServiceManager.lastFinishedMatchID, (obj, task) => reward = (Reward)obj);
-        GuiScene.RunUntil(() => reward != null);
+        Reward reward = WonReward("PlunderChance");
 
         Assets._GUI._Daikon.Popup.UIRewardDialog dialog = ShowReward(reward);
         PlayerLoop.RunFrame();

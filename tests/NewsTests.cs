@@ -34,14 +34,13 @@ public class NewsTests : IDisposable
         return prefab;
     }
 
-    [Fact]
-    public void NewsTabOpensItsPageOnlyOnceTheVisitIsConfirmed()
+    // The news menu's roller on its scroll panel, with the menu's other panels and the prefabs it
+    // takes; the caller decides whether to hand it its content panel.
+    private static dfNewsMenuRoller Roller()
     {
-        UIPopup popup = GuiScene.Popup();
         var menu = new GameObject("NewsMenu").AddComponent<dfPanel>();
         dfScrollPanel panel = GuiScene.Child<dfScrollPanel>(menu, "Roller");
         dfNewsMenuRoller roller = panel.gameObject.AddComponent<dfNewsMenuRoller>();
-        roller.ScrollPanel = panel;
         roller.ButtonsScrollPanel = GuiScene.Child<dfScrollPanel>(menu, "Buttons");
         roller.DotButtonsScrollPanel = GuiScene.Child<dfScrollPanel>(menu, "Dots");
         roller.GoLeftSprite = GuiScene.Child<dfSprite>(menu, "GoLeft");
@@ -54,6 +53,15 @@ public class NewsTests : IDisposable
         roller.NewsButtonPrefab.NewsButtonName = GuiScene.Child<dfLabel>(roller.NewsButtonPrefab);
         roller.NewsButtonPrefab.ButtonSprite = GuiScene.Child<dfTextureSprite>(roller.NewsButtonPrefab);
         roller.NewsDotButtonPrefab = Prefab<dfButton>("NewsDot").GetComponent<dfButton>();
+        return roller;
+    }
+
+    [Fact]
+    public void NewsTabOpensItsPageOnlyOnceTheVisitIsConfirmed()
+    {
+        UIPopup popup = GuiScene.Popup();
+        dfNewsMenuRoller roller = Roller();
+        roller.ScrollPanel = roller.GetComponent<dfScrollPanel>();
         PlayerLoop.RunFrame();
         Assert.Equal(3, roller.Panels.Count);
         // The first tab's dot holds the focus and its thumbnail keeps the highlight.
@@ -79,24 +87,10 @@ public class NewsTests : IDisposable
     [Fact]
     public void RollerWithoutAPanelReferenceFillsTheScrollPanelItSitsOn()
     {
-        var menu = new GameObject("NewsMenu").AddComponent<dfPanel>();
-        dfScrollPanel panel = GuiScene.Child<dfScrollPanel>(menu, "Roller");
-        dfNewsMenuRoller roller = panel.gameObject.AddComponent<dfNewsMenuRoller>();
-        roller.ButtonsScrollPanel = GuiScene.Child<dfScrollPanel>(menu, "Buttons");
-        roller.DotButtonsScrollPanel = GuiScene.Child<dfScrollPanel>(menu, "Dots");
-        roller.GoLeftSprite = GuiScene.Child<dfSprite>(menu, "GoLeft");
-        roller.GoRightSprite = GuiScene.Child<dfSprite>(menu, "GoRight");
-        roller.NewsPrefab = Prefab<dfPanel>("NewsTab").AddComponent<NewsTab>();
-        roller.NewsPrefab.Sprite = GuiScene.Child<dfTextureSprite>(roller.NewsPrefab);
-        roller.NewsPrefab.NewsTitle = GuiScene.Child<dfLabel>(roller.NewsPrefab, "Title");
-        roller.NewsPrefab.NewsDescription = GuiScene.Child<dfLabel>(roller.NewsPrefab, "Description");
-        roller.NewsButtonPrefab = Prefab<dfButton>("NewsButton").AddComponent<NewsButton>();
-        roller.NewsButtonPrefab.NewsButtonName = GuiScene.Child<dfLabel>(roller.NewsButtonPrefab);
-        roller.NewsButtonPrefab.ButtonSprite = GuiScene.Child<dfTextureSprite>(roller.NewsButtonPrefab);
-        roller.NewsDotButtonPrefab = Prefab<dfButton>("NewsDot").GetComponent<dfButton>();
+        dfNewsMenuRoller roller = Roller();
         PlayerLoop.RunFrame();
 
-        Assert.Same(panel, roller.ScrollPanel);
+        Assert.Same(roller.GetComponent<dfScrollPanel>(), roller.ScrollPanel);
         Assert.Equal(3, roller.Panels.Count);
         Assert.NotNull(roller.Panels[0].GetComponent<NewsTab>());
     }

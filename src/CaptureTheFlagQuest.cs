@@ -442,7 +442,7 @@ public class CaptureTheFlagQuest : Quest
                     this.EastFlagOwnerId = -1;
                 }
             }
-            else if (this.NeutralFlagOwnerId == entity.Id)
+            if (this.NeutralFlagOwnerId == entity.Id)
             {
                 this.NeutralFlagOwnerId = -1;
             }

@@ -199,8 +199,8 @@ public class SelectionManager : Singleton<SelectionManager>
 
 	public void ClearSelection()
 	{
-		// The silhouette is removed only for movers and vendors.
-		if (selectedEntity != null && (selectedEntity.IsMover || selectedEntity.EntityType == EType.Vendor))
+		// The silhouette Select added is removed for every kind of entity.
+		if (selectedEntity != null)
 		{
 			Singleton<SilhouetteController>.instance.RemoveSilhouette(selectedEntity.LocalEntity.MainRendererComponent);
 		}

@@ -771,6 +771,45 @@ public class MatchTests : IDisposable
     }
 
     [Fact]
+    public void KilledCarrierOfTheMiddleFlagDropsIt()
+    {
+        PlaceFlags();
+        Hero hero = StartMatch(GameMode.CaptureTheFlag, new PlayerInfo { Name = "Bot", CharacterName = "Warrior", Team = Team.East, HeroID = 80, SlotNumber = 0, HeroParams = new HeroParams(), IsBot = true });
+        // Both teams race for the neutral flag, here north of the West fountain.
+        flags.mode = CaptureTheFlagQuest.CaptureFlagMode.TakeFromMiddle;
+        flags.neutralFlag.flagPoint.position = new Vector3(-10, 0, 12);
+        Tap(new Vector3(-10, 0, 12));
+        RunFrames(80);
+        Assert.Same(hero, flags.neutralFlag.currentOwner);
+
+        hero.Controller.HandleHit(10000, (Hero)EntityManager.instance.GetEntity(80), null);
+        RunFrames(2);
+
+        Assert.Equal(-1, flags.NeutralFlagOwnerId);
+        Assert.Null(flags.neutralFlag.currentOwner);
+    }
+
+    [Fact]
+    public void SelectingAnotherEntityTakesTheOutlineOffTheChest()
+    {
+        // The chest's model, outlined while it is selected.
+        mapObjects = () =>
+        {
+            var model = Blank(new GameObject("Model"));
+            model.transform.parent = UnityEngine.Object.FindObjectOfType<ChestVendor>().transform;
+            model.AddComponent<MainRenderer>().mainRenderer = model.renderer;
+        };
+        Hero hero = StartMatch(GameMode.ConquestPoint);
+        var chest = UnityEngine.Object.FindObjectOfType<ChestVendor>();
+
+        SelectionManager.instance.Select(chest);
+        Assert.Equal(2, chest.MainRenderer.materials.Length);
+        SelectionManager.instance.Select(hero);
+
+        Assert.Single(chest.MainRenderer.materials);
+    }
+
+    [Fact]
     public void LastKillOfTheMatchCountsInTheSummaryAndTheRecord()
     {
         LogIn();

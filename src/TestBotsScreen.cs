@@ -429,7 +429,7 @@ public class TestBotsScreen : Singleton<TestBotsScreen>
                     if (currentPage == 0)
                     {
                         pages.RemoveAt(0);
-                        ChangePage(0, true);
+                        ChangePage(0, false);
                     }
                     else
                     {
@@ -532,7 +532,7 @@ public class TestBotsScreen : Singleton<TestBotsScreen>
             GUILayout.BeginVertical(GUILayout.Width(50));
             GUILayout.Label("Input Data:");
             // The area is recreated empty each frame, so only pasted text containing a separator
-            // is ever seen; the paste replaces all pages.
+            // is ever seen; a paste with page lines replaces all pages.
             var result = GUILayout.TextArea(string.Empty);
             if (result.Contains(separator))
                 Import(result);
@@ -603,18 +603,21 @@ public class TestBotsScreen : Singleton<TestBotsScreen>
 
     private void Import(string data)
     {
-        pages.Clear();
+        var imported = new List<string>();
         using (TextReader reader = new StringReader(data))
         {
             var line = reader.ReadLine();
             // Stops at the first line of 10 characters or fewer, which also drops trailing blank
-            // lines. Empty input leaves pages empty and ChangePage(0) fails.
+            // lines. Input with no longer first line leaves the pages as they are.
             while (line != null && line.Length > 10)
             {
-                pages.Add(line);
+                imported.Add(line);
                 line = reader.ReadLine();
             }
         }
+        if (imported.Count == 0)
+            return;
+        pages = imported;
         ChangePage(0, false);
     }
 
@@ -814,8 +817,7 @@ public class TestBotsScreen : Singleton<TestBotsScreen>
 
     /// <summary>
     /// Format: map name, then name and level for each of six slots, each followed by a comma, e.g.
-    /// "map,A,0.50,B,1.00,...". Levels use the current culture, while parsing uses invariant, so a
-    /// comma decimal separator would break round-trips.
+    /// "map,A,0.50,B,1.00,...". Levels are written and parsed in the invariant culture.
     /// </summary>
     private string SerializePage()
     {
@@ -826,7 +828,7 @@ public class TestBotsScreen : Singleton<TestBotsScreen>
             for (int i = 0; i < slotsNumer; i++)
             {
                 sb.Append(bots[i]).Append(separator);
-                sb.Append(levels[i].ToString("0.00")).Append(separator);
+                sb.Append(levels[i].ToString("0.00", CultureInfo.InvariantCulture)).Append(separator);
             }
         }
         return sb.ToString();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using _GUI._Daikon.Menu.Play;
@@ -504,24 +505,35 @@ public class RoomJobTests : IDisposable
     }
 
     // The console's testbots opens the bot-match screen with the match setups kept in
-    // the prefs, and keeps them there again when it closes. Its buttons are drawn with the
-    // engine's immediate GUI, which no input reaches here, so the matches are not started.
-    [Fact]
-    public void TestBotsScreenOpensWithTheSavedSetupsAndKeepsThem()
+    // the prefs, and keeps them there again when it closes, whatever the player's decimal mark.
+    // Its buttons are drawn with the engine's immediate GUI, which no input reaches here, so the
+    // matches are not started.
+    [Theory]
+    [InlineData("en-US")]
+    [InlineData("de-DE")]
+    public void TestBotsScreenOpensWithTheSavedSetupsAndKeepsThem(string culture)
     {
         const string setups = "3x3_arena,Warrior,0.50,Sorceress,1.00,Warrior,0.25,Sorceress,0.75,Warrior,0.10,Sorceress,0.90,\r\n"
             + "3x3_arena,Sorceress,0.00,Warrior,0.00,Sorceress,0.00,Warrior,1.00,Sorceress,1.00,Warrior,1.00,";
         PlayerPrefs.SetString("TestBotsData", setups);
         Assets._Debug.DebugManager.options[Assets._Debug.DebugOption.testroom] = true;
+        CultureInfo before = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo(culture);
+        try
+        {
+            Assert.Equal("OK", DebugConsole.Execute("testbots"));
+            PlayerLoop.RunFrame();
+            Assert.NotNull(TestBotsScreen.instance);
+            Assert.False(Assets._Debug.DebugManager.options[Assets._Debug.DebugOption.testroom]);
 
-        Assert.Equal("OK", DebugConsole.Execute("testbots"));
-        PlayerLoop.RunFrame();
-        Assert.NotNull(TestBotsScreen.instance);
-        Assert.False(Assets._Debug.DebugManager.options[Assets._Debug.DebugOption.testroom]);
-
-        UnityEngine.Object.Destroy(TestBotsScreen.instance.gameObject);
-        PlayerPrefs.DeleteKey("TestBotsData");
-        PlayerLoop.RunFrame();
+            UnityEngine.Object.Destroy(TestBotsScreen.instance.gameObject);
+            PlayerPrefs.DeleteKey("TestBotsData");
+            PlayerLoop.RunFrame();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = before;
+        }
         Assert.Equal(setups, PlayerPrefs.GetString("TestBotsData"));
     }
 }

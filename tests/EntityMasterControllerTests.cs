@@ -84,6 +84,27 @@ public class EntityMasterControllerTests : IDisposable
             PlayerLoop.RunFrame();
     }
 
+    // A skill running the given script, its data package holding one effect.
+    private static Skill ScriptedSkill(IAttackerControllable owner, string script)
+    {
+        string name = script.Substring(0, script.IndexOf('('));
+        var package = PlayerLoop.CreatePrefab(name).AddComponent<SkillDataPackage>();
+        package.bullets = new BulletEffect[0];
+        package.morphs = new Transform[0];
+        package.effects = new[] { PlayerLoop.CreatePrefab(name + "Fx").transform };
+        package.stacks = new StackEffect[0];
+        DataPackageManager.instance.SkillDict[name] = package;
+        var skill = new GameObject(name).AddComponent<Skill>();
+        skill.Initialize(owner, new SkillData { skillName = name, skillDataPackage = name, type = SkillType.TargetSupport, workTime = 10, scriptableSkill = script });
+        return skill;
+    }
+
+    // Every roll of the hero's chances comes out 0, so each chance succeeds.
+    private class ZeroRandom : System.Random
+    {
+        public override double NextDouble() { return 0; }
+    }
+
     [Fact]
     public void MonsterSpawnedByTheEntityManagerTakesAHitAndDiesOfTheLast()
     {
@@ -281,6 +302,60 @@ public class EntityMasterControllerTests : IDisposable
 
         Assert.True(lowering.Wait(5000), "lowering a maxed skill never returned");
         Assert.Equal(1, skill.Level);
+    }
+
+    // The water, the power surge, the unbreakable bonus and the wolf form each raise the stats
+    // their boosts are named for.
+    [Fact]
+    public void SkillBoostsRaiseTheStatsTheyAreFor()
+    {
+        Hero bot = SpawnBot(new Vector3(-10, 0, 0));
+        Monster pickup = SpawnWolf(new Vector3(20, 0, 0), Team.East);
+        float manaRegen = bot.ManaRegen, attackSpeed = bot.AttackSpeed, lifeRegen = bot.LifeRegen;
+
+        ScriptedSkill(bot, "Water()").ScriptableSkill.Activate();
+        Assert.Equal(manaRegen + 0.05f * bot.MaxMana, bot.ManaRegen, 3);
+        manaRegen = bot.ManaRegen;
+        ScriptedSkill(pickup, "PowerSurgeBonus()").ScriptableSkill.Activate(bot);
+        Assert.Equal(1.5f * manaRegen, bot.ManaRegen, 3);
+        ScriptedSkill(pickup, "UnbreakableBonus()").ScriptableSkill.Activate(bot);
+        Assert.Equal(0.9f, bot.Armor, 3);
+        Assert.Equal(0.9f, bot.MagicResistance, 3);
+        Assert.Equal(lifeRegen + bot.LifeRegenBase, bot.LifeRegen, 3);
+        ScriptedSkill(bot, "TheBeastWithin(none,0,0,0.5,0,0)").ScriptableSkill.Activate();
+        Assert.Equal(attackSpeed + 0.5f, bot.AttackSpeed, 3);
+    }
+
+    // The thorn item's proc hits the enemy heroes near its hero, never the hero itself.
+    [Fact]
+    public void ThornItemLeavesItsOwnHeroAlone()
+    {
+        Hero bot = SpawnBot(new Vector3(-10, 0, 0));
+        Monster wolf = SpawnWolf(new Vector3(-9, 0, 0), Team.East);
+        ScriptedSkill(bot, "DefenseItem0Tier1Skill()");
+        bot.RandomGenerator = new ZeroRandom();
+
+        bot.Controller.HandleHit(10, wolf, null);
+
+        Assert.InRange(bot.MaxLife - bot.Life, 0, 10);
+    }
+
+    // A sold item's skill no longer shortens the cooldowns of the skills its hero uses.
+    [Fact]
+    public void SoldMagicItemNoLongerShortensCooldowns()
+    {
+        Hero bot = SpawnBot(new Vector3(-10, 0, 0));
+        Monster wolf = SpawnWolf(new Vector3(-5, 0, 0), Team.East);
+        UnityEngine.Object.Destroy(ScriptedSkill(bot, "MagicItem0Tier2Skill()").gameObject);
+        PlayerLoop.RunFrame();
+        var nap = new GameObject("Nap").AddComponent<Skill>();
+        nap.Initialize(bot, new SkillData { skillName = "Nap", type = SkillType.Passive, coolDown = 10 });
+        float activation = nap.ActivationTime;
+        bot.RandomGenerator = new ZeroRandom();
+
+        bot.UseSkill(nap, wolf);
+
+        Assert.Equal(activation, nap.ActivationTime);
     }
 
     [Fact]

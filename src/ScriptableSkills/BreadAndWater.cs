@@ -60,7 +60,7 @@ namespace ScriptableSkills
         }
         public override bool Activate()
         {
-            boost.val = 0.05f * hero.MaxLife;
+            boost.val = 0.05f * hero.MaxMana;
             hero.Controller.HandleEntityBoost(boost);
             hero.Controller.onHandleHit += OnHandleHit;
             return true;

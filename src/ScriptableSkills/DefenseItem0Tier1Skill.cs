@@ -7,7 +7,7 @@ using Assets._Controllable._EntityPreferences;
 namespace ScriptableSkills
 {
     /// <summary>
-    /// When hit, may damage and bleed living heroes near this hero.
+    /// When hit, may damage and bleed living enemy heroes near this hero.
     /// </summary>
     public class DefenseItem0Tier1Skill : ScriptableSkill
     {
@@ -55,8 +55,8 @@ namespace ScriptableSkills
                 List<Entity> bleedingTargets = QuadTreeFinder.FindCircle(new Vector2(hero.Position.x, hero.Position.z), _skillRange);
                 for (int i = 0; i < bleedingTargets.Count; ++i)
                 {
-                    // Any living hero in range qualifies, including this hero.
-                    if (bleedingTargets[i].EntityType == EType.Hero && bleedingTargets[i].IsAlive)
+                    // Any living enemy hero in range qualifies.
+                    if (bleedingTargets[i].EntityType == EType.Hero && bleedingTargets[i].EntityTeam != hero.EntityTeam && bleedingTargets[i].IsAlive)
                     {
                         // Example: 5% of 2000 max life deals 100 damage.
                         bleedingTargets[i].Controller.HandleHit(bleedingTargets[i].MaxLife * _entityMaxHPRatio, hero, skillParent);

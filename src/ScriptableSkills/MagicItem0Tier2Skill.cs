@@ -26,6 +26,12 @@ namespace ScriptableSkills
             skillParent.RunFunAfterTime(RegenBoost, _boostDurationTime);               
         }
 
+        public override void OnSkillDestroy()
+        {
+            base.OnSkillDestroy();
+            ((Hero)hero.LocalEntity).onSkillUse -= OnSkillUse;
+        }
+
         private void RegenBoost()
         {
             // Recomputed each tick so the bonus follows current regen, e.g. 8 mana regen gives a

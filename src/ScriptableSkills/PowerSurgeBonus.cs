@@ -23,7 +23,7 @@ namespace ScriptableSkills
 			// Ability power and cooldown reduction are flat, while the regen boost is set per
 			// target on activation.
 			powerBoost = new Assets._Controllable._EntityPreferences.EntityBoost(100f, true, Assets._Controllable._EntityPreferences.BoostType.AbilityPower, skillParent.WorkTime, skillParent.Sender, skillParent, "powerBoost", skillParent.NameHashCode + 10, 1);
-			manaRegBoost = new Assets._Controllable._EntityPreferences.EntityBoost(0f, true, Assets._Controllable._EntityPreferences.BoostType.MSpeed, skillParent.WorkTime, skillParent.Sender, skillParent, "manaRegBoost", skillParent.NameHashCode + 11, 1);
+			manaRegBoost = new Assets._Controllable._EntityPreferences.EntityBoost(0f, true, Assets._Controllable._EntityPreferences.BoostType.ManaRegen, skillParent.WorkTime, skillParent.Sender, skillParent, "manaRegBoost", skillParent.NameHashCode + 11, 1);
 			cdBoost = new Assets._Controllable._EntityPreferences.EntityBoost(0.25f, true, Assets._Controllable._EntityPreferences.BoostType.CooldownReduction, skillParent.WorkTime, skillParent.Sender, skillParent, "cdBoost", skillParent.NameHashCode + 12, 1);
 		}
 		

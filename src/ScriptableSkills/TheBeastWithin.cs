@@ -66,7 +66,7 @@ namespace ScriptableSkills
                                            (IAttackerControllable)hero, skillParent, string.Empty),
 							  new EntityBoost(CalcStr(mSpeedBoost), true, BoostType.MSpeed, 10000f, 
                                            (IAttackerControllable)hero, skillParent, string.Empty),
-							  new EntityBoost(CalcStr(aSpeedBoost), true, BoostType.Attack, 10000f, 
+							  new EntityBoost(CalcStr(aSpeedBoost), true, BoostType.ASpeed, 10000f, 
                                            (IAttackerControllable)hero, skillParent, string.Empty),
 							  new EntityBoost(CalcStr(rangeBoost), true, BoostType.AttackRange, 10000f, 
                                            (IAttackerControllable)hero, skillParent, string.Empty),

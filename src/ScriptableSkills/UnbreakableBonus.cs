@@ -23,9 +23,9 @@ namespace ScriptableSkills
 		{
 			base.Initialize(commands, skillParent);
 			
-			armBoost = new Assets._Controllable._EntityPreferences.EntityBoost(0f, true, Assets._Controllable._EntityPreferences.BoostType.AbilityPower, skillParent.WorkTime, skillParent.Sender, skillParent, "armBoost", skillParent.NameHashCode + 10, 1);
-			hRegenBoost = new Assets._Controllable._EntityPreferences.EntityBoost(0f, true, Assets._Controllable._EntityPreferences.BoostType.MSpeed, skillParent.WorkTime, skillParent.Sender, skillParent, "hRegenBoost", skillParent.NameHashCode + 11, 1);
-			mResistBoost = new Assets._Controllable._EntityPreferences.EntityBoost(0f, true, Assets._Controllable._EntityPreferences.BoostType.CooldownReduction, skillParent.WorkTime, skillParent.Sender, skillParent, "mResistBoost", skillParent.NameHashCode + 12, 1);
+			armBoost = new Assets._Controllable._EntityPreferences.EntityBoost(0f, true, Assets._Controllable._EntityPreferences.BoostType.Armor, skillParent.WorkTime, skillParent.Sender, skillParent, "armBoost", skillParent.NameHashCode + 10, 1);
+			hRegenBoost = new Assets._Controllable._EntityPreferences.EntityBoost(0f, true, Assets._Controllable._EntityPreferences.BoostType.LifeRegen, skillParent.WorkTime, skillParent.Sender, skillParent, "hRegenBoost", skillParent.NameHashCode + 11, 1);
+			mResistBoost = new Assets._Controllable._EntityPreferences.EntityBoost(0f, true, Assets._Controllable._EntityPreferences.BoostType.MagicResist, skillParent.WorkTime, skillParent.Sender, skillParent, "mResistBoost", skillParent.NameHashCode + 12, 1);
 		}
 		
 		public override bool Activate(IEntityControllable target)

@@ -15,18 +15,23 @@ public class ObjectCopier
 
     /// <summary>
     /// Copies reference types field by field through reflection; the listed types are shared, not
-    /// copied.
+    /// copied. An object met again in the graph gets the copy already made for it.
     /// </summary>
-    public static object DeepCopy(object obj)
+    public static object DeepCopy(object obj, Dictionary<object, object> copies = null)
     {
         if (obj == null)
         {
             return null;
         }
 
+        if (copies == null)
+        {
+            copies = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+        }
+
         Type type = obj.GetType();
 
-        if (type.IsValueType || type == typeof(string) || type == typeof(AudioClip) || type == typeof(AudioClip[]) || type == typeof(List<HeroStat>) || type == typeof(BulletEffect) || type == typeof(AuraBulletEffect) || type == typeof(CollidableBulletEffect) || type == typeof(JoinBulletEffect) || type == typeof(TrackingBulletEffect) || type == typeof(Texture2D) || type == typeof(Assets._Controllable._EntityPreferences.BoostType) || type == typeof(List<>) || type == typeof(Dictionary<,>) || type == typeof(Transform) || 
+        if (type.IsValueType || type == typeof(string) || type == typeof(AudioClip) || type == typeof(AudioClip[]) || type == typeof(List<HeroStat>) || type == typeof(BulletEffect) || type == typeof(AuraBulletEffect) || type == typeof(CollidableBulletEffect) || type == typeof(JoinBulletEffect) || type == typeof(TrackingBulletEffect) || type == typeof(Texture2D) || type == typeof(Assets._Controllable._EntityPreferences.BoostType) || (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(List<>) || type.GetGenericTypeDefinition() == typeof(Dictionary<,>))) || type == typeof(Transform) || 
             type == typeof(Transform[]) || type == typeof(GoldInitValues) || type == typeof(ExpInitValues)) 
             {
             return obj;
@@ -53,7 +58,7 @@ public class ObjectCopier
                 for (int i = 0; i < array.Length; i++)
                 {
                     object value = array.GetValue(i);
-                    copied.SetValue(DeepCopy(value), i);
+                    copied.SetValue(DeepCopy(value, copies), i);
                 }
 
                 // Any error while copying is logged, and the original array is returned uncopied.
@@ -74,10 +79,21 @@ public class ObjectCopier
                 return obj;
             }
 
+            if (copies.ContainsKey(obj))
+            {
+                return copies[obj];
+            }
+
             // Requires a public parameterless constructor; otherwise Activator throws.
             object toRet = Activator.CreateInstance(obj.GetType());
+            copies[obj] = toRet;
 
-            FieldInfo[] fields = type.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+            // Private fields of base classes are not returned for the type itself, so they are added.
+            List<FieldInfo> fields = new List<FieldInfo>(type.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance));
+            for (Type baseType = type.BaseType; baseType != null; baseType = baseType.BaseType)
+            {
+                fields.AddRange(Array.FindAll(baseType.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), f => f.IsPrivate));
+            }
 
             foreach (FieldInfo field in fields)
             {
@@ -89,7 +105,7 @@ public class ObjectCopier
                     continue;
                 }
 
-                field.SetValue(toRet, DeepCopy(fieldValue));
+                field.SetValue(toRet, DeepCopy(fieldValue, copies));
             }
 
             return toRet;

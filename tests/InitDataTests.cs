@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Assets._GalmetecServerEngine;
@@ -45,6 +46,46 @@ public class InitDataTests : IDisposable
 
         AssertMatchValues(manager);
         Assert.Equal(exported, XMLDataParser.ExportAllInitDataToModelsContainer());
+    }
+
+    // The heroes of bots and players take a deep copy of the loaded init values: its lists are
+    // shared, a base class's private fields come along, and a back-reference points at the copy.
+    [Fact]
+    public void DeepCopySharesListsAndCopiesBaseFieldsAndBackReferences()
+    {
+        InitDataManager manager = new GameObject("InitDataManager").AddComponent<InitDataManager>();
+        manager.LoadDataFromJson();
+        HeroInitValues warrior = manager.GetHeroInitValuesByName("Warrior");
+
+        var hero = (HeroInitValues)ObjectCopier.DeepCopy(warrior);
+
+        Assert.NotSame(warrior, hero);
+        Assert.Same(warrior.proficienciesTiers, hero.proficienciesTiers);
+        var parent = new CopiedParent { names = new Dictionary<string, int> { { "a", 1 } } };
+        parent.child = new CopiedChild { parent = parent };
+        parent.child.SetSecret(7);
+        var copy = (CopiedParent)ObjectCopier.DeepCopy(parent);
+        Assert.Same(parent.names, copy.names);
+        Assert.Equal(7, copy.child.Secret);
+        Assert.Same(copy, copy.child.parent);
+    }
+
+    public class CopiedParent
+    {
+        public CopiedChild child;
+        public Dictionary<string, int> names;
+    }
+
+    public class CopiedBase
+    {
+        private int secret;
+        public int Secret { get { return secret; } }
+        public void SetSecret(int value) { secret = value; }
+    }
+
+    public class CopiedChild : CopiedBase
+    {
+        public CopiedParent parent;
     }
 
     private static void AssertMatchValues(InitDataManager manager)

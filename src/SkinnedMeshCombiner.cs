@@ -207,7 +207,7 @@ public class SkinnedMeshCombiner : MonoBehaviour
 				// Once the kept renderer at index 0 has been seen, slots shift down by one so the
 				// array holds only the merged meshes.
 				textureVertexCount[missMeshNumber != -1 ? i - 1 : i] = ci.mesh.vertexCount;
-				ci.transform = smr.transform.localToWorldMatrix;
+				ci.transform = this.transform.worldToLocalMatrix * smr.transform.localToWorldMatrix;
 				combineInstances.Add(ci);
 			}
 			// Source objects are destroyed, including the kept renderer's object; the merged
@@ -220,7 +220,7 @@ public class SkinnedMeshCombiner : MonoBehaviour
 		for (int i = 0; i < bonesList.Count; i++)
 		{
 			// One bind pose for each collected bone, in the same order as r.bones.
-			bindPoses.Add(bonesList[i].worldToLocalMatrix * this.transform.worldToLocalMatrix);
+			bindPoses.Add(bonesList[i].worldToLocalMatrix * this.transform.localToWorldMatrix);
 		}
 
 		SkinnedMeshRenderer r = gameObject.AddComponent<SkinnedMeshRenderer>();

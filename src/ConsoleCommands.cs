@@ -591,6 +591,7 @@ public class ConsoleCommands : MonoBehaviour
                         try
                         {
                             Texture2D texInstance = (Texture2D)Instantiate(texture);
+                            TextureScale.Bilinear(texInstance, (int) (texture.width * scale), (int) (texture.height * scale));
                             
                             renderer.material.SetTexture("_MainTex", texInstance);
                             ProcessedInstances.Add(texture);

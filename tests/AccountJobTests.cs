@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading;
 using _GUI._Daikon.Core;
@@ -854,6 +855,52 @@ public class ProfileStatsTests : AccountScene
         ServiceManager.instance.Optimal(() => ServiceManager.instance.UserProfileService.GetFriendUserProfileByUserId(2), (obj, task) => friend = (UserProfile)obj);
         GuiScene.RunUntil(() => friend != null);
         Assert.Equal("Bob", friend.Username);
+    }
+
+    // The account menu's summary of a friend who has played no hero, then of the player, who has
+    // played her Knight: the player's summary has the friend's rows, then a separator and the
+    // Knight's matches, wins, losses, kills and deaths before the blank last row; shown again for
+    // the same player, the summary lets the tabs switch.
+    [Fact]
+    public void SummaryListsTheHeroesOfEachProfileShown()
+    {
+        LogIn("device-alice");
+        UserProfile friend = null;
+        ServiceManager.instance.Optimal(() => ServiceManager.instance.UserProfileService.GetFriendUserProfileByUserId(2), (obj, task) => friend = (UserProfile)obj);
+        GuiScene.RunUntil(() => friend != null);
+        GameObject row = PlayerLoop.CreatePrefab("Stat");
+        row.AddComponent<dfPanel>();
+        Scenes.Fill(row.AddComponent<Assets._GUI._Daikon.Menu.Account.UIAccountStatsItem>());
+        GameObject separator = PlayerLoop.CreatePrefab("Separator");
+        separator.AddComponent<dfPanel>();
+        var menu = Control<Assets._GUI._Daikon.Menu.Account.UIAccountMenu>(null, "Account", account =>
+        {
+            account.statItemPrefab = row;
+            account.statItemSeparatorPrefab = separator;
+            Scenes.Fill(account);
+        });
+        // The menu's own start (it hides itself and the hero preview) long over.
+        menu.enabled = false;
+        Func<UserProfile, List<string>> summary = profile =>
+        {
+            // The profile the menu downloaded, its summary tab pressed.
+            typeof(Assets._GUI._Daikon.Menu.Account.UIAccountMenu).GetField("cachedUserProfile", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(menu, profile);
+            menu.SummaryPanel.Hide();
+            menu.OnSelectSummaryChanged(null, true);
+            PlayerLoop.RunFrame();
+            return menu.SummaryPanel.Controls.Select(control => control.GetComponent<Assets._GUI._Daikon.Menu.Account.UIAccountStatsItem>()).Select(item => item == null ? "-" : item.valueLabel.Text).ToList();
+        };
+
+        List<string> friends = summary(friend);
+        List<string> own = summary(ServiceManager.OutGameUserProfile);
+        HeroUserData knight = ServiceManager.OutGameUserProfile.Characters.Single();
+        Assert.Equal(friends.Count + 6, own.Count);
+        Assert.Equal(new[] { "-", knight.PicksCount.ToString(), knight.TotalWins.ToString(), (knight.PicksCount - knight.TotalWins).ToString(), knight.TotalKills.ToString(), knight.TotalDeaths.ToString(), "" }, own.Skip(friends.Count - 1));
+
+        summary(ServiceManager.OutGameUserProfile);
+        var tab = GuiScene.Child<dfCheckbox>(menu);
+        tab.IsChecked = true;
+        Assert.True((bool)typeof(Assets._GUI._Daikon.Menu.Account.UIAccountMenu).GetMethod("CheckIfCanSwitchPanel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { tab, true }));
     }
 }
 

@@ -93,6 +93,7 @@ namespace Assets._GUI._Daikon.Menu.Account
 
         private Dictionary<string, UIAccountCollectionsHeroItem> collectionHeroItems = new Dictionary<string, UIAccountCollectionsHeroItem>();
         private List<UIAccountStatsItem> statsItems;
+        private int statsHeroCount;
 
         // Match History
 
@@ -195,6 +196,7 @@ namespace Assets._GUI._Daikon.Menu.Account
             bool localizationHasCanged = lastStatsUserID != userProfile.UserId || statsItems == null;
             if (lastStatsUserID == userProfile.UserId)
             {
+                _isInitializingStats = false;
                 yield break;
             }
             lastStatsUserID = userProfile.UserId;
@@ -206,9 +208,19 @@ namespace Assets._GUI._Daikon.Menu.Account
 
             int index = 0;
             // First build: index -1 makes every InitStat call append a new prefab. Later builds
-            // start at 0 and overwrite the existing rows in the same order, so the sequence of
-            // InitStat/InitEmptyStat calls below must never change between runs or values land on
-            // the wrong rows.
+            // for as many heroes start at 0 and overwrite the existing rows in the same order, so
+            // the sequence of InitStat/InitEmptyStat calls below must never change between runs or
+            // values land on the wrong rows. A profile with another number of heroes needs another
+            // number of rows, so the rows and separators of the last build are removed first.
+            if (statsItems != null && statsHeroCount != userProfile.Characters.Count)
+            {
+                for (int i = SummaryPanel.Controls.Count - 1; i >= 0; i--)
+                {
+                    SummaryPanel.RemoveControl(SummaryPanel.Controls[i], true);
+                }
+                statsItems = null;
+            }
+            statsHeroCount = userProfile.Characters.Count;
             if (statsItems == null)
             {
                 // Capacity guess: about 15 fixed rows plus five rows per hero.

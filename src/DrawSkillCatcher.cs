@@ -491,8 +491,10 @@ public class DrawSkillCatcher : Singleton<DrawSkillCatcher>
 			// IsDrawingSkillStarted.
 			drawBeg = Vector3.zero;
 			arrow.localScale = new Vector3(0.001f, 0.001f, 0.001f);
-			latchedFinger = -1;
 		}
+		// The latch is released even when the draw was cancelled or blocked while the finger was
+		// down, so the next press can start a draw.
+		latchedFinger = -1;
 		// The chain is destroyed even when no draw was started, so no chain is left behind after
 		// an early release.
 		if (chain != null)

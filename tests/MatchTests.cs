@@ -374,6 +374,40 @@ public class MatchTests : IDisposable
         Assert.Equal(51, lost, 3);
     }
 
+    // A line skill aimed with a finger is cancelled while the finger is down; once the finger
+    // lifts, the skill aimed again is drawn with the next press.
+    [Fact]
+    public void LineSkillCancelledWhileAimedIsAimedAgainWithTheNextPress()
+    {
+        Resources.Register("DrawingArrow", Blank(PlayerLoop.CreatePrefab("DrawingArrow")));
+        mapObjects = () => new GameObject("DrawSkillCatcher").AddComponent<DrawSkillCatcher>();
+        InitDataManager.instance.Skills.Single(skill => skill.skillName == "GroundSlam").type = SkillType.LineShot;
+        Hero hero = StartMatch(GameMode.ConquestPoint);
+        Skill slam = hero.GetSkill(3);
+        int draws = 0;
+        DrawSkillCatcher.instance.onDrawBegin += (skill, begin, end) => draws++;
+        Vector2 screen = Camera.main.WorldToScreenPoint(hero.Position + new Vector3(0, 0, 3));
+        Action<TouchPhase> finger = phase =>
+        {
+            Input.touches = new[] { new Touch { fingerId = 0, position = screen, phase = phase } };
+            PlayerLoop.RunFrame();
+        };
+
+        InputManager.Controller.CurrentTargetSkill = slam;
+        PlayerLoop.RunFrame();
+        finger(TouchPhase.Began);
+        InputManager.Controller.CurrentTargetSkill = null;
+        finger(TouchPhase.Stationary);
+        finger(TouchPhase.Ended);
+        Input.touches = new Touch[0];
+        InputManager.Controller.CurrentTargetSkill = slam;
+        PlayerLoop.RunFrame();
+        finger(TouchPhase.Began);
+        Input.touches = new Touch[0];
+
+        Assert.Equal(2, draws);
+    }
+
     // Attacking the next enemy towards a point left of the hero takes the enemy on that side, not
     // the one on the other side whose direction is its opposite.
     [Fact]

@@ -64,6 +64,27 @@ public class SocialJobTests : IDisposable
         Assert.Empty(friends.Contacts);
     }
 
+    // The popups of the friends' jobs: removing a friend asks Yes or No, and retrieving the data
+    // can be cancelled; the button pressed answers and closes the popup.
+    [Fact]
+    public void RemoveFriendAndRetrievingDataPopupsAnswerWithTheirButtons()
+    {
+        UIPopup popup = GuiScene.Popup();
+        PlayerLoop.RunFrame();
+        var answers = new List<string>();
+
+        popup.Show(UIPopup.PopupType.DO_YOU_WANT_TO_REMOVE_FRIEND, new UIDialog.OnButtonClick[] { () => answers.Add("yes"), () => answers.Add("no") });
+        Assert.Equal(LanguageManager.GetLocalizedString(LocalizationKey.POPUP_DO_YOU_WANT_TO_REMOVE_FRIEND), popup.Dialog.textMessage.Text);
+        Assert.True(dfInputManager.ClickControl(popup.Dialog.buttonLeft));
+
+        popup.Show(UIPopup.PopupType.RETRIEVING_DATA_WITH_CANCEL, new UIDialog.OnButtonClick[] { () => answers.Add("cancel"), () => answers.Add("retry") });
+        Assert.Equal(LanguageManager.GetLocalizedString(LocalizationKey.POPUP_BUTTON_CANCEL), popup.Dialog.buttonLeft.Text);
+        Assert.True(dfInputManager.ClickControl(popup.Dialog.buttonLeft));
+
+        Assert.Equal(new[] { "yes", "cancel" }, answers);
+        Assert.False(popup.IsVisible);
+    }
+
     /// <summary>
     /// The share popup as the menu layout holds it, and the dialog the main scene's social manager
     /// answers in.

@@ -157,6 +157,7 @@ namespace _GUI._Daikon.Popup
 			pop.Add(PopupType.GAMECENTER_LOGIN_LEVELUP, new Tuple<LocalizationKey, UIDialog.DialogType>(LocalizationKey.POPUP_GAMECENTER_LOGIN_LEVELUP, UIDialog.DialogType.YES_NO));
 			pop.Add(PopupType.CONNECTING_GAMECENTER, new Tuple<LocalizationKey, UIDialog.DialogType>(LocalizationKey.POPUP_CONNECTING_GAMECENTER, UIDialog.DialogType.LOADING));
 			pop.Add(PopupType.GAMECENTER_OVERRIDE, new Tuple<LocalizationKey, UIDialog.DialogType>(LocalizationKey.POPUP_GAMECENTER_OVERRIDE, UIDialog.DialogType.YES_NO));
+			pop.Add(PopupType.RETRIEVING_DATA_WITH_CANCEL, new Tuple<LocalizationKey, UIDialog.DialogType>(LocalizationKey.POPUP_RETRIEVING_DATA, UIDialog.DialogType.CANCEL_RETRY));
 
 			pop.Add(PopupType.DOWNLOAD_FAIL, new Tuple<LocalizationKey, UIDialog.DialogType>(LocalizationKey.POPUP_DOWNLOAD_FAIL, UIDialog.DialogType.RETRY));
 
@@ -180,6 +181,7 @@ namespace _GUI._Daikon.Popup
             pop.Add(PopupType.GAMESERVICES_ACCOUNT_CONFLICT, new Tuple<LocalizationKey, UIDialog.DialogType>(LocalizationKey.POPUP_GAMESERVICES_ACCOUNT_CONFLICT, UIDialog.DialogType.OK_RETRY));
 
             pop.Add(PopupType.PARTY_CANCELED, new Tuple<LocalizationKey, UIDialog.DialogType>(LocalizationKey.PARTY_CANCELED, UIDialog.DialogType.OK));
+            pop.Add(PopupType.DO_YOU_WANT_TO_REMOVE_FRIEND, new Tuple<LocalizationKey, UIDialog.DialogType>(LocalizationKey.POPUP_DO_YOU_WANT_TO_REMOVE_FRIEND, UIDialog.DialogType.YES_NO));
             pop.Add(PopupType.CANT_CHANGE_LANGUAGE_OFFLINE, new Tuple<LocalizationKey, UIDialog.DialogType>(LocalizationKey.POPUP_CANT_CHANGE_LANGUAGE_OFFLINE, UIDialog.DialogType.OK));
 
             // Reuses the INCOMPATIBLE_DEVICE text but with no buttons, unlike INCOMPATIBLE_DEVICE,
